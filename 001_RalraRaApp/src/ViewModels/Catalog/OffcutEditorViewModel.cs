@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CommunityToolkit.Mvvm.ComponentModel;
+using RalraRa.App.Localization;
+using RalraRa.App.ViewModels.Common;
+using RalraRa.Core.Cutting;
+
+namespace RalraRa.App.ViewModels.Catalog;
+
+public sealed partial class OffcutEditorViewModel : EditorViewModel
+{
+    private readonly OffcutChoices _choices;
+    private readonly IReadOnlyList<Option<CutMaterialKind>> _kinds;
+
+    public OffcutEditorViewModel(Loc loc, Offcut? existing, OffcutChoices choices) : base(loc, existing is null)
+    {
+        _choices = choices;
+        _kinds = loc.EnumOptions<CutMaterialKind>();
+        // A new piece starts on the first available system, or none when the list is empty.
+        var source = existing ?? new Offcut { SystemCode = choices.Systems.FirstOrDefault() };
+        // First throws if the piece's kind has no matching option.
+        SelectedKind  = Kinds.First(k => k.Value == source.Kind);
+        SystemCode    = source.SystemCode ?? string.Empty;
+        Code          = source.Code;
+        ColorCode     = source.ColorCode ?? string.Empty;
+        // ReinforcementEditorViewModel.A turns the stored length into the text field value;
+        // ApplyTo uses the one-argument form to parse it back.
+        LengthMm      = ReinforcementEditorViewModel.A(source.LengthMm, existing);
+        SourceOrderNumber = source.SourceOrderNumber ?? string.Empty;
+        Note          = source.Note ?? string.Empty;
+        // Called only after every field is set.
+        EndInitialization();
+    }
+
+    public IReadOnlyList<Option<CutMaterialKind>> Kinds => _kinds;
+    public IReadOnlyList<string> Systems => _choices.Systems;
+    public IReadOnlyList<string> Colors  => _choices.Colors;
+
+    /// <summary>Υπάρχοντες κωδικοί για τον επιλεγμένο τύπο (και σύστημα υπό-ράβδων).</summary>
+    public IReadOnlyList<string> Codes => SelectedKind.Value switch
+    {
+        CutMaterialKind.Reinforcement => _choices.Reinforcements,
+        CutMaterialKind.Bead          => _choices.BeadsBySystem.GetValueOrDefault(SystemCode.Trim()) ?? Array.Empty<string>(),
+        _                             => _choices.ProfilesBySystem.GetValueOrDefault(SystemCode.Trim()) ?? Array.Empty<string>()
+    };
+
+    /// <summary>Υπό-ράβδοι: σύστημα + χρώμα (προαιρετικό)· οι ενισχύσεις όχι.</summary>
+    public bool HasSystemAndColor => SelectedKind.Value != CutMaterialKind.Reinforcement;
+
+    /// <summary>
+    /// Changing the kind switches which code list applies and whether system and colour are shown.
+    /// </summary>
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(Codes), nameof(HasSystemAndColor))]
+    private Option<CutMaterialKind> selectedKind;
+    /// <summary>
+    /// Bead and profile codes are looked up by the trimmed system, so editing it refreshes the
+    /// list.
+    /// </summary>
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(Codes))] private string systemCode = string.Empty;
+    [ObservableProperty] private string code = string.Empty;
+    [ObservableProperty] private string colorCode = string.Empty;
+    [ObservableProperty] private string lengthMm = string.Empty;
+    [ObservableProperty] private string sourceOrderNumber = string.Empty;
+    [ObservableProperty] private string note = string.Empty;
+
+    protected override string AddTitleKey  => "catalog.offcut.add";
+    protected override string EditTitleKey => "catalog.offcut.edit";
+
+    public void ApplyTo(Offcut o)
+    {
+        // Reinforcements carry no system or colour, so both are written as null for them even if
+        // the fields still hold text from an earlier kind.
+        var bar = SelectedKind.Value != CutMaterialKind.Reinforcement;
+        o.Kind              = SelectedKind.Value;
+        o.SystemCode        = bar ? Null(SystemCode) : null;
+        o.Code              = Code.Trim();
+        o.ColorCode         = bar ? Null(ColorCode) : null;
+        o.LengthMm          = ReinforcementEditorViewModel.A(LengthMm);
+        o.SourceOrderNumber = Null(SourceOrderNumber);
+        o.Note              = Null(Note);
+    }
+
+    protected override void Validate(ErrorCollector errors)
+    {
+        errors.Required("label.code", Code, 50);
+        // System is required, and colour length-checked, only where HasSystemAndColor is true.
+        if (HasSystemAndColor)
+        {
+            errors.Required("label.system", SystemCode, 50);
+            errors.MaxLength("label.color",  ColorCode, 50);
+        }
+        errors.Number("catalog.label.length", LengthMm, 0m, 12000m, true, true);
+        errors.MaxLength("order.field.sourceOrder", SourceOrderNumber, 100);
+        errors.MaxLength("label.notes", Note, 500);
+    }
+
+    /// <summary>
+    /// Blank or whitespace-only text is stored as null; other text is trimmed.
+    /// </summary>
+    private static string? Null(string? value) => string.IsNullOrWhiteSpace(value) ? null : value.Trim();
+}

@@ -1,0 +1,323 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using RalraRa.App.Localization;
+using RalraRa.App.Services;
+using RalraRa.App.ViewModels.Common;
+using RalraRa.Core.Catalog;
+using RalraRa.Core.Catalog.Validation;
+using RalraRa.Core.Common;
+using RalraRa.Core.Cutting;
+
+namespace RalraRa.App.ViewModels.Catalog;
+
+/// <summary>Редактор системы профилей: поля системы плюс коллекции правил.</summary>
+public sealed partial class SystemEditorViewModel : EditorViewModel
+{
+    private readonly IDialogService _dialogs;
+    private readonly IReadOnlySet<string> _codes;
+    private readonly IReadOnlyList<Profile> _profiles;
+    private readonly int _systemId;
+    private readonly IReadOnlyList<Hardware> _hardware;
+
+    public ObservableCollection<GlazingRow> GlazingRows { get; } = new();
+    /// <summary>
+    /// Glazing rules are built with _systemId, so they can be edited only for a system that is no
+    /// longer new.
+    /// </summary>
+    public bool CanEditGlazing => !IsNew;
+    public string GlazingGapsText
+    {
+        get
+        {
+            // Each row is converted with the current system id. A null or empty gap list counts as
+            // no gaps.
+            var gaps = GlazingRuleValidator.Gaps(GlazingRows.Select(a => a.ToRule(_systemId)));
+            return gaps is null or { Count: 0 }
+                ? string.Empty
+                : Loc.Format(Loc.T.GlazingRuleGaps, string.Join(", ", gaps.Select(DecimalParser.Format)));
+        }
+    }
+    /// <summary>
+    /// This depends on GlazingGapsText being empty exactly when there are no gaps.
+    /// </summary>
+    public bool HasGlazingGaps => GlazingGapsText.Length > 0;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(EditGlazingRowCommand))]
+    [NotifyCanExecuteChangedFor(nameof(RemoveGlazingRowCommand))]
+    private GlazingRow? _selectedGlazingRow;
+
+    [RelayCommand(CanExecute = nameof(CanEditGlazing))]
+    private void AddGlazingRow() => OpenGlazingRowEditor(null);
+
+    [RelayCommand(CanExecute = nameof(HasSelectedGlazingRow))]
+    private void EditGlazingRow()
+    {
+        if (SelectedGlazingRow is not null)
+            OpenGlazingRowEditor(SelectedGlazingRow);
+    }
+
+    [RelayCommand(CanExecute = nameof(HasSelectedGlazingRow))]
+    private void RemoveGlazingRow()
+    {
+        // The confirmation names the row by its range text. The row is removed only if the user
+        // agrees.
+        if (SelectedGlazingRow is not null && _dialogs.Confirm(Loc.Format(Loc.T.CatalogRuleRemove, SelectedGlazingRow.RangeText)))
+            GlazingRows.Remove(SelectedGlazingRow);
+    }
+
+    /// <summary>
+    /// The selection alone is not enough. Edit and Remove also stay disabled while the system is
+    /// new.
+    /// </summary>
+    private bool HasSelectedGlazingRow() => CanEditGlazing && SelectedGlazingRow is not null;
+
+    private void OpenGlazingRowEditor(GlazingRow? row)
+    {
+        // This temporary system only carries the id, kind and profiles into the glazing editor.
+        // SelectedSystemKind must already be set, or the dereference throws.
+        var probe = new ProfileSystem { Id = _systemId, Kind = SelectedSystemKind!.Value, Profiles = _profiles.ToList() };
+        // The row being edited is left out by reference, so the glazing editor does not check the
+        // row against its own old version.
+        var existing = GlazingRows.Where(a => !ReferenceEquals(a, row)).Select(a => a.ToRule(_systemId)).ToList();
+        var editor = new GlazingRowEditorViewModel(Loc, probe, _hardware, existing, row);
+        GlazingRow? result = null;
+        // The save handler only captures the new row. GlazingRows changes only after ShowEditor
+        // returns true, so a cancelled dialog leaves the collection untouched.
+        editor.SetSaveHandler(() => { result = new GlazingRow(Loc, editor.ToRule(), _profiles, _hardware); return Task.FromResult(true); });
+        if (!_dialogs.ShowEditor(editor) || result is null) return;
+        // The edited row is removed and the result re-inserted rather than replaced in place,
+        // because a changed FromMm can move it to a different sorted position.
+        if (row is not null) GlazingRows.Remove(row);
+        // Inserting before the first row whose FromMm is not smaller keeps GlazingRows sorted by
+        // FromMm. For rows starting at 4, 10 and 24, a new row at 12 gets index 2. A row with the
+        // same FromMm as an existing one goes in front of it.
+        var index = GlazingRows.TakeWhile(a => a.FromMm < result.FromMm).Count();
+        GlazingRows.Insert(index, result);
+        SelectedGlazingRow = result;
+    }
+
+    /// <summary>Материалы профильной системы.</summary>
+    public IReadOnlyList<Option<Material>> Materials { get; }
+
+    /// <summary>Виды профильной системы.</summary>
+    public IReadOnlyList<Option<SystemKind>> SystemKinds { get; }
+
+    /// <summary>Способы соединения импостов.</summary>
+    public IReadOnlyList<Option<MullionJoint>> MullionJoints { get; }
+
+    /// <summary>Способы соединения порожков и штапиков.</summary>
+    public IReadOnlyList<Option<CutJoint>> CutJoints { get; }
+
+    /// <summary>Формы сопряжения стеклопакета, которые оператор может выбрать в системе.</summary>
+    public IReadOnlyList<Option<GlassRounding>> GlassRoundings { get; }
+
+    [ObservableProperty] private Option<GlassRounding>? _selectedGlassRounding;
+
+    [ObservableProperty] private bool _shapedGlassVerified;
+    [ObservableProperty] private Option<MullionJoint>? _selectedMullionJoint;
+    [ObservableProperty] private Option<CutJoint>? _selectedThresholdJoint;
+    [ObservableProperty] private Option<CutJoint>? _selectedBeadJoint;
+
+    /// <summary>Число петель изделия с дверной фурнитурой: целое от 0 до 10.</summary>
+    [ObservableProperty] private string _doorHingeCount = null!;
+    [ObservableProperty] private string _sashHandleHeightPercent = null!;
+    [ObservableProperty] private string _doorHandleHeightMm = null!;
+
+    /// <summary>Варианты стандартных длин сырья.</summary>
+    public IReadOnlyList<string> StockBarLengthChoices { get; }
+
+    /// <summary>Правила профилей системы.</summary>
+    public ObservableCollection<RuleRow> Rules { get; } = [];
+    /// <summary>
+    /// Rules also need at least one profile, because the rule editor picks from _profiles.
+    /// </summary>
+    public bool CanEditRules => !IsNew && _profiles.Count > 0;
+
+    /// <summary>Код системы, уникальный в каталоге.</summary>
+    [ObservableProperty] private string _code = null!;
+
+    [ObservableProperty] private string _name = null!;
+
+    [ObservableProperty]
+    private Option<Material>? _selectedMaterial;
+
+    [ObservableProperty]
+    private Option<SystemKind>? _selectedSystemKind;
+
+    [ObservableProperty] private string _manufacturer = null!;
+    [ObservableProperty] private bool _isActive;
+
+    /// <summary>Припуск на сварку на каждый конец заготовки, мм.</summary>
+    [ObservableProperty] private string? _weldAllowancePerEndMm;
+
+    [ObservableProperty] private string? _sawKerfMm;
+    [ObservableProperty] private string _stockBarLengthsText = null!;
+
+    [ObservableProperty] private string? _barEndTrimMm;
+    [ObservableProperty] private string? _minReusableOffcutMm;
+    [ObservableProperty] private string? _minFieldSizeMm;
+    [ObservableProperty] private string? _minSashWidthMm;
+    [ObservableProperty] private string? _minSashHeightMm;
+    [ObservableProperty] private string? _maxSashWidthMm;
+    [ObservableProperty] private string? _maxSashHeightMm;
+    [ObservableProperty] private string? _maxDoorLeafWidthMm;
+    [ObservableProperty] private string? _maxDoorLeafHeightMm;
+    [ObservableProperty] private string? _maxSlidingSashWidthMm;
+    [ObservableProperty] private string? _maxSlidingSashHeightMm;
+    [ObservableProperty] private string? _minShapedSashSideMm;
+    [ObservableProperty] private string? _maxShapedSashSlopeDeg;
+    [ObservableProperty] private bool _shapedSashLimitsVerified;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(EditRuleCommand))]
+    [NotifyCanExecuteChangedFor(nameof(RemoveRuleCommand))]
+    private RuleRow? _selectedRule;
+
+    /// <summary>Подставляет типовой припуск на сварку для выбранного материала.</summary>
+    partial void OnSelectedMaterialChanged(Option<Material>? value)
+    {
+        // Changing the material always overwrites whatever weld allowance the user typed with that
+        // material's default. A null value throws on the dereference.
+        WeldAllowancePerEndMm = DecimalParser.Format(ProfileSystem.DefaultWeldAllowance(value!.Value));
+    }
+
+    protected override string AddTitleKey => Loc.T.CatalogSystemAdd;
+    protected override string EditTitleKey => Loc.T.CatalogSystemEdit;
+
+    /// <summary>Переносит все поля формы в загруженную систему.</summary>
+    public void ApplyTo(ProfileSystem s)
+    {
+        s.Code = Code.Trim();
+        s.Name = Name.Trim();
+        s.Material = SelectedMaterial!.Value;
+        s.Kind = SelectedSystemKind!.Value;
+        // A blank or whitespace-only manufacturer is stored as null, not as an empty string.
+        s.Manufacturer = string.IsNullOrWhiteSpace(Manufacturer) ? null : Manufacturer.Trim();
+        s.IsActive = IsActive;
+        s.WeldAllowancePerEndMm = ReinforcementEditorViewModel.ParseDecimal(WeldAllowancePerEndMm);
+        s.SawKerfMm = ReinforcementEditorViewModel.ParseDecimal(SawKerfMm);
+        // Stock lengths are stored in the form produced by StockLengths.Normalize, not as the raw
+        // text.
+        s.StockBarLengths = StockLengths.Normalize(StockBarLengthsText);
+        s.BarEndTrimMm = ReinforcementEditorViewModel.ParseDecimal(BarEndTrimMm);
+        s.MinReusableOffcutMm = ReinforcementEditorViewModel.ParseDecimal(MinReusableOffcutMm);
+        s.MinFieldSizeMm = ReinforcementEditorViewModel.ParseDecimal(MinFieldSizeMm);
+        s.MinSashWidthMm = ReinforcementEditorViewModel.ParseDecimal(MinSashWidthMm);
+        s.MinSashHeightMm = ReinforcementEditorViewModel.ParseDecimal(MinSashHeightMm);
+        s.MaxSashWidthMm = ReinforcementEditorViewModel.ParseDecimal(MaxSashWidthMm);
+        s.MaxSashHeightMm = ReinforcementEditorViewModel.ParseDecimal(MaxSashHeightMm);
+        s.MaxDoorLeafWidthMm = ReinforcementEditorViewModel.ParseDecimal(MaxDoorLeafWidthMm);
+        s.MaxDoorLeafHeightMm = ReinforcementEditorViewModel.ParseDecimal(MaxDoorLeafHeightMm);
+        s.MaxSlidingSashWidthMm = ReinforcementEditorViewModel.ParseDecimal(MaxSlidingSashWidthMm);
+        s.MaxSlidingSashHeightMm = ReinforcementEditorViewModel.ParseDecimal(MaxSlidingSashHeightMm);
+        s.MinShapedSashSideMm = ReinforcementEditorViewModel.ParseDecimal(MinShapedSashSideMm);
+        s.MaxShapedSashSlopeDeg = ReinforcementEditorViewModel.ParseDecimal(MaxShapedSashSlopeDeg);
+        s.ShapedSashLimitsVerified = ShapedSashLimitsVerified;
+        s.MullionJoint = SelectedMullionJoint!.Value;
+        s.ThresholdJoint = SelectedThresholdJoint!.Value;
+        s.BeadJoint = SelectedBeadJoint!.Value;
+        s.GlassRounding = SelectedGlassRounding!.Value;
+        s.ShapedGlassVerified = ShapedGlassVerified;
+        // This relies on Validate having accepted a whole number from 0 to 10. The cast drops any
+        // fraction.
+        s.DoorHingeCount = (int)ReinforcementEditorViewModel.ParseDecimal(DoorHingeCount);
+        s.SashHandleHeightPercent = ReinforcementEditorViewModel.ParseDecimal(SashHandleHeightPercent);
+        s.DoorHandleHeightMm = ReinforcementEditorViewModel.ParseDecimal(DoorHandleHeightMm);
+    }
+
+    protected override void Validate(ErrorCollector errors)
+    {
+        var code = errors.Required(Loc.T.Code, Code, 50);
+        // Required returns null when the code is missing or too long. In that case the duplicate
+        // check is skipped, so only one error is shown for the field.
+        if (code is not null && _codes.Contains(code)) errors.Add(Loc.T.Code, Loc.T.CatalogCodeDuplicate);
+        errors.Required(Loc.T.Name, Name, 200);
+        errors.MaxLength(Loc.T.Manufacturer, Manufacturer, 100);
+        errors.Number(Loc.T.WeldAllowance, WeldAllowancePerEndMm, 0, 20);
+        errors.Number(Loc.T.SawKerf, SawKerfMm, 0, 20);
+        var lengths = StockLengths.Validate(StockBarLengthsText, Loc.T.StockBarLengths);
+        if (lengths is not null) errors.Add(Loc.T.StockBarLengths, lengths);
+        errors.Number(Loc.T.BarEndTrim, BarEndTrimMm, 0, 200);
+        errors.Number(Loc.T.MinReusableOffcut, MinReusableOffcutMm, 0, 6000);
+        // Unlike the other allowances, the minimum field size cannot be zero. Its lower bound is
+        // 10.
+        errors.Number(Loc.T.MinFieldSize, MinFieldSizeMm, 10, 6000);
+        errors.Number(Loc.T.MinSashWidth, MinSashWidthMm, 100, 6000);
+        errors.Number(Loc.T.MinSashHeight, MinSashHeightMm, 100, 6000);
+        errors.Number(Loc.T.MaxSashWidth, MaxSashWidthMm, 100, 6000);
+        errors.Number(Loc.T.MaxSashHeight, MaxSashHeightMm, 100, 6000);
+        errors.Number(Loc.T.MaxDoorLeafWidth, MaxDoorLeafWidthMm, 100, 6000);
+        errors.Number(Loc.T.MaxDoorLeafHeight, MaxDoorLeafHeightMm, 100, 6000);
+        errors.Number(Loc.T.MaxSlidingSashWidth, MaxSlidingSashWidthMm, 100, 6000);
+        errors.Number(Loc.T.MaxSlidingSashHeight, MaxSlidingSashHeightMm, 100, 6000);
+        errors.Number(Loc.T.MinShapedSashSide, MinShapedSashSideMm, 0, 3000);
+        // The slope must be strictly between 0 and 90 degrees: 1 to 89 inclusive.
+        errors.Number(Loc.T.MaxShapedSashSlope, MaxShapedSashSlopeDeg, 1, 89);
+        var hinges = errors.Number(Loc.T.DoorHingeCount, DoorHingeCount, 0, 10);
+        // Number accepts fractions, so a count like 2.5 is rejected here. ApplyTo casts with
+        // (int), which would truncate 2.5 to 2 if this check were skipped.
+        if (hinges is { } n && n != decimal.Truncate(n)) errors.Add(Loc.T.DoorHingeCount, Loc.T.BladeMustBeInteger);
+        errors.Number(Loc.T.SashHandleHeight, SashHandleHeightPercent, 0, 100);
+        errors.Number(Loc.T.DoorHandleHeight, DoorHandleHeightMm, 0, 3000);
+        Range(errors, Loc.T.MinSashWidth, MinSashWidthMm, MaxSashWidthMm);
+        Range(errors, Loc.T.MinSashHeight, MinSashHeightMm, MaxSashHeightMm);
+        Range(errors, Loc.T.MinSashWidth, MinSashWidthMm, MaxDoorLeafWidthMm);
+        Range(errors, Loc.T.MinSashHeight, MinSashHeightMm, MaxDoorLeafHeightMm);
+        Range(errors, Loc.T.MinSashWidth, MinSashWidthMm, MaxSlidingSashWidthMm);
+        Range(errors, Loc.T.MinSashHeight, MinSashHeightMm, MaxSlidingSashHeightMm);
+        // Door systems may not keep glazing rows that use a glazing pocket. Switching an existing
+        // system to Door with such rows blocks saving.
+        if (SelectedSystemKind!.Value == SystemKind.Door && GlazingRows.Any(a => a.UsesGlazingPocket))
+            errors.Add(Loc.T.ErrorKindMismatch, Loc.T.CatalogDoorGlazingBanned);
+    }
+
+    private static void Range(ErrorCollector errors, string label, string? min, string? max)
+    {
+        // The check runs only when both bounds parse and the label has no error yet. Three checks
+        // share each Min label, so only the first min > max pair is reported. For example, a
+        // minimum of 500 against a maximum of 400 adds MinGreater once.
+        if (DecimalParser.TryParse(min, out var low) && DecimalParser.TryParse(max, out var high) && low > high && !errors.Has(label))
+            errors.Add(label, Loc.T.MinGreater);
+    }
+
+    private void OpenRuleEditor(RuleRow? row)
+    {
+        // The rule being edited is excluded by reference for the same reason as the glazing rows:
+        // it must not conflict with itself.
+        var existing = Rules.Where(a => !ReferenceEquals(a, row)).Select(a => a.ToRule(_systemId)).ToList();
+        var editor = new RuleEditorViewModel(Loc, _systemId, _profiles, existing, row);
+        RuleRow? result = null;
+        // The edited rule keeps its Id. A new rule gets 0.
+        editor.SetSaveHandler(() => { result = new RuleRow(Loc, editor.ToRule(row?.Id ?? 0), _profiles); return Task.FromResult(true); });
+        if (!_dialogs.ShowEditor(editor) || result is null) return;
+        // Edited rules are replaced at the same index, so rule order is kept. New rules are
+        // appended at the end.
+        if (row is null) Rules.Add(result);
+        else Rules[Rules.IndexOf(row)] = result;
+        SelectedRule = result;
+    }
+
+    [RelayCommand(CanExecute = nameof(CanEditRules))]
+    private void AddRule() => OpenRuleEditor(null);
+
+    [RelayCommand(CanExecute = nameof(HasSelectedRule))]
+    private void EditRule()
+    {
+        if (SelectedRule is not null) OpenRuleEditor(SelectedRule);
+    }
+
+    [RelayCommand(CanExecute = nameof(HasSelectedRule))]
+    private void RemoveRule()
+    {
+        if (SelectedRule is null) return;
+        // Nothing is removed unless the user confirms.
+        if (_dialogs.Confirm(Loc.Format(Loc.T.CatalogRuleRemove, SelectedRule.KindText))) Rules.Remove(SelectedRule);
+    }
+
+    /// <summary>
+    /// This is gated the same way as the glazing commands: CanEditRules plus a selection.
+    /// </summary>
+    private bool HasSelectedRule() => CanEditRules && SelectedRule is not null;
+}

@@ -1,0 +1,70 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using RalraRa.App.Localization;
+using RalraRa.App.ViewModels.Common;
+using RalraRa.Core.Orders;
+using RalraRa.Data.Services;
+
+namespace RalraRa.App.ViewModels.Orders;
+
+/// <summary>
+/// Each order choice shows its number together with the customer and the
+/// status, which is what tells the orders apart.
+/// </summary>
+public sealed partial class AddToOrderEditorViewModel : CustomerChoiceEditorViewModel
+{
+    private readonly IReadOnlyList<Option<int>> _orders;
+
+    public IReadOnlyList<Option<int>> Orders => _orders;
+    /// <summary>
+    /// With no orders, only the new-order choice has anything to pick.
+    /// </summary>
+    public bool HasOrders => _orders.Count > 0;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ToExistingOrder))]
+    public partial bool ToNewOrder { get; set; }
+
+    /// <summary>
+    /// This is the inverse of ToNewOrder, so two radio buttons can bind to one flag. Changes to
+    /// ToNewOrder also raise a change for this property.
+    /// </summary>
+    public bool ToExistingOrder
+    {
+        get => !ToNewOrder;
+        set => ToNewOrder = !value;
+    }
+
+    [ObservableProperty]
+    public partial Option<int> SelectedOrder { get; set; }
+
+    [ObservableProperty]
+    public partial string? Name { get; set; }
+
+    [ObservableProperty]
+    public partial string? Quantity { get; set; }
+
+    protected override string AddTitleKey => UI.OrderItem_Header;
+    protected override string EditTitleKey => UI.OrderItem_Header;
+
+    /// <summary>The parsed quantity for the caller, or 1 when it cannot be read.</summary>
+    public int QuantityValue => OrderItemEditorViewModel.ParseQuantity(Quantity) ?? 1;
+
+    protected override void Validate(ErrorCollector errors)
+    {
+        // Only the target that was picked is required. A customer is needed for a new order, and
+        // an order for an existing one.
+        if (ToNewOrder)
+        {
+            errors.NotNull(UI.Field_Customer, SelectedCustomer);
+        }
+        else
+        {
+            errors.NotNull(UI.Field_Order, SelectedOrder);
+        }
+
+        errors.Required(UI.Field_Name, Name, 200);
+        // This uses the same quantity rules as the item editor, so both dialogs accept the same
+        // values.
+        OrderItemEditorViewModel.ValidateQuantity(errors, UI.Field_Quantity, Quantity);
+    }
+}

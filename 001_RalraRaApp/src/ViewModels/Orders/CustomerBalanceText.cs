@@ -1,0 +1,41 @@
+using RalraRa.App.Localization;
+using RalraRa.Core.Payments;
+using RalraRa.Core.Pricing;
+
+namespace RalraRa.App.ViewModels.Orders;
+
+public sealed record CustomerBalanceText(string Short, string Detail)
+{
+    public static CustomerBalanceText Of(Loc loc, IReadOnlyList<CustomerBalance> balances)
+    {
+        ArgumentNullException.ThrowIfNull(loc);
+        ArgumentNullException.ThrowIfNull(balances);
+
+        // An empty balance list gives empty Short and Detail texts.
+        string shortText = string.Join(", ", balances.Select(c => Short(c)));
+        string detail = string.Join(Environment.NewLine, balances.Select(c => Detail(c)));
+        return new CustomerBalanceText(shortText, detail);
+
+        string Amt(decimal m, Currency cur) => OrderFormat.Money(loc, m, cur);
+
+        string Short(CustomerBalance c)
+        {
+            // A negative balance is credit; it is negated so the text shows a positive amount,
+            // e.g. -150 shows as 150.
+            if (c.Balance < 0)
+            {
+                return loc.Format("CustomersBalanceShortCredit", Amt(-c.Balance, c.Currency));
+            }
+            if (c.Balance > 0)
+            {
+                return loc.Format("CustomersBalanceShortDebt", Amt(c.Balance, c.Currency));
+            }
+            // The zero case passes the currency itself, not a formatted amount.
+            return loc.Format("CustomersBalanceShortZero", c.Currency);
+        }
+
+        // Each detail line ends with that currency's short line.
+        string Detail(CustomerBalance c) =>
+            loc.Format("CustomersBalanceDetailFormat", Amt(c.Due, c.Currency), Amt(c.Paid, c.Currency), Short(c));
+    }
+}

@@ -1,0 +1,447 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using RalraRa.App.Localization;
+using RalraRa.App.Services;
+using RalraRa.Core.Common;
+using RalraRa.Core.Orders;
+using RalraRa.Core.Pricing;
+using RalraRa.Data.Services;
+using RalraRa.Reports.Orders;
+
+namespace RalraRa.App.ViewModels.Orders;
+
+/// <summary>
+/// Вью-модель открытого заказа — шапка и список позиций.
+/// </summary>
+public sealed partial class OrderDetailViewModel : ObservableObject
+{
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(PinProfilesCommand))]
+    public partial bool CanPinProfiles { get; private set; }
+
+    [ObservableProperty]
+    public partial bool IsBusy { get; private set; }
+
+    /// <summary>
+    /// Подтянуть заказ из БД после обмена (BL-024).
+    /// </summary>
+    public Task ReloadAsync()
+    {
+        return RunExclusiveAsync(ReloadOrderAsync);
+    }
+
+    /// <summary>
+    /// Язык изменился: списки валют и видов скидки строятся заново, выбранный вид скидки сохраняется.
+    /// </summary>
+    public void OnLanguageChanged()
+    {
+        // Only the enum value is kept: RefreshOptions replaces the option objects, so the old
+        // selected instance would no longer be in DiscountKinds.
+        var selectedDiscountKind = SelectedDiscountKind?.Value;
+        abn = true;
+        try
+        {
+            RefreshOptions();
+            // If the saved value is missing from the new list, FirstOrDefault leaves the selection
+            // null.
+            SelectedDiscountKind = DiscountKinds.FirstOrDefault(option => option.Value == selectedDiscountKind);
+        }
+        finally
+        {
+            abn = false;
+        }
+
+        // Строки позиций и итоги содержат тексты текущего языка: их нужно собрать заново.
+        Refresh(SelectedItem?.Item.Position);
+    }
+
+    /// <summary>Запоминает правку условий и сохраняет её в очереди операций заказа.</summary>
+    private void CommitTerms()
+    {
+        // Skipped while abn is set, during header loading or option rebuilding, so programmatic
+        // field updates are not saved as user edits.
+        if (!abn)
+        {
+            // Counted before the save is queued, so a Refresh running in between already sees a
+            // pending edit and keeps the header fields.
+            abo++;
+            RunExclusiveAsync(SaveTermsAsync);
+        }
+    }
+
+    /// <summary>Текст ошибок введённых чисел — по одной строке на поле, '' значит всё верно.</summary>
+    private string TermsValidationText()
+    {
+        var problems = new List<string>();
+        if (abp?.MarkupError is { } markupError)
+        {
+            problems.Add(Loc.Format("{0}: {1} {2}", Loc[OrdersLoc.OrderMarkupLabel], Loc.Text(markupError), DecimalParser.Format(Order.MarkupPercent)));
+        }
+
+        if (abp?.DiscountError is { } discountError)
+        {
+            // A fixed discount is shown in the OrdersLoc.Zl unit, any other kind in the order
+            // currency code.
+            var unit = Order.DiscountKind == DiscountKind.Fixed ? OrdersLoc.Zl : Order.Currency.ToString();
+            problems.Add(Loc.Format("{0}: {1} {2}", Loc[OrdersLoc.OrderDiscountLabel], Loc.Text(discountError), DecimalParser.Format(Order.DiscountValue) + " " + unit));
+        }
+
+        if (AdvancePercentError() is { } advanceError)
+        {
+            problems.Add(advanceError);
+        }
+
+        return string.Join(Environment.NewLine, problems);
+    }
+
+    /// <summary>Показывает ошибки условий заказа; true — ошибок нет.</summary>
+    private bool EnsureTermsValid()
+    {
+        if (TermsError.Length == 0)
+        {
+            return true;
+        }
+
+        abi.Dialogs.ShowError(Loc.Format(OrdersLoc.TermsErrorFormat, TermsError));
+        return false;
+    }
+
+    /// <summary>Меняет статус заказа (BL-019).</summary>
+    [RelayCommand]
+    private Task ChangeStatus(StatusAction action)
+    {
+        // A null action does nothing, and the edit gate is checked before anything is queued.
+        return action is null || !abi.Gate.EnsureCanEdit()
+            ? Task.CompletedTask
+            : RunExclusiveAsync(() => ChangeStatusCoreAsync(action));
+    }
+
+    [RelayCommand]
+    private Task RefreshPrices()
+    {
+        return abi.Gate.EnsureCanEdit()
+            ? RunExclusiveAsync(RefreshPricesCoreAsync)
+            : Task.CompletedTask;
+    }
+
+    [RelayCommand]
+    private Task RefreshSnapshot()
+    {
+        return abi.Gate.EnsureCanEdit()
+            ? RunExclusiveAsync(RefreshSnapshotCoreAsync)
+            : Task.CompletedTask;
+    }
+
+    [RelayCommand(CanExecute = nameof(CanPinProfiles))]
+    private Task PinProfiles()
+    {
+        return abi.Gate.EnsureCanEdit()
+            ? RunExclusiveAsync(PinProfilesCoreAsync)
+            : Task.CompletedTask;
+    }
+
+    /// <summary>Показывает перенесённые номера штрихкодов на экране заказа (BL-024).</summary>
+    private string FormatBarcodeChanges(IEnumerable<PositionPins> changes)
+    {
+        return string.Join("; ", changes
+            .Where(change => change.BarcodeNumber is not null)
+            .Select(FormatBarcodeChange));
+    }
+
+    [RelayCommand(CanExecute = nameof(CanEditItem))]
+    private Task EditItem()
+    {
+        return RunOnSelectedItemAsync(EditItemCoreAsync);
+    }
+
+    [RelayCommand(CanExecute = nameof(CanEditItem))]
+    private Task DuplicateItem()
+    {
+        return abi.Gate.EnsureCanEdit()
+            ? RunOnSelectedItemAsync(DuplicateItemCoreAsync)
+            : Task.CompletedTask;
+    }
+
+    [RelayCommand(CanExecute = nameof(CanEditItem))]
+    private Task MoveUp()
+    {
+        // MoveUp and MoveDown shift by one place, upward with the negative offset.
+        return !abi.Gate.EnsureCanEdit()
+            ? Task.CompletedTask
+            : MoveSelectedAsync(-1);
+    }
+
+    [RelayCommand(CanExecute = nameof(CanEditItem))]
+    private Task MoveDown()
+    {
+        return !abi.Gate.EnsureCanEdit()
+            ? Task.CompletedTask
+            : MoveSelectedAsync(1);
+    }
+
+    [RelayCommand(CanExecute = nameof(CanEditItem))]
+    private Task DeleteItem()
+    {
+        return abi.Gate.EnsureCanEdit()
+            ? RunOnSelectedItemAsync(DeleteItemCoreAsync)
+            : Task.CompletedTask;
+    }
+
+    private bool CanEditItem()
+    {
+        return SelectedItem is not null && IsEditable;
+    }
+
+    [RelayCommand]
+    private Task Recalculate()
+    {
+        return RunExclusiveAsync(RecalculateCoreAsync);
+    }
+
+    /// <summary>Спрашивает подтверждение, если есть позиции с ошибками или незакреплённые профили.</summary>
+    private bool ConfirmPositionChecks()
+    {
+        var message = Loc.PositionsQuestion(
+            PositionCheck.Failures(Order, abm),
+            PositionCheck.Unpinned(Order));
+        // No question is asked when neither failing nor unpinned positions exist, which returns
+        // null; otherwise the user's answer decides.
+        return message is null || abi.Dialogs.Confirm(message);
+    }
+
+    /// <summary>Выбор языка для PDF (BL-030).</summary>
+    public IReadOnlyList<LanguageOption> DocumentLanguages => LanguageOption.All(Loc);
+
+    /// <summary>Выбранный язык документов. Меняет только печатные формы, не интерфейс.</summary>
+    [ObservableProperty]
+    public partial LanguageOption SelectedDocumentLanguage { get; set; }
+
+    /// <summary>Язык PDF — выбранный, иначе язык приложения.</summary>
+    private string DocumentLanguage =>
+        SelectedDocumentLanguage?.Code ?? Loc.Language;
+
+    /// <summary>Печать документов из бокового меню (BL-019).</summary>
+    [RelayCommand]
+    private Task PrintConfirmation() => PrintAsync(OrderResources.ForAcceptance, (data, output, logo) => new ProfessionalConfirmation().Create(data, output, logo, DocumentLanguage), forceApply: true);
+
+    [RelayCommand]
+    private Task PrintOffer() => PrintAsync(OrderResources.ForOffer, (data, output, logo) => new ProfessionalOffer().Create(data, output, logo, DocumentLanguage));
+
+    [RelayCommand]
+    private Task PrintProductionSheet()
+    {
+        return PrintAsync(OrderResources.ForProductionSheet, (data, output, logo) => new ProfessionalProductionSheet().Create(data, output, logo, DocumentLanguage), confirm: ConfirmGlassRules);
+    }
+
+    /// <summary>Предупреждения правил стекла; без предупреждений вопрос не задаётся.</summary>
+    private bool ConfirmGlassRules()
+    {
+        var warnings = GlassRuleCheck.Warnings(Order, abm);
+        // Printing continues without a question when there are no glass rule warnings.
+        return warnings.Count == 0 || abi.Dialogs.Confirm(Loc.GlassRulesQuestion(warnings));
+    }
+
+    [RelayCommand]
+    private Task PrintSupplyOrder() => PrintAsync(OrderResources.ForSupply, (data, output, logo) => new ProfessionalSupplyOrder().Create(data, output, logo));
+
+    /// <summary>Печатает документ в очереди операций заказа.</summary>
+    private Task PrintAsync(string label, PdfExportService.Generator report, bool forceApply = false, Func<bool> confirm = null)
+    {
+        return RunExclusiveAsync(() => PrintCoreAsync(label, report, forceApply, confirm));
+    }
+
+    /// <summary>Сдвигает выбранную позицию на указанное число мест.</summary>
+    private Task MoveSelectedAsync(int offset)
+    {
+        return RunOnSelectedItemAsync(item => MoveItemAsync(item, offset));
+    }
+
+    /// <summary>Выполняет действие над выбранной позицией в очереди операций заказа.</summary>
+    private Task RunOnSelectedItemAsync(Func<OrderItem, Task> action)
+    {
+        // The id is captured now, before the exclusive queue runs the action, so a later change of
+        // selection does not redirect the action to another position.
+        var itemId = SelectedItem?.Item.Id;
+        return RunExclusiveAsync(() => ApplyToItemAsync(itemId, action));
+    }
+
+    /// <summary>Показывает ошибки проверки одним сообщением, по строке на ошибку.</summary>
+    private void ShowErrors(IReadOnlyList<ValidationError> errors)
+    {
+        // With an empty list no dialog is shown.
+        if (errors.Count > 0)
+        {
+            abi.Dialogs.ShowError(string.Join(Environment.NewLine, errors.Select(Loc.Text)));
+        }
+    }
+
+    /// <summary>Списки валют и видов скидки на текущем языке.</summary>
+    private void RefreshOptions()
+    {
+        Currencies = Loc.EnumOptions<Currency>();
+        DiscountKinds = Loc.EnumOptions<DiscountKind>();
+    }
+
+    /// <summary>Заполняет поля шапки из заказа; поля с неверным вводом не перезаписываются.</summary>
+    private void LoadHeader()
+    {
+        // A locked order drops any pending input errors, so every header field below is reloaded
+        // from the stored order.
+        if (!Order.IsEditable)
+        {
+            abp = null;
+            acg = null;
+        }
+
+        // Advance text is rewritten only when it has no input error, keeping the invalid text
+        // visible next to its message.
+        if (acg is null)
+        {
+            AdvancePercentText = Order.AdvancePercent is { } advancePercent
+                ? DecimalParser.Format(advancePercent)
+                : string.Empty;
+        }
+
+        Date = Order.Date.ToDateTime(TimeOnly.MinValue);
+        SelectedCustomer = Customers.FirstOrDefault(option => option.Value == Order.CustomerId);
+        SelectedCurrency = Currencies.FirstOrDefault(option => option.Value == Order.Currency);
+        // Markup and discount follow the same rule: a field with an input error keeps the typed
+        // text instead of the stored value.
+        if (abp?.MarkupError is null)
+        {
+            MarkupText = DecimalParser.Format(Order.MarkupPercent);
+        }
+
+        if (abp?.DiscountError is null)
+        {
+            SelectedDiscountKind = DiscountKinds.FirstOrDefault(option => option.Value == Order.DiscountKind);
+            DiscountText = DecimalParser.Format(Order.DiscountValue);
+        }
+
+        Note = Order.Note ?? string.Empty;
+        QuoteTerms = Order.QuoteTerms ?? string.Empty;
+        // Empty text means no errors; EnsureTermsValid relies on the length being zero.
+        TermsError = TermsValidationText();
+    }
+
+    /// <summary>
+    /// Пересобирает строки позиций, итоги и состояние команд по текущему заказу.
+    /// Шапка перечитывается, только если нет несохранённых правок условий.
+    /// </summary>
+    private void Refresh(int? focusPosition = null)
+    {
+        abm = abl.CatalogOf(Order);
+        // A non-zero abo means a terms edit was queued by CommitTerms, so the header is left alone
+        // and the user's typing is not overwritten by the stored order.
+        if (abo == 0)
+        {
+            // abn stays true while the header fields are filled, so their change handlers reach
+            // CommitTerms without queuing a save of the values just read back.
+            abn = true;
+            try
+            {
+                LoadHeader();
+            }
+            finally
+            {
+                abn = false;
+            }
+        }
+
+        // Closed orders never get unpinned warnings, so no row shows one and the pin button stays
+        // hidden.
+        var unpinned = Order.Status == OrderStatus.Closed
+            ? new Dictionary<int, UnpinnedPosition>()
+            : PositionCheck.Unpinned(Order).ToDictionary(position => position.Position);
+        var totals = Order.CalculateTotals(abl.Vat);
+        var customerPrices = Order.CustomerPrices(totals);
+        var profit = OrderProfit.Calculate(Order, totals);
+
+        Items.Clear();
+        foreach (var item in Order.OrderedItems)
+        {
+            // Rows are built in Order.OrderedItems sequence, so the row count before the add is
+            // the item's index into customerPrices.Lines and profit.Items; both lists must follow
+            // the same order and length as OrderedItems, or prices land on the wrong row.
+            var index = Items.Count;
+            // Without a unit material price a row shows placeholders instead of unit, customer and
+            // total amounts; profit is still taken from profit.Items.
+            var hasStandardPrice = item.UnitMaterialPrice.HasValue;
+            Items.Add(new OrderItemRow(
+                item,
+                OrderFormat.Size(item.WidthMm, item.HeightMm),
+                hasStandardPrice ? OrderFormat.Amount(Loc, item.UnitPrice) : OrdersLoc.NoAmount,
+                hasStandardPrice ? OrderFormat.Amount(Loc, customerPrices.Lines[index].UnitPrice) : Loc[OrdersLoc.NoCustomerPrice],
+                hasStandardPrice ? OrderFormat.Amount(Loc, customerPrices.Lines[index].Total) : OrdersLoc.NoAmount,
+                ProfitText.Of(Loc, profit.Items[index]),
+                !item.IsPriceComplete,
+                unpinned.TryGetValue(item.Position, out var pin) ? Loc.Text(pin.ToWarning()) : null));
+        }
+
+        SelectedItem = Items.FirstOrDefault(row => row.Item.Position == focusPosition);
+        HasIncompletePrices = Items.Any(row => row.HasIncompletePrice);
+        HasUnpinned = unpinned.Count > 0;
+        // The button is shown only for statuses where CanPinLocked allows pinning, and only when
+        // some position is unpinned.
+        ShowPinProfiles = HasUnpinned && OrderStatusRules.CanPinLocked(Order.Status);
+        // It is enabled only if at least one item can still change its product scope; the
+        // attribute on CanPinProfiles refreshes PinProfilesCommand.
+        CanPinProfiles = ShowPinProfiles && Order.OrderedItems.Any(item => item.CanChangeProductScope);
+        IsOutdated = abm.IsOutdated;
+        // Set only for frozen prices with a snapshot present, in a pinnable status, with at least
+        // one failing position check.
+        IsSnapshotIncomplete =
+            Order.IsPriceFrozen && !IsSnapshotMissing && OrderStatusRules.CanPinLocked(Order.Status)
+            && PositionCheck.Failures(Order, abm).Count > 0;
+        StatusActions = OrderStatusRules.AllowedTargets(Order.Status)
+            .Select(status => new StatusAction(Loc[OrderStatusNames.Key(status)], status))
+            .ToList();
+        Totals = TotalLines(totals);
+        ApplySummary(customerPrices, profit);
+        ApplyExtras();
+        // These properties have no backing field change here, so their bindings are raised by hand
+        // after the catalog and order are read again.
+        OnPropertyChanged(nameof(Sheet));
+        OnPropertyChanged(nameof(ProductInfos));
+        OnPropertyChanged(nameof(Profile));
+        OnPropertyChanged(nameof(IsProfileIncomplete));
+        OnPropertyChanged(nameof(ProfileError));
+        OnPropertyChanged(nameof(Glass));
+        // The item commands depend on SelectedItem and IsEditable through CanEditItem, so their
+        // state is refreshed after the selection is restored.
+        EditItemCommand.NotifyCanExecuteChanged();
+        OpenInConstructorCommand.NotifyCanExecuteChanged();
+        DuplicateItemCommand.NotifyCanExecuteChanged();
+        MoveUpCommand.NotifyCanExecuteChanged();
+        MoveDownCommand.NotifyCanExecuteChanged();
+        DeleteItemCommand.NotifyCanExecuteChanged();
+    }
+
+    /// <summary>Строки итогов заказа для экрана.</summary>
+    private List<TotalLine> TotalLines(OrderTotals totals)
+    {
+        return OrderTotalsText.Lines(Order, totals, Loc.Culture, null).Select(ToTotalLine).ToList();
+    }
+
+    /// <summary>Строки доборов выбранного заказа.</summary>
+    public ObservableCollection<OrderExtraRow> Extras => acc;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(EditExtraCommand), nameof(DeleteExtraCommand), nameof(MoveExtraUpCommand), nameof(MoveExtraDownCommand))]
+    public partial OrderExtraRow SelectedExtra { get; set; }
+
+    public bool HasExtras => Extras.Count > 0;
+
+    [ObservableProperty]
+    public partial bool HasIncompleteExtras { get; private set; }
+
+    [ObservableProperty]
+    public partial ProfitText Profit { get; private set; }
+
+    [ObservableProperty]
+    public partial bool IsProfitUnknown { get; private set; }
+
+    [ObservableProperty]
+    public partial string LossText { get; private set; }
+}

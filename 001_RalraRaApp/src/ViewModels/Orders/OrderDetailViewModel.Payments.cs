@@ -1,0 +1,170 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using RalraRa.App.Dialogs;
+using RalraRa.App.Localization;
+using RalraRa.App.Printing;
+using RalraRa.App.Recovery;
+using RalraRa.App.ViewModels.Common;
+using RalraRa.Core.Catalog;
+using RalraRa.Core.Pricing;
+using RalraRa.Core.Common;
+using RalraRa.Core.Customers;
+using RalraRa.Core.Orders;
+using RalraRa.Core.Payments;
+using RalraRa.Core.Validation;
+using RalraRa.Data;
+namespace RalraRa.App.ViewModels.Orders;
+
+public sealed partial class OrderDetailViewModel
+{
+    public ObservableCollection<PaymentRow> Payments { get; } = [];
+
+    /// <summary>The row the buttons act on.</summary>
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(EditPaymentCommand), nameof(DeletePaymentCommand),
+        nameof(VoidPaymentCommand),
+        nameof(PrintReceiptCommand))]
+    public partial PaymentRow? SelectedPayment { get; set; }
+
+    public bool HasPayments => Payments.Count > 0;
+
+    /// <summary>The advance percentage as typed.</summary>
+    [ObservableProperty]
+    public partial string? AdvancePercentText { get; set; }
+
+    public string? AdvanceHint => _strings.Format(S.PaymentAdvanceDefaultHint, DecimalParser.Format(_recommendedAdvance));
+
+    [ObservableProperty]
+    public partial PaymentState PaymentState { get; private set; }
+
+    [ObservableProperty]
+    public partial string? PaymentStateText { get; private set; }
+
+    [ObservableProperty]
+    public partial string? BalanceText { get; private set; }
+
+    [ObservableProperty]
+    public partial string? AdvanceText { get; private set; }
+
+    /// <summary>Whether the order's totals may still change with its payments recorded — shown as a notice.</summary>
+    [ObservableProperty]
+    public partial bool ShowOpenOrderNotice { get; private set; }
+
+    /// <summary>
+    /// The page grows by fixed amounts for the extras and payments panels, so it needs refreshing
+    /// whenever either panel appears or disappears.
+    /// </summary>
+    public double PageMinHeight => 990 + (HasExtras ? 160 : 0) + (HasPayments ? 150 : 0);
+
+    private PaymentBalance Balance() => PaymentBalance.Of(Order, _payments);
+    /// <summary>
+    /// Percent falls back to the recommended advance when the order has no percent of its own.
+    /// </summary>
+    private decimal Percent() => Order.AdvancePercentOr(_recommendedAdvance);
+
+    /// <summary>Parses the advance entry into the order, the rule's default when nothing is typed.</summary>
+    private void ChangeAdvancePercent()
+    {
+        _advancePercentError = null;
+        // A blank entry clears the order's percent so the recommended advance applies; invalid
+        // input keeps the previous value and only records an error.
+        if (string.IsNullOrWhiteSpace(AdvancePercentText))
+            Order.AdvancePercent = null;
+        else if (DecimalParser.TryParse(AdvancePercentText, out var percent)
+                 && PaymentRules.ValidateAdvancePercent(percent, string.Empty).Count == 0)
+            Order.AdvancePercent = percent;
+        else
+            _advancePercentError = _strings.Format(S.ValidationBetween, 0, DecimalParser.Format(100));
+    }
+
+    /// <summary>
+    /// The error message shows the value still in effect: the order's own percent, or the
+    /// recommended-advance hint when none is set.
+    /// </summary>
+    private string? AdvancePercentError()
+        => _advancePercentError is null
+            ? null
+            : _strings.Format(S.ValidationField, _strings[S.ViewOrderAdvancePercentLabel], _advancePercentError,
+                Order.AdvancePercent is { } percent ? DecimalParser.Format(percent) + PercentSuffix : AdvanceHint);
+
+    /// <summary>Rebuilds the payments panel and the balance lines.</summary>
+    private void UpdatePayments()
+    {
+        // Payment rows are rebuilt from scratch, so the selection is restored by payment id.
+        var previous = SelectedPayment?.Payment.Id;
+        Payments.Clear();
+        foreach (var payment in _payments)
+            Payments.Add(new PaymentRow(
+                payment,
+                payment.ReceiptNumber(Order.Number),
+                payment.Date.ToString(RalraRa.App.Printing.PageDocument.DateFormat, _strings.Culture),
+                OrderFormat.Money(_strings, payment.Amount, payment.Currency),
+                payment.Rate is null ? string.Empty : OrderFormat.Money(_strings, payment.OrderAmount, Order.Currency),
+                _strings.EnumText(payment.Method),
+                PaymentNote(payment)));
+
+        SelectedPayment = Payments.FirstOrDefault(row => row.Payment.Id == previous);
+
+        var balance = Balance();
+        PaymentState = balance.State;
+        PaymentStateText = _strings.EnumText(balance.State);
+        BalanceText = _strings.Format(S.OrderBalance, OrderFormat.Money(_strings, balance.Due, Order.Currency),
+            OrderFormat.Money(_strings, balance.Paid, Order.Currency), OrderFormat.Money(_strings, balance.Remaining, Order.Currency));
+        // The advance line is hidden when the percent is zero or the order is already placed.
+        AdvanceText = Percent() == 0 || Order.Status == OrderStatus.Placed ? string.Empty
+            : _strings.Format(S.OrderAdvance, OrderFormat.Money(_strings, balance.ExpectedAdvance(Percent()), Order.Currency),
+                DecimalParser.Format(Percent()), OrderFormat.Money(_strings, balance.AdvancePaid, Order.Currency));
+        // The notice appears only when payments exist and the status still lets the total change.
+        ShowOpenOrderNotice = HasPayments && PaymentRules.TotalMayChange(Order.Status);
+        OnPropertyChanged(nameof(PageMinHeight));
+        OnPropertyChanged(nameof(HasPayments));
+        OnPropertyChanged(nameof(AdvanceHint));
+    }
+
+    /// <summary>The payment's one-line note: void notice, print date, or empty.</summary>
+    private string PaymentNote(OrderPayment payment)
+    {
+        if (payment.IsVoided)
+            return _strings.Format(S.PaymentVoidedNotice, payment.VoidedOn?.ToString(RalraRa.App.Printing.PageDocument.DateFormat, _strings.Culture) ?? string.Empty,
+                payment.VoidReason ?? string.Empty);
+        if (!payment.IsPrinted)
+            return string.Empty;
+        var printed = _strings.Format(S.PaymentPrintedNotice,
+            payment.PrintedAtUtc!.Value.ToLocalTime().ToString(RalraRa.App.Printing.PageDocument.DateFormat, _strings.Culture));
+        return printed;
+    }
+
+    /// <summary>The notice with the amount paid so far, or null before anything is paid.</summary>
+    private string? PaymentNotice()
+    {
+        // Written as not-greater-than-zero, so zero or negative paid totals both give no notice.
+        if (!(Balance().Paid > 0))
+            return null;
+        return _strings.Format(S.PaymentOverWarning, OrderFormat.Money(_strings, Balance().Paid, Order.Currency));
+    }
+
+    // ─── Payments ─────────────────────────────────────────────────────────────
+
+    [RelayCommand]
+    private Task AddAdvanceAsync()
+        => _window.Gate.EnsureCanEdit() ? RunEditAsync(AddAdvanceInternalAsync) : Task.CompletedTask;
+
+    [RelayCommand(CanExecute = nameof(HasSelectedPayment))]
+    private Task EditPaymentAsync()
+    { var payment = SelectedPayment?.Payment; return payment is not null && _window.Gate.EnsureCanEdit() ? RunEditAsync(() => OpenPaymentAsync(payment)) : Task.CompletedTask; }
+
+    [RelayCommand(CanExecute = nameof(HasSelectedPayment))]
+    private Task VoidPaymentAsync()
+        => SelectedPayment is { } selected && _window.Gate.EnsureCanEdit()
+            ? RunEditAsync(() => VoidPaymentRowAsync(selected))
+            : Task.CompletedTask;
+
+    [RelayCommand(CanExecute = nameof(HasSelectedPayment))]
+    private Task DeletePaymentAsync()
+        => SelectedPayment is { } selected && _window.Gate.EnsureCanEdit()
+            ? RunEditAsync(() => DeletePaymentRowAsync(selected))
+            : Task.CompletedTask;
+
+    private bool HasSelectedPayment() => SelectedPayment is not null;
+}

@@ -1,0 +1,213 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using RalraRa.App.Localization;
+using RalraRa.App.ViewModels.Common;
+using RalraRa.Core.Catalog;
+using RalraRa.Core.Common;
+using RalraRa.Core.Constructions;
+using RalraRa.Core.Orders;
+
+namespace RalraRa.App.ViewModels.Orders;
+
+/// <summary>Редактор одной строки заказа: выпись из каталога либо произвольная работа, материал или услуга.</summary>
+public sealed partial class OrderExtraEditorViewModel : EditorViewModel
+{
+    private readonly IReadOnlyList<OrderItem> _items;
+    private readonly IReadOnlyList<Extra> _catalog;
+    private readonly Action<OrderExtra, OrderItem> _apply;
+    private readonly OrderExtra? _original;
+    private OrderExtra _line;
+    private bool _synchronizing;
+
+    public OrderExtraEditorViewModel(
+        IReadOnlyList<OrderItem> items, IReadOnlyList<Extra> catalog,
+        Action<OrderExtra, OrderItem> apply, OrderExtra? line)
+    {
+        _items = items;
+        _catalog = catalog;
+        _apply = apply;
+        _original = line;
+
+        // Archived catalog entries are hidden, except the one the edited line already uses. That
+        // keeps the lookup for SelectedSource below able to find it.
+        Sources = [new Option<string>(null, Loc.App.ExtraCustom),
+        .. catalog.Where(d => !d.IsArchived || ConstructionCatalog.SameCode(d.Code, line?.Code))
+            .Select(d => new Option<string>(d.Code, $"{d.Code}. {d.Name}"))];
+        Owners = [new Option<int?>(null, Loc.Orders.ExtraGlobal),
+        .. items.Select(d => new Option<int?>(d.Id, $"{d.Position}. {d.Name}"))];
+        Units = Loc.Enums<ExtraUnit>();
+
+        _line = line is null
+            ? new OrderExtra { Name = Name }
+            : line.Copy();
+
+        // Setting the properties here fires their change handlers. The flag holds them off until
+        // every field is loaded, and then one Synchronize call builds the line from the finished
+        // state.
+        _synchronizing = true;
+        Name = _line.Name;
+        // First throws if no option matches, so the source list must include the line's own code.
+        SelectedSource = line is null
+            ? Sources[0]
+            : Sources.First(d => line.IsFree ? d.Value is null : ConstructionCatalog.SameCode(d.Value, line.Code));
+        // For a new line ItemId is null, which matches the leading global option.
+        SelectedOwner = Owners.First(d => d.Value == line?.ItemId);
+        SelectedUnit = Units.First(d => d.Value == _line.Unit);
+        IsQuantityManual = line?.IsQuantityManual == true;
+        Quantity = (line?.Quantity ?? OrderExtraPricer.DefaultQuantity(_line)).ToInvariant();
+        IsPriceManual = line?.IsPriceManual == true;
+        Price = (line?.UnitPrice ?? OrderExtraPricer.RoundMoney(_line.UnitCost ?? 0m)).ToInvariant();
+        _synchronizing = false;
+        Synchronize();
+    }
+
+    public IReadOnlyList<Option<string>> Sources { get; }
+    public IReadOnlyList<Option<int?>> Owners { get; }
+    public IReadOnlyList<Option<ExtraUnit>> Units { get; }
+    public string CurrencyText { get; } = Loc.App.Currency;
+
+    [ObservableProperty]
+    public partial Option<string> SelectedSource { get; set; }
+
+    [ObservableProperty]
+    public partial Option<int?> SelectedOwner { get; set; }
+
+    [ObservableProperty]
+    public partial string Name { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial Option<ExtraUnit> SelectedUnit { get; set; }
+
+    [ObservableProperty]
+    public partial bool IsQuantityManual { get; set; }
+
+    [ObservableProperty]
+    public partial string Quantity { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial bool IsPriceManual { get; set; }
+
+    [ObservableProperty]
+    public partial string Price { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial string Cost { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial string AutoText { get; private set; } = string.Empty;
+
+    public bool IsFree => SelectedSource.Value is null;
+    public bool IsFromCatalog => !IsFree;
+    public bool CanEditQuantity => IsFree || IsQuantityManual;
+    public bool CanEditPrice => IsFree || IsPriceManual;
+
+    public OrderItem? Owner => _items.FirstOrDefault(d => d.Id == SelectedOwner.Value);
+
+    protected override string AddTitleKey => nameof(Loc.App.ExtraNew);
+    protected override string EditTitleKey => nameof(Loc.App.ExtraEdit);
+
+    /// <summary>Проверенная строка для применения; исходную строку не меняет.</summary>
+    public OrderExtra CreateLine()
+    {
+        var result = new OrderExtra();
+        result.CopyFrom(_line);
+        if (IsFree)
+        {
+            result.Name = Name.Trim();
+            result.Unit = SelectedUnit.Value;
+            result.QuantityRule = ExtraQuantityRule.Fixed;
+            result.UnitCost = Amount(Cost);
+        }
+        // Custom lines can always edit quantity and price, so they are always stored as manual.
+        result.IsQuantityManual = CanEditQuantity;
+        result.Quantity = CanEditQuantity
+            ? OrderExtraPricer.RoundQuantity(Amount(Quantity) ?? 0m)
+            : _line.Quantity;
+        result.IsPriceManual = CanEditPrice;
+        // An unparseable manual price becomes null, and Validate is expected to stop that first.
+        result.UnitPrice = CanEditPrice ? Amount(Price) : _line.UnitPrice;
+        return result;
+    }
+
+    protected override void Validate(ErrorCollector errors)
+    {
+        if (IsFree)
+        {
+            errors.Required(Loc.App.ExtraName, Name, 200);
+            // Cost is only typed in for custom lines. For catalog lines it comes from the catalog.
+            errors.Number(Loc.App.ExtraCost, Cost, 0m, 1_000_000m, false, false);
+        }
+        if (CanEditQuantity)
+            errors.Number(Loc.App.ExtraQuantity, Quantity, 0m, 1_000_000m, allowZero: true);
+        if (CanEditPrice)
+            errors.Number(Loc.App.ExtraPrice, Price, 0m, 1_000_000m);
+    }
+
+    private void Synchronize()
+    {
+        // Property setters below re-enter this method through their change handlers. The flag
+        // makes those nested calls return at once, so each change rebuilds the line only once.
+        if (_synchronizing) return;
+        _synchronizing = true;
+        var source = _catalog.FirstOrDefault(d => ConstructionCatalog.SameCode(d.Code, SelectedSource.Value));
+        // If a catalog code is selected but no longer found in the catalog, the edited line's
+        // stored copy is used so its values are not lost.
+        _line = source is not null ? OrderExtra.Of(source)
+            : IsFromCatalog && _original is not null ? _original.Copy()
+            : new OrderExtra { Name = Name };
+        if (IsFromCatalog)
+        {
+            // The callback recomputes the catalog line for the selected owner. Name, unit and cost
+            // are then copied back from it, so those fields always follow the catalog.
+            _apply(_line, Owner!);
+            Name = _line.Name;
+            SelectedUnit = Units.First(d => d.Value == _line.Unit);
+            Cost = _line.UnitCost is { } cost ? DecimalParser.Format(cost) : 0m.ToInvariant();
+            // Manual quantity and price keep what the user typed. Only automatic values are
+            // overwritten.
+            if (!IsQuantityManual) Quantity = _line.Quantity is { } quantity ? DecimalParser.Format(quantity) : 0m.ToInvariant();
+            if (!IsPriceManual) Price = _line.UnitPrice is { } price ? DecimalParser.Format(price) : 0m.ToInvariant();
+            var text = new[]
+            {
+                Loc.Format(Loc.Orders.ExtraRule, Loc.EnumText(_line.QuantityRule)),
+                _line.AutoQuantity is null ? Loc[nameof(Loc.Orders.ExtraZeroQuantity)] : null,
+                _line.CatalogPrice is null ? Loc[nameof(Loc.Orders.ExtraZeroPrice)] : null,
+                IsPriceManual ? Loc[nameof(Loc.Orders.ExtraManualPrice)]
+                    : _line.AppliesMarkup ? Loc[nameof(Loc.Orders.ExtraMarkup)] : null,
+            };
+            AutoText = string.Join(Loc.App.ListSeparator, text.OfType<string>());
+        }
+        else
+        {
+            AutoText = Loc[nameof(Loc.Orders.ExtraManualPrice)];
+            // Zero cost and price show as empty fields in custom mode, so the user enters real
+            // values. An empty or zero quantity shows the default quantity text instead.
+            Cost = Cost == 0m.ToInvariant() ? string.Empty : Cost;
+            Quantity = Quantity is "0" or "" ? Loc[nameof(Loc.Orders.ExtraDefaultQuantity)] : Quantity;
+            Price = Price == 0m.ToInvariant() ? string.Empty : Price;
+        }
+        _synchronizing = false;
+        OnPropertyChanged(nameof(CanEditQuantity));
+        OnPropertyChanged(nameof(CanEditPrice));
+    }
+
+    private static decimal? Amount(string? value) =>
+        DecimalParser.TryParse(value, out var result) ? result : null;
+
+    partial void OnSelectedSourceChanged(Option<string> value)
+    {
+        OnPropertyChanged(nameof(IsFree));
+        OnPropertyChanged(nameof(IsFromCatalog));
+        // A source chosen by the user resets the manual flags. During construction they are kept,
+        // so a loaded line keeps its manual overrides.
+        if (!_synchronizing)
+        {
+            IsQuantityManual = false;
+            IsPriceManual = false;
+        }
+        Synchronize();
+    }
+
+    partial void OnSelectedOwnerChanged(Option<int?> value) => Synchronize();
+    partial void OnIsQuantityManualChanged(bool value) => Synchronize();
+    partial void OnIsPriceManualChanged(bool value) => Synchronize();
+}

@@ -1,0 +1,6 @@
+using RalraRa.Core.Catalog;
+
+namespace RalraRa.Core.Constructions;
+
+/// <summary>A profile pinned in a construction part.</summary>
+public sealed record PinnedProfile(ProfileRole Role, string Code) : PinnedItem(Code);

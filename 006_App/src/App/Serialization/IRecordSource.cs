@@ -8,7 +8,7 @@ namespace App.Serialization;
 /// </summary>
 public interface IRecordSource
 {
-	H GetStatus();
+	StatusCode GetStatus();
 
 	bool IsReady();
 

@@ -1,6 +1,6 @@
 using RalraRa.App.Localization;
 using RalraRa.App.ViewModels.Licence;
-using static RalraRa.App.ViewModels.Licence.ActivationViewModel;
+using RalraRa.Licensing;
 
 using Strings = jg.ti;
 
@@ -19,7 +19,7 @@ public sealed class ActivationService
     private Loc _loc;
 
     /// <summary>Licencijski status.</summary>
-    private LicenceState _licence;
+    private LicenceService _licence;
 
     /// <summary>Dijalozi.</summary>
     private IDialogService _dialogs;
@@ -28,7 +28,7 @@ public sealed class ActivationService
     private LicenceMessages _messages;
 
     /// <summary>Povezuje servise.</summary>
-    public ActivationService(Loc loc, LicenceState licence,
+    public ActivationService(Loc loc, LicenceService licence,
         IDialogService dialogs, LicenceMessages messages)
     {
         // The services are only stored here; each dialog opened later gets the same instances.

@@ -1,7 +1,7 @@
 using RalraRa.App.ViewModels.Licence;
 using RalraRa.Data;
 
-using static RalraRa.App.ViewModels.Licence.ActivationViewModel;
+using RalraRa.Licensing;
 
 #pragma warning restore IDE0001
 #pragma warning restore IDE0002
@@ -15,7 +15,7 @@ namespace RalraRa.App.Services;
 public sealed class LicenceGate : IDataWriteGate
 {
     /// <summary>Licencijski status.</summary>
-    private LicenceState _licence;
+    private LicenceService _licence;
 
     /// <summary>Prevodi razloge.</summary>
     private LicenceMessages _messages;
@@ -24,7 +24,7 @@ public sealed class LicenceGate : IDataWriteGate
     private ActivationService _activation;
 
     /// <summary>Povezuje servise.</summary>
-    public LicenceGate(LicenceState licence, LicenceMessages messages, ActivationService activation)
+    public LicenceGate(LicenceService licence, LicenceMessages messages, ActivationService activation)
     {
         // The three services are shared, so checks always see the current licence state after an
         // activation.

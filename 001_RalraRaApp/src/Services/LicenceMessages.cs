@@ -1,8 +1,9 @@
 using RalraRa.App.Localization;
 
-using static RalraRa.App.ViewModels.Licence.ActivationViewModel;
+using RalraRa.Licensing;
 
 using Strings = jg.ti;
+using Res = RalraRa.Localization.Strings;
 
 #pragma warning restore IDE0001
 #pragma warning restore IDE0002
@@ -34,4 +35,27 @@ public sealed class LicenceMessages
         LicenceActivationError.Failure => _loc[Strings.fY()],
         _ => string.Empty,
     };
+
+    /// <summary>Statusna linija: licenca, proba do datuma ili zašto je samo pregled.</summary>
+    public string StatusLine(LicenceStatus status) => status.Reason switch
+    {
+        LicenceReason.None when status.Licence is { } licence => _loc.Format(nameof(Res.Licence_Licensed), licence.CustomerName),
+        LicenceReason.None => _loc.Format(nameof(Res.Licence_Trial), status.TrialEnds!.Value.ToLocalTime().ToString("d", _loc.Culture)),
+        LicenceReason.TrialExpired => _loc[nameof(Res.Licence_Expired)],
+        LicenceReason.ClockSetBack => _loc[nameof(Res.Licence_ClockTampered)],
+        LicenceReason.Invalid => _loc[nameof(Res.Licence_Invalid)],
+        _ => _loc[nameof(Res.Licence_ViewOnlyStart)],
+    };
+
+    /// <summary>Zašto je upis, izvoz ili optimizacija odbijena.</summary>
+    public string ReasonMessage(LicenceReason reason) => reason switch
+    {
+        LicenceReason.TrialExpired => _loc[nameof(Res.Licence_Blocked_Expired)],
+        LicenceReason.ClockSetBack => _loc[nameof(Res.Licence_Blocked_Clock)],
+        LicenceReason.None => _loc[nameof(Res.Licence_ActionBlocked)],
+        _ => _loc[nameof(Res.Licence_Blocked_Invalid)],
+    };
+
+    /// <summary>Razlog iz stanja pri pokretanju.</summary>
+    public string ReasonMessage(LicenceStatus status) => ReasonMessage(status.Reason);
 }

@@ -5,6 +5,7 @@ using QuestPDF.Drawing.Exceptions;
 using RalraRa.App.Localization;
 using RalraRa.Core.Catalog;
 using RalraRa.Data;
+using RalraRa.Licensing;
 using RalraRa.Localization;
 using RalraRa.Reports.Pdf;
 
@@ -77,7 +78,7 @@ public sealed class PdfExportService
         // renders with blank company fields.
         var company = await LoadCompanyAsync();
         var context = new PdfDocumentContext(
-            CultureInfo.GetCultureInfo(AppLanguages.Normalize(language)), company, licence.Status.Company, orderNumber, date);
+            CultureInfo.GetCultureInfo(AppLanguages.Normalize(language)), company, licence.Current.IsTrial(), orderNumber, date);
 
         byte[] pdf;
         try

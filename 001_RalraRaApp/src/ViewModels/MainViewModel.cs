@@ -13,7 +13,7 @@ namespace RalraRa.App.ViewModels;
 public sealed partial class MainViewModel : ObservableObject
 {
     private readonly Loc loc;
-    private readonly LicenceState licence;
+    private readonly LicenceService licence;
     private readonly IDialogService dialogs;
     private readonly LicenceMessages messages;
     private readonly ActivationService activation;
@@ -24,7 +24,7 @@ public sealed partial class MainViewModel : ObservableObject
 
     public MainViewModel(
         Loc loc,
-        LicenceState licence,
+        LicenceService licence,
         IDialogService dialogs,
         LicenceMessages messages,
         ActivationService activation,
@@ -100,7 +100,7 @@ public sealed partial class MainViewModel : ObservableObject
         }
     }
 
-    public string LicenceText => messages.StatusLine(licence.Get());
+    public string LicenceText => messages.StatusLine(licence.Current);
 
     [RelayCommand]
     private void Activate() => activation.ShowActivation();

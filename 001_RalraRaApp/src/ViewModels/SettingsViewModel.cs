@@ -7,6 +7,7 @@ using RalraRa.App.Localization;
 using RalraRa.App.Services;
 using RalraRa.Core.Pricing;
 using RalraRa.Data;
+using RalraRa.Licensing;
 
 namespace RalraRa.App.ViewModels;
 
@@ -18,7 +19,7 @@ public sealed partial class SettingsViewModel : PageViewModel
     private readonly ISettingsService _settings;
     private readonly IDbContextFactory<RalraRaDbContext> _dbFactory;
     private readonly IDialogService _dialogs;
-    private readonly ILicenseService _license;
+    private readonly LicenceService _license;
     private readonly LicenceMessages _licenceMessages;
     private readonly ActivationService _activation;
 
@@ -46,7 +47,7 @@ public sealed partial class SettingsViewModel : PageViewModel
         ISettingsService settings,
         IDbContextFactory<RalraRaDbContext> dbFactory,
         IDialogService dialogs,
-        ILicenseService license,
+        LicenceService license,
         LicenceMessages licenceMessages,
         ActivationService activation)
     {

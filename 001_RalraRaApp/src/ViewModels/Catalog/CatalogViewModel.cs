@@ -8,7 +8,7 @@ using RalraRa.App;
 using RalraRa.App.Services;
 using RalraRa.Core.Catalog.Import;
 using RalraRa.Data.Services;
-using RalraRa.Modules;
+using RalraRa.Licensing;
 using RalraRa.Reports.Excel;
 
 namespace RalraRa.App.ViewModels.Catalog;

@@ -388,7 +388,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // Trial licences add a watermark text; otherwise the watermark is left null.
         var options = DrawingOptions with
         {
-            Watermark = bda.CurrentWithProfiles().IsTrial() ? Loc[Keys.ConstructorStatusReady3] : null
+            Watermark = bda.Current.IsTrial() ? Loc[Keys.ConstructorStatusReady3] : null
         };
         // The image size is derived from the geometry with 2000 as the size limit passed to the
         // exporter.
@@ -431,7 +431,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // user is told it was written.
             using (var stream = File.Create(path))
             {
-                ConstructionDxfExporter.Write(stream, geometry, DrawingOptions.HandleHeights, bda.CurrentWithProfiles().IsTrial() ? Loc[Keys.ConstructorStatusReady3] : null);
+                ConstructionDxfExporter.Write(stream, geometry, DrawingOptions.HandleHeights, bda.Current.IsTrial() ? Loc[Keys.ConstructorStatusReady3] : null);
             }
 
             bcz.ShowInfo(Loc.Format(Keys.ConstructorExportImageOk, path));

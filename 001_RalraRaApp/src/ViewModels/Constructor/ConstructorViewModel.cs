@@ -2,7 +2,7 @@ using System.Windows.Data;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.EntityFrameworkCore;
-using RalraRa.App.Licensing;
+using RalraRa.Licensing;
 using RalraRa.App.Localization;
 using RalraRa.App.Services;
 using RalraRa.App.ViewModels;
@@ -32,7 +32,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
     private readonly IDialogService _dialogs;
 
-    private readonly ILicensingService _licensing;
+    private readonly LicenceService _licensing;
 
     private readonly LicenceGate _gate;
 
@@ -169,7 +169,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         {
             using (FileStream stream = File.Create(path))
             {
-                BomWorkbook.Write(stream, bom, document, Loc.Culture, _licensing.Current().QuoteLogo());
+                BomWorkbook.Write(stream, bom, document, Loc.Culture, _licensing.Current.IsTrial());
             }
             _dialogs.ShowInfo(Loc.Format(Tr.BomSavedFormat, path));
         }

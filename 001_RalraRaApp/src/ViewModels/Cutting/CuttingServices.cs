@@ -1,6 +1,7 @@
 using RalraRa.App.Localization;
 using RalraRa.App.Services;
 using RalraRa.Data.Services;
+using RalraRa.Licensing;
 
 namespace RalraRa.App.ViewModels.Cutting;
 

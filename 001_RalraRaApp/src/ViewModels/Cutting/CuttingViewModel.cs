@@ -248,7 +248,7 @@ public sealed partial class CuttingViewModel : PageViewModel
             {
                 CuttingWorkbook.Write(
                     stream, result.Plan with { Warnings = result.Warnings }, result.OrderNumbers,
-                    DateTime.Now, Loc.Culture, _services.Licence.Current.Features);
+                    DateTime.Now, Loc.Culture, _services.Licence.Current.IsTrial());
             }
             _services.Dialogs.ShowInfo(Loc.Format(LocalizationKeys.DocSavedExcel, target));
         }

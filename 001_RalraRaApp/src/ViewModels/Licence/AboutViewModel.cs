@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using RalraRa.App.Localization;
 using RalraRa.App.Services;
+using RalraRa.Licensing;
 
 namespace RalraRa.App.ViewModels.Licence;
 

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using RalraRa.App.Localization;
 using RalraRa.App.Services;
+using RalraRa.Licensing;
 
 namespace RalraRa.App.ViewModels.Licence;
 
@@ -38,7 +39,7 @@ public sealed partial class ActivationViewModel : ObservableObject
         m_Dialogs = dialogs;
         m_Messages = messages;
         m_MachineId = licence.GetMachineId();
-        m_StatusText = messages.StatusLine(licence.GetState());
+        m_StatusText = messages.StatusLine(licence.Current);
     }
 
     public event EventHandler<bool>? CloseRequested;
@@ -81,7 +82,7 @@ public sealed partial class ActivationViewModel : ObservableObject
             // The size is checked first so a large file is never read into memory.
             if (new FileInfo(Path).Length > MaxLicenceFileBytes)
             {
-                ErrorMessage = Loc.Format(53, m_Messages.ProblemText(LicenceProblem.LicenseDataIsNotValid));
+                ErrorMessage = Loc.Format(53, m_Messages.ProblemText(LicenceActivationError.NotALicence));
                 return;
             }
             // Trimmed so surrounding whitespace or a trailing newline in the file does not reach
@@ -105,7 +106,7 @@ public sealed partial class ActivationViewModel : ObservableObject
     {
         // Clears any earlier error so only this attempt's result is shown.
         ErrorMessage = null;
-        Outcome Outcome;
+        ActivationOutcome Outcome;
         try
         {
             Outcome = m_Licence.ApplyFileContent(LicenceText);
@@ -121,7 +122,7 @@ public sealed partial class ActivationViewModel : ObservableObject
             return;
         }
         // Info is only dereferenced after IsSuccess, where it is expected to be set.
-        m_Dialogs.ShowInfo(Loc.Format(55, Outcome.Info!.Type.DisplayName));
+        m_Dialogs.ShowInfo(Loc.Format(55, Outcome.Info!.CustomerName));
         // True tells the owner the activation succeeded, so it can close and refresh.
         this.CloseRequested?.Invoke(this, true);
     }

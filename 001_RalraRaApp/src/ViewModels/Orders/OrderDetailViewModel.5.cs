@@ -124,7 +124,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             // user is told it was saved.
             await using (var stream = File.Create(path))
             {
-                OrderWorkbook.Write(stream, Order, Order.CalculateTotals(_pricing.Vat), _pricing.Settings.Name, Loc().Culture, _services.Licence.Current().IsPro());
+                OrderWorkbook.Write(stream, Order, Order.CalculateTotals(_pricing.Vat), _pricing.Settings.Name, Loc().Culture, _services.Licence.Current.IsTrial());
             }
             _services.Dialogs.ShowInfo(Loc().Format("orderDetail.pdfSaved", path));
         }

@@ -17,7 +17,7 @@ public sealed record OrderServices(
     CustomerService Customers,
     IDbContextFactory<RalraRaDbContext> Db,
     IDialogService Dialogs,
-    RalraRa.Licensing.ILicenceService Licence,
+    RalraRa.Licensing.LicenceService Licence,
     LicenceGate Gate,
     Navigator Navigator,
     PdfExportService Pdf,

@@ -198,7 +198,7 @@ public sealed partial class PaymentReportViewModel : ObservableObject
             {
                 PaymentReportWorkbook.Write(
                     stream, periodRows, start, end, companyName, Strings.Culture,
-                    orderServices.Licence.A().f());
+                    orderServices.Licence.Current.IsTrial());
             }
 
             orderServices.Dialogs.ShowInfo(Strings.Format(Tx.OrdReportSaved, path));

@@ -386,7 +386,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
                 company = (await context.CompanySettings.AsNoTracking().FirstOrDefaultAsync())?.Name ?? string.Empty;
 
             await using var stream = File.Create(path);
-            ProfitReportWorkbook.Write(stream, result, company, Loc.Culture, _services.Licence.Current().State);
+            ProfitReportWorkbook.Write(stream, result, company, Loc.Culture, _services.Licence.Current.IsTrial());
             _services.Dialogs.ShowInfo(Loc.Format(T.Items.ProfitExcelExported, path));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)

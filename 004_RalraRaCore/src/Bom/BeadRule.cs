@@ -54,7 +54,7 @@ public sealed class BeadRule : IBomRule
                     // lose the rule's value.
                     var code = context.Profiles.BeadRule(edge.Profile, sash, bead)?.ValueMm ?? 0m;
                     builder.AddProfile(BomGroup.Beads, BomElement.Bead, field.Number, side, bead,
-                        length - 2m * code, angle, angle, panesPerSash: 1, paneNumber: pane.Number);
+                        length - 2m * code, angle, angle, quantity: 1, paneNo: pane.Number);
                 }
 
                 Bead(MemberSides.Top, pane.Edges.Top, horizontal);
@@ -117,7 +117,7 @@ public sealed class BeadRule : IBomRule
             var edge = pane.ShapeEdges[i];
             var code = context.Profiles.BeadRule(edge.Profile, sash, bead)?.ValueMm ?? 0m;
             builder.AddProfile(BomGroup.Beads, BomElement.Bead, field.Number, side, bead,
-                raw - 2m * code, cut0, cut1, panesPerSash: 1, paneNumber: pane.Number);
+                raw - 2m * code, cut0, cut1, quantity: 1, paneNo: pane.Number);
         }
     }
 }

@@ -34,9 +34,9 @@ public sealed class CurtainWallRule : IBomRule
                 member.Profile, member.LengthMm);
             // Horizontal members use their own element kinds so plates and caps stay apart from
             // the vertical ones.
-            Part(vertical ? BomElement.CurtainPressurePlate : BomElement.CurtainPressurePlateH,
+            Part(vertical ? BomElement.MullionPressurePlate : BomElement.TransomPressurePlate,
                 member.PressurePlate.Profile, member.PressurePlate.LengthMm);
-            Part(vertical ? BomElement.CurtainCap : BomElement.CurtainCapH,
+            Part(vertical ? BomElement.MullionCap : BomElement.TransomCap,
                 member.Cap.Profile, member.Cap.LengthMm);
         }
 

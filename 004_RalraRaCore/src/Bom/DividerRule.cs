@@ -56,7 +56,7 @@ public sealed class DividerRule : IBomRule
                     + (item.Geometry.IsStulp ? 0m : joinExtra),
                 item.Geometry.AngleStartDeg,
                 item.Geometry.AngleEndDeg,
-                machining: (Machining(context, item.Geometry, item.Geometry.StartButt),
+                machiningMm: (Machining(context, item.Geometry, item.Geometry.StartButt),
                             Machining(context, item.Geometry, item.Geometry.EndButt)));
         }
     }

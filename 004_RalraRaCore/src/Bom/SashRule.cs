@@ -29,7 +29,7 @@ public sealed class SashRule : IBomRule
                     BomGroup.Profiles, element, field.Number,
                     side, sash.Profile, length, 45m, 45m,
                     handleHeightMm: handleRule.HeightMm(field.Geometry),
-                    handleHeightSide: HandleHeightRule.HandleSide(field.Node));
+                    handleSide: HandleHeightRule.HandleSide(field.Node));
 
             // A shaped sash takes the place of the four rectangular members; its handle height is
             // handled there.
@@ -109,7 +109,7 @@ public sealed class SashRule : IBomRule
             builder.AddProfile(BomGroup.Profiles, element, field.Number, side, sash.Profile,
                 length, start, end,
                 handleHeightMm: piece == lowest ? handle : null,
-                handleHeightSide: piece == lowest ? handleSide : MemberSides.None);
+                handleSide: piece == lowest ? handleSide : MemberSides.None);
         }
     }
 

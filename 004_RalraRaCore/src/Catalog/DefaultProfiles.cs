@@ -42,7 +42,7 @@ public static class DefaultProfiles
     /// alphabetically-first active row, so existing data keeps working and the
     /// UI always has something to show.
     /// </remarks>
-    public static Profile? Of(ProfileSystem system, ProfileRole role)
+    public static Profile? Of(this ProfileSystem system, ProfileRole role)
     {
         // The system overload only forwards its profile list, so both overloads give the same
         // answer for the same profiles.

@@ -1,5 +1,6 @@
 using System.Text.Json.Serialization;
 using RalraRa.Core.Catalog;
+using RalraRa.Core.Geometry;
 
 namespace RalraRa.Core.Constructions;
 

@@ -1,5 +1,6 @@
 using RalraRa.Core.Catalog;
 using RalraRa.Core.Common;
+using RalraRa.Core.Geometry;
 
 namespace RalraRa.Core.Constructions;
 
@@ -36,9 +37,9 @@ public static class ConstructionAnalyzer
         // Конструкция без контура — обычная прямоугольная.
         ConstructionShape? shape = construction.Shape;
         if (shape is null) return [];
-        // Wall and radius-wall types cannot take a contour. This single error replaces the shape's
+        // A curtain wall cannot take a contour. This single error replaces the shape's
         // own validation.
-        if (construction.Type is ConstructionType.Wall or ConstructionType.RadiusWall)
+        if (construction.Type is ConstructionType.CurtainWall)
             return [new ValidationError("Shape", "Validation_Shape_Type")];
         return shape.Validate(construction.WidthMm, construction.HeightMm);
     }
@@ -210,7 +211,7 @@ public static class ConstructionAnalyzer
             // Пассивная — только поворотная или полотно двери; активная — не откидная и не раздвижная.
             (FieldNode active, FieldNode passive) = split.FirstIsPassive ? (second, first) : (first, second);
             if (passive.Fill is not (FieldFill.Turn or FieldFill.DoorLeaf)
-                || active.Fill is FieldFill.Tilt or FieldFill.TransomLeaf or FieldFill.SlidingFixed or FieldFill.SlidingTurnTilt
+                || active.Fill is FieldFill.Tilt or FieldFill.TopHung or FieldFill.Sliding or FieldFill.LiftSliding
                 || active.Fill == FieldFill.DoorLeaf != (passive.Fill == FieldFill.DoorLeaf))
                 Error("Validation_Stulp_Fill");
 
@@ -324,7 +325,7 @@ public static class ConstructionAnalyzer
             (decimal maxSashWidth, decimal maxSashHeight) = field.Field.Fill switch
             {
                 FieldFill.DoorLeaf => (system.MaxDoorLeafWidthMm, system.MaxDoorLeafHeightMm),
-                FieldFill.SlidingFixed or FieldFill.SlidingTurnTilt => (system.MaxSlidingSashWidthMm, system.MaxSlidingSashHeightMm),
+                FieldFill.Sliding or FieldFill.LiftSliding => (system.MaxSlidingSashWidthMm, system.MaxSlidingSashHeightMm),
                 _ => (system.MaxSashWidthMm, system.MaxSashHeightMm),
             };
 

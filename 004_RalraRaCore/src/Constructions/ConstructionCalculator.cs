@@ -1,4 +1,5 @@
 using RalraRa.Core.Catalog;
+using RalraRa.Core.Geometry;
 
 namespace RalraRa.Core.Constructions;
 
@@ -533,8 +534,7 @@ public static class ConstructionCalculator
             SashGeometry? sash = SashOf(passive);
             if (sash is not null)
             {
-                running.Y = sash.Outer.Y;
-                running.Height = sash.Outer.Height;
+                running = running with { Y = sash.Outer.Y, Height = sash.Outer.Height };
                 // The deduction is taken off both ends. For example, a sash outer height of 1400
                 // with a 15 mm deduction gives a run of 1370. A missing rule deducts nothing.
                 run = sash.Outer.Height - 2m * (m_profiles.Rule(
@@ -637,7 +637,7 @@ public static class ConstructionCalculator
             var sashEdge = new FieldEdge(FieldEdgeKind.Sash, sashProfile, false);
             var panes = new List<PaneGeometry>();
             // A sash with no inner tree holds the field itself as its single pane.
-            ConstructionNode filling = field.Inner ?? field;
+            ConstructionNode filling = (ConstructionNode?)field.Inner ?? field;
 
             VisitSash(filling, sash.Light,
                     new FieldEdges(sashEdge, sashEdge, sashEdge, sashEdge), field, sash, panes);

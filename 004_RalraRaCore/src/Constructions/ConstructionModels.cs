@@ -1,4 +1,5 @@
 using RalraRa.Core.Catalog;
+using RalraRa.Core.Geometry;
 
 namespace RalraRa.Core.Constructions;
 
@@ -8,7 +9,7 @@ namespace RalraRa.Core.Constructions;
 /// <para>Put the profile in <see cref="Profile"/> and the threshold profile in
 /// <see cref="Threshold"/>; <see cref="OuterShape"/> and
 /// <see cref="InnerShape"/> state the edge paths.</para></summary>
-public sealed record FrameGeometry(RectMm Outer, RectMm Inner, Profile Profile, Profile Threshold)
+public sealed record FrameGeometry(RectMm Outer, RectMm Inner, Profile Profile, Profile? Threshold = null)
 {
     /// <summary>Outer outline.</summary>
     public PolygonMm? OuterShape { get; init; }

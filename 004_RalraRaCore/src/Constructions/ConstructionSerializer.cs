@@ -65,11 +65,11 @@ public static class ConstructionSerializer
            || construction.PressurePlateProfileCode is not null || construction.VentFrameProfileCode is not null
            || construction.Fields.Any(f => f.HasOwnGlazing) ? 5
          : construction.Type == ConstructionType.Sliding
-           || construction.Fields.Any(f => f.Fill.IsSliding() || f.SlideTo != SlideTo.None || f.Track != 0 || f.HasKeyLock) ? 4
+           || construction.Fields.Any(f => f.Fill.IsSliding() || f.SlideTo != SlideDirection.Left || f.Track != 0 || f.HasKeyLock) ? 4
          : construction.NoBead || construction.HardwareCodes?.Count > 0
            || construction.ReinforcementCodes?.Count > 0 || construction.Fields.Any(f => f.Fill == FieldFill.TopHung) ? 3
          : construction.Fields.Any(f => f.Inner is not null || f.SashProfileCode is not null) || construction.StulpProfileCode is not null
-           || construction.Nodes.OfType<SplitNode>().Any(s => s.ProfileCode is not null || s.Divider != Divider.None) ? 2 : 1;
+           || construction.Nodes.OfType<SplitNode>().Any(s => s.ProfileCode is not null || s.Divider != DividerKind.Mullion) ? 2 : 1;
 
     sealed class Document
     {

@@ -102,8 +102,8 @@ public sealed class ConstructionShape
                     var vertical = split.Orientation == SplitOrientation.Vertical;
                     // First gets the side below the split position and Second the side above it,
                     // along the split's axis.
-                    Visit(split.First, region.Clip(vertical, split.PositionMm, false));
-                    Visit(split.Second, region.Clip(vertical, split.PositionMm, true));
+                    Visit(split.First, region.Clip(vertical, split.PositionMm, false, 0));
+                    Visit(split.Second, region.Clip(vertical, split.PositionMm, true, 0));
                     break;
             }
         }

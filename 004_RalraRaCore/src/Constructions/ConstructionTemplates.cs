@@ -7,7 +7,7 @@ namespace RalraRa.Core.Constructions;
 public static class ConstructionTemplates
 {
     /// <summary>Creates a ready-made construction of the catalogued template for the system and colour (<paramref name="glassCode"/> is set on every field).</summary>
-    public static Construction Create(ConstructionTemplate template, string systemCode, string colorCode, string glassCode)
+    public static Construction Create(ConstructionTemplate template, string systemCode, string? colorCode = null, string? glassCode = null)
     {
         // Only the system code is null-checked; the colour and glass codes pass through unchecked.
         ArgumentNullException.ThrowIfNull(systemCode);

@@ -1,4 +1,5 @@
 using RalraRa.Core.Catalog;
+using RalraRa.Core.Geometry;
 
 namespace RalraRa.Core.Constructions;
 
@@ -238,9 +239,11 @@ internal sealed class CurtainWallCalculator
         // The inner glass outline is given only if at least one edge has an inner deduction rule;
         // edges without one then deduct zero.
         bool hasInner = edges4.Any(e => Rule(ProfileRuleKind.AxisGlassInnerDeduction, e) is not null);
-        var pane = new PaneGeometry(field, light, edges, outer) { InnerGlass = hasInner ? Inset(ProfileRuleKind.AxisGlassInnerDeduction) : null };
-        pane.RuleIssues = issues;
-        return pane;
+        return new PaneGeometry(field, light, edges, outer, null)
+        {
+            InnerGlass = hasInner ? Inset(ProfileRuleKind.AxisGlassInnerDeduction) : null,
+            RuleIssues = issues
+        };
     }
 
     private decimal Value(Profile frame, Profile target)

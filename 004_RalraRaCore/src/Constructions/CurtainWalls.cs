@@ -153,7 +153,7 @@ public static class CurtainWalls
     /// <summary>
     /// Fills of the curtain wall are the sashless light and the ventilation sash (<c>docs/curtain-wall.md</c>).
     /// </summary>
-    public static bool Allows(FieldFill fill) => fill is FieldFill.None or FieldFill.TopHung;
+    public static bool Allows(FieldFill fill) => fill is FieldFill.Fixed or FieldFill.TopHung;
 
     /// <summary>
     /// A ventilation sash opens outward (<c>docs/curtain-wall.md</c>).

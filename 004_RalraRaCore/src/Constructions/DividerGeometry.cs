@@ -1,4 +1,5 @@
 using RalraRa.Core.Catalog;
+using RalraRa.Core.Geometry;
 
 namespace RalraRa.Core.Constructions;
 

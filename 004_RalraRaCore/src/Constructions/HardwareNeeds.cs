@@ -20,19 +20,19 @@ public static class HardwareNeeds
         FieldFill.DoorLeaf => [HardwareKind.Lock, HardwareKind.Handle, HardwareKind.Hinge],
         _ when isPassive => [HardwareKind.StulpSet],
         FieldFill.Turn => [isShaped
-            ? HardwareKind.ShapedSashHinge : HardwareKind.Hinge, HardwareKind.Handle],
+            ? HardwareKind.TurnShapedSet : HardwareKind.Hinge, HardwareKind.Handle],
         FieldFill.Tilt => [isShaped
-            ? HardwareKind.ShapedTiltHinge : HardwareKind.TiltHinge, HardwareKind.Handle],
+            ? HardwareKind.TiltShapedSet : HardwareKind.TiltSet, HardwareKind.Handle],
         FieldFill.TopHung => [field.Direction == OpeningDirection.Outward
-            ? HardwareKind.TopHungHingeOut
-            : HardwareKind.TopHungHingeIn, HardwareKind.Handle],
+            ? HardwareKind.TopHungSet
+            : HardwareKind.TopHungInwardSet, HardwareKind.Handle],
         FieldFill.TiltTurn => [HardwareKind.TiltTurnSet, HardwareKind.Handle],
         FieldFill.Sliding => [field.HasKeyLock
-            ? HardwareKind.SlidingLockKey
-            : HardwareKind.SlidingLockFree],
+            ? HardwareKind.SlidingKeyedSet
+            : HardwareKind.SlidingSet],
         FieldFill.LiftSliding => [field.HasKeyLock
-            ? HardwareKind.LiftSlidingLockKey
-            : HardwareKind.LiftSlidingLockFree],
+            ? HardwareKind.LiftSlidingKeyedSet
+            : HardwareKind.LiftSlidingSet],
         _ => [],
     };
 

@@ -1,3 +1,5 @@
+using RalraRa.Core.Geometry;
+
 namespace RalraRa.Core.Constructions;
 
 /// <summary>A point on the construction's medial-plane drawing, in millimetres.</summary>

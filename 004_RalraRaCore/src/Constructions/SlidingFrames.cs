@@ -21,7 +21,7 @@ public static class SlidingFrames
 
     /// <summary>A sliding frame holds only sliding fills or none; a fixed frame holds no sliding fill.</summary>
     public static bool Allows(bool slidingFrame, FieldFill fill) =>
-        slidingFrame ? fill is FieldFill.None || fill.IsSliding() : !fill.IsSliding();
+        slidingFrame ? fill is FieldFill.Fixed || fill.IsSliding() : !fill.IsSliding();
 
     public static ValidationError Mismatch(Construction construction, Profile frame)
     {
@@ -92,7 +92,7 @@ public static class SlidingFrames
         return signs.Count > 0 | cuts ? new(signs, cuts) : null;
     }
 
-    public static bool IsSlidingKind(HardwareKind kind) => kind is HardwareKind.SlidingHandle or HardwareKind.SlidingLock or HardwareKind.SlidingCenterLock or HardwareKind.SlidingCylinder;
+    public static bool IsSlidingKind(HardwareKind kind) => kind is HardwareKind.SlidingSet or HardwareKind.SlidingKeyedSet or HardwareKind.LiftSlidingSet or HardwareKind.LiftSlidingKeyedSet;
 
     /// <summary>Checks the construction the template would seed against the system's default frame.</summary>
     public static ValidationError TemplateMismatch(ProfileSystem system, ConstructionTemplate template)

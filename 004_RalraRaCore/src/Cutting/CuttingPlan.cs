@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalraRa.Core.Common;
-using RalraRa.Core.Materials;
 
 namespace RalraRa.Core.Cutting;
 

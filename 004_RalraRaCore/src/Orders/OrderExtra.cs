@@ -84,6 +84,9 @@ public class OrderExtra
     public OrderLine Line =>
         new(UnitPrice ?? 0m, Quantity ?? 0m, AppliesMarkup && !IsPriceManual);
 
+    /// <summary>Whether the line has both a quantity and a unit price, so its amount is known.</summary>
+    public bool IsCalculated => Quantity is not null && UnitPrice is not null;
+
     /// <summary>
     /// The known cost — unit cost times quantity. Null while no cost is
     /// recorded.

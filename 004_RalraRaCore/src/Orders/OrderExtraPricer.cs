@@ -30,7 +30,7 @@ public static class OrderExtraPricer
         ArgumentNullException.ThrowIfNull(items);
         ArgumentNullException.ThrowIfNull(catalog);
         // A fixed line counts once per order, whatever the positions and their quantities are.
-        if (rule == ExtraQuantityRule.Fixed)
+        if (rule == ExtraQuantityRule.None)
         {
             return 1m;
         }

@@ -33,7 +33,7 @@ public static class PositionCheck
         }
         catch (ConstructionFormatException)
         {
-            return UnpinnedMaterials.None;
+            return Constructions.UnpinnedMaterials.None;
         }
     }
 

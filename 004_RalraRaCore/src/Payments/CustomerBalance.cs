@@ -23,7 +23,7 @@ public sealed record CustomerBalance(Currency Currency, decimal Due, decimal Pai
     /// The order states whose total the customer is obliged to pay. A draft has no committed total,
     /// and a cancelled order owes nothing regardless of what it cost — either would inflate "owed".
     /// </summary>
-    public static bool CountsAsDue(OrderStatus status) => status is OrderStatus.Quoted
+    public static bool CountsAsDue(OrderStatus status) => status is OrderStatus.Offer
         or OrderStatus.Confirmed
         or OrderStatus.InProduction;
 

@@ -4,6 +4,7 @@ using RalraRa.Core.Common;
 using RalraRa.Core.Constructions;
 using RalraRa.Core.Orders;
 using RalraRa.Core.Pricing;
+using RalraRa.Core.Geometry;
 
 namespace RalraRa.Core.Snapshots;
 

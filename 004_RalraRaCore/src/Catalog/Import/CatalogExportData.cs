@@ -2,6 +2,9 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.Core.Catalog.Import;
 
+// A second ProfileExportRow (profile geometry columns) stood here; the export and the import use the
+// one in ProfileExportRow.cs (role, sizes, price), so this copy stays out of the build.
+#if false
 /// <summary>
 /// Одна строка выгрузки профилей (проектная геометрия для XLSX).
 /// </summary>
@@ -20,6 +23,7 @@ public sealed record ProfileExportRow(
     decimal? SashOutsetA,
     decimal? ShtulpOffsetB,
     bool? IsNonstandard);
+#endif
 
 /// <summary>
 /// Строка прайса в модели выгрузки (минимум полей для листа «Прайс»).

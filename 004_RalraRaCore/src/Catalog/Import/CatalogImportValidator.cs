@@ -1,7 +1,6 @@
 using System.Globalization;
 using RalraRa.Core.Catalog;
 using RalraRa.Core.Common;
-using RalraRa.Core.Glazing;
 using RalraRa.Core.Pricing;
 
 namespace RalraRa.Core.Catalog.Import;

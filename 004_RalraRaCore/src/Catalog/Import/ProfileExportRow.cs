@@ -35,5 +35,5 @@ public sealed record ProfileExportRow(
     decimal Price,
     Currency Currency,
     PriceUnit PriceUnit,
-    string ReinforcementCode,
+    string? ReinforcementCode,
     bool IsDefault = false);

@@ -27,6 +27,70 @@ public static class ProfitReport
             TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utc, DateTimeKind.Utc), zone));
 
     /// <summary>
+    /// The whole report over a period: each order dated by the basis (the day its price froze, or
+    /// the day it was completed) and lying in the period becomes a row, cancelled ones apart; an
+    /// order the basis should date but that carries no such day is listed as undated. Payments are
+    /// those received in the period, debts those open at its last day.
+    /// </summary>
+    public static ProfitReportResult Calculate(IEnumerable<ProfitReportOrder> orders, ProfitReportOptions options)
+    {
+        ArgumentNullException.ThrowIfNull(orders);
+        ArgumentNullException.ThrowIfNull(options);
+        var all = orders.ToList();
+        var period = options.Period;
+        var rows = new List<ProfitReportRow>();
+        var cancelled = new List<ProfitReportRow>();
+        var undated = new List<string>();
+        foreach (var order in all.Select(o => o.Order))
+        {
+            DateTime? at = options.Basis == ProfitDateBasis.Completed ? order.CompletedAtUtc : order.PriceFrozenAtUtc;
+            if (at is null)
+            {
+                // A completed order always passed confirmation, so either basis expects its day.
+                var expected = options.Basis == ProfitDateBasis.Completed
+                    ? order.Status == OrderStatus.Completed
+                    : order.Status is OrderStatus.Confirmed or OrderStatus.InProduction or OrderStatus.Completed;
+                if (expected) undated.Add(order.Number);
+                continue;
+            }
+            var day = LocalDay(at.Value, options.TimeZone);
+            if (!period.Contains(day)) continue;
+            (order.Status == OrderStatus.Cancelled ? cancelled : rows).Add(Row(order, day, options.CurrentVat));
+        }
+        rows = Sorted(rows);
+        cancelled = Sorted(cancelled);
+
+        var payments = all
+            .SelectMany(o => o.Payments.Select(p => new PaymentReportRow(
+                p, o.Order.Number, o.Order.Customer?.Name ?? string.Empty, o.Order.Currency, o.Order.Status)))
+            .Where(p => period.Contains(p.Payment.Date))
+            .OrderBy(p => p.Payment.Date).ThenBy(p => p.OrderNumber, StringComparer.Ordinal).ThenBy(p => p.Payment.Number)
+            .ToList();
+        var debts = Debts(all, period.To, options.TimeZone);
+
+        return new ProfitReportResult(
+            period,
+            options.Basis,
+            rows,
+            CurrencyTotals(rows),
+            rows.GroupBy(r => (r.CustomerId, r.CustomerName, r.Currency))
+                .Select(g => new ProfitCustomerTotal(g.Key.CustomerId, g.Key.CustomerName, g.Key.Currency, ProfitSum.Of(g.Select(r => r.Total))))
+                .OrderBy(c => c.Currency).ThenBy(c => c.CustomerName, StringComparer.CurrentCulture).ToList(),
+            rows.SelectMany(r => r.Systems.Select(s => (r.Currency, Part: s)))
+                .GroupBy(x => (x.Part.System, x.Currency))
+                .Select(g => new ProfitSystemTotal(g.Key.System, g.Key.Currency, ProfitSum.Of(g.Select(x => x.Part.Line))))
+                .OrderBy(s => s.Currency).ThenBy(s => s.System.Kind).ThenBy(s => s.System.Code, StringComparer.Ordinal).ToList(),
+            cancelled,
+            CurrencyTotals(cancelled),
+            undated.Order(StringComparer.Ordinal).ToList(),
+            Months(period, rows, payments),
+            payments,
+            PaymentReport.Totals(payments.Select(p => p.Payment)),
+            debts,
+            debts.GroupBy(d => d.Currency).Select(g => new ProfitDebtTotal(g.Key, g.Sum(d => d.Remaining), g.Count())).ToList());
+    }
+
+    /// <summary>
     /// One order → one row: its items and extras totals, then the profit split
     /// again by the system of each line. A line's extras fold into that line;
     /// a line whose construction cannot be read goes under

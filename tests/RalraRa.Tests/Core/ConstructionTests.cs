@@ -1,0 +1,82 @@
+using RalraRa.Core.Constructions;
+
+namespace RalraRa.Tests.Core;
+
+/// <summary>J9: editing a construction (split, remove, undo) and the geometry it draws.</summary>
+public class ConstructionTests
+{
+    private static readonly ConstructionCatalog Catalog = CoreCatalog.Build();
+
+    private static ConstructionGeometry Geometry(Construction c)
+        => ConstructionAnalyzer.Analyze(c, Catalog).Geometry ?? throw new InvalidOperationException("no geometry");
+
+    [Fact]
+    public void Split_remove_and_undo_change_the_drawn_fields()
+    {
+        var history = new ConstructionHistory(CoreCatalog.Window());
+        var field = history.Current.Fields.Single();
+
+        history.Execute(c => ConstructionEditor.SplitField(c, Geometry(c), field.Id, SplitOrientation.Vertical));
+        var split = (SplitNode)history.Current.Root;
+        // The mullion runs through the middle of the frame's light: 60 mm frame on a 700 mm window.
+        Assert.Equal(350m, split.PositionMm);
+        var fields = Geometry(history.Current).Fields;
+        Assert.Equal(2, fields.Count);
+        Assert.True(fields[0].Light.Right <= fields[1].Light.X);
+        Assert.Equal(FieldFill.TiltTurn, ((FieldNode)split.Second).Fill);
+        Assert.NotEqual(split.First.Id, split.Second.Id);
+
+        history.Execute(c => Assert.NotNull(ConstructionEditor.RemoveDivider(c, split.Id)));
+        Assert.Single(Geometry(history.Current).Fields);
+
+        Assert.True(history.Undo());
+        Assert.Equal(2, Geometry(history.Current).Fields.Count);
+        Assert.True(history.Undo());
+        Assert.Equal(field.Id, history.Current.Root.Id);
+        Assert.True(history.Redo());
+        Assert.IsType<SplitNode>(history.Current.Root);
+    }
+
+    [Fact]
+    public void A_pane_split_inside_a_sash_stays_in_the_sash_and_survives_the_file()
+    {
+        var c = CoreCatalog.Window();
+        var field = c.Fields.Single();
+        var inner = ConstructionEditor.SplitSash(c, Geometry(c), field.Id, SplitOrientation.Horizontal);
+        var pane = (FieldNode)inner.First;
+
+        // A pane of the sash is split within the sash, not in the frame.
+        ConstructionEditor.SplitField(c, Geometry(c), pane.Id, SplitOrientation.Vertical);
+        Assert.Same(field, c.Root);
+        Assert.Same(field, c.FindSashOwner(pane.Id));
+        Assert.Equal(3, Geometry(c).Fields.Single().Panes.Count);
+
+        var read = ConstructionSerializer.Deserialize(ConstructionSerializer.Serialize(c));
+        Assert.Equal(c.Nodes.Select(n => n.Id), read.Nodes.Select(n => n.Id));
+        Assert.Equal("G4", read.Fields.Last().GlassCode);
+        Assert.Equal(3, Geometry(read).Fields.Single().Panes.Count);
+    }
+
+    [Fact]
+    public void Removing_a_mullion_loses_the_sashes_and_is_blocked_by_a_stulp_beside_it()
+    {
+        var c = CoreCatalog.Window();
+        var mullion = ConstructionEditor.SplitField(c, Geometry(c), c.Fields.Single().Id, SplitOrientation.Vertical);
+        Assert.Equal(DividerRemoval.LosesSash, ConstructionEditor.CheckRemoveDivider(c, mullion.Id));
+
+        ConstructionEditor.SplitStulp(c, Geometry(c), mullion.Second.Id);
+        Assert.Equal(DividerRemoval.BlockedByStulp, ConstructionEditor.CheckRemoveDivider(c, mullion.Id));
+        Assert.Null(ConstructionEditor.RemoveDivider(c, mullion.Id));
+        Assert.Equal(3, c.Fields.Count());
+    }
+
+    [Fact]
+    public void Undo_keeps_the_earlier_tree_apart_from_later_edits()
+    {
+        var history = new ConstructionHistory(CoreCatalog.Window());
+        var id = history.Current.Fields.Single().Id;
+        history.Execute(c => ConstructionEditor.SetFill(c, (FieldNode)c.Find(id)!, FieldFill.Fixed));
+        Assert.True(history.Undo());
+        Assert.Equal(FieldFill.TiltTurn, history.Current.Fields.Single().Fill);
+    }
+}

@@ -2,6 +2,7 @@ using netDxf;
 using netDxf.Entities;
 using netDxf.Tables;
 using RalraRa.Core.Constructions;
+using RalraRa.Core.Geometry;
 
 namespace RalraRa.Drawing;
 

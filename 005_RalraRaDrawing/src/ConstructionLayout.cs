@@ -1,4 +1,5 @@
 using RalraRa.Core.Constructions;
+using RalraRa.Core.Geometry;
 using SkiaSharp;
 
 namespace RalraRa.Drawing;

@@ -1,5 +1,6 @@
 using System.Globalization;
 using RalraRa.Core.Constructions;
+using RalraRa.Core.Geometry;
 using SkiaSharp;
 
 namespace RalraRa.Drawing;

@@ -60,7 +60,7 @@ public static class GlassSketch
         var polygon = GlassOutline.Polygon(top, widthMm);
         using var path = new SKPathBuilder();
         path.AddPoly(
-            polygon.Select(p => new SKPoint(left + (float)p.X * scale, bottom - (float)p.Height *
+            polygon.Select(p => new SKPoint(left + (float)p.X * scale, bottom - (float)p.Y *
 scale)).ToArray(), close: true);
         using var shape = path.Detach();
 

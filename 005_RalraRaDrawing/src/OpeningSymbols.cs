@@ -1,4 +1,5 @@
 using RalraRa.Core.Constructions;
+using RalraRa.Core.Geometry;
 
 namespace RalraRa.Drawing;
 
@@ -72,7 +73,7 @@ public static class OpeningSymbols
         if (field.Field.Fill.IsSliding())
         {
             lines.AddRange(
-                SlideArrow(light, field.Field.SlideTo, field.Field.Fill == FieldFill.Lift));
+                SlideArrow(light, field.Field.SlideTo, field.Field.Fill == FieldFill.LiftSliding));
         }
 
         return lines;
@@ -146,14 +147,14 @@ public static class OpeningSymbols
     /// seen from outside.
     /// </summary>
     public static bool IsDashed(OpeningDirection direction, DrawingView view)
-        => (direction == OpeningDirection.Outside) == (view == DrawingView.Inside);
+        => (direction == OpeningDirection.Outward) == (view == DrawingView.Inside);
 
     /// <summary>
     /// Whether a handle is drawn in this view: always from inside, and from
     /// outside only for a fill that carries one on both sides.
     /// </summary>
     public static bool IsHandleVisible(FieldFill fill, DrawingView view)
-        => view == DrawingView.Inside || fill == FieldFill.Door;
+        => view == DrawingView.Inside || fill == FieldFill.DoorLeaf;
 
     /// <summary>
     /// Whether a field carries a handle in this view; a sliding leaf with a key
@@ -169,7 +170,7 @@ public static class OpeningSymbols
 
     /// <summary>Where one field's handle goes, and which bearing it keeps.</summary>
     /// <returns>Null when the field has no handle.</returns>
-    public static (decimal X, decimal Y, bool LiftKind)?
+    public static (decimal X, decimal Y, bool Horizontal)?
         Handle(FieldGeometry field, HandleHeightRule? rule = null)
     {
         ArgumentNullException.ThrowIfNull(field);
@@ -187,7 +188,7 @@ public static class OpeningSymbols
             // A shaped sash takes its top at the handle's x, so the handle stays under a sloped or
             // curved head.
             decimal ceiling = sash.OuterShape?.TopAt(x) ?? sash.Outer.Y;
-            return (x, ceiling + faceOffset, LiftKind: true);
+            return (x, ceiling + faceOffset, Horizontal: true);
         }
 
         if (field.Field.Fill == FieldFill.TopHung)
@@ -195,7 +196,7 @@ public static class OpeningSymbols
             return (
                 sash.Outer.X + (sash.Outer.Width / 2),
                 sash.Outer.Bottom - faceOffset,
-                LiftKind: true);
+                Horizontal: true);
         }
 
         // The handle sits on the closing edge: opposite the hinge, and for a sliding leaf on the
@@ -206,6 +207,6 @@ public static class OpeningSymbols
         // A rule that gives no height for this field puts the handle at half the sash height,
         // measured up from its foot.
         decimal handleTop = (rule ?? HandleHeightRule.Default).HeightMm(field) ?? sash.Outer.Height / 2;
-        return (handleX, sash.Outer.Bottom - handleTop, LiftKind: false);
+        return (handleX, sash.Outer.Bottom - handleTop, Horizontal: false);
     }
 }

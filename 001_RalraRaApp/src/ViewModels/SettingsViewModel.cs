@@ -7,6 +7,7 @@ using RalraRa.App.Localization;
 using RalraRa.App.Services;
 using RalraRa.Core.Pricing;
 using RalraRa.Data;
+using RalraRa.Localization;
 
 namespace RalraRa.App.ViewModels;
 
@@ -57,8 +58,8 @@ public sealed partial class SettingsViewModel : PageViewModel
         _licenceMessages = licenceMessages;
         _activation = activation;
 
-        Languages = SupportedLanguages.Codes
-            .Select(c => new LanguageOption(c, Loc[SupportedLanguages.DisplayNameKeyPrefix + c]))
+        Languages = AppLanguages.All
+            .Select(c => new LanguageOption(c, Loc[AppLanguages.DisplayNameKeyPrefix + c]))
             .ToArray();
 
         SelectedLanguage = Languages.FirstOrDefault(l => l.Code == Loc.Language);

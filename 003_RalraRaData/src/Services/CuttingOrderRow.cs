@@ -3,10 +3,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.EntityFrameworkCore;
 using RalraRa.Core.Catalog;
-using RalraRa.Core.Commerce;
 using RalraRa.Core.Orders;
-using RalraRa.Core.Quotes;
-using RalraRa.Data.V1;
 
 namespace RalraRa.Data.Services;
 

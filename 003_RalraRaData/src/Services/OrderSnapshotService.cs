@@ -3,7 +3,6 @@ using RalraRa.Core.Common;
 using RalraRa.Core.Cutting;
 using RalraRa.Core.Orders;
 using RalraRa.Core.Snapshots;
-using RalraRa.Data.Common;
 
 namespace RalraRa.Data.Services;
 

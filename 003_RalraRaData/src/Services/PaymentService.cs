@@ -276,5 +276,5 @@ public sealed class PaymentService
     }
 }
 
-/// <summary>Doklad platby — platba, objednávka (vyřešené položky) a její bilance.</summary>
-public sealed record PaymentReceipt(OrderPayment Payment, Order Order, PaymentBalance Balance);
+// PaymentReceipt is built from PaymentModels.cs (the fuller copy, with BalanceAfter and
+// ReceiptNumber, as the App reads it); the second copy that stood here is left out.

@@ -21,13 +21,13 @@ public static class DemoDataSeeder
         Reinforcement frameReinforcement = new()
         {
             Code = "R-PVC-35", Name = "ფოლადის არმირება 35x28x1.5", ThicknessMm = 1.5m,
-            WeightKgPerM = 1.35m, Price = Gel(4.20m), PriceUnit = PriceUnit.PerKilogram,
+            WeightKgPerM = 1.35m, Price = Gel(4.20m), PriceUnit = PriceUnit.PerKg,
             EndDeductionMm = 15,
         };
         Reinforcement narrowReinforcement = new()
         {
             Code = "R-PVC-20", Name = "ფოლადის არმირება U 20x26x1.2", ThicknessMm = 1.2m,
-            WeightKgPerM = 0.90m, Price = Gel(4.20m), PriceUnit = PriceUnit.PerKilogram,
+            WeightKgPerM = 0.90m, Price = Gel(4.20m), PriceUnit = PriceUnit.PerKg,
             EndDeductionMm = 15,
         };
         // The reinforcements are added before the profiles that refer to them, so the first save
@@ -47,8 +47,8 @@ public static class DemoDataSeeder
         Profile mullion = PvcProfile(pvc, "P70-M", "იმპოსტი 70", ProfileRole.Mullion, 84m, 1.45m, 17.80m, frameReinforcement);
         // The glazing bead has no reinforcement. PvcProfile gives it a depth of 20 mm instead of
         // 70 mm.
-        Profile bead = PvcProfile(pvc, "P70-B24", "შტაპიკი 24", ProfileRole.Glazing, 24m, 0.25m, 2.40m, null);
-        Profile stulp = PvcProfile(pvc, "P70-ST", "შტულპი 70", ProfileRole.CentralJoin, 64m, 0.95m, 12.50m, narrowReinforcement);
+        Profile bead = PvcProfile(pvc, "P70-B24", "შტაპიკი 24", ProfileRole.Bead, 24m, 0.25m, 2.40m, null);
+        Profile stulp = PvcProfile(pvc, "P70-ST", "შტულპი 70", ProfileRole.Stulp, 64m, 0.95m, 12.50m, narrowReinforcement);
         // The threshold's return value is discarded: no rule below refers to it, and the system's
         // Profiles collection is enough to store it.
         PvcProfile(pvc, "P70-T", "კარის ზღურბლი", ProfileRole.Threshold, 66m, 0.60m, 9.00m, narrowReinforcement);
@@ -64,8 +64,8 @@ public static class DemoDataSeeder
         Profile aluFrame = AluProfile(aluminium, "A60-F", "ჩარჩო 60", ProfileRole.Frame, 52.0m, 1.10m);
         Profile aluSash = AluProfile(aluminium, "A60-S", "ფრთა 60", ProfileRole.Sash, 68.0m, 1.25m);
         Profile aluMullion = AluProfile(aluminium, "A60-M", "იმპოსტი 60", ProfileRole.Mullion, 80.0m, 1.40m);
-        Profile aluBead = AluProfile(aluminium, "A60-B20", "შტაპიკი 20", ProfileRole.Glazing, 20.0m, 0.18m);
-        Profile aluStulp = AluProfile(aluminium, "A60-ST", "შტულპი 60", ProfileRole.CentralJoin, 50.0m, 0.85m);
+        Profile aluBead = AluProfile(aluminium, "A60-B20", "შტაპიკი 20", ProfileRole.Bead, 20.0m, 0.18m);
+        Profile aluStulp = AluProfile(aluminium, "A60-ST", "შტულპი 60", ProfileRole.Stulp, 50.0m, 0.85m);
         AluProfile(aluminium, "A60-T", "კარის ზღურბლი 40", ProfileRole.Threshold, 40.0m, 0.80m);
         db.ProfileSystems.Add(aluminium);
         // Profiles are saved before their rules: a rule refers to the ids
@@ -75,19 +75,19 @@ public static class DemoDataSeeder
         // These rules copy the Id properties at construction time, so they depend on the
         // SaveChanges above. Before that save the ids would still be unassigned.
         db.ProfileRules.AddRange(
-            Rule(pvc, ProfileRuleKind.DepthSubtraction, frame, mullion, 4),
-            Rule(pvc, ProfileRuleKind.DepthSubtraction, sash, mullion, 4),
-            Rule(pvc, ProfileRuleKind.CenterJoin, frame, sash, 8),
-            Rule(pvc, ProfileRuleKind.GlazingRabbet, frame, null, 5),
-            Rule(pvc, ProfileRuleKind.GlazingRabbet, sash, null, 5),
-            Rule(pvc, ProfileRuleKind.FrameBead, frame, bead, 1m),
-            Rule(pvc, ProfileRuleKind.FrameBead, sash, bead, 1m),
+            Rule(pvc, ProfileRuleKind.MullionDeduction, frame, mullion, 4),
+            Rule(pvc, ProfileRuleKind.MullionDeduction, sash, mullion, 4),
+            Rule(pvc, ProfileRuleKind.SashOverlap, frame, sash, 8),
+            Rule(pvc, ProfileRuleKind.GlassDeduction, frame, null, 5),
+            Rule(pvc, ProfileRuleKind.GlassDeduction, sash, null, 5),
+            Rule(pvc, ProfileRuleKind.BeadDeduction, frame, bead, 1m),
+            Rule(pvc, ProfileRuleKind.BeadDeduction, sash, bead, 1m),
 
-            Rule(aluminium, ProfileRuleKind.DepthSubtraction, aluFrame, aluMullion, 1),
-            Rule(aluminium, ProfileRuleKind.DepthSubtraction, aluSash, aluMullion, 1),
-            Rule(aluminium, ProfileRuleKind.CenterJoin, aluFrame, aluSash, 7),
-            Rule(aluminium, ProfileRuleKind.GlazingRabbet, aluSash, null, 4),
-            Rule(aluminium, ProfileRuleKind.FrameBead, aluSash, aluBead, 0.5m));
+            Rule(aluminium, ProfileRuleKind.MullionDeduction, aluFrame, aluMullion, 1),
+            Rule(aluminium, ProfileRuleKind.MullionDeduction, aluSash, aluMullion, 1),
+            Rule(aluminium, ProfileRuleKind.SashOverlap, aluFrame, aluSash, 7),
+            Rule(aluminium, ProfileRuleKind.GlassDeduction, aluSash, null, 4),
+            Rule(aluminium, ProfileRuleKind.BeadDeduction, aluSash, aluBead, 0.5m));
 
         // MissingRules gets an empty list of existing rules, so every central-join default it
         // derives for the sash and stulp pair is added. The rules listed above cover no stulp
@@ -104,32 +104,32 @@ public static class DemoDataSeeder
         // Hardware is priced in EUR, unlike the GEL profiles and the USD aluminium. Conversion
         // relies on the rates seeded below. Only the last set is tied to a profile system.
         db.Hardware.AddRange(
-            new Hardware { Code = "HW-TT-SET", Name = "მობრუნება-გადმოხრის ფურნიტურის კომპლექტი", Kind = HardwareKind.TiltTurn, Unit = HardwareUnit.PerSet, Price = Eur(38m) },
-            new Hardware { Code = "HW-T-SET", Name = "მობრუნების ფურნიტურის კომპლექტი", Kind = HardwareKind.Turn, Unit = HardwareUnit.PerSet, Price = Eur(26m) },
-            new Hardware { Code = "HW-TILT-SET", Name = "გადმოხრის ფურნიტურის კომპლექტი", Kind = HardwareKind.Tilt, Unit = HardwareUnit.PerSet, Price = Eur(22m) },
-            new Hardware { Code = "HW-TOP-SET", Name = "აწევის ფურნიტურის კომპლექტი, გარეთ (მაკრატლებით)", Kind = HardwareKind.TopHungOutward, Unit = HardwareUnit.PerSet, Price = Eur(24m) },
-            new Hardware { Code = "HW-TOP-IN-SET", Name = "აწევის ფურნიტურის კომპლექტი, შიგნით", Kind = HardwareKind.TopHungInward, Unit = HardwareUnit.PerSet, Price = Eur(22m) },
-            new Hardware { Code = "HW-ST-SET", Name = "შტულპის ფურნიტურის კომპლექტი (პასიური ფრთა)", Kind = HardwareKind.PassiveSashSet, Unit = HardwareUnit.PerSet, Price = Eur(18m) },
-            new Hardware { Code = "HW-HANDLE", Name = "ფანჯრის სახელური", Kind = HardwareKind.Handle, Unit = HardwareUnit.PerPiece, Price = Eur(6m) },
-            new Hardware { Code = "HW-HINGE", Name = "კარის ანჯამა", Kind = HardwareKind.DoorHinge, Unit = HardwareUnit.PerPiece, Price = Eur(3.50m) },
-            new Hardware { Code = "HW-LOCK", Name = "კარის საკეტი", Kind = HardwareKind.DoorLock, Unit = HardwareUnit.PerPiece, Price = Eur(45m) },
-            new Hardware { Code = "ALU-HW-TT", Name = "ალუმინის მობრუნება-გადმოხრის კომპლექტი", Kind = HardwareKind.TiltTurn, Unit = HardwareUnit.PerSet, Price = Eur(55m), ProfileSystem = aluminium });
+            new Hardware { Code = "HW-TT-SET", Name = "მობრუნება-გადმოხრის ფურნიტურის კომპლექტი", Kind = HardwareKind.TiltTurnSet, Unit = HardwareUnit.Set, Price = Eur(38m) },
+            new Hardware { Code = "HW-T-SET", Name = "მობრუნების ფურნიტურის კომპლექტი", Kind = HardwareKind.TurnSet, Unit = HardwareUnit.Set, Price = Eur(26m) },
+            new Hardware { Code = "HW-TILT-SET", Name = "გადმოხრის ფურნიტურის კომპლექტი", Kind = HardwareKind.TiltSet, Unit = HardwareUnit.Set, Price = Eur(22m) },
+            new Hardware { Code = "HW-TOP-SET", Name = "აწევის ფურნიტურის კომპლექტი, გარეთ (მაკრატლებით)", Kind = HardwareKind.TopHungSet, Unit = HardwareUnit.Set, Price = Eur(24m) },
+            new Hardware { Code = "HW-TOP-IN-SET", Name = "აწევის ფურნიტურის კომპლექტი, შიგნით", Kind = HardwareKind.TopHungInwardSet, Unit = HardwareUnit.Set, Price = Eur(22m) },
+            new Hardware { Code = "HW-ST-SET", Name = "შტულპის ფურნიტურის კომპლექტი (პასიური ფრთა)", Kind = HardwareKind.StulpSet, Unit = HardwareUnit.Set, Price = Eur(18m) },
+            new Hardware { Code = "HW-HANDLE", Name = "ფანჯრის სახელური", Kind = HardwareKind.Handle, Unit = HardwareUnit.Piece, Price = Eur(6m) },
+            new Hardware { Code = "HW-HINGE", Name = "კარის ანჯამა", Kind = HardwareKind.Hinge, Unit = HardwareUnit.Piece, Price = Eur(3.50m) },
+            new Hardware { Code = "HW-LOCK", Name = "კარის საკეტი", Kind = HardwareKind.Lock, Unit = HardwareUnit.Piece, Price = Eur(45m) },
+            new Hardware { Code = "ALU-HW-TT", Name = "ალუმინის მობრუნება-გადმოხრის კომპლექტი", Kind = HardwareKind.TiltTurnSet, Unit = HardwareUnit.Set, Price = Eur(55m), ProfileSystem = aluminium });
 
         // Extras carry a plain Cost and Price with no currency. DELIVERY sets no QuantityRule, so
         // it takes the property's default.
         db.Extras.AddRange(
-            new Extra { Code = "MONT", Name = "მონტაჟი", Unit = ExtraUnit.PerSquareMetre, QuantityRule = ExtraQuantityRule.Area, Cost = 20m, Price = 35m },
-            new Extra { Code = "DEMONT", Name = "ძველის დემონტაჟი", Unit = ExtraUnit.PerPiece, QuantityRule = ExtraQuantityRule.ExistingUnitCount, Cost = 15m, Price = 30m },
-            new Extra { Code = "SILL", Name = "ფანჯრის რაფა", Unit = ExtraUnit.PerMetre, QuantityRule = ExtraQuantityRule.Width, Cost = 18m, Price = 30m },
-            new Extra { Code = "NET", Name = "მწერების ბადე", Unit = ExtraUnit.PerPiece, QuantityRule = ExtraQuantityRule.OpeningCount, Cost = 25m, Price = 45m },
-            new Extra { Code = "DELIVERY", Name = "მიტანა", Unit = ExtraUnit.FlatOrder, Cost = 40m, Price = 60m });
+            new Extra { Code = "MONT", Name = "მონტაჟი", Unit = ExtraUnit.SquareMetre, QuantityRule = ExtraQuantityRule.Area, Cost = 20m, Price = 35m },
+            new Extra { Code = "DEMONT", Name = "ძველის დემონტაჟი", Unit = ExtraUnit.Piece, QuantityRule = ExtraQuantityRule.PositionCount, Cost = 15m, Price = 30m },
+            new Extra { Code = "SILL", Name = "ფანჯრის რაფა", Unit = ExtraUnit.Metre, QuantityRule = ExtraQuantityRule.Width, Cost = 18m, Price = 30m },
+            new Extra { Code = "NET", Name = "მწერების ბადე", Unit = ExtraUnit.Piece, QuantityRule = ExtraQuantityRule.SashCount, Cost = 25m, Price = 45m },
+            new Extra { Code = "DELIVERY", Name = "მიტანა", Unit = ExtraUnit.Fixed, Cost = 40m, Price = 60m });
 
         // White has no surcharge. The other colours add a percentage, unless a ProfileColorPrice
         // overrides it for one profile.
-        Color white = new() { Code = "RAL 9016", Name = "თეთრი", Kind = ColorKind.Coated, SurchargePercent = 0, PreviewHex = "#F1F0EA" };
-        Color goldenOak = new() { Code = "OAK-GOLDEN", Name = "ოქროსფერი მუხა", Kind = ColorKind.CoatedBothSides, SurchargePercent = 25, PreviewHex = "#A0672D" };
-        Color anthracite = new() { Code = "RAL 7016", Name = "ანტრაციტისფერი", Kind = ColorKind.CoatedBothSides, SurchargePercent = 30, PreviewHex = "#383E42" };
-        Color anodizedSilver = new() { Code = "ANOD-SILVER", Name = "ვერცხლისფერი ანოდირებული", Kind = ColorKind.Anodized, SurchargePercent = 15, PreviewHex = "#C0C0C0" };
+        Color white = new() { Code = "RAL 9016", Name = "თეთრი", Kind = ColorKind.White, SurchargePercent = 0, PreviewHex = "#F1F0EA" };
+        Color goldenOak = new() { Code = "OAK-GOLDEN", Name = "ოქროსფერი მუხა", Kind = ColorKind.Laminated, SurchargePercent = 25, PreviewHex = "#A0672D" };
+        Color anthracite = new() { Code = "RAL 7016", Name = "ანტრაციტისფერი", Kind = ColorKind.Laminated, SurchargePercent = 30, PreviewHex = "#383E42" };
+        Color anodizedSilver = new() { Code = "ANOD-SILVER", Name = "ვერცხლისფერი ანოდირებული", Kind = ColorKind.Anodised, SurchargePercent = 15, PreviewHex = "#C0C0C0" };
         db.Colors.AddRange(white, goldenOak, anthracite, anodizedSilver);
 
         // Example: a specific color is priced individually for the frame
@@ -141,8 +141,8 @@ public static class DemoDataSeeder
 
         // The EUR and USD prices above depend on these two rates. GEL has no row of its own.
         db.CurrencyRates.AddRange(
-            new CurrencyRate { Currency = Currency.Usd, RateToGel = 2.70m, UpdatedAtUtc = nowUtc },
-            new CurrencyRate { Currency = Currency.Eur, RateToGel = 2.95m, UpdatedAtUtc = nowUtc });
+            new CurrencyRate { Currency = Currency.USD, RateToGel = 2.70m, UpdatedAtUtc = nowUtc },
+            new CurrencyRate { Currency = Currency.EUR, RateToGel = 2.95m, UpdatedAtUtc = nowUtc });
 
         // Registered offcuts available for reuse.
         db.Offcuts.AddRange(
@@ -155,8 +155,8 @@ public static class DemoDataSeeder
         db.SaveChanges();
     }
 
-    private static Money Gel(decimal amount) => new(amount, Currency.Gel);
-    private static Money Eur(decimal amount) => new(amount, Currency.Eur);
+    private static Money Gel(decimal amount) => new(amount, Currency.GEL);
+    private static Money Eur(decimal amount) => new(amount, Currency.EUR);
 
     /// <summary>
     /// Builds a PVC profile priced per metre in GEL, and adds it to the system so it is saved with
@@ -169,7 +169,7 @@ public static class DemoDataSeeder
         Profile profile = new()
         {
             Code = code, Name = name, Role = role, FaceWidthMm = faceWidth,
-            DepthMm = role == ProfileRole.Glazing ? 20m : 70m,
+            DepthMm = role == ProfileRole.Bead ? 20m : 70m,
             WeightKgPerM = weight, Price = Gel(pricePerMetre), PriceUnit = PriceUnit.PerMetre,
             Reinforcement = reinforcement,
         };
@@ -188,9 +188,9 @@ public static class DemoDataSeeder
         Profile profile = new()
         {
             Code = code, Name = name, Role = role, FaceWidthMm = faceWidth,
-            DepthMm = role == ProfileRole.Glazing ? 18m : 60m,
-            WeightKgPerM = weight, Price = new Money(6.80m, Currency.Usd),
-            PriceUnit = PriceUnit.PerKilogram,
+            DepthMm = role == ProfileRole.Bead ? 18m : 60m,
+            WeightKgPerM = weight, Price = new Money(6.80m, Currency.USD),
+            PriceUnit = PriceUnit.PerKg,
         };
         system.Profiles.Add(profile);
         return profile;

@@ -33,7 +33,7 @@ public static class OrderProfilePinner
         {
             var unpinned = ProfilePinning.Unpinned(c);
             // This only applies when the glazing bead is the one and only unpinned role.
-            if (unpinned is { Count: 1 } && unpinned[0] == ProfileRole.Glazing)
+            if (unpinned is { Count: 1 } && unpinned[0] == ProfileRole.Bead)
             {
                 var pinned = ProfilePinning.Propose(c, catalog);
                 // The item is selected only when the single proposal carries no code. In that case

@@ -54,7 +54,7 @@ public static class OrderSnapshotInitializer
                 OrderSnapshot? snapshot = null;
                 // Every order in one run gets the same timestamp, the one that is also stored in
                 // the flag.
-                try { snapshot = take(order, catalog, SnapshotOrigin.Backfrozen, nowUtc); }
+                try { snapshot = take(order, catalog, SnapshotOrigin.Upgrade, nowUtc); }
                 catch (Exception ex) when (ex is InvalidOperationException or ArgumentException
                     or FrozenCatalogFormatException)
                 {

@@ -48,9 +48,9 @@ public sealed class CatalogImportService
                 p.Role,
             })
             .ToListAsync(cancellationToken);
-        var reinforcementSystemCodes = await db.ProfileSystems
+        var curtainWallSystemCodes = await db.ProfileSystems
             .AsNoTracking()
-            .Where(s => s.Kind == ProfileSystemKind.Reinforcement)
+            .Where(s => s.Kind == SystemKind.CurtainWall)
             .Select(s => s.Code)
             .ToListAsync(cancellationToken);
         var hardware = await db.Hardware
@@ -93,7 +93,7 @@ public sealed class CatalogImportService
             profiles.Select(p => (p.SystemCode, p.Code, p.Role)),
             hardware.Select(
                 h => (h.Code, new HardwareInfo(h.Kind, h.Unit, h.SystemCode, h.IsArchived))),
-            reinforcementSystemCodes);
+            curtainWallSystemCodes);
     }
 
     /// <summary>

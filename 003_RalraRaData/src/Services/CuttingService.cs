@@ -52,8 +52,8 @@ public sealed class CuttingService
                 && o.Snapshot.Json != "{}")
             .Select(o => new
             {
-                o.Id, o.Number, o.Date, o.CustomerName, o.Status,
-                Pieces = o.Positions.Sum(p => p.PieceCount),
+                o.Id, o.Number, o.Date, CustomerName = o.Customer.Name, o.Status,
+                Pieces = o.Items.Sum(i => i.Quantity),
                 o.CreatedAtUtc,
             })
             .ToListAsync(cancellationToken);
@@ -179,7 +179,7 @@ public sealed class CuttingService
         // Every non-GEL currency gets a rate. One missing from the pricing data is taken as 1:1 to
         // GEL.
         var rates = Enum.GetValues<Currency>()
-            .Where(c => c != Currency.Gel)
+            .Where(c => c != Currency.GEL)
             .ToDictionary(c => c, c => pricing.RatesToGel.GetValueOrDefault(c, 1m));
         var jobs = CuttingRules.JobsFor(orders, catalogs, rates).ToList();
 
@@ -206,12 +206,14 @@ public sealed class CuttingService
             .Concat(unpinned.Select(u => u.ToWarning()))
             .ToList();
 
-        return new CuttingPlanResult
+        return new CuttingPlanResult(
+            plan,
+            orders.Select(o => o.Id).ToList(),
+            orders.Select(o => o.Number).ToList(),
+            warnings,
+            failures,
+            unpinned.ToList())
         {
-            OrderIds = orders.Select(o => o.Id).ToList(),
-            Plan = plan,
-            Failures = failures,
-            Warnings = warnings,
             Copies = orders.ToDictionary(o => o.Id, o => o.Snapshot?.Json ?? string.Empty),
         };
     }

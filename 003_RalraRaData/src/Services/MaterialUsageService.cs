@@ -200,27 +200,15 @@ public sealed class MaterialUsageService
             f => FrozenCatalogBuilder.RenameMaterial(f, kind, oldCode, newCode),
             cancellationToken);
 
-        // Остатки стекла хранят код стекла.
-        if (kind == MaterialKind.Glass)
-        {
-            // Glass offcuts are loaded by kind and matched in memory, because SameCode cannot run
-            // in SQL.
-            List<Offcut> glass = await db.Offcuts
-                .Where(o => o.Kind == OffcutKind.Glass)
-                .ToListAsync(cancellationToken);
-            foreach (Offcut o in glass.Where(
-                o => ConstructionCatalog.SameCode(o.Code, oldCode)))
-            {
-                o.Code = newCode;
-            }
-        }
+        // Offcuts are bars only (profile, bead, reinforcement), so no offcut holds a glass code.
 
         // Остальные остатки хранят код цвета.
-        if (kind == MaterialKind.Profile)
+        if (kind == MaterialKind.Color)
         {
-            // Only non-glass offcuts are matched, and on ColorCode rather than Code.
+            // Reinforcement offcuts carry no colour; the others are matched on ColorCode rather
+            // than Code.
             List<Offcut> silver = await db.Offcuts
-                .Where(o => o.Kind != OffcutKind.Glass)
+                .Where(o => o.Kind != CutMaterialKind.Reinforcement)
                 .ToListAsync(cancellationToken);
             foreach (Offcut o in silver.Where(
                 o => ConstructionCatalog.SameCode(o.ColorCode, oldCode)))

@@ -308,7 +308,7 @@ public sealed class OrderService(IDbContextFactory<RalraRaDbContext> dbFactory)
             // The snapshot is taken after pinning, so it records the materials the positions now
             // point to.
             order.Snapshot = OrderSnapshot.TryTake(order, data.Catalog,
-                SnapshotOrigin.Frozen, UtcNow());
+                SnapshotOrigin.Confirmation, UtcNow());
             if (order.Snapshot is null)
                 return [new("Snapshot", "Order_SnapshotFailed")];
         }

@@ -26,7 +26,7 @@ public sealed class OrderSnapshotService(IDbContextFactory<RalraRaDbContext> dbF
         // Only orders in work or done are checked for outdated snapshots, since reading each
         // catalog requires loading items and snapshot.
         var open = await db.Orders.AsNoTracking().Include(o => o.Items).Include(o => o.Snapshot)
-            .Where(o => o.Snapshot != null && (o.Status == OrderStatus.InWork || o.Status == OrderStatus.Done)).ToListAsync(cancellationToken);
+            .Where(o => o.Snapshot != null && (o.Status == OrderStatus.InProduction || o.Status == OrderStatus.Completed)).ToListAsync(cancellationToken);
         // With nothing to check, the pricing catalog load is skipped.
         if (open.Count == 0)
         {
@@ -104,7 +104,7 @@ public sealed class OrderSnapshotService(IDbContextFactory<RalraRaDbContext> dbF
         // snapshot and the order.
         order.Snapshot ??= new OrderSnapshot();
         order.Snapshot.Write(FrozenCatalogSerializer.Deserialize(current.NewJson));
-        order.Snapshot.Origin = SnapshotOrigin.Pin;
+        order.Snapshot.Origin = SnapshotOrigin.Manual;
         order.Snapshot.TakenAtUtc = UtcNow();
         order.UpdatedAtUtc = UtcNow();
         await db.SaveChangesAsync(cancellationToken);
@@ -148,7 +148,7 @@ public sealed class OrderSnapshotService(IDbContextFactory<RalraRaDbContext> dbF
         }
         // The time passed here is a placeholder; only the snapshot Json goes into the preview, and
         // the real capture time is set in ApplyAsync.
-        var snapshot = OrderSnapshot.TryTake(order, pricing.Catalog, SnapshotOrigin.Pin, DateTime.UnixEpoch); // предупреждения уже собраны общей проверкой
+        var snapshot = OrderSnapshot.TryTake(order, pricing.Catalog, SnapshotOrigin.Manual, DateTime.UnixEpoch); // предупреждения уже собраны общей проверкой
         if (snapshot is null)
         {
             return new(order.Id, false, old, null, [], isCut, [Error("Order_SnapshotNotIdentical")]);

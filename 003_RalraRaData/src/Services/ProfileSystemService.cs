@@ -10,7 +10,7 @@ public sealed record OrderUse(int OrderId, string Number, OrderStatus Status)
     /// <summary>
     /// Every order that is not deleted still uses the profile, even one that will not recalculate.
     /// </summary>
-    public bool IsAffected => Status != OrderStatus.Deleted;
+    public bool IsAffected => Status != OrderStatus.Cancelled;
     // Only these recalculate when opened.
     public bool IsRecalculated => OrderStatusRules.IsEditable(Status);
 }

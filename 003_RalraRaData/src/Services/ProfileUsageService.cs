@@ -88,9 +88,9 @@ public sealed class ProfileUsageService
         ArgumentNullException.ThrowIfNull(db);
         await ChangeItemsAsync(db, c => ProfileUsage.RenameProfile(c, systemCode, oldCode, newCode), cancellationToken);
         await ChangeSnapshotsAsync(db, f => FrozenCatalogBuilder.RenameProfile(f, systemCode, oldCode, newCode), cancellationToken);
-        // Created offcuts keep their old code; only the remaining kinds are renamed, and the code
-        // match is done in memory after loading.
-        foreach (var offcut in await db.Offcuts.Where(o => o.Kind != OffcutKind.Created).ToListAsync(cancellationToken))
+        // Reinforcement offcuts hold a reinforcement code, not a profile code; only the profile
+        // kinds are renamed, and the code match is done in memory after loading.
+        foreach (var offcut in await db.Offcuts.Where(o => o.Kind != CutMaterialKind.Reinforcement).ToListAsync(cancellationToken))
             if (ConstructionCatalog.SameCode(offcut.SystemCode, systemCode) && ConstructionCatalog.SameCode(offcut.Code, oldCode)) offcut.Code = newCode;
     }
 

@@ -30,7 +30,7 @@ public sealed class ProfitReportService
         // received before an order is confirmed still reaches the report.
         List<RalraRa.Core.Orders.Order> orders = await db.Orders
             .AsNoTracking()
-            .Where(o => (o.Status != OrderStatus.Draft && o.Status != OrderStatus.Quote)
+            .Where(o => (o.Status != OrderStatus.Draft && o.Status != OrderStatus.Offer)
                 || db.OrderPayments.Any(p => p.OrderId == o.Id))
             .Include(o => o.Customer)
             .Include(o => o.Items)

@@ -4,19 +4,6 @@ using RalraRa.Core.Common;
 using RalraRa.Core.Orders;
 using RalraRa.Core.Snapshots;
 
-/// <summary>What a notice says about an order's price snapshot.</summary>
-public enum SnapshotState
-{
-    /// <summary>A frozen order with no snapshot, or one that cannot be read.</summary>
-    Missing,
-
-    /// <summary>The snapshot no longer matches the current rules.</summary>
-    Outdated,
-
-    /// <summary>The snapshot was taken again.</summary>
-    Resynchronized,
-}
-
 public sealed record SnapshotNotice(
     int OrderId,
     string Number,

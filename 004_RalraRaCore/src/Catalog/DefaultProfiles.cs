@@ -9,7 +9,7 @@ namespace RalraRa.Core.Catalog;
 /// Hardware and Reinforcement are deliberately not here: hardware is chosen per
 /// project, and reinforcement is the one item that is often genuinely absent.
 /// </remarks>
-public static class DefaultProfiles
+public static partial class DefaultProfiles
 {
     /// <remarks>Ordered: this is the order Setup asks about them.</remarks>
     public static IReadOnlyList<ProfileRole> Roles { get; } =

@@ -7,7 +7,7 @@ namespace RalraRa.Core.Cutting;
 /// Фабрика настроек распила: из системы берутся пропил, концевая обрезка
 /// и порог повторного использования остатков, к ним — стандартные длины.
 /// </summary>
-public static class CuttingSettingsFactory
+public static partial class CuttingSettingsFactory
 {
     /// <summary>Настройки группы из параметров системы и заданных
     /// стандартных длин хлыстов.</summary>

@@ -282,7 +282,9 @@ internal sealed class OffcutConfiguration : IEntityTypeConfiguration<Offcut>
 {
     public void Configure(EntityTypeBuilder<Offcut> builder)
     {
-        builder.Property(o => o.SystemCode).HasMaxLength(50);
+        // Reinforcement offcuts carry no system, so the column takes null although the Core
+        // property is declared non-nullable.
+        builder.Property(o => o.SystemCode).IsRequired(false).HasMaxLength(50);
         builder.Property(o => o.Code).IsRequired().HasMaxLength(50);
         builder.Property(o => o.ColorCode).HasMaxLength(50);
         builder.Property(o => o.SourceOrderNumber).HasMaxLength(100);

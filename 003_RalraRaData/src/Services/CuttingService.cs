@@ -115,6 +115,7 @@ public sealed class CuttingService
         await using var db = await _dbFactory.CreateDbContextAsync(cancellationToken);
         var orders = await db.Orders
             .AsNoTracking()
+            .Include(o => o.Items)
             .Include(o => o.Snapshot)
             .Where(o => orderIds.Contains(o.Id))
             .ToListAsync(cancellationToken);
@@ -136,6 +137,7 @@ public sealed class CuttingService
         await using var db = await _dbFactory.CreateDbContextAsync(cancellationToken);
         var orders = await db.Orders
             .AsNoTracking()
+            .Include(o => o.Items)
             .Include(o => o.Snapshot)
             .Where(o => orderIds.Contains(o.Id))
             .ToListAsync(cancellationToken);
@@ -159,6 +161,7 @@ public sealed class CuttingService
         await using var db = await _dbFactory.CreateDbContextAsync(cancellationToken);
         var orders = await db.Orders
             .AsNoTracking()
+            .Include(o => o.Items)
             .Include(o => o.Snapshot)
             .Where(o => orderIds.Contains(o.Id))
             .ToListAsync(cancellationToken);

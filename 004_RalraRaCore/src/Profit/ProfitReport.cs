@@ -13,7 +13,7 @@ namespace RalraRa.Core.Profit;
 ///
 /// Pure: nothing here touches a database or a clock.
 /// </summary>
-public static partial class ProfitReport
+public static class ProfitReport
 {
     /// <summary>
     /// Seed for the aggregates below, so an order with no items or no extras sums to zero instead

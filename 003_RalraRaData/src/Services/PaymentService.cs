@@ -277,4 +277,8 @@ public sealed class PaymentService
 }
 
 // PaymentReceipt is built from PaymentModels.cs (the fuller copy, with BalanceAfter and
-// ReceiptNumber, as the App reads it); the second copy that stood here is left out.
+// ReceiptNumber, as the App reads it); this second copy stays out of the build.
+#if false
+/// <summary>Doklad platby — platba, objednávka (vyřešené položky) a její bilance.</summary>
+public sealed record PaymentReceipt(OrderPayment Payment, Order Order, PaymentBalance Balance);
+#endif

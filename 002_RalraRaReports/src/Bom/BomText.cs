@@ -57,7 +57,7 @@ public sealed class BomText
     {
         string label = Format($"Bom_Element_{element}", FieldNumber(number, pane));
         // All sides use a single label instead of listing each side.
-        if (sides == MemberSides.All)
+        if (sides == (MemberSides.Left | MemberSides.Right | MemberSides.Bottom | MemberSides.Top))
             return label + " " + this["Bom_Side_All"];
 
         var parts = SideOrder.Where(side => sides.HasFlag(side)).Select(side => this[$"Bom_Side_{side}"]).ToList();

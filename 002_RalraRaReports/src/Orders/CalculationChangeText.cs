@@ -35,7 +35,7 @@ public static class CalculationChangeText
         string description = change.Kind switch
         {
             CalculationChangeKind.Line => $"{text.Element(change.Old ?? change.New!)}: {Values(change.Old, change.New, text)}",
-            CalculationChangeKind.Price => $"{change.Code}: {change.OldText} → {change.NewText}",
+            CalculationChangeKind.Material => $"{change.Code}: {change.OldText} → {change.NewText}",
             CalculationChangeKind.Drawing => text["Order_ChangeDrawing"],
             _ => text["Order_ChangeFailure"],
         };
@@ -74,12 +74,12 @@ public static class CalculationChangeText
         }
 
         // Links always show their quantity; other lines show it only when it differs from one.
-        if (line.Group == BomGroup.Link || line.Quantity != 1)
+        if (line.Group == BomGroup.Hardware || line.Quantity != 1)
         {
             parts.Add($"× {text.Quantity(line)}");
         }
 
-        if (line.Group == BomGroup.Glazing)
+        if (line.Group == BomGroup.Glass)
         {
             parts.Add($"({text.Area(line)} m²)");
         }

@@ -30,7 +30,7 @@ public sealed record CustomerExtraLine(
     public string UnitText(BomText text)
     {
         ArgumentNullException.ThrowIfNull(text);
-        return Unit == ExtraUnit.Order ? string.Empty : text.Enum(Unit);
+        return Unit == ExtraUnit.Fixed ? string.Empty : text.Enum(Unit);
     }
 }
 

@@ -47,7 +47,7 @@ public static class OrderTotalsText
         // single grand Total and no VAT line.
         if (!totals.Vat.Enabled || totals.Vat.RatePercent <= 0m)
             lines.Add(new OrderTotalLine(text["Order_Total"], totals.Total, IsGrand: true));
-        else if (totals.Vat.Mode == VatMode.Excluding)
+        else if (totals.Vat.Mode == VatMode.AddedOnTop)
         {
             lines.Add(new OrderTotalLine(text["Order_Net"], totals.Net));
             lines.Add(new OrderTotalLine(text.Format("Order_VatAdded", InCulture(totals.Vat.RatePercent)), totals.VatAmount));

@@ -3,6 +3,7 @@ namespace RalraRa.Reports.Orders;
 using System.Globalization;
 using ClosedXML.Excel;
 using RalraRa.Core.Orders;
+using RalraRa.Localization;
 using RalraRa.Reports.Bom;
 using RalraRa.Reports.Excel;
 
@@ -34,30 +35,30 @@ public static class OrderWorkbook
 
         var text = new BomText(culture);
         using var workbook = GarravioWorkbook.Create();
-        var sheet = workbook.Worksheets.Add(text[Strings.Order_SheetName]);
+        var sheet = workbook.Worksheets.Add(text[nameof(Strings.Order_SheetName)]);
 
         var row = 1;
 
         if (demo)
         {
             var notice = sheet.Cell(row++, 1);
-            notice.Value = text[Strings.Watermark_Demo];
+            notice.Value = text[nameof(Strings.Watermark_Demo)];
             notice.Style.Font.Bold = true;
             notice.Style.Font.FontSize = 16;
             notice.Style.Font.FontColor = XLColor.Red;
         }
 
         var title = sheet.Cell(row++, 1);
-        title.Value = text.Format(Strings.Order_DocumentTitle, order.Number, order.Date.ToString("d", culture));
+        title.Value = text.Format(nameof(Strings.Order_DocumentTitle), order.Number, order.Date.ToString("d", culture));
         title.Style.Font.Bold = true;
         title.Style.Font.FontSize = 14;
 
         if (!string.IsNullOrWhiteSpace(companyName))
-            sheet.Cell(row++, 1).Value = text.Format(Strings.Order_Seller, companyName!);
+            sheet.Cell(row++, 1).Value = text.Format(nameof(Strings.Order_Seller), companyName!);
 
         if (order.Customer is { } customer)
         {
-            sheet.Cell(row++, 1).Value = text.Format(Strings.Order_CustomerLine, customer.Name);
+            sheet.Cell(row++, 1).Value = text.Format(nameof(Strings.Order_CustomerLine), customer.Name);
             // Only non-blank contact fields are joined, so no stray commas appear; if all are
             // blank, the line is skipped and no row is used.
             var details = string.Join(", ", new[] { customer.Phone, customer.Email, customer.Address }.Where(s => !string.IsNullOrWhiteSpace(s)));
@@ -67,7 +68,7 @@ public static class OrderWorkbook
 
         // Status on the customer's document too: a quotation and a signed contract have to sit side
         // by side without anyone caring which one was printed in the morning.
-        sheet.Cell(row++, 1).Value = text.Format(Strings.Order_StatusLine,
+        sheet.Cell(row++, 1).Value = text.Format(nameof(Strings.Order_StatusLine),
             text.Enum(order.Status), order.Currency);
 
         if (!string.IsNullOrWhiteSpace(order.Note))
@@ -78,8 +79,8 @@ public static class OrderWorkbook
 
         var header = new[]
         {
-            Strings.Field_No, Strings.Field_Drawing, Strings.Field_ItemName, Strings.Field_SizeMm,
-            Strings.Field_Quantity, Strings.Field_UnitPrice, Strings.Field_Total
+            nameof(Strings.Field_No), nameof(Strings.Field_Drawing), nameof(Strings.Field_ItemName), nameof(Strings.Field_SizeMm),
+            nameof(Strings.Field_Quantity), nameof(Strings.Field_UnitPrice), nameof(Strings.Field_Total)
         };
         for (var c = 0; c < header.Length; c++)
             sheet.Cell(row, c + 1).Value = text[header[c]];
@@ -164,14 +165,14 @@ public static class OrderWorkbook
 
         // One empty row separates the extras from the positions.
         row++;
-        sheet.Cell(row, 1).Value = text[Strings.Order_Extras];
+        sheet.Cell(row, 1).Value = text[nameof(Strings.Order_Extras)];
         sheet.Cell(row, 1).Style.Font.Bold = true;
         row++;
 
         var header = new[]
         {
-            Strings.Field_No, Strings.Field_ExtraOwner, Strings.Field_Name, Strings.Field_Unit,
-            Strings.Field_Quantity, Strings.Field_ExtraUnitPrice, Strings.Field_Total
+            nameof(Strings.Field_No), nameof(Strings.Field_ExtraOwner), nameof(Strings.Field_Name), nameof(Strings.Field_Unit),
+            nameof(Strings.Field_Quantity), nameof(Strings.Field_ExtraUnitPrice), nameof(Strings.Field_Total)
         };
         for (var c = 0; c < header.Length; c++)
             sheet.Cell(row, c + 1).Value = text[header[c]];
@@ -213,7 +214,7 @@ public static class OrderWorkbook
         {
             using var stream = new MemoryStream(png);
             var picture = sheet.AddPicture(stream, ClosedXML.Excel.Drawings.XLPictureFormat.Png)
-                .MoveTo(sheet.Cell(row, 2), offsetX: 2, offsetY: 2);
+                .MoveTo(sheet.Cell(row, 2), xOffset: 2, yOffset: 2);
 
             // Shrink the thumbnail to fit its cell: at most the maximum width, and the row height in
             // pixels less the offsets, so it does not spill into the neighbouring cells.

@@ -69,7 +69,7 @@ public static class ProfitReportWorkbook
         // here so the sheet shows why they are missing.
         if (report.UndatedOrders.Count > 0)
         {
-            string note = text.Format(report.Basis == ProfitDateBasis.ByDelivery ? "Profit_UndatedCompleted" : "Profit_UndatedConfirmed", report.UndatedOrders.Count, string.Join(", ", report.UndatedOrders));
+            string note = text.Format(report.Basis == ProfitDateBasis.Completed ? "Profit_UndatedCompleted" : "Profit_UndatedConfirmed", report.UndatedOrders.Count, string.Join(", ", report.UndatedOrders));
             IXLCell warning = sheet.Cell(row, 1);
             warning.Value = note;
             warning.Style.Font.FontColor = XLColor.DarkOrange;
@@ -358,8 +358,8 @@ public static class ProfitReportWorkbook
     private static string SystemName(ProfitSystemKey key, BomText text) =>
         key.Kind switch
         {
-            ProfitSystemKind.Code => key.Code,
-            ProfitSystemKind.NoSystem => text["Profit_OrderLines"],
+            ProfitSystemKind.System => key.Code,
+            ProfitSystemKind.OrderLines => text["Profit_OrderLines"],
             _ => text["Profit_UnreadableSystem"],
         };
 

@@ -3,6 +3,7 @@ using RalraRa.Reports.Bom;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
+using Color = QuestPDF.Infrastructure.Color;
 
 namespace RalraRa.Reports.Pdf;
 

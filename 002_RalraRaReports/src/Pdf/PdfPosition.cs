@@ -113,7 +113,7 @@ public sealed class PdfPosition
         (int width, int height) = ConstructionImageExporter.SizeFor(geometry, longSidePx);
         DrawingOptions options = new()
         {
-            View = DrawingView.Construction,
+            View = DrawingView.Inside,
             ShowDimensions = dimensions,
             ShowFieldNumbers = fieldNumbers,
             ProfileColorHex = Color?.PreviewHex,

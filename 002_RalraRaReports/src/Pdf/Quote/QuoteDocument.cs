@@ -33,7 +33,7 @@ public static class QuoteDocument
         string title = context.Text["Pdf_Quote_Title"];
         return PdfLayout.Create(context, $"{title} {model.Order.Number}", document =>
         {
-            PdfLayout.Page(document, context, title, brand: false, content =>
+            PdfLayout.Page(document, context, title, landscape: false, content =>
             {
                 Content(content, model, context);
             });

@@ -11,7 +11,7 @@ namespace RalraRa.Reports.Pdf.Shop;
 public static class HardwareListDocument
 {
     /// <summary>Группы, попадающие в документ.</summary>
-    public static readonly BomGroup[] Groups = [BomGroup.Hardware, BomGroup.Seals];
+    public static readonly BomGroup[] Groups = [BomGroup.Hardware, BomGroup.Accessories];
 
     /// <summary>
     /// Renders the whole document to PDF bytes in memory.

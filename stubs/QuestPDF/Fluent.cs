@@ -59,7 +59,6 @@ public sealed class Document : IDocument, IDocumentContainer
         var pdf = new PdfDocument();
         pdf.Info.Title = metadata.Title ?? string.Empty;
         pdf.Info.Author = metadata.Author ?? string.Empty;
-        pdf.Info.Subject = metadata.Subject ?? string.Empty;
         pdf.Info.Keywords = metadata.Keywords ?? string.Empty;
         pdf.Info.Creator = metadata.Creator ?? string.Empty;
         var layout = new LayoutContext { TotalPages = totalPages ?? 0 };

@@ -6,7 +6,7 @@ namespace QuestPDF.Infrastructure;
 
 public enum Unit { Point, Millimetre }
 
-public enum LicenseType { Community, Professional, Enterprise }
+public enum LicenseType { Community }
 
 internal static class UnitExtensions
 {
@@ -94,7 +94,6 @@ public sealed class DocumentMetadata
 {
     public string? Title { get; set; }
     public string? Author { get; set; }
-    public string? Subject { get; set; }
     public string? Keywords { get; set; }
     public string? Creator { get; set; }
     public string? Producer { get; set; }
@@ -132,8 +131,6 @@ public sealed class DynamicContext
 
     /// <summary>The space left for the component on the current page.</summary>
     public Size AvailableSize { get; }
-
-    public int PageNumber => owner.Layout.PageNumber;
 
     /// <summary>Builds content and measures it at the available width.</summary>
     public IDynamicElement CreateElement(Action<IContainer> content)

@@ -1,7 +1,4 @@
 using RalraRa.Core.Cutting;
-using RalraRa.Core.Orders;
-using Col = QuestPDF.Fluent.ColumnDescriptor;
-using QuestPDF.Helpers;
 
 namespace RalraRa.Reports.Pdf.Cutting;
 

@@ -18,6 +18,8 @@ using RalraRa.Licensing;
 
 namespace RalraRa.App;
 
+
+using App_Resources = RalraRa.App.Localization.Keys;
 public partial class App : Application
 {
     private ServiceProvider? _services;
@@ -55,7 +57,7 @@ public partial class App : Application
         }
         catch (Exception ex) when (ex is not OutOfMemoryException)
         {
-            dialogService.ShowError(Loc.Instance.Format(nameof(App_Resources.DiskUnavailable),
+            dialogService.ShowError(Loc.Instance.Format(App_Resources.DiskUnavailable,
                 AppPaths.DatabaseFile, ex.Message));
             Shutdown(1);
             return;
@@ -72,8 +74,8 @@ public partial class App : Application
         if (ordersWithoutSnapshot.Count > 0)
         {
             var message = string.Join(Loc.ListSeparator, ordersWithoutSnapshot);
-            ErrorLog.Write(new InvalidOperationException(Loc.Instance.Format(nameof(App_Resources.LegacyOrderWithoutSnapshot), message)));
-            dialogService.ShowError(Loc.Instance.Format(nameof(App_Resources.LegacyOrderWithoutSnapshot), message));
+            ErrorLog.Write(new InvalidOperationException(Loc.Instance.Format(App_Resources.LegacyOrderWithoutSnapshot, message)));
+            dialogService.ShowError(Loc.Instance.Format(App_Resources.LegacyOrderWithoutSnapshot, message));
         }
 
         // Предоставление возможности активации (п. 5.4.3.1.11).
@@ -81,7 +83,7 @@ public partial class App : Application
         {
             var reason = _services.GetRequiredService<LicenceMessages>().ReasonMessage(licence);
             _services.GetRequiredService<ActivationService>().OfferActivation(
-                reason + Environment.NewLine + Loc.Instance[nameof(App_Resources.ActivationOffer)]);
+                reason + Environment.NewLine + Loc.Instance[App_Resources.ActivationOffer]);
         }
     }
 
@@ -138,7 +140,7 @@ public partial class App : Application
 
         // ERR-001: защитная сеть — сообщение без технических деталей, детали только в журнал.
         ErrorLog.Write(e.Exception);
-        var message = Loc.Instance.Format(nameof(App_Resources.UnexpectedError), e.Exception.Message);
+        var message = Loc.Instance.Format(App_Resources.UnexpectedError, e.Exception.Message);
         // If the dialog service itself fails, a plain MessageBox still gets the message to the
         // user and the dialog failure is logged too.
         try
@@ -148,7 +150,7 @@ public partial class App : Application
         catch (Exception dialogError)
         {
             ErrorLog.Write(dialogError);
-            MessageBox.Show(message, Loc.Instance[nameof(App_Resources.ErrorTitle)],
+            MessageBox.Show(message, Loc.Instance[App_Resources.ErrorTitle],
                 MessageBoxButton.OK, MessageBoxImage.Error);
         }
 

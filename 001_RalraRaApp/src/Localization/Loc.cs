@@ -51,10 +51,49 @@ public sealed class Loc : INotifyPropertyChanged
     public string Format(string key, params object[] args) => string.Format(Culture, this[key], args);
 
     /// <summary>
-    /// Resource key is the enum type name plus the value name, e.g. a value Left of a type Side
-    /// looks up "Side_Left".
+    /// Some texts are read by number. Numbers fall under the hidden-strings rule: no number is
+    /// mapped to a named key, so the number itself is the key looked up.
     /// </summary>
-    public string EnumText(Enum value) => this[$"{value.GetType().Name}_{value}"];
+    public string this[int key] => this[key.ToString(CultureInfo.InvariantCulture)];
+
+    public string Format(int key, params object[] args) => Format(key.ToString(CultureInfo.InvariantCulture), args);
+
+    /// <summary>Separator of the lists the App joins into one line.</summary>
+    public const string ListSeparator = Keys.ListSeparator;
+
+    // Keys read as Loc members; they point at the resource names.
+    public const string Sidebar_Settings = "Menu_Settings";
+    public const string CustomerAdd = "Editor_Customer_Add";
+    public const string CustomerEdit = "Editor_Customer_Edit";
+    public const string VEmail = "Validation_InvalidEmail";
+
+    /// <summary>The key names read as Loc.T, Loc.App and Loc.Orders.</summary>
+    public sealed class T : Keys
+    {
+        private T()
+        {
+        }
+    }
+
+    public sealed class App : Keys
+    {
+        private App()
+        {
+        }
+    }
+
+    public sealed class Orders : Keys
+    {
+        private Orders()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Resource key is "Enum_", the enum type name and the value name, e.g. a value Left of a type
+    /// Side looks up "Enum_Side_Left", as the resources name them.
+    /// </summary>
+    public string EnumText(Enum value) => this[$"Enum_{value.GetType().Name}_{value}"];
 
     /// <summary>Пункты списка для всех значений перечисления с переведёнными именами.</summary>
     public IReadOnlyList<Option<TEnum>> EnumOptions<TEnum>() where TEnum : struct, Enum =>
@@ -66,16 +105,16 @@ public sealed class Loc : INotifyPropertyChanged
 
     /// <summary>Вопрос о замене материалов для несобранных позиций.</summary>
     public string FailuresQuestion(IReadOnlyCollection<PositionFailure> failures) =>
-        Format("MaterialsReplaceQuestion", failures.Count, string.Join("\n", failures.Select(f => "  • " + Text(f.ToWarning()))));
+        Format("Order_PositionsFailedQuestion", failures.Count, string.Join("\n", failures.Select(f => "  • " + Text(f.ToWarning()))));
 
     /// <summary>Вопрос о позициях с незакреплёнными материалами.</summary>
     public string UnpinnedQuestion(IReadOnlyCollection<UnpinnedPosition> unpinned) =>
-        Format("MaterialsUnpinnedQuestion", unpinned.Count, string.Join("\n", unpinned.Select(u => "  • " + Text(u.ToWarning()))));
+        Format("Order_UnpinnedQuestion", unpinned.Count, string.Join("\n", unpinned.Select(u => "  • " + Text(u.ToWarning()))));
 
     /// <summary>Вопрос о нарушенных правилах остекления: по строке на каждое замечание каждой позиции.</summary>
     public string GlassRulesQuestion(IReadOnlyCollection<GlassRuleWarning> warnings) =>
-        Format("GlassRulesQuestion", warnings.Count, string.Join("\n", warnings.SelectMany(w =>
-            w.Issues.Select(issue => "  • " + Format("GlassRuleIssue", w.Position, Format(issue.MessageKey, issue.Args.ToArray()))))));
+        Format("Order_GlassRulesQuestion", warnings.Count, string.Join("\n", warnings.SelectMany(w =>
+            w.Issues.Select(issue => "  • " + Format("Order_GlassRuleLine", w.Position, Format(issue.MessageKey, issue.Args.ToArray()))))));
 
     /// <summary>Объединённый вопрос диалога: несобранное и незакреплённое в один проход.</summary>
     public string? PositionsQuestion(IReadOnlyCollection<PositionFailure> failures, IReadOnlyCollection<UnpinnedPosition> unpinned)
@@ -93,7 +132,7 @@ public sealed class Loc : INotifyPropertyChanged
 
     /// <summary>Список закреплённых позиций: переведённое название и код позиции.</summary>
     public string PinsText(IEnumerable<PinnedItem> pins) =>
-        string.Join(", ", pins.Select(p => Format("PinnedItemText", PinText(p), p.Code ?? this["PinnedItemNoCode"])));
+        string.Join(", ", pins.Select(p => Format("Order_PinItem", PinText(p), p.Code ?? this["Common_None"])));
 
     /// <summary>
     /// Any other pin type throws, so a new pinned kind must be added here before it can be listed.
@@ -102,7 +141,7 @@ public sealed class Loc : INotifyPropertyChanged
     {
         PinnedProfile profile => EnumText(profile.Role),
         PinnedHardware hardware => EnumText(hardware.Kind),
-        PinnedReinforcement reinforcement => Format("ProfileUnavailable", reinforcement.ProfileCode),
+        PinnedReinforcement reinforcement => Format("Order_PinReinforcement", reinforcement.ProfileCode),
         _ => throw new ArgumentOutOfRangeException(nameof(p), p, null)
     };
 
@@ -116,7 +155,7 @@ public sealed class Loc : INotifyPropertyChanged
         ValidationError nested => Text(nested),
         UnpinnedMaterials materials => string.Join(", ", materials.Roles.Select(role => EnumText(role))
             .Concat(materials.Hardware.Select(kind => EnumText(kind)))
-            .Concat(materials.ReinforcedProfiles.Select(code => Format("ProfileUnavailable", code)))),
+            .Concat(materials.ReinforcedProfiles.Select(code => Format("Order_PinReinforcement", code)))),
         IEnumerable<ValidationError> errors => string.Join("; ", errors.Select(Text)),
         _ => arg
     };

@@ -10,6 +10,8 @@ using RalraRa.Reports.Pdf;
 
 namespace RalraRa.App.Services;
 
+
+using LocKeys = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Saves a generated order document as PDF: checks the licence gate, asks for a path, builds the
 /// document off the UI thread, writes it and opens it. Returns false on any refusal, cancel or

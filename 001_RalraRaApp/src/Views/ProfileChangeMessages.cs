@@ -7,7 +7,7 @@ using RalraRa.Core.Catalog;
 using RalraRa.Core.Common;
 using RalraRa.Data.Services;
 
-using Tr = global::RalraRa.App.Localization.Tr;
+using Tr = jg;
 namespace RalraRa.App.Views;
 
 internal static class ProfileChangeMessages

@@ -13,6 +13,8 @@ using RalraRa.Reports.Excel;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
+
+using Lang = RalraRa.App.Localization.Keys;
 /// <summary>Catalog page: catalog tabs, template export and workbook import.</summary>
 public sealed partial class CatalogViewModel : PageViewModel
 {

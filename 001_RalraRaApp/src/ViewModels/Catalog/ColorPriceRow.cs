@@ -1,7 +1,7 @@
 using RalraRa.Core.Common;
 using RalraRa.Core.Pricing;
 
-using Tr = global::RalraRa.App.Localization.Tr;
+using Tr = jg;
 namespace RalraRa.App.ViewModels.Catalog;
 
 public sealed record ColorPriceRow(int ColorId, string ColorText, Money Price)

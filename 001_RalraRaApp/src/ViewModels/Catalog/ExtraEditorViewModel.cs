@@ -7,6 +7,8 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Catalog
 {
+    using TextKey = RalraRa.App.Localization.Keys;
+
     /// <summary>Диалог «Дополнительный параметр».</summary>
     public sealed partial class ExtraEditorViewModel : EditorViewModel
     {

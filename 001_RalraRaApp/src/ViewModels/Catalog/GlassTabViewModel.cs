@@ -7,6 +7,8 @@ using RalraRa.Data;
 
 namespace RalraRa.App.ViewModels.Catalog
 {
+    using TextKey = RalraRa.App.Localization.Keys;
+
     /// <summary>Стекло. Формула однозначно задаёт толщину; действующие строки, где они расходятся,
     /// перечисляются в уведомлении.</summary>
     public sealed class GlassTabViewModel : MaterialTabViewModel<Glass>

@@ -8,6 +8,8 @@ using RalraRa.Data.Services;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
+
+using UiKeys = RalraRa.App.Localization.Keys;
 /// <summary>Строка таблицы остекления: диапазон толщин с кодами штапика
 /// и уплотнителей. Текст диапазона — <see cref="GlazingTableService.RangeText"/>.</summary>
 public sealed class GlazingRow(

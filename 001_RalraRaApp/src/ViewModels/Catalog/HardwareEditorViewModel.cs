@@ -6,6 +6,8 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
+
+using Tr = RalraRa.App.Localization.Keys;
 /// <summary>Диалог добавления/редактирования фурнитуры.</summary>
 public sealed partial class HardwareEditorViewModel : EditorViewModel
 {

@@ -9,6 +9,8 @@ using RalraRa.Data.Services;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
+
+using LocKeys = RalraRa.App.Localization.Keys;
 public sealed partial class ImportPreviewViewModel : ObservableObject
 {
     private readonly Loc _loc;

@@ -10,6 +10,8 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
+
+using Ti = RalraRa.App.Localization.Keys;
 /// <summary>Редактор профиля: поля, группа цен по цветам (строки коллекции) и добавление цвета.</summary>
 public sealed partial class ProfileEditorViewModel : EditorViewModel
 {

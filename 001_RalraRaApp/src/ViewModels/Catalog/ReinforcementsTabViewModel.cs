@@ -11,6 +11,8 @@ using static Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
+
+using Tr = RalraRa.App.Localization.Keys;
 /// <summary>Armatūros katalogas.</summary>
 public sealed class ReinforcementsTabViewModel(CatalogServices services)
     : MaterialTabViewModel<Reinforcement>(services, MaterialKind.Reinforcement)

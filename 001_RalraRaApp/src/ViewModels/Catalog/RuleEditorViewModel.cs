@@ -9,6 +9,8 @@ using RalraRa.Core.Common;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
+
+using UiKeys = RalraRa.App.Localization.Keys;
 /// <summary>Редактор правила профиля системы: вид правила, профиль рамы,
 /// целевой профиль, значение и примечание.</summary>
 public sealed partial class RuleEditorViewModel : EditorViewModel

@@ -19,6 +19,8 @@ using ProfileSystemColorMode = RalraRa.Core.Common.CatalogEnums.ProfileSystemCol
 
 namespace RalraRa.App.ViewModels.Constructor;
 
+
+using Tr = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Модель представления конструктора изделия для выбранной строки заказа.
 /// </summary>

@@ -14,6 +14,8 @@ using RalraRa.Reports.Pdf.Cutting;
 
 namespace RalraRa.App.ViewModels.Cutting;
 
+
+using LocalizationKeys = RalraRa.App.Localization.Keys;
 /// <summary>
 /// State, warnings, and exports of the cutting-stock plan. The host observes
 /// <see cref="DrawingInvalidated"/> because one plan renders per material

@@ -8,6 +8,8 @@ using RalraRa.App.Services;
 
 namespace RalraRa.App.ViewModels.Licence;
 
+
+using LocKeys = RalraRa.App.Localization.Keys;
 /// <summary>
 /// The About view: version, machine ID and the licence rows, with a way to
 /// open the activation dialog.

@@ -6,6 +6,8 @@ using RalraRa.Data.Services;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using UI = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Each order choice shows its number together with the customer and the
 /// status, which is what tells the orders apart.

@@ -11,6 +11,9 @@ using RalraRa.Data.Services;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using Lk = RalraRa.App.Localization.Keys;
+using Ic = RalraRa.App.UI.Icons;
 /// <summary>
 /// The customer shelf: CRM search over the customer list, the customer card editor and the customer
 /// lifecycle — add, edit, delete and starting a new order.

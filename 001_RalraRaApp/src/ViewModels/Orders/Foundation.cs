@@ -13,6 +13,8 @@ using RalraRa.Reports;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using L = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Display row for one order extra, carrying its preformatted texts so the view binds without
 /// further formatting.

@@ -11,6 +11,8 @@ using RalraRa.Reports.Orders;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using OrdersLoc = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Вью-модель открытого заказа — шапка и список позиций.
 /// </summary>

@@ -18,6 +18,8 @@ using RalraRa.Data.Repositories;
 using RalraRa.Reports.Pdf;
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using S = RalraRa.App.Localization.Keys;
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
     /// <summary>Rebuilds the extras panel and the profit lines from fresh prices.</summary>

@@ -11,6 +11,8 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using Text = RalraRa.App.Localization.Keys;
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
     private async Task RunOnItemAsync(Func<OrderItem, bool> match, Func<OrderItem, Task> action)
@@ -36,7 +38,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     private StatusAction CreateStatusAction(OrderStatus status)
     {
-        return new StatusAction(status, this.T().Format(Text.Keys.ChangeStatusTo(), this.T().EnumText(status)));
+        return new StatusAction(status, this.T().Format(Text.ChangeStatusTo, this.T().EnumText(status)));
     }
 
     private static Func<OrderExtraRow, bool> IsExtra(int? extraId)
@@ -155,7 +157,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         else
         {
             if (!this._services.Dialogs.Confirm(
-                this.T().Format(Text.Keys.ConfirmDeletePayment(), row.NumberText, row.DateText, row.AmountText)))
+                this.T().Format(Text.ConfirmDeletePayment, row.NumberText, row.DateText, row.AmountText)))
             {
                 return;
             }
@@ -169,7 +171,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     private async Task Void(PaymentRow row)
     {
-        IReadOnlyList<ValidationError> validationErrorList = PaymentRules.CanVoid(row.Payment, Text.Keys.CannotVoidPayment());
+        IReadOnlyList<ValidationError> validationErrorList = PaymentRules.CanVoid(row.Payment, Text.CannotVoidPayment);
         if (validationErrorList != null && validationErrorList.Count > 0)
         {
             this.ShowErrors(validationErrorList);
@@ -178,7 +180,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         {
             PaymentVoidViewModel editor = new PaymentVoidViewModel(
                 this.T(),
-                this.T().Format(Text.Keys.ConfirmVoidPayment(), row.NumberText, row.DateText, row.AmountText));
+                this.T().Format(Text.ConfirmVoidPayment, row.NumberText, row.DateText, row.AmountText));
             // The handler's result decides whether the dialog saves, so the void dialog stays open
             // while the service reports errors.
             editor.SetSaveHandler(() => this.VoidPaymentAsync(row, editor));

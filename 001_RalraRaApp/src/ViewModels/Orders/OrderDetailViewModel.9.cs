@@ -11,6 +11,8 @@ using RalraRa.Data.Services;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using Text = RalraRa.App.Localization.Keys;
 /// <summary>The details of one order, with its terms, lines and payments.</summary>
 public sealed partial class OrderDetailViewModel : ObservableObject
 {

@@ -16,6 +16,8 @@ using RalraRa.Core.Validation;
 using RalraRa.Data;
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using S = RalraRa.App.Localization.Keys;
 public sealed partial class OrderDetailViewModel
 {
     public ObservableCollection<PaymentRow> Payments { get; } = [];

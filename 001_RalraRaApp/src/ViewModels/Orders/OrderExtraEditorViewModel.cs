@@ -102,8 +102,8 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
 
     public OrderItem? Owner => _items.FirstOrDefault(d => d.Id == SelectedOwner.Value);
 
-    protected override string AddTitleKey => nameof(Loc.App.ExtraNew);
-    protected override string EditTitleKey => nameof(Loc.App.ExtraEdit);
+    protected override string AddTitleKey => Loc.App.ExtraNew;
+    protected override string EditTitleKey => Loc.App.ExtraEdit;
 
     /// <summary>Проверенная строка для применения; исходную строку не меняет.</summary>
     public OrderExtra CreateLine()
@@ -169,20 +169,20 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
             var text = new[]
             {
                 Loc.Format(Loc.Orders.ExtraRule, Loc.EnumText(_line.QuantityRule)),
-                _line.AutoQuantity is null ? Loc[nameof(Loc.Orders.ExtraZeroQuantity)] : null,
-                _line.CatalogPrice is null ? Loc[nameof(Loc.Orders.ExtraZeroPrice)] : null,
-                IsPriceManual ? Loc[nameof(Loc.Orders.ExtraManualPrice)]
-                    : _line.AppliesMarkup ? Loc[nameof(Loc.Orders.ExtraMarkup)] : null,
+                _line.AutoQuantity is null ? Loc[Loc.Orders.ExtraZeroQuantity] : null,
+                _line.CatalogPrice is null ? Loc[Loc.Orders.ExtraZeroPrice] : null,
+                IsPriceManual ? Loc[Loc.Orders.ExtraManualPrice]
+                    : _line.AppliesMarkup ? Loc[Loc.Orders.ExtraMarkup] : null,
             };
             AutoText = string.Join(Loc.App.ListSeparator, text.OfType<string>());
         }
         else
         {
-            AutoText = Loc[nameof(Loc.Orders.ExtraManualPrice)];
+            AutoText = Loc[Loc.Orders.ExtraManualPrice];
             // Zero cost and price show as empty fields in custom mode, so the user enters real
             // values. An empty or zero quantity shows the default quantity text instead.
             Cost = Cost == 0m.ToInvariant() ? string.Empty : Cost;
-            Quantity = Quantity is "0" or "" ? Loc[nameof(Loc.Orders.ExtraDefaultQuantity)] : Quantity;
+            Quantity = Quantity is "0" or "" ? Loc[Loc.Orders.ExtraDefaultQuantity] : Quantity;
             Price = Price == 0m.ToInvariant() ? string.Empty : Price;
         }
         _synchronizing = false;

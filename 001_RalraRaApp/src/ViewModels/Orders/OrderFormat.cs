@@ -2,6 +2,8 @@ using System.Globalization;
 using RalraRa.App.Localization;
 using RalraRa.Core.Pricing;
 
+using JgGelol = jg;
+
 namespace RalraRa.App.ViewModels.Orders;
 
 /// <summary>Money and size rendering for the order screens.</summary>

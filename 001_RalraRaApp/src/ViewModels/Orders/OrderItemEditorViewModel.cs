@@ -7,6 +7,8 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using UI = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Edits one order item: its name, note and quantity, and an optional fixed
 /// unit price. The fixed price is optional, so by default the item is priced

@@ -6,6 +6,8 @@ using RalraRa.Core.Orders;
 using RalraRa.Core.Payments;
 using RalraRa.Core.Pricing;
 
+using JgGelol = jg;
+
 namespace RalraRa.App.ViewModels.Orders;
 
 /// <summary>

@@ -9,6 +9,9 @@ using RalraRa.Reports.Payments;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using Tx = RalraRa.App.Localization.Keys;
+using Fmt = RalraRa.App.Localization.DateTimeFormats;
 /// <summary>
 /// Payment log for a date range: who paid, how much and by which method, plus
 /// totals per currency and method.

@@ -2,6 +2,8 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using RalraRa.App.Localization;
 using RalraRa.App.ViewModels.Common;
 
+using JgGelol = jg;
+
 namespace RalraRa.App.ViewModels.Orders;
 
 /// <summary>

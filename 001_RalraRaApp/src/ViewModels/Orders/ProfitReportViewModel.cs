@@ -13,6 +13,8 @@ using RalraRa.Reports.Payments;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using T = RalraRa.App.Localization.Keys;
 public sealed partial class ProfitReportViewModel : ObservableObject
 {
     private readonly OrderServices _services;

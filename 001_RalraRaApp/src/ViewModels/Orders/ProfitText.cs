@@ -3,6 +3,8 @@ using RalraRa.Core.Orders;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using Text = RalraRa.App.Localization.Keys;
 /// <summary>The cost, sale, profit and margin as text, for a panel or the totals pane.</summary>
 /// <param name="Cost">The cost.</param>
 /// <param name="Sale">The sale.</param>

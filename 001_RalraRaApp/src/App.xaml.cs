@@ -13,7 +13,6 @@ using RalraRa.App.ViewModels.Catalog;
 using RalraRa.App.ViewModels.Constructor;
 using RalraRa.App.ViewModels.Orders;
 using RalraRa.Data;
-using RalraRa.Data.Repositories;
 using RalraRa.Licensing;
 
 namespace RalraRa.App;

@@ -1,6 +1,6 @@
+using RalraRa.Licensing;
 using RalraRa.App.Localization;
 using RalraRa.App.ViewModels.Licence;
-using static RalraRa.App.ViewModels.Licence.ActivationViewModel;
 
 using Strings = jg.ti;
 

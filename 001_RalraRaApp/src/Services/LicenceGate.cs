@@ -1,7 +1,7 @@
+using RalraRa.Licensing;
 using RalraRa.App.ViewModels.Licence;
 using RalraRa.Data;
 
-using static RalraRa.App.ViewModels.Licence.ActivationViewModel;
 
 #pragma warning restore IDE0001
 #pragma warning restore IDE0002

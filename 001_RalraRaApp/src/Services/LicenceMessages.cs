@@ -1,6 +1,6 @@
+using RalraRa.Licensing;
 using RalraRa.App.Localization;
 
-using static RalraRa.App.ViewModels.Licence.ActivationViewModel;
 
 using Strings = jg.ti;
 

@@ -1,4 +1,5 @@
 using RalraRa.App.Localization;
+using RalraRa.App.Views;
 using RalraRa.Core.Orders;
 using RalraRa.Data.Services;
 
@@ -24,7 +25,7 @@ internal static class ReinforcementChangeConfirmation
         var list = string.Join("\n", changed.Select(c =>
             $"  • {c.SystemCode} {c.ProfileCode}: " +
             $"{c.OldCode ?? none} → {c.NewCode ?? none} " +
-            $"({OrderSummary.Describe(loc, c.Orders)}"));
+            $"({ProfileChangeMessages.FormatOrderUses(loc, c.Orders)}"));
 
         // Only orders that can still be edited are offered for recalculation, each listed once
         // even when several changes share it.
@@ -45,7 +46,7 @@ internal static class ReinforcementChangeConfirmation
             case DialogChoice.Second
                 when dialogs.Confirm(loc.Format(
                     ReinforcementSyncTranslations.TwoSidedConfirmProvider(),
-                    OrderSummary.Describe(loc, uses))):
+                    ProfileChangeMessages.FormatOrderUses(loc, uses))):
                 return uses.Select(u => u.OrderId).ToList();
             default:                  return null; // atšaukta
         }

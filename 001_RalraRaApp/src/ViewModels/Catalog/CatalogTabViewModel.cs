@@ -283,6 +283,35 @@ public abstract class CatalogTabViewModel<T> : CatalogTabViewModel
     // ── Deletion ────────────────────────────────────────────
 
     /// <summary>
+    /// Deletes the record after the delete question. A row the database still refers to is not
+    /// deleted; the user is told the catalog could not be saved.
+    /// </summary>
+    protected override async Task DeleteItemAsync(object item)
+    {
+        var record = (T)item;
+        if (!Services.Dialogs.Confirm(DeleteQuestion(record)))
+            return;
+
+        await using var db = await Services.Db.CreateDbContextAsync();
+        if (await db.Set<T>().FindAsync(IdOf(record)) is { } stored)
+        {
+            db.Set<T>().Remove(stored);
+            try
+            {
+                await db.SaveChangesAsync();
+            }
+            catch (Microsoft.EntityFrameworkCore.DbUpdateException)
+            {
+                Services.Dialogs.ShowError(Loc[Keys.CatalogSaveFailed]);
+                return;
+            }
+        }
+
+        SelectedItem = null;
+        RaiseCatalogChanged();
+    }
+
+    /// <summary>
     /// Текст вопроса перед удалением; наследник может его переопределить.
     /// </summary>
     protected virtual string DeleteQuestion(T item) => Loc.Format(StringTable.ga(), DisplayName(item));

@@ -3,12 +3,10 @@ using System.IO;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RalraRa;
 using RalraRa.App;
 using RalraRa.App.Services;
 using RalraRa.Core.Catalog.Import;
 using RalraRa.Data.Services;
-using RalraRa.Modules;
 using RalraRa.Reports.Excel;
 
 namespace RalraRa.App.ViewModels.Catalog;

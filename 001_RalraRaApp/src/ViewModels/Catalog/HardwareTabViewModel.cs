@@ -1,4 +1,5 @@
 using System;
+using RalraRa.App.Views;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -55,7 +56,7 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
         // untouched.
         if (uses is { Count: > 0 })
         {
-            Services.Dialogs.ShowInfo(Loc.Format("catalog.hardware.gasketInUse", DisplayName(h), GlazingUseText.List(Loc, uses)));
+            Services.Dialogs.ShowInfo(Loc.Format("catalog.hardware.gasketInUse", DisplayName(h), ProfileChangeMessages.FormatGlazingUses(Loc, uses)));
             return;
         }
 
@@ -150,7 +151,7 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
                     && (edited.Kind != HardwareKind.Gasket || edited.Unit != HardwareUnit.Meter
                         || (edited.ProfileSystemId != null && edited.ProfileSystemId != existing!.ProfileSystemId)))
                 {
-                    Services.Dialogs.ShowInfo(Loc.Format("catalog.hardware.gasketStays", DisplayName(existing!), GlazingUseText.List(Loc, gasket)));
+                    Services.Dialogs.ShowInfo(Loc.Format("catalog.hardware.gasketStays", DisplayName(existing!), ProfileChangeMessages.FormatGlazingUses(Loc, gasket)));
                     return false;
                 }
 

@@ -1,10 +1,9 @@
 using System.Collections.ObjectModel;
+using RalraRa.App.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using RalraRa.App.Localization;
 using RalraRa.Core.Catalog.Import;
-using RalraRa.Data.Entities;
-using RalraRa.Data.Enums;
 using RalraRa.Data.Services;
 
 namespace RalraRa.App.ViewModels.Catalog;
@@ -46,8 +45,8 @@ public sealed partial class ImportPreviewViewModel : ObservableObject
         summary.Add(loc.Format(LocKeys.ProductImport_SummaryRejectedRows, plan.RejectedRowCount));
         Summary = new ReadOnlyCollection<string>(summary);
         Impacts = impacts.Select(i => $"{i.Old.ProfileSystem?.Code}:{i.Old.Code} → "
-            + string.Join(", ", ImportCopy.Label(loc, i.Old, i.NewRole, i.NewFaceWidthMm)) + " · "
-            + ImportCopy.Usage(loc, i.Orders)).ToList();
+            + string.Join(", ", ProfileChangeMessages.DescribeProfileChanges(loc, i.Old, i.NewRole, i.NewFaceWidthMm)) + " · "
+            + ProfileChangeMessages.FormatOrderUses(loc, i.Orders)).ToList();
         DefaultChanges = defaults.Select(d =>
             $"{d.SystemCode}:{loc.EnumText(d.Role)}:{d.OldCode} → {d.NewCode ?? "—"}").ToList();
         // Sorted by sheet, then row, so errors from one sheet stay together in row order; sheet

@@ -1,4 +1,5 @@
 using System;
+using RalraRa.App.Views;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -51,7 +52,7 @@ public abstract class MaterialTabViewModel<T> : CatalogTabViewModel<T>
     protected virtual Task RenameAsync(RalraRaDbContext db, string oldCode, string newCode)
         => MaterialUsageService.RenameAsync(db, kind!.Value, oldCode, newCode);
 
-    protected virtual string ArchiveAskKey => "catalog.material.archive.ask";
+    protected virtual string ArchiveAskKey => "Catalog_ArchiveAsk";
 
     protected virtual Task<IReadOnlyList<string>> OtherUsesAsync(T item)
         => Task.FromResult<IReadOnlyList<string>>(System.Array.Empty<string>());
@@ -62,7 +63,7 @@ public abstract class MaterialTabViewModel<T> : CatalogTabViewModel<T>
 
     protected virtual string? ArchiveNote(T item) => null;
 
-    protected virtual string ChangeAskKey => "catalog.profile.change.ask";
+    protected virtual string ChangeAskKey => "Catalog_ChangeAsk";
 
     // Коды, занятые другими элементами; сравнение без учёта регистра.
     protected HashSet<string> TakenCodes(T? existing)
@@ -85,6 +86,32 @@ public abstract class MaterialTabViewModel<T> : CatalogTabViewModel<T>
 
     protected virtual Task SetArchivedAsync(T item, bool archived)
         => Usage.SetArchivedAsync<T>(item.Id, archived);
+
+    /// <summary>
+    /// Materials are archived rather than deleted, so orders and prices keep what they refer to.
+    /// The question names the orders and other places that use the material.
+    /// </summary>
+    protected override async Task DeleteItemAsync(object item)
+    {
+        var t = (T)item;
+        var uses = new List<string>();
+        var orders = await FindOrdersAsync(t);
+        if (orders.Count > 0)
+            uses.Add(ProfileChangeMessages.FormatOrderUses(Loc, orders));
+        uses.AddRange(await OtherUsesAsync(t));
+
+        var question = uses.Count == 0
+            ? DeleteQuestion(t)
+            : Loc.Format(ArchiveAskKey, DisplayName(t), string.Join("\n", uses));
+        if (uses.Count > 0 && ArchiveNote(t) is { } note)
+            question = note + "\n\n" + question;
+        if (!Services.Dialogs.Confirm(question))
+            return;
+
+        await SetArchivedAsync(t, true);
+        SelectedItem = null;
+        RaiseCatalogChanged();
+    }
 
     // Добавление и правка — одна форма. Правка материала, уже попавшего в
     // заказы, сперва показывает, что поменяется и кого затронет, и просит
@@ -141,8 +168,8 @@ public abstract class MaterialTabViewModel<T> : CatalogTabViewModel<T>
             // a rename, unlike TakenCodes.
             var rename = candidate.Code == existing.Code
                 ? null
-                : Loc.Format("catalog.material.rename", existing.Code, candidate.Code);
-            return Warn.AskSoon(Loc, Services.Dialogs, ChangeAskKey,
+                : Loc.Format("Catalog_ChangeCode", existing.Code, candidate.Code);
+            return ProfileChangeMessages.ConfirmChanges(Loc, Services.Dialogs, ChangeAskKey,
                 Changes(existing, candidate).ToList(), rename, orders);
         }
         return true;

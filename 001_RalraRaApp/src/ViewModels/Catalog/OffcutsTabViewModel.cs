@@ -1,5 +1,4 @@
 using RalraRa.Core.Cutting;
-using RalraRa.Core.Loss;
 using RalraRa.Core.Common;
 using RalraRa.Data;
 using Microsoft.EntityFrameworkCore;

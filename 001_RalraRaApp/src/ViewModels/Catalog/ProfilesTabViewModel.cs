@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using RalraRa.App.Views;
 using RalraRa.Core.Catalog;
 using RalraRa.Core.Constructions;
 using RalraRa.Data;
@@ -164,7 +165,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         // and the profile is neither deleted nor archived.
         if (glazing != null && glazing.Count > 0)
         {
-            Services.Dialogs.ShowInfo(Loc.Format("catalog.profiles.used", DisplayName(p), UsageTexts.Describe(Loc, glazing)));
+            Services.Dialogs.ShowInfo(Loc.Format("catalog.profiles.used", DisplayName(p), ProfileChangeMessages.FormatGlazingUses(Loc, glazing)));
             return;
         }
 
@@ -180,7 +181,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
 
         var notes = new List<string>();
         if (orders.Count > 0)
-            notes.Add(UsageTexts.Describe(Loc, orders));
+            notes.Add(ProfileChangeMessages.FormatOrderUses(Loc, orders));
         if (inRules)
             notes.Add(Loc["catalog.profiles.in-rules"]);
         // The leading line break leaves a blank line between the usage list and the default note.
@@ -316,7 +317,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         if (glazing.Count == 0 || proposed.Role == ProfileRole.Bead && proposed.ProfileSystemId == existing.ProfileSystemId)
             return true;
 
-        Services.Dialogs.ShowInfo(Loc.Format("catalog.profiles.muntin-used", DisplayName(existing), UsageTexts.Describe(Loc, glazing)));
+        Services.Dialogs.ShowInfo(Loc.Format("catalog.profiles.muntin-used", DisplayName(existing), ProfileChangeMessages.FormatGlazingUses(Loc, glazing)));
         return false;
     }
 
@@ -331,7 +332,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         // Any order use, affected or not, forbids moving to another system.
         if (orders.Count > 0 && proposed.ProfileSystemId != existing.ProfileSystemId)
         {
-            Services.Dialogs.ShowInfo(Loc.Format("catalog.profiles.muntin-move", DisplayName(existing), UsageTexts.Describe(Loc, orders)));
+            Services.Dialogs.ShowInfo(Loc.Format("catalog.profiles.muntin-move", DisplayName(existing), ProfileChangeMessages.FormatOrderUses(Loc, orders)));
             return false;
         }
 
@@ -354,7 +355,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         var rename = proposed.Code == existing.Code
             ? null
             : Loc.Format("catalog.profiles.rename", existing.Code, proposed.Code);
-        return UsageTexts.ConfirmOrders(Loc, Services.Dialogs, "catalog.profiles.orders-changed",
-            UsageTexts.DescribeProfile(Loc, existing, proposed.Role, proposed.FaceWidthMm), rename, affected);
+        return ProfileChangeMessages.ConfirmChanges(Loc, Services.Dialogs, "catalog.profiles.orders-changed",
+            ProfileChangeMessages.DescribeProfileChanges(Loc, existing, proposed.Role, proposed.FaceWidthMm), rename, affected);
     }
 }

@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
+using RalraRa.App.Views;
 using RalraRa.Core.Catalog;
-using RalraRa.Core.Catalog.Dimensions;
 using RalraRa.Data;
 using RalraRa.Data.Services;
 using RalraRa.Localization;
@@ -161,7 +161,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
         || newCode == existing.Code
         || Services.Dialogs.Confirm(Loc.Format(Keys.CatalogSystemCodeChangeConfirm, orderUses.Count,
             Loc.Format(Keys.CatalogSystemCodeChangeDetail, existing.Code, newCode),
-            OrderDescriptions.Describe(Loc, orderUses)));
+            ProfileChangeMessages.FormatOrderUses(Loc, orderUses)));
 
     /// <summary>
     /// A change of the system kind is refused while recalculated orders use the system.
@@ -178,7 +178,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
         }
 
         Services.Dialogs.ShowInfo(Loc.Format(Keys.CatalogSystemClosingLocked, existing.Code,
-            OrderDescriptions.Describe(Loc, locked)));
+            ProfileChangeMessages.FormatOrderUses(Loc, locked)));
         return false;
     }
 }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SkiaSharp;
-using RalraRa.App.Common;
 using RalraRa.App.Localization;
 using RalraRa.App.Services;
 using RalraRa.Core.Catalog;

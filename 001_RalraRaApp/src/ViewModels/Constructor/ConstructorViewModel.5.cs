@@ -5,17 +5,12 @@ using Microsoft.EntityFrameworkCore;
 using SkiaSharp;
 using RalraRa.App.Localization;
 using RalraRa.App.Services;
-using RalraRa.App.ViewModels.Account;
-using RalraRa.App.ViewModels.Shell;
 using RalraRa.Core.Constructions;
-using RalraRa.Core.Drafting;
 using RalraRa.Core.Catalog;
 using RalraRa.Core.Pricing;
 using RalraRa.Data;
 using RalraRa.Data.Services;
 using RalraRa.Drawing;
-using RalraRa.Geometry;
-using RalraRa.Reports;
 
 namespace RalraRa.App.ViewModels.Constructor;
 

@@ -2,7 +2,6 @@ using System.Windows.Data;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.EntityFrameworkCore;
-using RalraRa.App.Licensing;
 using RalraRa.App.Localization;
 using RalraRa.App.Services;
 using RalraRa.App.ViewModels;

@@ -6,10 +6,7 @@ using RalraRa.App.Services;
 using RalraRa.App.ViewModels.Common;
 using RalraRa.Core.Orders;
 using RalraRa.Core.Pricing;
-using RalraRa.Core.Reports;
 using RalraRa.Data.Services;
-using RalraRa.Drawing.Services;
-using RalraRa.Reports;
 
 namespace RalraRa.App.ViewModels.Orders;
 

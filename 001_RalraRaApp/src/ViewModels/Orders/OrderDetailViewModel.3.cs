@@ -1,20 +1,12 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RalraRa.App.Dialogs;
 using RalraRa.App.Localization;
-using RalraRa.App.Recovery;
-using RalraRa.Core.Billing;
 using RalraRa.Core.Catalog;
-using RalraRa.Core.Files;
 using RalraRa.Core.Common;
-using RalraRa.Core.Customers;
-using RalraRa.Core.IO;
-using RalraRa.Core.Localization;
 using RalraRa.Core.Orders;
 using RalraRa.Core.Payments;
 using RalraRa.Core.Pricing;
 using RalraRa.Data;
-using RalraRa.Data.Repositories;
 using RalraRa.Reports.Pdf;
 namespace RalraRa.App.ViewModels.Orders;
 

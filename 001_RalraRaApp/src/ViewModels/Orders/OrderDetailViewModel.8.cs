@@ -6,12 +6,10 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.EntityFrameworkCore;
 using RalraRa.App.Services;
 using RalraRa.App.ViewModels;
-using RalraRa.App.ViewModels.Payments;
 using RalraRa.Core.Orders;
 using RalraRa.Core.Payments;
 using RalraRa.Data;
 using RalraRa.Data.Services;
-using RalraRa.Drawing.Models;
 using RalraRa.Localization;
 using RalraRa.Reports.Pdf.Payments;
 

@@ -1,18 +1,13 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RalraRa.App.Dialogs;
 using RalraRa.App.Localization;
-using RalraRa.App.Printing;
-using RalraRa.App.Recovery;
 using RalraRa.App.ViewModels.Common;
 using RalraRa.Core.Catalog;
 using RalraRa.Core.Pricing;
 using RalraRa.Core.Common;
-using RalraRa.Core.Customers;
 using RalraRa.Core.Orders;
 using RalraRa.Core.Payments;
-using RalraRa.Core.Validation;
 using RalraRa.Data;
 namespace RalraRa.App.ViewModels.Orders;
 

@@ -1,10 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.EntityFrameworkCore;
-using RalraRa.App.Infrastructure;
 using RalraRa.App.Localization;
 using RalraRa.App.Services;
-using RalraRa.Core.Entities;
 using RalraRa.Data;
 using RalraRa.Data.Services;
 

@@ -2,8 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
-using RalraRa.App.Hosting;
-using RalraRa.App.Messages;
 using RalraRa.App.Services;
 using RalraRa.Data.Services;
 

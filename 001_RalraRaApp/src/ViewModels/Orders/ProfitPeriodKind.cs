@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.EntityFrameworkCore;
 using RalraRa.App.Services;
-using RalraRa.Reports;
 
 namespace RalraRa.App.ViewModels.Orders;
 

@@ -9,7 +9,7 @@ public sealed record LanguageOption(string Code, string DisplayName)
     {
         ArgumentNullException.ThrowIfNull(loc);
         // Builds one option per code in AppLanguages.All, keeping that order; the display name
-        // comes from the "lang.{code}" entry of the current language.
-        return AppLanguages.All.Select(code => new LanguageOption(code, loc[$"lang.{code}"])).ToList();
+        // comes from the "Language_{code}" entry of the current language.
+        return AppLanguages.All.Select(code => new LanguageOption(code, loc[$"Language_{code}"])).ToList();
     }
 }

@@ -96,7 +96,7 @@ public sealed partial class MainViewModel : ObservableObject
         catch (Exception ex) when (ex is Microsoft.EntityFrameworkCore.DbUpdateException
             or Microsoft.Data.Sqlite.SqliteException or InvalidOperationException)
         {
-            dialogs.ShowError(loc.Format("error.generic", ex.Message));
+            dialogs.ShowError(loc.Format("Error_LoadFailed", ex.Message));
         }
     }
 

@@ -57,9 +57,7 @@ public sealed partial class SettingsViewModel : PageViewModel
         _licenceMessages = licenceMessages;
         _activation = activation;
 
-        Languages = SupportedLanguages.Codes
-            .Select(c => new LanguageOption(c, Loc[SupportedLanguages.DisplayNameKeyPrefix + c]))
-            .ToArray();
+        Languages = LanguageOption.All(Loc);
 
         SelectedLanguage = Languages.FirstOrDefault(l => l.Code == Loc.Language);
 

@@ -22,7 +22,7 @@ public sealed class ColorsTabViewModel : MaterialTabViewModel<Color>
     /// </summary>
     public ColorsTabViewModel(CatalogServices services) : base(services, MaterialKind.Accessory) { }
 
-    public override string TitleKey => "Tab_Colors";
+    public override string TitleKey => "Catalog_Tab_Colors";
 
     /// <summary>
     /// Read without tracking and sorted by code, so the list shows entries in code order and holds
@@ -38,7 +38,7 @@ public sealed class ColorsTabViewModel : MaterialTabViewModel<Color>
     {
         var count = await Usage.CountColorPricesAsync(item.Id);
         // A zero or negative count yields an empty list, so no colour-price usage line is shown.
-        return count <= 0 ? Array.Empty<string>() : new[] { Loc.Format("Usage_ColorPrices_N", count) };
+        return count <= 0 ? Array.Empty<string>() : new[] { Loc.Format("Catalog_InColorPrices", count) };
     }
 
     protected override Task OpenEditorAsync(Color? existing)
@@ -76,8 +76,8 @@ public sealed partial class ColorEditorViewModel : Common.EditorViewModel
         EndInitialization();
     }
 
-    protected override string AddTitleKey => "Cat_ColorEditor_Add_Title";
-    protected override string EditTitleKey => "Cat_ColorEditor_Edit_Title";
+    protected override string AddTitleKey => "Editor_Color_Add";
+    protected override string EditTitleKey => "Editor_Color_Edit";
 
     public IReadOnlyList<Localization.Option<ColorKind>> Kinds { get; }
 
@@ -104,17 +104,17 @@ public sealed partial class ColorEditorViewModel : Common.EditorViewModel
     {
         // The duplicate check runs only when the required check returned a code, so an empty code
         // reports one error, not two.
-        var code = errors.Required("F_Code", Code, 50);
+        var code = errors.Required(nameof(Code), Code, 50);
         if (code is not null && _takenCodes.Contains(code))
-            errors.Add("F_Code", "Validation_CodeTaken");
+            errors.Add(nameof(Code), "Validation_CodeTaken");
 
-        errors.Required("F_Name", Name, 200);
+        errors.Required(nameof(Name), Name, 200);
         // Surcharge must be a number from 0 to 500 percent.
-        errors.Number("F_Surcharge", SurchargePercent, 0m, 500m, false, true);
+        errors.Number(nameof(SurchargePercent), SurchargePercent, 0m, 500m, false, true);
 
         // The hex preview is optional; only a non-blank value must match the pattern.
         if (!string.IsNullOrWhiteSpace(PreviewHex) && !HexPattern().IsMatch(PreviewHex.Trim()))
-            errors.Add("F_PreviewHex", "Validation_HexFormat");
+            errors.Add(nameof(PreviewHex), "Validation_InvalidHexColor");
     }
 
     /// <summary>

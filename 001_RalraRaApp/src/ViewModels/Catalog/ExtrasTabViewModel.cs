@@ -19,7 +19,7 @@ public sealed class ExtrasTabViewModel : MaterialTabViewModel<Extra>
     /// </summary>
     public ExtrasTabViewModel(CatalogServices services) : base(services, null) { }
 
-    public override string TitleKey => "Tab_Extras";
+    public override string TitleKey => "Catalog_Tab_Extras";
 
     protected override Task<List<Extra>> QueryAsync(RalraRaDbContext db)
         => db.Extras.AsNoTracking().OrderBy(e => e.Code).ToListAsync();
@@ -33,8 +33,8 @@ public sealed class ExtrasTabViewModel : MaterialTabViewModel<Extra>
     protected override Task RenameAsync(RalraRaDbContext db, string oldCode, string newCode)
         => MaterialUsageService.RenameExtraAsync(db, oldCode, newCode);
 
-    protected override string ArchiveAskKey => "Cat_ExtraArchive_Ask";
-    protected override string ChangeAskKey => "Cat_ExtraChange_Ask";
+    protected override string ArchiveAskKey => "Catalog_ArchiveExtraAsk";
+    protected override string ChangeAskKey => "Catalog_ChangeExtraAsk";
 
     /// <summary>
     /// Перечень изменений единицы, правила количества и наценки.
@@ -43,13 +43,13 @@ public sealed class ExtrasTabViewModel : MaterialTabViewModel<Extra>
     {
         // Each differing field yields one line; with no differences the summary is empty.
         if (existing.Unit != edited.Unit)
-            yield return Loc.Format("Cat_ExtraChange_Unit", Loc.EnumText(existing.Unit), Loc.EnumText(edited.Unit));
+            yield return Loc.Format("Catalog_ChangeUnit", Loc.EnumText(existing.Unit), Loc.EnumText(edited.Unit));
 
         if (existing.QuantityRule != edited.QuantityRule)
-            yield return Loc.Format("Cat_ExtraChange_Rule", Loc.EnumText(existing.QuantityRule), Loc.EnumText(edited.QuantityRule));
+            yield return Loc.Format("Catalog_ChangeQuantityRule", Loc.EnumText(existing.QuantityRule), Loc.EnumText(edited.QuantityRule));
 
         if (existing.AppliesMarkup != edited.AppliesMarkup)
-            yield return Loc[edited.AppliesMarkup ? "Cat_ExtraChange_MarkupOn" : "Cat_ExtraChange_MarkupOff"];
+            yield return Loc[edited.AppliesMarkup ? "Catalog_ChangeMarkupOn" : "Catalog_ChangeMarkupOff"];
     }
 
     protected override Task OpenEditorAsync(Extra? existing)

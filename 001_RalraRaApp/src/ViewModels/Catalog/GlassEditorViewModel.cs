@@ -65,7 +65,7 @@ public sealed partial class GlassEditorViewModel : EditorViewModel
     public string FormulaHint =>
         GlassFormula.ThicknessOf(Formula) is { } total
             && !(DecimalParser.TryParse(ThicknessMm, out var entered) && entered == total)
-            ? Loc.Format(Strings.CtlGlassThicknessDerived, DecimalParser.Format(total))
+            ? Loc.Format("Editor_Glass_FormulaThickness", DecimalParser.Format(total))
             : string.Empty;
     /// <summary>
     /// Follows FormulaHint, so both are raised whenever Formula or ThicknessMm changes.
@@ -79,8 +79,8 @@ public sealed partial class GlassEditorViewModel : EditorViewModel
     private string minBillableAreaM2 = string.Empty;
 
     public IReadOnlyList<Option<Currency>> Currencies { get; }
-    protected override string AddTitleKey => Strings.CtlAddGlassTitle;
-    protected override string EditTitleKey => Strings.CtlEditGlassTitle;
+    protected override string AddTitleKey => "Editor_Glass_Add";
+    protected override string EditTitleKey => "Editor_Glass_Edit";
 
     /// <summary>Picker rows for "how shaped glass is billed" — every <see cref="ShapedGlassBilling"/> member.</summary>
     public IReadOnlyList<Option<ShapedGlassBilling>> ShapedBillings { get; }
@@ -106,19 +106,19 @@ public sealed partial class GlassEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(Strings.FieldCode, Code, 50);
+        var code = errors.Required(nameof(Code), Code, 50);
         // Only a code that passed the required and length checks is looked up among the taken
         // codes.
         if (code is not null && _takenCodes.Contains(code))
-            errors.Add(Strings.FieldCode, Strings.ThisNameIsTaken);
-        errors.Required(Strings.FieldName, Name, 200);
-        errors.MaxLength(Strings.FieldFormula, Formula, 100);
+            errors.Add(nameof(Code), "Validation_CodeTaken");
+        errors.Required(nameof(Name), Name, 200);
+        errors.MaxLength(nameof(Formula), Formula, 100);
         // Thickness is the only number with both flags set, unlike price, area and surcharge; each
         // range is inclusive of zero only as those flags allow.
-        errors.Number(Strings.FieldThicknessMm, ThicknessMm, 0m, 200m, true, true);
-        errors.Number(Strings.FieldPricePerM2, PricePerM2, 0m, 1_000_000m, false, true);
-        errors.Number(Strings.FieldMinBillableAreaM2, MinBillableAreaM2, 0m, 10m, false, true);
-        errors.Number(Strings.FieldShapedSurchargePercent, ShapedSurchargePercent, 0m, 500m, false, true);
+        errors.Number(nameof(ThicknessMm), ThicknessMm, 0m, 200m, true, true);
+        errors.Number(nameof(PricePerM2), PricePerM2, 0m, 1_000_000m, false, true);
+        errors.Number(nameof(MinBillableAreaM2), MinBillableAreaM2, 0m, 10m, false, true);
+        errors.Number(nameof(ShapedSurchargePercent), ShapedSurchargePercent, 0m, 500m, false, true);
     }
 
     /// <summary>

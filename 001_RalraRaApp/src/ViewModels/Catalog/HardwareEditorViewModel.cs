@@ -76,12 +76,12 @@ public sealed partial class HardwareEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(Tr.NomenclatureArticle, Code, 50);
+        var code = errors.Required(nameof(Code), Code, 50);
         // The uniqueness check runs only when the required-code check returned a value; the set of
         // taken codes is supplied by the caller.
         if (code is not null && _taken.Contains(code))
-            errors.Add(Tr.NomenclatureArticle, Tr.ArticleExists);
-        errors.Required(Tr.NomenclatureName, Name, 200);
-        errors.Number(Tr.NomenclaturePrice, Price, 0, 1000000, allowEmpty: false);
+            errors.Add(nameof(Code), Tr.ArticleExists);
+        errors.Required(nameof(Name), Name, 200);
+        errors.Number(nameof(Price), Price, 0, 1000000, required: true);
     }
 }

@@ -17,7 +17,7 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
     public HardwareTabViewModel(CatalogServices services)
         : base(services, MaterialKind.Hardware) { }
 
-    public override string TitleKey => "catalog.tab.hardware";
+    public override string TitleKey => "Catalog_Tab_Hardware";
 
     // Ordered by code, with the profile system loaded for the grid and the search.
     protected override Task<List<Hardware>> QueryAsync(RalraRaDbContext db) =>
@@ -56,7 +56,7 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
         // untouched.
         if (uses is { Count: > 0 })
         {
-            Services.Dialogs.ShowInfo(Loc.Format("catalog.hardware.gasketInUse", DisplayName(h), ProfileChangeMessages.FormatGlazingUses(Loc, uses)));
+            Services.Dialogs.ShowInfo(Loc.Format("Catalog_GlazingUse", DisplayName(h), ProfileChangeMessages.FormatGlazingUses(Loc, uses)));
             return;
         }
 
@@ -71,10 +71,10 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
             .Where(m => m.Used.ProfileSystem?.IsActive ?? true)
             .Select(MissingGasketLine));
 
-    private string SystemNameOf(Hardware h) => h.ProfileSystem?.Code ?? Loc["catalog.hardware.unbound"];
+    private string SystemNameOf(Hardware h) => h.ProfileSystem?.Code ?? Loc["Catalog_UniversalSystem"];
 
     private string MissingGasketLine(MissingHardwareDefault missing) =>
-        Loc.Format("catalog.hardware.missingDefault", SystemNameOf(missing.Used), Loc.EnumText(missing.Kind), missing.Used.Code);
+        Loc.Format("Catalog_HardwareDefaultMissing", SystemNameOf(missing.Used), Loc.EnumText(missing.Kind), missing.Used.Code);
 
     /// <summary>
     /// The line saying what archiving a default hardware item will replace it with, or null when
@@ -97,8 +97,8 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
             : DefaultHardware.Of(ofSystem, 0, h.Kind);
 
         var kind = Loc.EnumText(h.Kind);
-        return replacement != null ? Loc.Format("catalog.hardware.retiredBy", SystemNameOf(h), kind, replacement.Code)
-                                   : Loc.Format("catalog.hardware.notTyped", SystemNameOf(h), kind);
+        return replacement != null ? Loc.Format("Catalog_HardwareDefaultLoss", SystemNameOf(h), kind, replacement.Code)
+                                   : Loc.Format("Catalog_HardwareDefaultLossNone", SystemNameOf(h), kind);
     }
 
     protected override string DeleteQuestion(Hardware item) =>
@@ -106,7 +106,7 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
 
     protected override string ArchiveNote(Hardware item) => ArchiveNoteOf(item);
 
-    protected override string ChangeAskKey => "catalog.hardware.applyAsk";
+    protected override string ChangeAskKey => "Catalog_ChangeHardwareAsk";
 
     /// <summary>
     /// The lines naming each change of kind or unit, from the old value to the new one.
@@ -114,11 +114,11 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
     protected override IEnumerable<string> Changes(Hardware existing, Hardware edited)
     {
         if (edited.Kind != existing.Kind)
-            yield return Loc.Format("catalog.hardware.appliesKind",
+            yield return Loc.Format("Catalog_ChangeKind",
                 Loc.EnumText(existing.Kind), Loc.EnumText(edited.Kind));
 
         if (edited.Unit != existing.Unit)
-            yield return Loc.Format("catalog.hardware.appliesUnit",
+            yield return Loc.Format("Catalog_ChangeUnit",
                 Loc.EnumText(existing.Unit), Loc.EnumText(edited.Unit));
     }
 
@@ -151,7 +151,7 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
                     && (edited.Kind != HardwareKind.Gasket || edited.Unit != HardwareUnit.Meter
                         || (edited.ProfileSystemId != null && edited.ProfileSystemId != existing!.ProfileSystemId)))
                 {
-                    Services.Dialogs.ShowInfo(Loc.Format("catalog.hardware.gasketStays", DisplayName(existing!), ProfileChangeMessages.FormatGlazingUses(Loc, gasket)));
+                    Services.Dialogs.ShowInfo(Loc.Format("Catalog_GlazingChangeBlocked", DisplayName(existing!), ProfileChangeMessages.FormatGlazingUses(Loc, gasket)));
                     return false;
                 }
 
@@ -163,7 +163,7 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
                 var note = ArchiveNoteOf(existing);
                 // A null note means the item is not an active default, so there is nothing to
                 // confirm; otherwise a declined prompt cancels the save.
-                return note == null || Services.Dialogs.Confirm(Loc.Format("catalog.hardware.retireAsk", note));
+                return note == null || Services.Dialogs.Confirm(Loc.Format("Catalog_DefaultLossAsk", note));
             });
     }
 }

@@ -64,8 +64,8 @@ public sealed partial class OffcutEditorViewModel : EditorViewModel
     [ObservableProperty] private string sourceOrderNumber = string.Empty;
     [ObservableProperty] private string note = string.Empty;
 
-    protected override string AddTitleKey  => "catalog.offcut.add";
-    protected override string EditTitleKey => "catalog.offcut.edit";
+    protected override string AddTitleKey  => "Editor_Offcut_Add";
+    protected override string EditTitleKey => "Editor_Offcut_Edit";
 
     public void ApplyTo(Offcut o)
     {
@@ -83,16 +83,16 @@ public sealed partial class OffcutEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        errors.Required("label.code", Code, 50);
+        errors.Required(nameof(Code), Code, 50);
         // System is required, and colour length-checked, only where HasSystemAndColor is true.
         if (HasSystemAndColor)
         {
-            errors.Required("label.system", SystemCode, 50);
-            errors.MaxLength("label.color",  ColorCode, 50);
+            errors.Required(nameof(SystemCode), SystemCode, 50);
+            errors.MaxLength(nameof(ColorCode),  ColorCode, 50);
         }
-        errors.Number("catalog.label.length", LengthMm, 0m, 12000m, true, true);
-        errors.MaxLength("order.field.sourceOrder", SourceOrderNumber, 100);
-        errors.MaxLength("label.notes", Note, 500);
+        errors.Number(nameof(LengthMm), LengthMm, 0m, 12000m, true, true);
+        errors.MaxLength(nameof(SourceOrderNumber), SourceOrderNumber, 100);
+        errors.MaxLength(nameof(Note), Note, 500);
     }
 
     /// <summary>

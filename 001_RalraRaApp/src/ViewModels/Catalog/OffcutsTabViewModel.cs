@@ -11,7 +11,7 @@ public sealed class OffcutsTabViewModel : CatalogTabViewModel<Offcut>
 {
     public OffcutsTabViewModel(CatalogServices services) : base(services) { }
 
-    public override string TitleKey => "offcut.list_title";
+    public override string TitleKey => "Catalog_Tab_Offcuts";
 
     /// <summary>All offcuts, ordered by their cut group key and longest-first within a group.</summary>
     protected override async Task<List<Offcut>> QueryAsync(RalraRaDbContext db)

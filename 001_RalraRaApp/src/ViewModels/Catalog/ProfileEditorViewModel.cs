@@ -84,8 +84,8 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
     [ObservableProperty] private Option<Currency>? newColorCurrency;
     [ObservableProperty] private string colorPriceError = "";
 
-    protected override string AddTitleKey => "Title_Profile_Add";
-    protected override string EditTitleKey => "Title_Profile_Edit";
+    protected override string AddTitleKey => "Editor_Profile_Add";
+    protected override string EditTitleKey => "Editor_Profile_Edit";
 
     /// <summary>
     /// Writes every field back without re-checking, so it assumes Validate passed and that system,
@@ -126,21 +126,21 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(Ti.Code, Code, 50);
-        if (code is not null && codeTaken(SelectedSystem!.Value, code)) errors.Add(Ti.Code, Ti.ExistsInSystem);
-        errors.Required(Ti.Name, Name, 200);
-        errors.Number(Ti.FaceWidth, FaceWidthMm, 0, 1000);
-        errors.Number(Ti.Depth, DepthMm, 0, 1000);
+        var code = errors.Required(nameof(Code), Code, 50);
+        if (code is not null && codeTaken(SelectedSystem!.Value, code)) errors.Add(nameof(Code), Ti.ExistsInSystem);
+        errors.Required(nameof(Name), Name, 200);
+        errors.Number(nameof(FaceWidthMm), FaceWidthMm, 0, 1000);
+        errors.Number(nameof(DepthMm), DepthMm, 0, 1000);
         // Track count and weight may be left empty; track must lie between 1 and 6 and must be a
         // whole number, because ApplyTo truncates it to an int.
-        var track = errors.Number(Ti.Track, TrackCount, 1, 6, false, false);
-        if (track is decimal tc && tc != Math.Truncate(tc)) errors.Add(Ti.Track, Ti.MustBeInteger);
-        var weight = errors.Number(Ti.Weight, WeightKgPerM, 0, 100, false, false);
-        errors.Number(Ti.Price, Price, 0, 1_000_000, allowEmpty: false);
+        var track = errors.Number(nameof(TrackCount), TrackCount, 1, 6, false, false);
+        if (track is decimal tc && tc != Math.Truncate(tc)) errors.Add(nameof(TrackCount), Ti.MustBeInteger);
+        var weight = errors.Number(nameof(WeightKgPerM), WeightKgPerM, 0, 100, false, false);
+        errors.Number(nameof(Price), Price, 0, 1_000_000, required: true);
         // Per-metre pricing needs a positive weight. The check is skipped when weight already has
         // an error, so a single field never gets two messages.
-        if (SelectedPriceUnit!.Value == PriceUnit.PerMeter && !errors.Has(Ti.Weight) && (weight ?? 0) <= 0)
-            errors.Add(Ti.Weight, Ti.WeightRequired);
+        if (SelectedPriceUnit!.Value == PriceUnit.PerMeter && !errors.Has(nameof(WeightKgPerM)) && (weight ?? 0) <= 0)
+            errors.Add(nameof(WeightKgPerM), Ti.WeightRequired);
     }
 
     [RelayCommand]

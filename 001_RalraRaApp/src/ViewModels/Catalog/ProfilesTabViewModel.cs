@@ -26,7 +26,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         _curtainWallGaps = [];
     }
 
-    public override string TitleKey => "catalog.tab.profiles";
+    public override string TitleKey => "Catalog_Tab_Profiles";
 
     protected override async Task<List<Profile>> QueryAsync(RalraRaDbContext db)
     {
@@ -106,12 +106,12 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
             var missing = Items.Where(p => p.ProfileSystem.IsActive)
                                .GroupBy(p => p.ProfileSystemId)
                                .SelectMany(g => DefaultProfiles.Missing(g)
-                                                               .Select(x => Loc.Format("catalog.profiles.missing",
+                                                               .Select(x => Loc.Format("Catalog_DefaultMissing",
                                                                    g.First().ProfileSystem.Code,
                                                                    Loc.EnumText(x.Role), x.Used.Code)))
-                               .Concat(_slidingGaps.Select(x => Loc.Format("catalog.profiles.frame-missing",
+                               .Concat(_slidingGaps.Select(x => Loc.Format("Catalog_SlidingRailsMissing",
                                    x.SystemCode, Describe(x.Missing))))
-                               .Concat(_curtainWallGaps.Select(x => Loc.Format("catalog.profiles.wall-frame",
+                               .Concat(_curtainWallGaps.Select(x => Loc.Format("Catalog_CurtainWallRoleMissing",
                                    x.SystemCode, Loc.EnumText(x.Role))));
             // The result is an empty string when nothing is missing.
             return string.Join("\n", missing);
@@ -123,9 +123,9 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         var parts = new[]
         {
             f.HardwareCodes.Count > 0
-                ? Loc.Format("catalog.profiles.need", string.Join(", ", f.HardwareCodes))
+                ? Loc.Format("Catalog_SlidingSignHardware", string.Join(", ", f.HardwareCodes))
                 : null,
-            f.HasEndMachining ? Loc["catalog.profiles.need-machining"] : null
+            f.HasEndMachining ? Loc["Catalog_SlidingSignMachining"] : null
         };
         // Null parts are dropped, and the result is empty when neither hardware nor machining is
         // missing.
@@ -142,8 +142,8 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         var replacement = DefaultProfiles.Of(Items.Where(x => x.ProfileSystemId == p.ProfileSystemId && x.Id != p.Id), p.Role);
         var role = Loc.EnumText(p.Role);
         return replacement == null
-            ? Loc.Format("catalog.profiles.default-last", p.ProfileSystem.Code, role)
-            : Loc.Format("catalog.profiles.default-remove", p.ProfileSystem.Code, role, replacement.Code);
+            ? Loc.Format("Catalog_DefaultLossNone", p.ProfileSystem.Code, role)
+            : Loc.Format("Catalog_DefaultLoss", p.ProfileSystem.Code, role, replacement.Code);
     }
 
     protected override string DeleteQuestion(Profile item) =>
@@ -165,7 +165,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         // and the profile is neither deleted nor archived.
         if (glazing != null && glazing.Count > 0)
         {
-            Services.Dialogs.ShowInfo(Loc.Format("catalog.profiles.used", DisplayName(p), ProfileChangeMessages.FormatGlazingUses(Loc, glazing)));
+            Services.Dialogs.ShowInfo(Loc.Format("Catalog_GlazingUse", DisplayName(p), ProfileChangeMessages.FormatGlazingUses(Loc, glazing)));
             return;
         }
 
@@ -183,7 +183,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         if (orders.Count > 0)
             notes.Add(ProfileChangeMessages.FormatOrderUses(Loc, orders));
         if (inRules)
-            notes.Add(Loc["catalog.profiles.in-rules"]);
+            notes.Add(Loc["Catalog_InRules"]);
         // The leading line break leaves a blank line between the usage list and the default note.
         if (DefaultNote(p) is { } defaultNote)
             notes.Add("\n" + defaultNote);
@@ -194,11 +194,11 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         // user only gets the reason.
         if (p.IsArchived)
         {
-            Services.Dialogs.ShowInfo(Loc.Format("catalog.profiles.archived-in-use", DisplayName(p), detail));
+            Services.Dialogs.ShowInfo(Loc.Format("Catalog_ArchivedStays", DisplayName(p), detail));
             return;
         }
 
-        if (!Services.Dialogs.Confirm(Loc.Format("catalog.profiles.delete-confirm", DisplayName(p), detail)))
+        if (!Services.Dialogs.Confirm(Loc.Format("Catalog_ArchiveAsk", DisplayName(p), detail)))
             return;
 
         // Archiving instead of deleting keeps the rows that orders and rules point at.
@@ -223,7 +223,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         // Without any system a profile cannot be placed, so the editor is not opened.
         if (systems.Count == 0)
         {
-            Services.Dialogs.ShowInfo(Loc["catalog.profiles.need-system"]);
+            Services.Dialogs.ShowInfo(Loc["Catalog_NeedSystemFirst"]);
             return;
         }
 
@@ -317,7 +317,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         if (glazing.Count == 0 || proposed.Role == ProfileRole.Bead && proposed.ProfileSystemId == existing.ProfileSystemId)
             return true;
 
-        Services.Dialogs.ShowInfo(Loc.Format("catalog.profiles.muntin-used", DisplayName(existing), ProfileChangeMessages.FormatGlazingUses(Loc, glazing)));
+        Services.Dialogs.ShowInfo(Loc.Format("Catalog_GlazingChangeBlocked", DisplayName(existing), ProfileChangeMessages.FormatGlazingUses(Loc, glazing)));
         return false;
     }
 
@@ -332,7 +332,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         // Any order use, affected or not, forbids moving to another system.
         if (orders.Count > 0 && proposed.ProfileSystemId != existing.ProfileSystemId)
         {
-            Services.Dialogs.ShowInfo(Loc.Format("catalog.profiles.muntin-move", DisplayName(existing), ProfileChangeMessages.FormatOrderUses(Loc, orders)));
+            Services.Dialogs.ShowInfo(Loc.Format("Catalog_MoveBlocked", DisplayName(existing), ProfileChangeMessages.FormatOrderUses(Loc, orders)));
             return false;
         }
 
@@ -341,7 +341,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         if (proposed.Role != existing.Role || proposed.ProfileSystemId != existing.ProfileSystemId)
         {
             var note = DefaultNote(existing);
-            if (note != null && !Services.Dialogs.Confirm(Loc.Format("catalog.profiles.default-change", note)))
+            if (note != null && !Services.Dialogs.Confirm(Loc.Format("Catalog_DefaultLossAsk", note)))
                 return false;
         }
 
@@ -354,8 +354,8 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         // The rename line is shown only when the code really changes.
         var rename = proposed.Code == existing.Code
             ? null
-            : Loc.Format("catalog.profiles.rename", existing.Code, proposed.Code);
-        return ProfileChangeMessages.ConfirmChanges(Loc, Services.Dialogs, "catalog.profiles.orders-changed",
+            : Loc.Format("Catalog_ChangeCode", existing.Code, proposed.Code);
+        return ProfileChangeMessages.ConfirmChanges(Loc, Services.Dialogs, "Catalog_ChangeAsk",
             ProfileChangeMessages.DescribeProfileChanges(Loc, existing, proposed.Role, proposed.FaceWidthMm), rename, affected);
     }
 }

@@ -128,27 +128,27 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(Tr.MaterialCode, Code, 50);
+        var code = errors.Required(nameof(Code), Code, 50);
         // The uniqueness check uses the code returned by the required-field check; nothing is
         // checked if that code is null.
         if (code is not null && _takenCodes.Contains(code))
-            errors.Add(Tr.MaterialCode, Tr.CodeMustBeUnique);
+            errors.Add(nameof(Code), Tr.CodeMustBeUnique);
 
-        errors.Required(Tr.Name, Name, 200);
-        errors.Number(Tr.ThicknessMm, ThicknessMm, 0, 20);
+        errors.Required(nameof(Name), Name, 200);
+        errors.Number(nameof(ThicknessMm), ThicknessMm, 0, 20);
 
-        var weight = errors.Number(Tr.WeightKgPerM, WeightKgPerM, 0, 100);
-        errors.Number(Tr.Price, Price, 0, 1000000);
-        errors.Number(Tr.EndDeductionMm, EndDeductionMm, 0, 500);
+        var weight = errors.Number(nameof(WeightKgPerM), WeightKgPerM, 0, 100);
+        errors.Number(nameof(Price), Price, 0, 1000000);
+        errors.Number(nameof(EndDeductionMm), EndDeductionMm, 0, 500);
 
-        var stockError = StockLengths.Validate(StockBarLengthsText, Tr.StockBarLengths);
-        if (stockError is not null) errors.Add(Tr.StockBarLengths, stockError);
+        var stockError = StockLengths.Validate(StockBarLengthsText, nameof(StockBarLengthsText));
+        if (stockError is not null) errors.Add(nameof(StockBarLengthsText), stockError);
 
         // Pricing per piece requires a weight above zero; "weight is <= 0" is false when the
         // weight could not be read, so only the number error is shown then.
         if (SelectedPriceUnit.Value == PriceUnit.PerPiece && weight is <= 0)
         {
-            errors.Add(Tr.WeightKgPerM, Tr.UnitCountHasNoPrice);
+            errors.Add(nameof(WeightKgPerM), Tr.UnitCountHasNoPrice);
         }
     }
 

@@ -18,13 +18,13 @@ public sealed class RuleRow
         ValueMm = rule.ValueMm;
         Note = rule.Note;
         IsVerified = rule.IsVerified;
-        StateText = rule.IsVerified ? string.Empty : loc["Catalog.StateNotVerified"];
+        StateText = rule.IsVerified ? string.Empty : loc["Rule_Unverified"];
         KindText = loc.EnumText(rule.Kind);
         FrameText = Name(profiles, rule.FrameProfileId);
         // A missing target reads as the whole opening only for kinds where the validator allows no
         // target; otherwise it shows the empty name.
         TargetText = !rule.TargetProfileId.HasValue && ProfileRuleValidator.TargetOptional(rule.Kind)
-            ? loc["Catalog.TargetWholeOpening"]
+            ? loc["Rule_WholeOpening"]
             : Name(profiles, rule.TargetProfileId);
     }
 

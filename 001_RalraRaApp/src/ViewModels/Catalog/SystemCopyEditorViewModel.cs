@@ -15,7 +15,7 @@ public sealed partial class SystemCopyEditorViewModel : EditorViewModel
     public SystemCopyEditorViewModel(Loc loc, ProfileSystem source, IReadOnlySet<string> takenCodes) : base(loc, true)
     {
         this.takenCodes = takenCodes;
-        SourceText = loc.Format("Catalog.CopySystem", source.Code + " — " + source.Name);
+        SourceText = loc.Format("Editor_SystemCopy_Hint", source.Code + " — " + source.Name);
         // The code starts empty so a copy never silently reuses the source code, which takenCodes
         // would reject anyway.
         Code = string.Empty;
@@ -23,15 +23,15 @@ public sealed partial class SystemCopyEditorViewModel : EditorViewModel
         EndInitialization();
     }
     public string SourceText { get; }
-    protected override string AddTitleKey => "Catalog.SystemDialog";
-    protected override string EditTitleKey => "Catalog.SystemDialog";
+    protected override string AddTitleKey => "Editor_SystemCopy_Title";
+    protected override string EditTitleKey => "Editor_SystemCopy_Title";
     protected override void Validate(ErrorCollector errors)
     {
-        var normalizedCode = errors.Required("Field.Code", Code, 50);
+        var normalizedCode = errors.Required(nameof(Code), Code, 50);
         // Required returns null when the code is missing or too long, so the duplicate check runs
         // only on a usable, normalized code.
         if (normalizedCode is not null && takenCodes.Contains(normalizedCode))
-            errors.Add("Field.Code", "Catalog.Error.DuplicateSystemCode");
-        errors.Required("Field.Name", Name, 200);
+            errors.Add(nameof(Code), "Validation_CodeTaken");
+        errors.Required(nameof(Name), Name, 200);
     }
 }

@@ -229,48 +229,48 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(Loc.T.Code, Code, 50);
+        var code = errors.Required(nameof(Code), Code, 50);
         // Required returns null when the code is missing or too long. In that case the duplicate
         // check is skipped, so only one error is shown for the field.
-        if (code is not null && _codes.Contains(code)) errors.Add(Loc.T.Code, Loc.T.CatalogCodeDuplicate);
-        errors.Required(Loc.T.Name, Name, 200);
-        errors.MaxLength(Loc.T.Manufacturer, Manufacturer, 100);
-        errors.Number(Loc.T.WeldAllowance, WeldAllowancePerEndMm, 0, 20);
-        errors.Number(Loc.T.SawKerf, SawKerfMm, 0, 20);
-        var lengths = StockLengths.Validate(StockBarLengthsText, Loc.T.StockBarLengths);
-        if (lengths is not null) errors.Add(Loc.T.StockBarLengths, lengths);
-        errors.Number(Loc.T.BarEndTrim, BarEndTrimMm, 0, 200);
-        errors.Number(Loc.T.MinReusableOffcut, MinReusableOffcutMm, 0, 6000);
+        if (code is not null && _codes.Contains(code)) errors.Add(nameof(Code), Loc.T.CatalogCodeDuplicate);
+        errors.Required(nameof(Name), Name, 200);
+        errors.MaxLength(nameof(Manufacturer), Manufacturer, 100);
+        errors.Number(nameof(WeldAllowancePerEndMm), WeldAllowancePerEndMm, 0, 20);
+        errors.Number(nameof(SawKerfMm), SawKerfMm, 0, 20);
+        var lengths = StockLengths.Validate(StockBarLengthsText, nameof(StockBarLengthsText));
+        if (lengths is not null) errors.Add(nameof(StockBarLengthsText), lengths);
+        errors.Number(nameof(BarEndTrimMm), BarEndTrimMm, 0, 200);
+        errors.Number(nameof(MinReusableOffcutMm), MinReusableOffcutMm, 0, 6000);
         // Unlike the other allowances, the minimum field size cannot be zero. Its lower bound is
         // 10.
-        errors.Number(Loc.T.MinFieldSize, MinFieldSizeMm, 10, 6000);
-        errors.Number(Loc.T.MinSashWidth, MinSashWidthMm, 100, 6000);
-        errors.Number(Loc.T.MinSashHeight, MinSashHeightMm, 100, 6000);
-        errors.Number(Loc.T.MaxSashWidth, MaxSashWidthMm, 100, 6000);
-        errors.Number(Loc.T.MaxSashHeight, MaxSashHeightMm, 100, 6000);
-        errors.Number(Loc.T.MaxDoorLeafWidth, MaxDoorLeafWidthMm, 100, 6000);
-        errors.Number(Loc.T.MaxDoorLeafHeight, MaxDoorLeafHeightMm, 100, 6000);
-        errors.Number(Loc.T.MaxSlidingSashWidth, MaxSlidingSashWidthMm, 100, 6000);
-        errors.Number(Loc.T.MaxSlidingSashHeight, MaxSlidingSashHeightMm, 100, 6000);
-        errors.Number(Loc.T.MinShapedSashSide, MinShapedSashSideMm, 0, 3000);
+        errors.Number(nameof(MinFieldSizeMm), MinFieldSizeMm, 10, 6000);
+        errors.Number(nameof(MinSashWidthMm), MinSashWidthMm, 100, 6000);
+        errors.Number(nameof(MinSashHeightMm), MinSashHeightMm, 100, 6000);
+        errors.Number(nameof(MaxSashWidthMm), MaxSashWidthMm, 100, 6000);
+        errors.Number(nameof(MaxSashHeightMm), MaxSashHeightMm, 100, 6000);
+        errors.Number(nameof(MaxDoorLeafWidthMm), MaxDoorLeafWidthMm, 100, 6000);
+        errors.Number(nameof(MaxDoorLeafHeightMm), MaxDoorLeafHeightMm, 100, 6000);
+        errors.Number(nameof(MaxSlidingSashWidthMm), MaxSlidingSashWidthMm, 100, 6000);
+        errors.Number(nameof(MaxSlidingSashHeightMm), MaxSlidingSashHeightMm, 100, 6000);
+        errors.Number(nameof(MinShapedSashSideMm), MinShapedSashSideMm, 0, 3000);
         // The slope must be strictly between 0 and 90 degrees: 1 to 89 inclusive.
-        errors.Number(Loc.T.MaxShapedSashSlope, MaxShapedSashSlopeDeg, 1, 89);
-        var hinges = errors.Number(Loc.T.DoorHingeCount, DoorHingeCount, 0, 10);
+        errors.Number(nameof(MaxShapedSashSlopeDeg), MaxShapedSashSlopeDeg, 1, 89);
+        var hinges = errors.Number(nameof(DoorHingeCount), DoorHingeCount, 0, 10);
         // Number accepts fractions, so a count like 2.5 is rejected here. ApplyTo casts with
         // (int), which would truncate 2.5 to 2 if this check were skipped.
-        if (hinges is { } n && n != decimal.Truncate(n)) errors.Add(Loc.T.DoorHingeCount, Loc.T.BladeMustBeInteger);
-        errors.Number(Loc.T.SashHandleHeight, SashHandleHeightPercent, 0, 100);
-        errors.Number(Loc.T.DoorHandleHeight, DoorHandleHeightMm, 0, 3000);
-        Range(errors, Loc.T.MinSashWidth, MinSashWidthMm, MaxSashWidthMm);
-        Range(errors, Loc.T.MinSashHeight, MinSashHeightMm, MaxSashHeightMm);
-        Range(errors, Loc.T.MinSashWidth, MinSashWidthMm, MaxDoorLeafWidthMm);
-        Range(errors, Loc.T.MinSashHeight, MinSashHeightMm, MaxDoorLeafHeightMm);
-        Range(errors, Loc.T.MinSashWidth, MinSashWidthMm, MaxSlidingSashWidthMm);
-        Range(errors, Loc.T.MinSashHeight, MinSashHeightMm, MaxSlidingSashHeightMm);
+        if (hinges is { } n && n != decimal.Truncate(n)) errors.Add(nameof(DoorHingeCount), Loc.T.BladeMustBeInteger);
+        errors.Number(nameof(SashHandleHeightPercent), SashHandleHeightPercent, 0, 100);
+        errors.Number(nameof(DoorHandleHeightMm), DoorHandleHeightMm, 0, 3000);
+        Range(errors, nameof(MinSashWidthMm), MinSashWidthMm, MaxSashWidthMm);
+        Range(errors, nameof(MinSashHeightMm), MinSashHeightMm, MaxSashHeightMm);
+        Range(errors, nameof(MinSashWidthMm), MinSashWidthMm, MaxDoorLeafWidthMm);
+        Range(errors, nameof(MinSashHeightMm), MinSashHeightMm, MaxDoorLeafHeightMm);
+        Range(errors, nameof(MinSashWidthMm), MinSashWidthMm, MaxSlidingSashWidthMm);
+        Range(errors, nameof(MinSashHeightMm), MinSashHeightMm, MaxSlidingSashHeightMm);
         // Door systems may not keep glazing rows that use a glazing pocket. Switching an existing
         // system to Door with such rows blocks saving.
         if (SelectedSystemKind!.Value == SystemKind.Door && GlazingRows.Any(a => a.UsesGlazingPocket))
-            errors.Add(Loc.T.ErrorKindMismatch, Loc.T.CatalogDoorGlazingBanned);
+            errors.Add(nameof(SelectedSystemKind), Loc.T.CatalogDoorGlazingBanned);
     }
 
     private static void Range(ErrorCollector errors, string label, string? min, string? max)

@@ -34,8 +34,8 @@ public sealed partial class ConstructorViewModel
     /// when both are present.
     /// </summary>
     public string? DrawingMessage => !HasCatalog
-        ? Loc["construction.drawing.no_catalog"]
-        : Geometry is null ? Loc["construction.drawing.no_geometry"] : null;
+        ? Loc["Constructor_NoCatalog"]
+        : Geometry is null ? Loc["Constructor_CannotDraw"] : null;
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasErrors))]
@@ -90,8 +90,8 @@ public sealed partial class ConstructorViewModel
     private string? MissingText(ProfileRole? role) => role switch
     {
         null => null,
-        ProfileRole.Track => Loc["construction.validation.track"],
-        _ => Loc.Format("construction.validation.missing", Loc.EnumText(role.Value))
+        ProfileRole.Track => Loc["Validation_Construction_SlidingTrack"],
+        _ => Loc.Format("Validation_Construction_ProfileMissing", Loc.EnumText(role.Value))
     };
 
     [ObservableProperty]

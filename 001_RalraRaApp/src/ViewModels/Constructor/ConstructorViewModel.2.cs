@@ -234,7 +234,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     }
 
     [RelayCommand(CanExecute = nameof(IsSplitSelected))]
-    private void RemoveSplit()
+    private void RemoveDivider()
     {
         if (SelectedSplit is not { } split || Construction is not { } construction)
         {

@@ -406,7 +406,7 @@ public sealed partial class ConstructorViewModel
 
     private List<Option<string>> GlassOptions(string? current)
     {
-        return ColorOptions(Loc["ConstructorNoGlass"], Catalog?.Glasses ?? [], current);
+        return ColorOptions(Loc["Constructor_NoGlass"], Catalog?.Glasses ?? [], current);
     }
 
     /// <summary>The selectable materials of a set; a current code missing
@@ -443,6 +443,6 @@ public sealed partial class ConstructorViewModel
     /// The banner is empty outside order-line editing.
     /// </summary>
     public string OrderItemBannerText => _orderItemEdit is { } edit
-        ? Loc.Format("ConstructorOrderItemBannerFormat", edit.OrderNumber, edit.Item.Position, edit.Item.Name)
+        ? Loc.Format("Constructor_EditingOrderItem", edit.OrderNumber, edit.Item.Position, edit.Item.Name)
         : string.Empty;
 }

@@ -40,12 +40,12 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // proposed but unpinned materials remain.
             if (proposed.Count > 0)
             {
-                return Loc.Format("Constructor.Pin.Unpinned", Loc.PinsText(proposed));
+                return Loc.Format("Constructor_UnpinnedWillPin", Loc.PinsText(proposed));
             }
 
             return MaterialPinning.Unpinned(construction).IsEmpty
                 ? null
-                : Loc["Constructor.Pin.Stale"];
+                : Loc["Constructor_UnpinnedCannotPin"];
         }
     }
 
@@ -71,7 +71,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
                 : null;
             return differences is { Count: > 0 }
                 ? string.Join(Loc["PositionTable.Separator"], differences.Select(
-                    d => Loc.Format("Constructor.Reinforcement.Row", d.Reference, d.Pinned, d.Selected)))
+                    d => Loc.Format("Constructor_ReinforcementDiffers", d.Reference, d.Pinned, d.Selected)))
                 : null;
         }
     }

@@ -27,7 +27,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         Construction? construction = Construction;
         if (construction is null || Geometry is null)
         {
-            dialogs.ShowError(Loc["Constructions.NoConstruction"]);
+            dialogs.ShowError(Loc["Bom_NoGeometry"]);
             return;
         }
 
@@ -64,7 +64,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return id != null;
         });
         if (dialogs.ShowEditor(editor) && id is { } orderId &&
-            dialogs.Confirm(Loc.Format("Orders.AddToOrderSaved", [customer])))
+            dialogs.Confirm(Loc.Format("Constructor_AddedToOrder", [customer])))
         {
             await orderSession.OpenOrderAsync(orderId);
         }
@@ -99,7 +99,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         catch (OrderLockedException)
         {
             // A locked order leaves the item unsaved and the page open.
-            dialogs.ShowError(Loc["Orders.Locked"]);
+            dialogs.ShowError(Loc["Order_Locked"]);
             return;
         }
 

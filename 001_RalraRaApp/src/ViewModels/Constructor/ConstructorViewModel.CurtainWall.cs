@@ -19,7 +19,7 @@ public sealed partial class ConstructorViewModel
     private int SelectedGridColumn => Geometry is { } geometry
         ? CurtainWallGrid.ColumnOf(geometry, SelectedNodeId) : 1;
 
-    public string GridRowsLabel => Loc.Format("curtain_wall.grid.rows_for_column",
+    public string GridRowsLabel => Loc.Format("Constructor_GridRows",
         SelectedGridColumn);
 
     /// <summary>

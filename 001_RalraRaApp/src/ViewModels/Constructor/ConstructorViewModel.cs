@@ -51,6 +51,10 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
     private bool _suppressHistory;
 
+    public override string TitleKey => "Menu_Constructor";
+
+    public override string IconGlyph => RalraRa.App.UI.Icons.Constructor;
+
     [ObservableProperty]
     public partial BillOfMaterials? Bom { get; private set; }
 

@@ -57,16 +57,16 @@ public sealed partial class AddToOrderEditorViewModel : CustomerChoiceEditorView
         // an order for an existing one.
         if (ToNewOrder)
         {
-            errors.NotNull(UI.Field_Customer, SelectedCustomer);
+            errors.NotNull(nameof(SelectedCustomer), SelectedCustomer);
         }
         else
         {
-            errors.NotNull(UI.Field_Order, SelectedOrder);
+            errors.NotNull(nameof(SelectedOrder), SelectedOrder);
         }
 
-        errors.Required(UI.Field_Name, Name, 200);
+        errors.Required(nameof(Name), Name, 200);
         // This uses the same quantity rules as the item editor, so both dialogs accept the same
         // values.
-        OrderItemEditorViewModel.ValidateQuantity(errors, UI.Field_Quantity, Quantity);
+        OrderItemEditorViewModel.ValidateQuantity(errors, nameof(Quantity), Quantity);
     }
 }

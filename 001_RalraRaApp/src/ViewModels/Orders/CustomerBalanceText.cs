@@ -24,18 +24,18 @@ public sealed record CustomerBalanceText(string Short, string Detail)
             // e.g. -150 shows as 150.
             if (c.Balance < 0)
             {
-                return loc.Format("CustomersBalanceShortCredit", Amt(-c.Balance, c.Currency));
+                return loc.Format("Customer_Credit", Amt(-c.Balance, c.Currency));
             }
             if (c.Balance > 0)
             {
-                return loc.Format("CustomersBalanceShortDebt", Amt(c.Balance, c.Currency));
+                return loc.Format("Customer_Debt", Amt(c.Balance, c.Currency));
             }
             // The zero case passes the currency itself, not a formatted amount.
-            return loc.Format("CustomersBalanceShortZero", c.Currency);
+            return loc.Format("Customer_Settled", c.Currency);
         }
 
         // Each detail line ends with that currency's short line.
         string Detail(CustomerBalance c) =>
-            loc.Format("CustomersBalanceDetailFormat", Amt(c.Due, c.Currency), Amt(c.Paid, c.Currency), Short(c));
+            loc.Format("Customer_BalanceDetail", Amt(c.Due, c.Currency), Amt(c.Paid, c.Currency), Short(c));
     }
 }

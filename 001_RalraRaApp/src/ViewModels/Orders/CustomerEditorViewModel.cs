@@ -64,17 +64,17 @@ public sealed partial class CustomerEditorViewModel : EditorViewModel
     protected override void Validate(ErrorCollector errors)
     {
         // Name is the only required field; the limit of 200 matches Address.
-        errors.Required(Loc.EditorFieldName, Name, 200);
-        errors.MaxLength(Loc.EditorFieldPhone, Phone, 100);
-        errors.MaxLength(Loc.EditorFieldAddress, Address, 200);
-        errors.MaxLength(Loc.EditorFieldTaxId, TaxId, 100);
-        errors.MaxLength(Loc.EditorFieldNote, Note, 500);
+        errors.Required(nameof(Name), Name, 200);
+        errors.MaxLength(nameof(Phone), Phone, 100);
+        errors.MaxLength(nameof(Address), Address, 200);
+        errors.MaxLength(nameof(TaxId), TaxId, 100);
+        errors.MaxLength(nameof(Note), Note, 500);
         // The e-mail check runs only when MaxLength returns a non-null value; it requires just an
         // '@' anywhere in the text.
-        string? email = errors.MaxLength(Loc.EditorFieldEmail, Email, 100);
+        string? email = errors.MaxLength(nameof(Email), Email, 100);
         if (email is not null && !email.Contains('@'))
         {
-            errors.Add(Loc.EditorFieldEmail, Loc.VEmail);
+            errors.Add(nameof(Email), Loc.VEmail);
         }
     }
 }

@@ -91,5 +91,5 @@ public sealed partial class NewOrderEditorViewModel : CustomerChoiceEditorViewMo
     /// Only the customer is required; a currency is always preselected.
     /// </summary>
     protected override void Validate(ErrorCollector errors) =>
-        errors.NotNull(L.LblCustomer, SelectedCustomer);
+        errors.NotNull(nameof(SelectedCustomer), SelectedCustomer);
 }

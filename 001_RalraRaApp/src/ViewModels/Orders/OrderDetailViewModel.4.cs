@@ -22,7 +22,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // The selection is read once into a local so the guarded export prints the payment
         // selected when the command ran, even if the selection changes while it awaits.
         var payment = SelectedPayment;
-        return payment is null ? Task.CompletedTask : RunGuardedAsync(() => ExportReceiptAsync(payment));
+        return payment is null ? Task.CompletedTask : RunGuardedAsync(() => PrintReceiptAsync(payment.Payment.Id));
     }
 
     /// <summary>

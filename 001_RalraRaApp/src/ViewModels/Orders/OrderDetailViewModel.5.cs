@@ -57,9 +57,9 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     public async Task DeleteItemAsync(OrderItem item)
     {
-        var message = Loc().Format("order.item.deleteConfirm", $"{item.Position}. {item.Name}");
+        var message = Loc().Format("Confirm_Delete", $"{item.Position}. {item.Name}");
         if (item.Extras.Count > 0)
-            message += $"\n{Loc().Format("orderDetail.extras", string.Join(", ", item.OrderedExtras.Select(e => e.Name)))}";
+            message += $"\n{Loc().Format("Order_DeleteWithExtras", string.Join(", ", item.OrderedExtras.Select(e => e.Name)))}";
         if (!_services.Dialogs.Confirm(message))
             return;
         Order.RemoveItem(item);
@@ -100,7 +100,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     public async Task DeleteExtraAsync(OrderExtra extra, OrderItem? item)
     {
-        if (!_services.Dialogs.Confirm(Loc().Format("order.item.deleteConfirm", extra.Name)))
+        if (!_services.Dialogs.Confirm(Loc().Format("Confirm_Delete", extra.Name)))
             return;
         (item?.Extras ?? Order.Extras).Remove(extra);
         await RefreshAsync();
@@ -112,7 +112,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // pass.
         if (!_services.Gate.EnsureCanExport() || !IsSaved() || !Integrity() || !RequireCurrentPricing())
             return;
-        var path = _services.Dialogs.PickSaveFile(Loc()["dialog.saveOrderPdf"], $"{Order.Number}.pdf", null);
+        var path = _services.Dialogs.PickSaveFile(Loc()["Pdf_FileFilter"], $"{Order.Number}.pdf", null);
         if (path is null) return;
         try
         {
@@ -122,11 +122,11 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             {
                 OrderWorkbook.Write(stream, Order, Order.CalculateTotals(_pricing.Vat), _pricing.Settings.Name, Loc().Culture, _services.Licence.Current().IsPro());
             }
-            _services.Dialogs.ShowInfo(Loc().Format("orderDetail.pdfSaved", path));
+            _services.Dialogs.ShowInfo(Loc().Format("Excel_ExportDone", path));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            _services.Dialogs.ShowError(Loc().Format("orderDetail.pdfFailed", ex.Message));
+            _services.Dialogs.ShowError(Loc().Format("Error_FileWrite", ex.Message));
         }
     }
 
@@ -141,11 +141,11 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             await ReloadAfterLockAsync();
             return;
         }
-        var message = Loc().Format("orders.pin.message", Order.Number, JoinPositions(pins));
+        var message = Loc().Format("Order_PinQuestion", Order.Number, JoinPositions(pins));
         var invalid = pins.Where(p => !p.IsValid).Select(PinLabel).ToList();
         // Invalid pins are listed in the confirmation but never sent for pinning.
         if (invalid.Count > 0)
-            message += "\n" + Loc().Format("orders.pin.cannotPin", string.Join(", ", invalid));
+            message += "\n" + Loc().Format("Order_PinSkipped", string.Join(", ", invalid));
         if (!_services.Dialogs.Confirm(message))
             return;
         var errors = await _services.Orders.PinLockedAsync(Order.Id, pins);

@@ -73,14 +73,14 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         pricing = await LoadPricing(services);
         await ReloadAsync();
         if (errors.Count == 0)
-            services.Dialogs.ShowInfo(L["MsgSaved"]);
+            services.Dialogs.ShowInfo(L["Order_SnapshotUpdated"]);
     }
 
     /// <summary>
     /// Prints the payment's receipt from the order's detail. Marking the payment
-    /// printed reloads the page.
+    /// printed reloads the page. The command (PrintReceiptCommand) prints the selected payment
+    /// through it.
     /// </summary>
-    [RelayCommand]
     private async Task PrintReceiptAsync(int paymentId)
     {
         var receipt = await services.Payments.ReceiptAsync(paymentId);
@@ -94,13 +94,13 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // Only the first print of a payment that is not voided asks for confirmation; reprints and
         // voided payments go straight to export.
         if (!receipt.Payment.IsPrinted && !receipt.Payment.IsVoided &&
-            !services.Dialogs.Confirm(L.Format("CfmReceiptPrint", receipt.ReceiptNumber)))
+            !services.Dialogs.Confirm(L.Format("Payment_PrintLockAsk", receipt.ReceiptNumber)))
             return;
 
         var model = new PaymentReceiptModel(receipt.Payment, receipt.Order, receipt.BalanceAfter);
         var exported = await services.Pdf.ExportAsync(
             Order.Number,
-            L.Format("ReceiptDefaultFileName", receipt.ReceiptNumber.Replace('/', '-')),
+            L.Format("Pdf_FileReceipt", receipt.ReceiptNumber.Replace('/', '-')),
             ReceiptPdfModule, Order.Number, receipt.Payment.Date,
             context => PaymentReceiptDocument.Generate(model, context));
         // The payment is marked printed only after a successful export, and only once, so a

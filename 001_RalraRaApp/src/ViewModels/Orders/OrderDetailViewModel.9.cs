@@ -34,7 +34,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     /// <summary>Open the selected line's construction in the editor.</summary>
     [RelayCommand]
-    private async Task EditConstructionAsync()
+    private async Task OpenInConstructorAsync()
     {
         OrderItem? item = SelectedItem?.Item;
         if (item is null)

@@ -132,14 +132,14 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
     {
         if (IsFree)
         {
-            errors.Required(Loc.App.ExtraName, Name, 200);
+            errors.Required(nameof(Name), Name, 200);
             // Cost is only typed in for custom lines. For catalog lines it comes from the catalog.
-            errors.Number(Loc.App.ExtraCost, Cost, 0m, 1_000_000m, false, false);
+            errors.Number(nameof(Cost), Cost, 0m, 1_000_000m, false, false);
         }
         if (CanEditQuantity)
-            errors.Number(Loc.App.ExtraQuantity, Quantity, 0m, 1_000_000m, allowZero: true);
+            errors.Number(nameof(Quantity), Quantity, 0m, 1_000_000m, allowZero: true);
         if (CanEditPrice)
-            errors.Number(Loc.App.ExtraPrice, Price, 0m, 1_000_000m);
+            errors.Number(nameof(Price), Price, 0m, 1_000_000m);
     }
 
     private void Synchronize()

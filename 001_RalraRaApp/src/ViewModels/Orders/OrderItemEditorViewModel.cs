@@ -152,12 +152,12 @@ public sealed partial class OrderItemEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        errors.Required(UI.Field_Name, Name, 200);
-        errors.MaxLength(UI.Field_Note, Note, 500);
+        errors.Required(nameof(Name), Name, 200);
+        errors.MaxLength(nameof(Note), Note, 500);
         // The price is checked against 0 to 1 000 000.
-        errors.Number(UI.FixedPriceHint, FixedPrice, 0m, 1_000_000m, false, false);
+        errors.Number(nameof(FixedPrice), FixedPrice, 0m, 1_000_000m, false, false);
 
-        ValidateQuantity(errors, UI.Field_Quantity, Quantity);
+        ValidateQuantity(errors, nameof(Quantity), Quantity);
     }
 
     public static void ValidateQuantity(ErrorCollector errors, string property, string? text)

@@ -28,13 +28,13 @@ namespace RalraRa.App.ViewModels.Orders
             BuildStatusFilters();
         }
 
-        public override string TitleKey => "orders.title";
+        public override string TitleKey => "Menu_Orders";
 
         public override string IconGlyph => "🧾";
 
         public ICollectionView View => _view;
 
-        public string SearchPlaceholder => Loc["label.search"];
+        public string SearchPlaceholder => Loc["Orders_SearchPlaceholder"];
 
         [ObservableProperty]
         public partial string SearchText { get; set; } = string.Empty;
@@ -135,11 +135,11 @@ namespace RalraRa.App.ViewModels.Orders
             // failed the detail is closed and the check is false.
             if (Detail?.Order is { HasManualValues: true } copy && copy.Id == copyId)
             {
-                _services.Dialogs.ShowInfo(Loc.Format("orders.manualValuesNotCopied", selected.Summary.Number));
+                _services.Dialogs.ShowInfo(Loc.Format("Order_CopyManualValues", selected.Summary.Number));
             }
             if (changes.Count > 0)
             {
-                _services.Dialogs.ShowInfo(Loc.Format("orders.copyChanges", selected.Summary.Number, CalculationChangeText.List(changes, Loc.Culture)));
+                _services.Dialogs.ShowInfo(Loc.Format("Order_CopyChanges", selected.Summary.Number, CalculationChangeText.List(changes, Loc.Culture)));
             }
         }
 
@@ -159,17 +159,17 @@ namespace RalraRa.App.ViewModels.Orders
             // read.
             if (!OrderStatusRules.CanDelete(selected.Summary.Status))
             {
-                _services.Dialogs.ShowError(Loc["orders.deleteDraftOnly"]);
+                _services.Dialogs.ShowError(Loc["Orders_DeleteNotAllowed"]);
                 return;
             }
             if (selected.Summary.PaymentCount > 0)
             {
-                _services.Dialogs.ShowError(Loc.Format("orders.deletePaymentsExist", selected.Summary.Number));
+                _services.Dialogs.ShowError(Loc.Format("Orders_DeleteHasPayments", selected.Summary.Number));
                 return;
             }
             // Delete runs only after confirmation, and the list reloads only when the service
             // reports success.
-            if (_services.Dialogs.Confirm(Loc.Format("orders.deleteConfirm", selected.Summary.Number))
+            if (_services.Dialogs.Confirm(Loc.Format("Confirm_Delete", selected.Summary.Number))
                 && await _services.Orders.DeleteAsync(selected.Summary.Id))
             {
                 SelectedRow = null;
@@ -244,7 +244,7 @@ namespace RalraRa.App.ViewModels.Orders
             // selected value is kept by value, not by instance.
             StatusFilters =
             [
-                new Option<OrderStatus?>(null, Loc["orders.allStatuses"]),
+                new Option<OrderStatus?>(null, Loc["Orders_AllStatuses"]),
                 .. Enum.GetValues<OrderStatus>().Select(status => new Option<OrderStatus?>(status, Loc.EnumText(status)))
             ];
             // First always finds a match: the list always contains the null "all statuses" option
@@ -265,7 +265,7 @@ namespace RalraRa.App.ViewModels.Orders
             {
                 var balance = summary.Balance;
                 _rows.Add(new OrderRow(summary, summary.Date.ToString("dd.MM.yyyy", Loc.Culture), Loc.EnumText(summary.Status),
-                    OrderFormat.Money(Loc, summary.Total, summary.Currency), summary.UnpinnedCount == 0 ? null : Loc.Format("orders.unpinnedRates", summary.UnpinnedCount))
+                    OrderFormat.Money(Loc, summary.Total, summary.Currency), summary.UnpinnedCount == 0 ? null : Loc.Format("Orders_Unpinned", summary.UnpinnedCount))
                 {
                     PaidText = summary.PaymentCount == 0 ? string.Empty : OrderFormat.Money(Loc, balance.Paid, summary.Currency),
                     RemainingText = balance.State == PaymentState.Unpaid ? string.Empty : OrderFormat.Money(Loc, balance.Remaining, summary.Currency)
@@ -336,12 +336,12 @@ namespace RalraRa.App.ViewModels.Orders
             // Totals are grouped per currency and never summed across currencies; with two orders
             // of 100 EUR and one of 50 USD the text lists 200 EUR and 50 USD, ordered by currency.
             FilteredTotalText = filtered.Count == 0 ? string.Empty
-                : Loc.Format("orders.filteredTotal", filtered.Count, string.Join(", ", filtered.GroupBy(s => s.Currency).OrderBy(g => g.Key).Select(FormatTotal)));
+                : Loc.Format("Orders_FilteredTotal", filtered.Count, string.Join(", ", filtered.GroupBy(s => s.Currency).OrderBy(g => g.Key).Select(FormatTotal)));
             // Debt is taken from the already filtered view, so it respects the status, debt and
             // search filters too.
             var debts = View.Cast<OrderRow>().Where(row => row.IsDebt).Select(row => row.Summary).ToList();
             FilteredDebtText = debts.Count == 0 ? string.Empty
-                : Loc.Format("orders.filteredDebt", debts.Count, string.Join(", ", debts.GroupBy(s => s.Currency).OrderBy(g => g.Key).Select(FormatDebt)));
+                : Loc.Format("Orders_FilteredDebt", debts.Count, string.Join(", ", debts.GroupBy(s => s.Currency).OrderBy(g => g.Key).Select(FormatDebt)));
         }
 
         private string FormatTotal(IGrouping<Currency, OrderSummary> group)

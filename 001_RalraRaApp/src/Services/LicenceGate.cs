@@ -15,7 +15,7 @@ namespace RalraRa.App.Services;
 public sealed class LicenceGate : IDataWriteGate
 {
     /// <summary>Licencijski status.</summary>
-    private LicenceState _licence;
+    private LicenceService _licence;
 
     /// <summary>Prevodi razloge.</summary>
     private LicenceMessages _messages;
@@ -24,7 +24,7 @@ public sealed class LicenceGate : IDataWriteGate
     private ActivationService _activation;
 
     /// <summary>Povezuje servise.</summary>
-    public LicenceGate(LicenceState licence, LicenceMessages messages, ActivationService activation)
+    public LicenceGate(LicenceService licence, LicenceMessages messages, ActivationService activation)
     {
         // The three services are shared, so checks always see the current licence state after an
         // activation.

@@ -130,6 +130,15 @@ public sealed partial class ConstructorViewModel : PageViewModel
         await orderSession.OpenOrderAsync(request.OrderId);
     }
 
+    /// <summary>A drawn construction can be added to an order while no order line is being edited.</summary>
+    private bool AddToOrderCanExecute() => Construction is not null && EditRequest is null;
+
+    /// <summary>The edited order line can be saved while it is open here.</summary>
+    private bool SaveEditCanExecute() => Construction is not null && EditRequest is not null;
+
+    /// <summary>Going back to the order needs an order line open here.</summary>
+    private bool EditCanExecute() => EditRequest is not null;
+
     /// <summary>Builds the glazing issue texts of a construction.</summary>
     /// <param name="construction">The construction.</param>
     /// <param name="catalog">The catalog.</param>

@@ -15,7 +15,6 @@ using RalraRa.Core.Pricing;
 using RalraRa.Data;
 using RalraRa.Data.Services;
 using RalraRa.Reports.Bom;
-using ProfileSystemColorMode = RalraRa.Core.Common.CatalogEnums.ProfileSystemColorMode;
 
 namespace RalraRa.App.ViewModels.Constructor;
 

@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using RalraRa.Core.Snapshots;
 using RalraRa.Core.Payments;
 using RalraRa.Data.Services;
 

@@ -126,6 +126,13 @@ public class Keys
     public const string ErrValueInvalid = "Validation_NotANumber";
     public const string ErrValueMissing = "Validation_Required";
     public const string MinGreater = "Validation_MinAboveMax";
+    public const string ReinforcementUsedInProfiles = "Catalog_ReinforcementAssigned";
+    public const string ReinforcementEndDeductionChange = "Catalog_ChangeEndDeduction";
+    public const string NoReinforcement = "Common_None";
+    public const string ReinforcementChangeQuestion = "Catalog_ReinforcementMoveAsk";
+    public const string ReinforcementLeave = "Catalog_ReinforcementKeep";
+    public const string ReinforcementRecalculate = "Catalog_ReinforcementMove";
+    public const string ReinforcementRecalculateConfirm = "Catalog_ReinforcementRecalculateAsk";
     public const string CatalogDoorGlazingBanned = "Validation_Glazing_NoBeadOnCurtainWall";
 
     // ── Constructor ──

@@ -56,6 +56,32 @@ public sealed class LicenceMessages
         _ => _loc[nameof(Res.Licence_Blocked_Invalid)],
     };
 
+    /// <summary>
+    /// Redovi o licenci (About i postavke): stanje, pa podaci licence ili kraj probe, pa problem
+    /// sačuvane licence ako ga ima.
+    /// </summary>
+    public IReadOnlyList<InfoRow> Rows(LicenceStatus status)
+    {
+        var rows = new List<InfoRow> { new(_loc[nameof(Res.Licence_Field_Status)], StatusLine(status)) };
+        if (status.Licence is { } licence)
+        {
+            rows.Add(new(_loc[nameof(Res.Licence_Field_Customer)], licence.CustomerName));
+            if (!string.IsNullOrEmpty(licence.CompanyName))
+                rows.Add(new(_loc[nameof(Res.Licence_Field_Company)], licence.CompanyName));
+            rows.Add(new(_loc[nameof(Res.Licence_Field_Id)], licence.LicenseId));
+            rows.Add(new(_loc[nameof(Res.Licence_Field_Issued)], licence.IssueDate.ToString("d", _loc.Culture)));
+            rows.Add(new(_loc[nameof(Res.Licence_Field_Version)], licence.MajorVersion.ToString(_loc.Culture)));
+        }
+        else if (status.TrialEnds is { } trialEnds)
+        {
+            rows.Add(new(_loc[nameof(Res.Licence_Field_TrialEnds)], trialEnds.ToLocalTime().ToString("d", _loc.Culture)));
+        }
+
+        if (status.Problem != LicenceActivationError.None)
+            rows.Add(new(_loc[nameof(Res.Licence_Field_Problem)], ProblemText(status.Problem)));
+        return rows;
+    }
+
     /// <summary>Razlog iz stanja pri pokretanju.</summary>
     public string ReasonMessage(LicenceStatus status) => ReasonMessage(status.Reason);
 }

@@ -21,7 +21,7 @@ internal static class ReinforcementChangeConfirmation
         var changed = changes.Where(c => c.Orders.Count > 0).ToList();
         if (changed.Count == 0) return [];
 
-        var none = loc[ReinforcementSyncTranslations.NoReinforcementProvider()];
+        var none = loc[Keys.NoReinforcement];
         var list = string.Join("\n", changed.Select(c =>
             $"  • {c.SystemCode} {c.ProfileCode}: " +
             $"{c.OldCode ?? none} → {c.NewCode ?? none} " +
@@ -34,9 +34,9 @@ internal static class ReinforcementChangeConfirmation
         // With no editable orders, the second button is not offered, so leaving the orders as they
         // are is the only way forward.
         var choice = dialogs.Choose(
-            loc.Format(ReinforcementSyncTranslations.TwoSidedQuestionTitleProvider(), list),
-            loc[ReinforcementSyncTranslations.RecalculateLeaveProvider()],
-            uses.Count > 0 ? loc[ReinforcementSyncTranslations.RecalculateRecalcAllProvider()] : null);
+            loc.Format(Keys.ReinforcementChangeQuestion, list),
+            loc[Keys.ReinforcementLeave],
+            uses.Count > 0 ? loc[Keys.ReinforcementRecalculate] : null);
 
         switch (choice)
         {
@@ -45,7 +45,7 @@ internal static class ReinforcementChangeConfirmation
             // rather than back to leaving the orders.
             case DialogChoice.Second
                 when dialogs.Confirm(loc.Format(
-                    ReinforcementSyncTranslations.TwoSidedConfirmProvider(),
+                    Keys.ReinforcementRecalculateConfirm,
                     ProfileChangeMessages.FormatOrderUses(loc, uses))):
                 return uses.Select(u => u.OrderId).ToList();
             default:                  return null; // atšaukta

@@ -45,12 +45,14 @@ public sealed partial class SettingsViewModel : PageViewModel
     public partial bool CanActivateLicence { get; set; }
 
     public SettingsViewModel(
+        Loc loc,
         ISettingsService settings,
         IDbContextFactory<RalraRaDbContext> dbFactory,
         IDialogService dialogs,
         LicenceService license,
         LicenceMessages licenceMessages,
         ActivationService activation)
+        : base(loc)
     {
         _settings = settings;
         _dbFactory = dbFactory;
@@ -143,4 +145,12 @@ public sealed partial class SettingsViewModel : PageViewModel
     }
 
     private string ComputeMachineId() => _license.GetMachineId();
+
+    /// <summary>The licence rows and whether activation is offered, read from the current licence.</summary>
+    private void RefreshLicenceFacts()
+    {
+        var status = _license.Current;
+        LicenceRows = _licenceMessages.Rows(status);
+        CanActivateLicence = status.Licence is null;
+    }
 }

@@ -6,6 +6,7 @@ using CommunityToolkit.Mvvm.Input;
 using RalraRa.App;
 using RalraRa.App.Services;
 using RalraRa.Core.Catalog.Import;
+using RalraRa.Core.Snapshots;
 using RalraRa.Data.Services;
 using RalraRa.Licensing;
 using RalraRa.Reports.Excel;
@@ -177,7 +178,7 @@ public sealed partial class CatalogViewModel : PageViewModel
     {
         // The user picks which reinforcement changes to take; null means cancel, and nothing is
         // applied.
-        var selection = ReinforcementChangeConfirmation.Confirm(Loc, _dialogs, reinforcementChanges);
+        var selection = ReinforcementChangeConfirmation.Run(Loc, _dialogs, reinforcementChanges);
         if (selection is null)
             return null;
         return await _importService.ApplyAsync(plan, reinforcementChanges, selection);

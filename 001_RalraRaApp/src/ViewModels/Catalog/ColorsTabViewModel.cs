@@ -18,9 +18,9 @@ public sealed class ColorsTabViewModel : MaterialTabViewModel<Color>
 {
     /// <summary>
     /// Colours are registered under the accessory material kind; the base class receives
-    /// MaterialKind.Accessory here.
+    /// MaterialKind.Color here.
     /// </summary>
-    public ColorsTabViewModel(CatalogServices services) : base(services, MaterialKind.Accessory) { }
+    public ColorsTabViewModel(CatalogServices services) : base(services, MaterialKind.Color) { }
 
     public override string TitleKey => "Catalog_Tab_Colors";
 
@@ -94,7 +94,7 @@ public sealed partial class ColorEditorViewModel : Common.EditorViewModel
         c.Code = Code.Trim();
         c.Name = Name.Trim();
         c.Kind = SelectedKind.Value;
-        c.SurchargePercent = ReinforcementEditorViewModel.ParseNumber(SurchargePercent);
+        c.SurchargePercent = ReinforcementEditorViewModel.ParseOrZero(SurchargePercent);
         // Blank hex is stored as null; otherwise it is trimmed and upper-cased, so "#ff00aa"
         // becomes "#FF00AA".
         c.PreviewHex = string.IsNullOrWhiteSpace(PreviewHex) ? null : PreviewHex.Trim().ToUpperInvariant();

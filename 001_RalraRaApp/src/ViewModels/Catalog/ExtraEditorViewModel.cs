@@ -41,7 +41,7 @@ namespace RalraRa.App.ViewModels.Catalog
             Name = e.Name;
             // A missing cost shows as an empty box, and ApplyTo turns an empty box back into null.
             Cost = e.Cost is { } d ? DecimalParser.Format(d) : string.Empty;
-            Price = ReinforcementEditorViewModel.Money(e.Price, existing);
+            Price = ReinforcementEditorViewModel.FormatOrBlank(e.Price, existing);
             SelectedCurrency = Currencies.First(c => c.Value == e.Currency);
             AppliesMarkup = e.AppliesMarkup;
             // Rules are loaded before the unit is set, because setting the unit fires
@@ -71,8 +71,8 @@ namespace RalraRa.App.ViewModels.Catalog
             e.Unit = SelectedUnit.Value;
             // If no rule is selected, the enum default is written.
             e.QuantityRule = SelectedQuantityRule?.Value ?? default;
-            e.Cost = string.IsNullOrWhiteSpace(Cost) ? null : ReinforcementEditorViewModel.Money(Cost);
-            e.Price = ReinforcementEditorViewModel.Money(Price);
+            e.Cost = string.IsNullOrWhiteSpace(Cost) ? null : ReinforcementEditorViewModel.ParseOrZero(Cost);
+            e.Price = ReinforcementEditorViewModel.ParseOrZero(Price);
             e.Currency = SelectedCurrency.Value;
             e.AppliesMarkup = AppliesMarkup;
         }

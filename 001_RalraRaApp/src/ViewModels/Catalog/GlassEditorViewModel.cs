@@ -26,12 +26,12 @@ public sealed partial class GlassEditorViewModel : EditorViewModel
         Currencies = loc.EnumOptions<Currency>();
         // Create mode starts from a blank glass priced at zero roubles, so the currency picker has
         // a row to select.
-        Glass src = existing ?? new Glass { PricePerM2 = Money.Zero(Currency.RUB) };
+        Glass src = existing ?? new Glass { PricePerM2 = Money.Zero(Currency.GEL) };
         Code = src.Code;
         Name = src.Name;
         Formula = src.Formula ?? string.Empty;
-        ThicknessMm = ReinforcementEditorViewModel.FormatNum(src.ThicknessMm, existing);
-        PricePerM2 = ReinforcementEditorViewModel.FormatNum(src.PricePerM2.Amount, existing);
+        ThicknessMm = ReinforcementEditorViewModel.FormatOrBlank(src.ThicknessMm, existing);
+        PricePerM2 = ReinforcementEditorViewModel.FormatOrBlank(src.PricePerM2.Amount, existing);
         // First throws if the currency or billing mode has no option row; EnumOptions is expected
         // to list every member.
         SelectedCurrency = Currencies.First(o => o.Value == src.PricePerM2.Currency);
@@ -97,11 +97,11 @@ public sealed partial class GlassEditorViewModel : EditorViewModel
         // A blank formula is stored as null, not as an empty string.
         g.Formula = string.IsNullOrWhiteSpace(Formula) ? null : Formula.Trim();
         // Parsing assumes Validate has passed; ApplyTo adds no checks of its own.
-        g.ThicknessMm = ReinforcementEditorViewModel.Parse(ThicknessMm);
-        g.PricePerM2 = new Money(ReinforcementEditorViewModel.Parse(PricePerM2), SelectedCurrency.Value);
-        g.MinBillableAreaM2 = ReinforcementEditorViewModel.Parse(MinBillableAreaM2);
+        g.ThicknessMm = ReinforcementEditorViewModel.ParseOrZero(ThicknessMm);
+        g.PricePerM2 = new Money(ReinforcementEditorViewModel.ParseOrZero(PricePerM2), SelectedCurrency.Value);
+        g.MinBillableAreaM2 = ReinforcementEditorViewModel.ParseOrZero(MinBillableAreaM2);
         g.ShapedBilling = SelectedShapedBilling.Value;
-        g.ShapedSurchargePercent = ReinforcementEditorViewModel.Parse(ShapedSurchargePercent);
+        g.ShapedSurchargePercent = ReinforcementEditorViewModel.ParseOrZero(ShapedSurchargePercent);
     }
 
     protected override void Validate(ErrorCollector errors)

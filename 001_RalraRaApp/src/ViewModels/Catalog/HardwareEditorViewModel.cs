@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using RalraRa.App.Localization;
 using RalraRa.App.ViewModels.Common;
 using RalraRa.Core.Catalog;
+using RalraRa.Core.Common;
 using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Catalog;
@@ -32,12 +33,12 @@ public sealed partial class HardwareEditorViewModel : EditorViewModel
 
         // A new item starts with a zero price in rubles, so the currency picker always has a
         // matching option when nothing is being edited.
-        var h = existing ?? new Hardware { Price = Money.Zero(Currency.Rub) };
+        var h = existing ?? new Hardware { Price = Money.Zero(Currency.GEL) };
         Code = h.Code;
         Name = h.Name;
         SelectedKind = Kinds.First(c => c.Value == h.Kind);
         SelectedUnit = Units.First(c => c.Value == h.Unit);
-        Price = ReinforcementEditorViewModel.FormatDecimal(h.Price.Amount);
+        Price = DecimalParser.Format(h.Price.Amount);
         SelectedCurrency = Currencies.First(c => c.Value == h.Price.Currency);
         SelectedSystem = Systems.FirstOrDefault(c => c.Value == h.ProfileSystemId)
                          ?? Systems[0];
@@ -70,7 +71,7 @@ public sealed partial class HardwareEditorViewModel : EditorViewModel
         h.Unit = SelectedUnit.Value;
         // Price is parsed without a guard here, so ApplyTo expects Validate to have accepted it
         // first.
-        h.Price = new Money(ReinforcementEditorViewModel.ParseDecimal(Price!), SelectedCurrency.Value);
+        h.Price = new Money(ReinforcementEditorViewModel.ParseOrZero(Price!), SelectedCurrency.Value);
         h.ProfileSystemId = SelectedSystem.Value;
     }
 

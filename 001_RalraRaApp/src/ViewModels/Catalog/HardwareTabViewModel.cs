@@ -141,14 +141,14 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
 
         await EditMaterialAsync(editor, existing,
             apply: editor.ApplyTo,
-            save: (dbCtx, item) => DefaultProfileStore.SaveHardwareAsync(dbCtx, item, existing),
-            keep: edited =>
+            beforeSave: (dbCtx, item) => DefaultProfileStore.SaveHardwareAsync(dbCtx, item, existing),
+            confirm: edited =>
             {
                 // A gasket already used by glazing fills must remain a gasket measured in meters;
                 // binding it to a different profile system is refused too, while clearing the
                 // binding to null is allowed.
                 if (gasket.Count > 0
-                    && (edited.Kind != HardwareKind.Gasket || edited.Unit != HardwareUnit.Meter
+                    && (edited.Kind != HardwareKind.Gasket || edited.Unit != HardwareUnit.Metre
                         || (edited.ProfileSystemId != null && edited.ProfileSystemId != existing!.ProfileSystemId)))
                 {
                     Services.Dialogs.ShowInfo(Loc.Format("Catalog_GlazingChangeBlocked", DisplayName(existing!), ProfileChangeMessages.FormatGlazingUses(Loc, gasket)));

@@ -126,9 +126,8 @@ public abstract class MaterialTabViewModel<T> : CatalogTabViewModel<T>
             ? System.Array.Empty<OrderUse>()
             : await FindOrdersAsync(existing);
 
-        await editor.OpenAsync(
-            () => existing is null
-                  || ConfirmEdit(confirm, existing, apply, orders.Where(o => o.IsAffected).ToList()),
+        await EditWithAsync(
+            editor,
             async db =>
             {
                 // An edit reloads the row in the save context instead of attaching the passed
@@ -145,7 +144,9 @@ public abstract class MaterialTabViewModel<T> : CatalogTabViewModel<T>
                 // beforeSave runs last and sees the item with the form values already applied.
                 if (beforeSave is not null)
                     await beforeSave.Invoke(db, item);
-            });
+            },
+            () => existing is null
+                  || ConfirmEdit(confirm, existing, apply, orders.Where(o => o.IsAffected).ToList()));
     }
 
     // Сдача формы после подтверждения (кто затронут).

@@ -48,8 +48,8 @@ public sealed record OffcutChoices(
         // profiles.
         return new OffcutChoices(
             systems.Select(x => x.Code).ToList(),
-            SelectRoles(role => role != ProfileRole.ShinyBead),
-            SelectRoles(role => role == ProfileRole.ShinyBead),
+            SelectRoles(role => role != ProfileRole.Bead),
+            SelectRoles(role => role == ProfileRole.Bead),
             await db.Reinforcements.AsNoTracking().OrderBy(x => x.Code).Select(x => x.Code).ToListAsync(),
             await db.Colors.AsNoTracking().Where(x => !x.IsArchived).OrderBy(x => x.Code).Select(x => x.Code).ToListAsync());
     }

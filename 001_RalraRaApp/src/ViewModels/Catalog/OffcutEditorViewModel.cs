@@ -24,9 +24,9 @@ public sealed partial class OffcutEditorViewModel : EditorViewModel
         SystemCode    = source.SystemCode ?? string.Empty;
         Code          = source.Code;
         ColorCode     = source.ColorCode ?? string.Empty;
-        // ReinforcementEditorViewModel.A turns the stored length into the text field value;
-        // ApplyTo uses the one-argument form to parse it back.
-        LengthMm      = ReinforcementEditorViewModel.A(source.LengthMm, existing);
+        // ReinforcementEditorViewModel.FormatOrBlank turns the stored length into the text field value;
+        // ApplyTo parses it back with ParseOrZero.
+        LengthMm      = ReinforcementEditorViewModel.FormatOrBlank(source.LengthMm, existing);
         SourceOrderNumber = source.SourceOrderNumber ?? string.Empty;
         Note          = source.Note ?? string.Empty;
         // Called only after every field is set.
@@ -76,7 +76,7 @@ public sealed partial class OffcutEditorViewModel : EditorViewModel
         o.SystemCode        = bar ? Null(SystemCode) : null;
         o.Code              = Code.Trim();
         o.ColorCode         = bar ? Null(ColorCode) : null;
-        o.LengthMm          = ReinforcementEditorViewModel.A(LengthMm);
+        o.LengthMm          = ReinforcementEditorViewModel.ParseOrZero(LengthMm);
         o.SourceOrderNumber = Null(SourceOrderNumber);
         o.Note              = Null(Note);
     }

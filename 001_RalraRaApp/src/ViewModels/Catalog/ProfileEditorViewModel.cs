@@ -18,15 +18,18 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
     private readonly Func<int, string, bool> codeTaken;
     private readonly IReadOnlyList<Color> colorSource;
 
-    public ProfileEditorViewModel(Profile p, IEnumerable<Color> colors, IEnumerable<ProfileSystem> systems,
-        Func<int, string, bool> codeTaken, IEnumerable<Reinforcement> reinforcements)
+    public ProfileEditorViewModel(Loc loc, Profile? existing, IEnumerable<ProfileSystem> systems,
+        IEnumerable<Reinforcement> reinforcements, IEnumerable<Color> colors, Func<int, string, bool> codeTaken)
+        : base(loc, existing is null)
     {
+        // A new profile starts from a blank one, so add and edit share one path.
+        var p = existing ?? new Profile();
         this.codeTaken = codeTaken;
         colorSource = colors.ToList();
         Systems = systems.Select(s => new Option<int>(s.Id, s.Code + Ti.Dash + s.Name)).ToList();
-        Roles = EnumHelpers.Values<ProfileRole>().ToList();
-        Currencies = EnumHelpers.Values<Currency>().ToList();
-        PriceUnits = EnumHelpers.Values<PriceUnit>().ToList();
+        Roles = loc.EnumOptions<ProfileRole>();
+        Currencies = loc.EnumOptions<Currency>();
+        PriceUnits = loc.EnumOptions<PriceUnit>();
         // The leading entry with a null value lets the user clear the reinforcement. An archived
         // reinforcement stays listed only when this profile already uses it, so opening the editor
         // does not lose that link.
@@ -46,7 +49,7 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
         FaceWidthMm = p.FaceWidthMm.ToString(Loc.Culture);
         DepthMm = p.DepthMm.ToString(Loc.Culture);
         TrackCount = p.TrackCount?.ToString() ?? "";
-        WeightKgPerM = p.WeightKgPerM?.ToString(Loc.Culture) ?? "";
+        WeightKgPerM = p.WeightKgPerM.ToString(Loc.Culture);
         Price = p.Price.Amount.ToString(Loc.Culture);
         SelectedCurrency = Currencies.FirstOrDefault(o => o.Value == p.Price.Currency);
         SelectedPriceUnit = PriceUnits.FirstOrDefault(o => o.Value == p.PriceUnit);
@@ -55,6 +58,7 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
         // override only needs the colour picked.
         NewColorPrice = p.Price.Amount.ToString(Loc.Culture);
         NewColorCurrency = SelectedCurrency;
+        EndInitialization();
     }
 
     public IReadOnlyList<Option<int>> Systems { get; }
@@ -97,14 +101,14 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
         p.Code = Code.Trim();
         p.Name = Name.Trim();
         p.Role = SelectedRole!.Value;
-        p.FaceWidthMm = ReinforcementEditorViewModel.Dec(FaceWidthMm);
-        p.DepthMm = ReinforcementEditorViewModel.Dec(DepthMm);
+        p.FaceWidthMm = ReinforcementEditorViewModel.ParseOrZero(FaceWidthMm);
+        p.DepthMm = ReinforcementEditorViewModel.ParseOrZero(DepthMm);
         // Track count is stored only for curtain profiles; for any other role, or a blank field,
         // it becomes null even if text was entered.
-        p.TrackCount = SelectedRole!.Value == ProfileRole.Curtain && !string.IsNullOrWhiteSpace(TrackCount)
-            ? (int)ReinforcementEditorViewModel.Dec(TrackCount) : null;
-        p.WeightKgPerM = ReinforcementEditorViewModel.Dec(WeightKgPerM);
-        p.Price = new Money(ReinforcementEditorViewModel.Dec(Price), SelectedCurrency!.Value);
+        p.TrackCount = SelectedRole!.Value == ProfileRole.Frame && !string.IsNullOrWhiteSpace(TrackCount)
+            ? (int)ReinforcementEditorViewModel.ParseOrZero(TrackCount) : null;
+        p.WeightKgPerM = ReinforcementEditorViewModel.ParseOrZero(WeightKgPerM);
+        p.Price = new Money(ReinforcementEditorViewModel.ParseOrZero(Price), SelectedCurrency!.Value);
         p.PriceUnit = SelectedPriceUnit!.Value;
         p.ReinforcementId = SelectedReinforcement!.Value;
 
@@ -139,7 +143,7 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
         errors.Number(nameof(Price), Price, 0, 1_000_000, required: true);
         // Per-metre pricing needs a positive weight. The check is skipped when weight already has
         // an error, so a single field never gets two messages.
-        if (SelectedPriceUnit!.Value == PriceUnit.PerMeter && !errors.Has(nameof(WeightKgPerM)) && (weight ?? 0) <= 0)
+        if (SelectedPriceUnit!.Value == PriceUnit.PerKg && !errors.Has(nameof(WeightKgPerM)) && (weight ?? 0) <= 0)
             errors.Add(nameof(WeightKgPerM), Ti.WeightRequired);
     }
 

@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using RalraRa.App.Views;
 using RalraRa.Core.Catalog;
 using RalraRa.Core.Constructions;
+using RalraRa.App.Services;
 using RalraRa.Data;
 using RalraRa.Data.Services;
 
@@ -259,7 +260,7 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
                 change = ReinforcementChange.Create(current.ProfileSystem.Code, proposed.Code,
                     current.Reinforcement?.Code,
                     reinforcements.FirstOrDefault(r => r.Id == proposed.ReinforcementId)?.Code, pinned);
-                var resolution = global::ReinforcementChoiceDialogs.Resolve(Loc, Services.Dialogs, [change]);
+                var resolution = ReinforcementChangeConfirmation.Run(Loc, Services.Dialogs, [change]);
                 // A null result means the dialog was cancelled, which cancels the whole save.
                 if (resolution == null) return false;
                 resolved = resolution;

@@ -35,7 +35,7 @@ public sealed class ReinforcementsTabViewModel(CatalogServices services)
         if (profiles.Count > 0)
         {
             Services.Dialogs.ShowInfo(Loc.Format(
-                ReinforcementTranslations.TabViewModelUsedInProfilesProvider(),
+                Tr.ReinforcementUsedInProfiles,
                 DisplayName(r), string.Join(", ", profiles)));
             return;
         }
@@ -50,7 +50,7 @@ public sealed class ReinforcementsTabViewModel(CatalogServices services)
     protected override IEnumerable<string> Changes(Reinforcement existing, Reinforcement edited)
     {
         if (existing.EndDeductionMm != edited.EndDeductionMm)
-            yield return Loc.Format(ReinforcementTranslations.TabViewModelChangedEndDeductionMmProvider(),
+            yield return Loc.Format(Tr.ReinforcementEndDeductionChange,
                 DecimalParser.Format(existing.EndDeductionMm), DecimalParser.Format(edited.EndDeductionMm));
     }
 
@@ -77,7 +77,7 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
 
         // A new bar starts with a zero price in euros, so the currency and price unit pickers
         // always have a value to select.
-        var source = existing ?? new Reinforcement { Price = Money.Zero(global::RalraRa.Core.Pricing.Currency.Eur) };
+        var source = existing ?? new Reinforcement { Price = Money.Zero(global::RalraRa.Core.Pricing.Currency.EUR) };
         Code = source.Code;
         Name = source.Name;
         // New bars show blank number fields rather than zeros; a bar that already exists shows its
@@ -146,13 +146,13 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
 
         // Pricing per piece requires a weight above zero; "weight is <= 0" is false when the
         // weight could not be read, so only the number error is shown then.
-        if (SelectedPriceUnit.Value == PriceUnit.PerPiece && weight is <= 0)
+        if (SelectedPriceUnit.Value == PriceUnit.PerKg && weight is <= 0)
         {
             errors.Add(nameof(WeightKgPerM), Tr.UnitCountHasNoPrice);
         }
     }
 
-    internal static string FormatOrBlank(decimal value, Reinforcement? existing) =>
+    internal static string FormatOrBlank(decimal value, object? existing) =>
         existing is null && value == 0 ? "" : DecimalParser.Format(value);
 
     internal static decimal ParseOrZero(string text) =>

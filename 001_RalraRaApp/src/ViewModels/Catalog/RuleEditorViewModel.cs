@@ -20,6 +20,20 @@ public sealed partial class RuleEditorViewModel : EditorViewModel
     /// kind and profile selectors use their own keys, and a kind error lands on the common area.
     /// Any name not listed also falls back to the common area.
     /// </summary>
+    private const string KeyRuleKind = nameof(ProfileRule.Kind);
+    private const string KeyFrameProfile = nameof(ProfileRule.FrameProfileId);
+    private const string KeyTargetProfile = nameof(ProfileRule.TargetProfileId);
+
+    /// <summary>The dialog fields an error can land on; Common is the form as a whole.</summary>
+    private static class Fld
+    {
+        public const string Common = "";
+        public const string FrameProfileId = nameof(SelectedFrame);
+        public const string TargetProfileId = nameof(SelectedTarget);
+        public const string ValueMm = nameof(RuleEditorViewModel.ValueMm);
+        public const string Note = nameof(RuleEditorViewModel.Note);
+    }
+
     private static readonly Dictionary<string, string> BackendFields = new()
     {
         [KeyRuleKind] = Fld.Common,
@@ -35,26 +49,29 @@ public sealed partial class RuleEditorViewModel : EditorViewModel
     private readonly IReadOnlyList<Option<ProfileRuleKind>> _kinds;
 
     public RuleEditorViewModel(
+        Loc loc,
         int systemId,
-        RuleRow? row,
         IReadOnlyList<Profile> profiles,
-        IReadOnlyList<ProfileRule> systemRules)
+        IReadOnlyList<ProfileRule> systemRules,
+        RuleRow? row)
+        : base(loc, row is null)
     {
         _systemId = systemId;
         _profiles = profiles;
         _systemRules = systemRules;
-        _kinds = L(k => Loc[k.TextKey()], ProfileRuleKind.AttachToFrame, ProfileRuleKind.AttachToCounterpart);
+        _kinds = loc.EnumOptions<ProfileRuleKind>();
 
         // Kind is set first because the frame and target lists below read it. A new rule starts as
-        // AttachToFrame.
-        SelectedKind = _kinds.First(o => o.Value == (row?.Kind ?? ProfileRuleKind.AttachToFrame));
+        // the first kind.
+        SelectedKind = _kinds.First(o => o.Value == (row?.Kind ?? _kinds[0].Value));
         // A stored profile whose role is not allowed for the kind is not found here, so the
         // selection starts empty.
         SelectedFrame = FrameOptions.FirstOrDefault(o => o.Value == row?.FrameProfileId);
         SelectedTarget = TargetOptions.FirstOrDefault(o => o.Value == row?.TargetProfileId);
-        ValueMm = row?.ValueMm?.ToString() ?? string.Empty;
+        ValueMm = row is null ? string.Empty : DecimalParser.Format(row.ValueMm);
         Note = row?.Note ?? string.Empty;
         IsVerified = row?.IsVerified ?? false;
+        EndInitialization();
     }
 
     public IReadOnlyList<Option<ProfileRuleKind>> Kinds => _kinds;
@@ -98,7 +115,7 @@ public sealed partial class RuleEditorViewModel : EditorViewModel
         Kind = SelectedKind!.Value,
         FrameProfileId = SelectedFrame?.Value,
         TargetProfileId = RequiresTarget ? SelectedTarget?.Value : null,
-        ValueMm = ReinforcementEditorViewModel.ParseValue(ValueMm),
+        ValueMm = ReinforcementEditorViewModel.ParseOrZero(ValueMm),
         Note = string.IsNullOrWhiteSpace(Note) ? null : Note.Trim(),
         IsVerified = IsVerified,
     };

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using RalraRa.App.Localization;
@@ -19,6 +20,74 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
     private readonly IReadOnlyList<Profile> _profiles;
     private readonly int _systemId;
     private readonly IReadOnlyList<Hardware> _hardware;
+
+    /// <summary>
+    /// Opens <paramref name="existing"/> (a new system when null) with its profiles, rules and
+    /// glazing rows; <paramref name="codes"/> are the codes of the other systems.
+    /// </summary>
+    public SystemEditorViewModel(Loc loc, IDialogService dialogs, ProfileSystem? existing,
+        IReadOnlyList<Profile> profiles, IReadOnlyList<ProfileRule> rules, IReadOnlySet<string> codes,
+        IReadOnlyList<GlazingRule> glazingRules, IReadOnlyList<Hardware> hardware)
+        : base(loc, existing is null)
+    {
+        _dialogs = dialogs;
+        _codes = codes;
+        _profiles = profiles;
+        _hardware = hardware;
+        var s = existing ?? new ProfileSystem();
+        _systemId = s.Id;
+        Materials = loc.EnumOptions<Material>();
+        SystemKinds = loc.EnumOptions<SystemKind>();
+        MullionJoints = loc.EnumOptions<MullionJoint>();
+        CutJoints = loc.EnumOptions<CutJoint>();
+        GlassRoundings = loc.EnumOptions<GlassRounding>();
+        StockBarLengthChoices = [StockLengths.Default];
+        foreach (var rule in rules)
+            Rules.Add(new RuleRow(loc, rule, profiles));
+        foreach (var rule in glazingRules.OrderBy(r => r.FromMm).ThenBy(r => r.ToMm))
+            GlazingRows.Add(new GlazingRow(loc, rule, profiles, hardware));
+
+        Code = s.Code;
+        Name = s.Name;
+        // The material is set before the weld allowance: choosing it proposes that material's
+        // default, which the stored value then replaces.
+        SelectedMaterial = Materials.First(o => o.Value == s.Material);
+        SelectedSystemKind = SystemKinds.First(o => o.Value == s.Kind);
+        Manufacturer = s.Manufacturer ?? string.Empty;
+        IsActive = s.IsActive;
+        WeldAllowancePerEndMm = DecimalParser.Format(s.WeldAllowancePerEndMm);
+        SawKerfMm = DecimalParser.Format(s.SawKerfMm);
+        StockBarLengthsText = s.StockBarLengths;
+        BarEndTrimMm = DecimalParser.Format(s.BarEndTrimMm);
+        MinReusableOffcutMm = DecimalParser.Format(s.MinReusableOffcutMm);
+        MinFieldSizeMm = DecimalParser.Format(s.MinFieldSizeMm);
+        MinSashWidthMm = DecimalParser.Format(s.MinSashWidthMm);
+        MinSashHeightMm = DecimalParser.Format(s.MinSashHeightMm);
+        MaxSashWidthMm = DecimalParser.Format(s.MaxSashWidthMm);
+        MaxSashHeightMm = DecimalParser.Format(s.MaxSashHeightMm);
+        MaxDoorLeafWidthMm = DecimalParser.Format(s.MaxDoorLeafWidthMm);
+        MaxDoorLeafHeightMm = DecimalParser.Format(s.MaxDoorLeafHeightMm);
+        MaxSlidingSashWidthMm = DecimalParser.Format(s.MaxSlidingSashWidthMm);
+        MaxSlidingSashHeightMm = DecimalParser.Format(s.MaxSlidingSashHeightMm);
+        MinShapedSashSideMm = DecimalParser.Format(s.MinShapedSashSideMm);
+        MaxShapedSashSlopeDeg = DecimalParser.Format(s.MaxShapedSashSlopeDeg);
+        ShapedSashLimitsVerified = s.ShapedSashLimitsVerified;
+        SelectedMullionJoint = MullionJoints.First(o => o.Value == s.MullionJoint);
+        SelectedThresholdJoint = CutJoints.First(o => o.Value == s.ThresholdJoint);
+        SelectedBeadJoint = CutJoints.First(o => o.Value == s.BeadJoint);
+        SelectedGlassRounding = GlassRoundings.First(o => o.Value == s.GlassRounding);
+        ShapedGlassVerified = s.ShapedGlassVerified;
+        DoorHingeCount = s.DoorHingeCount.ToString(CultureInfo.InvariantCulture);
+        SashHandleHeightPercent = DecimalParser.Format(s.SashHandleHeightPercent);
+        DoorHandleHeightMm = DecimalParser.Format(s.DoorHandleHeightMm);
+        // The glazing rows change apart from the fields, so the gap note follows the collection.
+        GlazingRows.CollectionChanged += (_, _) =>
+        {
+            OnPropertyChanged(nameof(GlazingGapsText));
+            OnPropertyChanged(nameof(HasGlazingGaps));
+        };
+        EndInitialization();
+    }
 
     public ObservableCollection<GlazingRow> GlazingRows { get; } = new();
     /// <summary>
@@ -196,24 +265,24 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
         // A blank or whitespace-only manufacturer is stored as null, not as an empty string.
         s.Manufacturer = string.IsNullOrWhiteSpace(Manufacturer) ? null : Manufacturer.Trim();
         s.IsActive = IsActive;
-        s.WeldAllowancePerEndMm = ReinforcementEditorViewModel.ParseDecimal(WeldAllowancePerEndMm);
-        s.SawKerfMm = ReinforcementEditorViewModel.ParseDecimal(SawKerfMm);
+        s.WeldAllowancePerEndMm = ReinforcementEditorViewModel.ParseOrZero(WeldAllowancePerEndMm);
+        s.SawKerfMm = ReinforcementEditorViewModel.ParseOrZero(SawKerfMm);
         // Stock lengths are stored in the form produced by StockLengths.Normalize, not as the raw
         // text.
         s.StockBarLengths = StockLengths.Normalize(StockBarLengthsText);
-        s.BarEndTrimMm = ReinforcementEditorViewModel.ParseDecimal(BarEndTrimMm);
-        s.MinReusableOffcutMm = ReinforcementEditorViewModel.ParseDecimal(MinReusableOffcutMm);
-        s.MinFieldSizeMm = ReinforcementEditorViewModel.ParseDecimal(MinFieldSizeMm);
-        s.MinSashWidthMm = ReinforcementEditorViewModel.ParseDecimal(MinSashWidthMm);
-        s.MinSashHeightMm = ReinforcementEditorViewModel.ParseDecimal(MinSashHeightMm);
-        s.MaxSashWidthMm = ReinforcementEditorViewModel.ParseDecimal(MaxSashWidthMm);
-        s.MaxSashHeightMm = ReinforcementEditorViewModel.ParseDecimal(MaxSashHeightMm);
-        s.MaxDoorLeafWidthMm = ReinforcementEditorViewModel.ParseDecimal(MaxDoorLeafWidthMm);
-        s.MaxDoorLeafHeightMm = ReinforcementEditorViewModel.ParseDecimal(MaxDoorLeafHeightMm);
-        s.MaxSlidingSashWidthMm = ReinforcementEditorViewModel.ParseDecimal(MaxSlidingSashWidthMm);
-        s.MaxSlidingSashHeightMm = ReinforcementEditorViewModel.ParseDecimal(MaxSlidingSashHeightMm);
-        s.MinShapedSashSideMm = ReinforcementEditorViewModel.ParseDecimal(MinShapedSashSideMm);
-        s.MaxShapedSashSlopeDeg = ReinforcementEditorViewModel.ParseDecimal(MaxShapedSashSlopeDeg);
+        s.BarEndTrimMm = ReinforcementEditorViewModel.ParseOrZero(BarEndTrimMm);
+        s.MinReusableOffcutMm = ReinforcementEditorViewModel.ParseOrZero(MinReusableOffcutMm);
+        s.MinFieldSizeMm = ReinforcementEditorViewModel.ParseOrZero(MinFieldSizeMm);
+        s.MinSashWidthMm = ReinforcementEditorViewModel.ParseOrZero(MinSashWidthMm);
+        s.MinSashHeightMm = ReinforcementEditorViewModel.ParseOrZero(MinSashHeightMm);
+        s.MaxSashWidthMm = ReinforcementEditorViewModel.ParseOrZero(MaxSashWidthMm);
+        s.MaxSashHeightMm = ReinforcementEditorViewModel.ParseOrZero(MaxSashHeightMm);
+        s.MaxDoorLeafWidthMm = ReinforcementEditorViewModel.ParseOrZero(MaxDoorLeafWidthMm);
+        s.MaxDoorLeafHeightMm = ReinforcementEditorViewModel.ParseOrZero(MaxDoorLeafHeightMm);
+        s.MaxSlidingSashWidthMm = ReinforcementEditorViewModel.ParseOrZero(MaxSlidingSashWidthMm);
+        s.MaxSlidingSashHeightMm = ReinforcementEditorViewModel.ParseOrZero(MaxSlidingSashHeightMm);
+        s.MinShapedSashSideMm = ReinforcementEditorViewModel.ParseOrZero(MinShapedSashSideMm);
+        s.MaxShapedSashSlopeDeg = ReinforcementEditorViewModel.ParseOrZero(MaxShapedSashSlopeDeg);
         s.ShapedSashLimitsVerified = ShapedSashLimitsVerified;
         s.MullionJoint = SelectedMullionJoint!.Value;
         s.ThresholdJoint = SelectedThresholdJoint!.Value;
@@ -222,9 +291,9 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
         s.ShapedGlassVerified = ShapedGlassVerified;
         // This relies on Validate having accepted a whole number from 0 to 10. The cast drops any
         // fraction.
-        s.DoorHingeCount = (int)ReinforcementEditorViewModel.ParseDecimal(DoorHingeCount);
-        s.SashHandleHeightPercent = ReinforcementEditorViewModel.ParseDecimal(SashHandleHeightPercent);
-        s.DoorHandleHeightMm = ReinforcementEditorViewModel.ParseDecimal(DoorHandleHeightMm);
+        s.DoorHingeCount = (int)ReinforcementEditorViewModel.ParseOrZero(DoorHingeCount);
+        s.SashHandleHeightPercent = ReinforcementEditorViewModel.ParseOrZero(SashHandleHeightPercent);
+        s.DoorHandleHeightMm = ReinforcementEditorViewModel.ParseOrZero(DoorHandleHeightMm);
     }
 
     protected override void Validate(ErrorCollector errors)
@@ -267,9 +336,9 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
         Range(errors, nameof(MinSashHeightMm), MinSashHeightMm, MaxDoorLeafHeightMm);
         Range(errors, nameof(MinSashWidthMm), MinSashWidthMm, MaxSlidingSashWidthMm);
         Range(errors, nameof(MinSashHeightMm), MinSashHeightMm, MaxSlidingSashHeightMm);
-        // Door systems may not keep glazing rows that use a glazing pocket. Switching an existing
-        // system to Door with such rows blocks saving.
-        if (SelectedSystemKind!.Value == SystemKind.Door && GlazingRows.Any(a => a.UsesGlazingPocket))
+        // Curtain wall systems may not keep glazing rows that use a bead. Switching an existing
+        // system to a curtain wall with such rows blocks saving.
+        if (SelectedSystemKind!.Value == SystemKind.CurtainWall && GlazingRows.Any(a => a.BeadProfileId is not null))
             errors.Add(nameof(SelectedSystemKind), Loc.T.CatalogDoorGlazingBanned);
     }
 

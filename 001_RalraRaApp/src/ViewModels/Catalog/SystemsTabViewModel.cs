@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using RalraRa.App.Views;
 using RalraRa.Core.Catalog;
+using RalraRa.App.Localization;
 using RalraRa.Data;
 using RalraRa.Data.Services;
 using RalraRa.Localization;
@@ -86,7 +87,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
             // Only belt hardware is offered to the editor. It is catalog-wide and not filtered by
             // system.
             hardware = await seedDb.Hardware.AsNoTracking()
-                .Where(x => x.Kind == HardwareKind.Belt)
+                .Where(x => x.Kind == HardwareKind.Gasket)
                 .OrderBy(x => x.Code)
                 .ToListAsync();
         }
@@ -145,7 +146,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
                     db.GlazingRules.Add(row.ToRule(system.Id));
                 }
             },
-            canClose: () =>
+            confirm: () =>
                 ConfirmSystemClosingChanges(existing, editor.SelectedSystemKind!.Value, orderUses)
                 && ConfirmSystemCodeChange(existing, editor.Code.Trim(),
                     orderUses.Where(o => o.IsAffected).ToList()));

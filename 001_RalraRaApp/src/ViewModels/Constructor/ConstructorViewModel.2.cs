@@ -220,7 +220,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     /// </summary>
     private bool CanSplitStulp() => IsFrameFieldSelected && StulpMissingText is null
         && SelectedNodeId is { } id
-        && Construction?.FindParent(id) is not { Divider: DividerKind.Stulp };
+        && Construction?.FindParent(id) is not { Divider: DividerKind.FalseMullion };
 
     [RelayCommand]
     private void ToggleStulpPassive()
@@ -249,18 +249,18 @@ public sealed partial class ConstructorViewModel : PageViewModel
         }
 
         var removal = ConstructionEditor.CheckRemoveDivider(construction, split.Id);
-        if (removal == DividerRemoval.NoParent)
+        if (removal == DividerRemoval.NotADivider)
         {
             return;
         }
 
-        if (removal == DividerRemoval.Impossible)
+        if (removal == DividerRemoval.BlockedByInnerDividers)
         {
             bcz.ShowInfo(Loc[Keys.SelectionRemoveSplitImpossible]);
             return;
         }
 
-        if (removal == DividerRemoval.Forbidden)
+        if (removal == DividerRemoval.BlockedByStulp)
         {
             bcz.ShowInfo(Loc[Keys.SelectionRemoveSplitForbidden]);
             return;
@@ -268,7 +268,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         // Only a removal that drops a sash needs confirmation; the other refusals just inform and
         // return.
-        if (removal == DividerRemoval.DropsSash && !bcz.Confirm(Loc[Keys.ConstructorRemoveSplitDropsSash]))
+        if (removal == DividerRemoval.LosesSash && !bcz.Confirm(Loc[Keys.ConstructorRemoveSplitDropsSash]))
         {
             return;
         }
@@ -615,7 +615,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     {
         // Default is placed first so it is preferred; it appears again in the enum values, which
         // only repeats a check.
-        var all = new ConstructionTemplate[] { ConstructionTemplate.Default }.Concat(Enum.GetValues<ConstructionTemplate>());
+        var all = new ConstructionTemplate[] { ConstructionTemplate.SingleSashWindow }.Concat(Enum.GetValues<ConstructionTemplate>());
         // The first template that fits the system on every check is chosen; null means none fits.
         return all.Cast<ConstructionTemplate?>().FirstOrDefault(template => !TemplateMismatches(system, template!.Value));
     }

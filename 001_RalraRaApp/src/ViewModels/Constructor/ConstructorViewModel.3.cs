@@ -236,7 +236,7 @@ public sealed partial class ConstructorViewModel
                 "ConstructorFaceConnectorFrameLabel" or
                     nameof(Strings.ConstructorFaceConnectorTransomLabel)
                     => isCurtainWall && (Construction?.Fields.Any(f =>
-                        f.Fill == FieldFill.Door) ?? false),
+                        f.Fill == FieldFill.DoorLeaf) ?? false),
                 _ => true,
             };
             ProfilePickers[i].Update(

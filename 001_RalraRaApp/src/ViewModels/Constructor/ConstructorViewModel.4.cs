@@ -229,7 +229,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             : (Math.Max(60, (int)(maxSide * w / h)), maxSide);
         // The preview is always an elevation without dimensions or field numbers, whatever the
         // current drawing options are.
-        var options = DrawingOptions with { View = DrawingView.Elevation, ShowDimensions = false, ShowFieldNumbers = false };
+        var options = DrawingOptions with { View = DrawingView.Inside, ShowDimensions = false, ShowFieldNumbers = false };
         return ConstructionImageExporter.ExportPng(geometry, options, pixelWidth, pixelHeight);
     }
 }

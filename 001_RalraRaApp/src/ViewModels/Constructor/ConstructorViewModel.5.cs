@@ -33,7 +33,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         var rates = await db.CurrencyRates.AsNoTracking().ToListAsync();
         _cbrRates = BuildCbrRates(rates);
         var settings = await db.CompanySettings.AsNoTracking().FirstOrDefaultAsync();
-        var defaultQuoteCurrency = settings?.DefaultQuoteCurrency ?? Currency.RUB;
+        var defaultQuoteCurrency = settings?.DefaultQuoteCurrency ?? Currency.GEL;
         Catalog = new ConstructionCatalog(profileSystems, glass, colors, hardware, reinforcements);
         // The quote currency is only seeded on the first load, so a user's choice survives a
         // reload of the catalogue.
@@ -56,7 +56,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // With no available system, or no template for it, the design starts from the plain
             // window template.
             var template = (system is null ? (ConstructionTemplate?)null : GetTemplate(system))
-                ?? ConstructionTemplate.Window;
+                ?? ConstructionTemplate.SingleSashWindow;
             // The undo history keeps at most 100 steps.
             _history = new ConstructionHistory(CreateConstruction(template), 100);
             _history.Changed += HistoryChanged;

@@ -35,7 +35,7 @@ public sealed partial class ConstructorViewModel
     public bool IsShapeVisible =>
         Construction is { } construction &&
         (construction.Shape is not null ||
-         construction.Type is not (ConstructionType.VisionPanel or ConstructionType.CurtainWall));
+         construction.Type is not (ConstructionType.Vitrage or ConstructionType.CurtainWall));
 
     public bool IsTrapezoid => SelectedShapeKind?.Value == ShapeKind.Trapezoid;
 

@@ -67,6 +67,17 @@ public sealed partial class AboutViewModel : ObservableObject
     public string MachineId => m_MachineId;
 
     /// <summary>
+    /// Rebuilds the licence rows from the current licence; activation stays offered while the
+    /// program runs without a licence (trial or view only).
+    /// </summary>
+    private void RefreshLicenceRows()
+    {
+        var status = m_Licence.Current;
+        LicenceRows = m_Messages.Rows(status);
+        CanActivate = status.Licence is null;
+    }
+
+    /// <summary>
     /// The rows are rebuilt only when the dialog reports a successful activation; a cancelled or
     /// failed one leaves them as they were.
     /// </summary>

@@ -353,7 +353,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
         // Closed orders never get unpinned warnings, so no row shows one and the pin button stays
         // hidden.
-        var unpinned = Order.Status == OrderStatus.Closed
+        var unpinned = Order.Status == OrderStatus.Cancelled
             ? new Dictionary<int, UnpinnedPosition>()
             : PositionCheck.Unpinned(Order).ToDictionary(position => position.Position);
         var totals = Order.CalculateTotals(abl.Vat);

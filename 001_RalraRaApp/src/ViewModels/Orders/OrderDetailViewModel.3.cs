@@ -31,7 +31,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
                 item,
                 item is null ? _strings[S.OrderExtraStandalone] : ItemLabel(item),
                 extra.Quantity is { } quantity
-                    ? extra.Unit == ExtraUnit.Pieces
+                    ? extra.Unit == ExtraUnit.Piece
                         ? FormatQuantity(quantity)
                         : FormatQuantity(quantity) + UnitSeparator + _strings.EnumText(extra.Unit)
                     : _strings[S.OrderExtraNotSetYet],

@@ -19,7 +19,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         var missingAdvance = payments.ExpectedAdvance(AdvancePercent()) - payments.AdvancePaid;
         // A full-advance suggestion is offered only for an open order with no advance payment yet,
         // an unpaid shortfall, and an advance percent below 100.
-        var suggestFullAdvance = Order.Status != OrderStatus.Completed && !_payments.Any(p => p.Kind == PaymentKind.Advance) && missingAdvance > 0 && AdvancePercent() < 100;
+        var suggestFullAdvance = Order.Status != OrderStatus.Completed && !_payments.Any(p => p.IsAdvance) && missingAdvance > 0 && AdvancePercent() < 100;
         // For a completed order the default is a refund of everything paid, as a negative amount;
         // otherwise the missing advance or the remaining balance, and no default when nothing is
         // owed.

@@ -109,7 +109,7 @@ public sealed partial class OrderDetailViewModel
         BalanceText = _strings.Format(S.OrderBalance, OrderFormat.Money(_strings, balance.Due, Order.Currency),
             OrderFormat.Money(_strings, balance.Paid, Order.Currency), OrderFormat.Money(_strings, balance.Remaining, Order.Currency));
         // The advance line is hidden when the percent is zero or the order is already placed.
-        AdvanceText = Percent() == 0 || Order.Status == OrderStatus.Placed ? string.Empty
+        AdvanceText = Percent() == 0 || Order.Status == OrderStatus.Completed ? string.Empty
             : _strings.Format(S.OrderAdvance, OrderFormat.Money(_strings, balance.ExpectedAdvance(Percent()), Order.Currency),
                 DecimalParser.Format(Percent()), OrderFormat.Money(_strings, balance.AdvancePaid, Order.Currency));
         // The notice appears only when payments exist and the status still lets the total change.

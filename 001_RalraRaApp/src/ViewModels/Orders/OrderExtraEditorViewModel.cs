@@ -114,7 +114,7 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
         {
             result.Name = Name.Trim();
             result.Unit = SelectedUnit.Value;
-            result.QuantityRule = ExtraQuantityRule.Fixed;
+            result.QuantityRule = ExtraQuantityRule.None;
             result.UnitCost = Amount(Cost);
         }
         // Custom lines can always edit quantity and price, so they are always stored as manual.

@@ -283,7 +283,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
         // delivery date rather than an order date.
         UndatedText = result.UndatedOrders.Count == 0
             ? string.Empty
-            : Loc.Format(result.Basis == ProfitDateBasis.Delivery ? T.Items.ProfitUndatedDelivery : T.Items.ProfitUndated, result.UndatedOrders.Count, string.Join(", ", result.UndatedOrders));
+            : Loc.Format(result.Basis == ProfitDateBasis.Completed ? T.Items.ProfitUndatedDelivery : T.Items.ProfitUndated, result.UndatedOrders.Count, string.Join(", ", result.UndatedOrders));
 
         PaymentsSummaryText = result.Payments.Count == 0
             ? Loc[T.Items.PaymentsNone]
@@ -339,7 +339,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
     private string System(ProfitSystemKey key) => key.Kind switch
     {
         ProfitSystemKind.System => key.Code,
-        ProfitSystemKind.Assembly => Loc[T.Items.ProfitAssembly],
+        ProfitSystemKind.OrderLines => Loc[T.Items.ProfitAssembly],
         _ => Loc[T.Items.ProfitConfiguration],
     };
 

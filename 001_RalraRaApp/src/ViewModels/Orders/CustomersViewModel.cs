@@ -68,7 +68,7 @@ public sealed partial class CustomersViewModel : PageViewModel
 
     protected override void OnLanguageChanged()
     {
-        OnPropertyChanged(Lk.ColBalance);
+        OnPropertyChanged(nameof(SearchPlaceholder));
     }
 
     /// <inheritdoc />

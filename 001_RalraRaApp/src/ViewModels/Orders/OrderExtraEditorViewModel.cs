@@ -5,6 +5,7 @@ using RalraRa.Core.Catalog;
 using RalraRa.Core.Common;
 using RalraRa.Core.Constructions;
 using RalraRa.Core.Orders;
+using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Orders;
 
@@ -19,9 +20,11 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
     private bool _synchronizing;
 
     public OrderExtraEditorViewModel(
-        IReadOnlyList<OrderItem> items, IReadOnlyList<Extra> catalog,
-        Action<OrderExtra, OrderItem> apply, OrderExtra? line)
+        Loc loc, OrderExtra? line, OrderItem? owner, IReadOnlyList<OrderItem> items, IReadOnlyList<Extra> catalog,
+        Action<OrderExtra, OrderItem> apply, Currency currency)
+        : base(loc, line is null)
     {
+        CurrencyText = currency.ToString();
         _items = items;
         _catalog = catalog;
         _apply = apply;
@@ -29,12 +32,12 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
 
         // Archived catalog entries are hidden, except the one the edited line already uses. That
         // keeps the lookup for SelectedSource below able to find it.
-        Sources = [new Option<string>(null, Loc.App.ExtraCustom),
+        Sources = [new Option<string>(null, Loc[Loc.App.ExtraCustom]),
         .. catalog.Where(d => !d.IsArchived || ConstructionCatalog.SameCode(d.Code, line?.Code))
             .Select(d => new Option<string>(d.Code, $"{d.Code}. {d.Name}"))];
-        Owners = [new Option<int?>(null, Loc.Orders.ExtraGlobal),
+        Owners = [new Option<int?>(null, Loc[Loc.Orders.ExtraGlobal]),
         .. items.Select(d => new Option<int?>(d.Id, $"{d.Position}. {d.Name}"))];
-        Units = Loc.Enums<ExtraUnit>();
+        Units = Loc.EnumOptions<ExtraUnit>();
 
         _line = line is null
             ? new OrderExtra { Name = Name }
@@ -49,13 +52,13 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
         SelectedSource = line is null
             ? Sources[0]
             : Sources.First(d => line.IsFree ? d.Value is null : ConstructionCatalog.SameCode(d.Value, line.Code));
-        // For a new line ItemId is null, which matches the leading global option.
-        SelectedOwner = Owners.First(d => d.Value == line?.ItemId);
+        // Without an owning position the line belongs to the whole order, the leading option.
+        SelectedOwner = Owners.First(d => d.Value == owner?.Id);
         SelectedUnit = Units.First(d => d.Value == _line.Unit);
         IsQuantityManual = line?.IsQuantityManual == true;
-        Quantity = (line?.Quantity ?? OrderExtraPricer.DefaultQuantity(_line)).ToInvariant();
+        Quantity = DecimalParser.Format(line?.Quantity ?? 1m);
         IsPriceManual = line?.IsPriceManual == true;
-        Price = (line?.UnitPrice ?? OrderExtraPricer.RoundMoney(_line.UnitCost ?? 0m)).ToInvariant();
+        Price = DecimalParser.Format(line?.UnitPrice ?? PriceRounding.Round(_line.UnitCost ?? 0m));
         _synchronizing = false;
         Synchronize();
     }
@@ -63,7 +66,7 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
     public IReadOnlyList<Option<string>> Sources { get; }
     public IReadOnlyList<Option<int?>> Owners { get; }
     public IReadOnlyList<Option<ExtraUnit>> Units { get; }
-    public string CurrencyText { get; } = Loc.App.Currency;
+    public string CurrencyText { get; }
 
     [ObservableProperty]
     public partial Option<string> SelectedSource { get; set; }
@@ -137,7 +140,7 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
             errors.Number(nameof(Cost), Cost, 0m, 1_000_000m, false, false);
         }
         if (CanEditQuantity)
-            errors.Number(nameof(Quantity), Quantity, 0m, 1_000_000m, allowZero: true);
+            errors.Number(nameof(Quantity), Quantity, 0m, 1_000_000m);
         if (CanEditPrice)
             errors.Number(nameof(Price), Price, 0m, 1_000_000m);
     }
@@ -161,11 +164,11 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
             _apply(_line, Owner!);
             Name = _line.Name;
             SelectedUnit = Units.First(d => d.Value == _line.Unit);
-            Cost = _line.UnitCost is { } cost ? DecimalParser.Format(cost) : 0m.ToInvariant();
+            Cost = _line.UnitCost is { } cost ? DecimalParser.Format(cost) : DecimalParser.Format(0m);
             // Manual quantity and price keep what the user typed. Only automatic values are
             // overwritten.
-            if (!IsQuantityManual) Quantity = _line.Quantity is { } quantity ? DecimalParser.Format(quantity) : 0m.ToInvariant();
-            if (!IsPriceManual) Price = _line.UnitPrice is { } price ? DecimalParser.Format(price) : 0m.ToInvariant();
+            if (!IsQuantityManual) Quantity = _line.Quantity is { } quantity ? DecimalParser.Format(quantity) : DecimalParser.Format(0m);
+            if (!IsPriceManual) Price = _line.UnitPrice is { } price ? DecimalParser.Format(price) : DecimalParser.Format(0m);
             var text = new[]
             {
                 Loc.Format(Loc.Orders.ExtraRule, Loc.EnumText(_line.QuantityRule)),
@@ -181,9 +184,9 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
             AutoText = Loc[Loc.Orders.ExtraManualPrice];
             // Zero cost and price show as empty fields in custom mode, so the user enters real
             // values. An empty or zero quantity shows the default quantity text instead.
-            Cost = Cost == 0m.ToInvariant() ? string.Empty : Cost;
+            Cost = Cost == DecimalParser.Format(0m) ? string.Empty : Cost;
             Quantity = Quantity is "0" or "" ? Loc[Loc.Orders.ExtraDefaultQuantity] : Quantity;
-            Price = Price == 0m.ToInvariant() ? string.Empty : Price;
+            Price = Price == DecimalParser.Format(0m) ? string.Empty : Price;
         }
         _synchronizing = false;
         OnPropertyChanged(nameof(CanEditQuantity));

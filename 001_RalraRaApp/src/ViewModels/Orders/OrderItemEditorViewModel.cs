@@ -27,7 +27,7 @@ public sealed partial class OrderItemEditorViewModel : EditorViewModel
         Loc loc,
         OrderItem item,
         Currency currency,
-        Func<decimal?, int, ProfitLine> profitAt) : base(loc, add: false)
+        Func<decimal?, int, ProfitLine> profitAt) : base(loc, isNew: false)
     {
         _profitAt = profitAt;
         _currency = currency.ToString();

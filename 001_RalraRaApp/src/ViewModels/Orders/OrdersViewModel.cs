@@ -292,7 +292,7 @@ namespace RalraRa.App.ViewModels.Orders
         {
             // A null result means the order could not be loaded; the detail is closed and the list
             // reloaded instead.
-            var viewModel = await OrderDetailViewModel.LoadAsync(_services, orderId, this);
+            var viewModel = await OrderDetailViewModel.LoadAsync(_services, this, orderId);
             if (viewModel == null)
             {
                 await CloseDetailAsync();

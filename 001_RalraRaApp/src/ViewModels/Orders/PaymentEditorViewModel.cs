@@ -30,7 +30,10 @@ public sealed partial class PaymentEditorViewModel : EditorViewModel
     private string conversionText = string.Empty;
 
     /// <param name="existing">The payment being fixed, or <c>null</c> to enter a new one.</param>
-    public PaymentEditorViewModel(Loc loc, Order order, CurrencyConverter converter, OrderPayment? existing = null)
+    /// <param name="initialAmount">The amount a new payment proposes, or <c>null</c> for none.</param>
+    /// <param name="suggestAdvance">Whether a new payment starts marked as the advance.</param>
+    public PaymentEditorViewModel(Loc loc, Order order, OrderPayment? existing, CurrencyConverter converter,
+        decimal? initialAmount = null, bool suggestAdvance = false)
         : base(loc, existing is null)
     {
         ArgumentNullException.ThrowIfNull(loc);
@@ -41,8 +44,8 @@ public sealed partial class PaymentEditorViewModel : EditorViewModel
         this.converter = converter;
         this.existing = existing;
 
-        currencies = CurrencyOptions.All(loc);
-        methods = PaymentMethods.All.Select(m => loc.Option(m, PaymentMethodName(m))).ToArray();
+        currencies = loc.EnumOptions<Currency>();
+        methods = loc.EnumOptions<PaymentMethod>();
 
         // The payment's own currency wins when fixing, so the list must offer it; First throws if
         // no option carries that value.
@@ -52,13 +55,10 @@ public sealed partial class PaymentEditorViewModel : EditorViewModel
         {
             Date = existing.Date.ToDateTime(TimeOnly.MinValue);
             Amount = DecimalParser.Format(existing.Amount);
-            Rate = DecimalParser.Format(existing.ExchangeRate);
+            Rate = existing.Rate is { } rate ? DecimalParser.Format(rate) : string.Empty;
             SelectedMethod = methods.First(m => m.Value == existing.Method);
             IsAdvance = existing.IsAdvance;
             Note = existing.Note ?? string.Empty;
-            // Marks the loaded values as the saved state, so the form starts unchanged for an
-            // existing payment.
-            Saved();
         }
         else
         {
@@ -67,9 +67,14 @@ public sealed partial class PaymentEditorViewModel : EditorViewModel
             // chosen currency.
             Rate = ProposedRate();
             SelectedMethod = methods[0];
+            Amount = initialAmount is { } proposed ? DecimalParser.Format(proposed) : string.Empty;
+            IsAdvance = suggestAdvance;
         }
 
-        Hint = TextHint(loc, existing, order);
+        // A cancelled order takes refunds only, which the hint says.
+        Hint = order.Status == OrderStatus.Cancelled ? loc["Payment_HintCancelled"] : string.Empty;
+        // The loaded values are the starting state, so the form opens unchanged.
+        EndInitialization();
     }
 
     /// <summary>The payment being fixed, or <c>null</c> for a new one.</summary>

@@ -373,7 +373,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
             return;
 
         var suggestedName = Loc.Format(T.Items.ProfitReportFileName, period.From.ToString(DateTimeFormats.FileDate), period.To.ToString(DateTimeFormats.FileDate));
-        var path = _services.Dialogs.PickSaveFile(Loc[T.Items.DialogExcelReportTitle], suggestedName, FileFilters.Excel);
+        var path = _services.Dialogs.PickSaveFile(Loc[T.Items.DialogExcelReportTitle], suggestedName);
         if (path is null)
             return;
 

@@ -211,7 +211,7 @@ public class Keys
     public const string OrderExtraStandalone = "Order_ExtraOwnerOrder";
     public const string OrderExtrasIncomplete = "Order_ExtrasIncompleteAsk";
     public const string PaymentAdvanceDefaultHint = "Order_AdvanceHint";
-    public const string PaymentOverWarning = "Payment_OverpaidAsk";
+    public const string PaymentOverWarning = "Order_PaidSoFar";
     public const string PaymentPrintedNotice = "Payment_PrintedText";
     public const string PaymentVoidedNotice = "Payment_VoidedText";
     public const string ValidationBetween = "Validation_Range";
@@ -224,6 +224,11 @@ public class Keys
     public const string LineShapeNotOpened = "Order_PositionUnreadable";
     public const string OrderBusy = "Order_Locked";
     public const string Markup = "Order_MarkupOnCost";
+    public const string FrozenOn = "Order_PriceFrozenAt";
+    /// <summary>Completed with the snapshot origin (Confirmation, Upgrade, Manual).</summary>
+    public const string SnapshotFrom = "Order_SnapshotTaken_";
+    public const string DateTimeFormat = "g";
+    public const string MarkupSeparator = " · ";
 
     // ── Payment report ──
     public const string OrdReportFromAfterTo = "Payments_PeriodInvalid";

@@ -30,7 +30,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     /// </summary>
     public Task ReloadAsync()
     {
-        return RunExclusiveAsync(ReloadOrderAsync);
+        return Mutate(() => RefreshAsync(null));
     }
 
     /// <summary>
@@ -41,7 +41,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // Only the enum value is kept: RefreshOptions replaces the option objects, so the old
         // selected instance would no longer be in DiscountKinds.
         var selectedDiscountKind = SelectedDiscountKind?.Value;
-        abn = true;
+        isLoading = true;
         try
         {
             RefreshOptions();
@@ -51,7 +51,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         }
         finally
         {
-            abn = false;
+            isLoading = false;
         }
 
         // Строки позиций и итоги содержат тексты текущего языка: их нужно собрать заново.
@@ -61,14 +61,14 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     /// <summary>Запоминает правку условий и сохраняет её в очереди операций заказа.</summary>
     private void CommitTerms()
     {
-        // Skipped while abn is set, during header loading or option rebuilding, so programmatic
+        // Skipped while isLoading is set, during header loading or option rebuilding, so programmatic
         // field updates are not saved as user edits.
-        if (!abn)
+        if (!isLoading)
         {
             // Counted before the save is queued, so a Refresh running in between already sees a
             // pending edit and keeps the header fields.
-            abo++;
-            RunExclusiveAsync(SaveTermsAsync);
+            loadVersion++;
+            Mutate(CommitFieldsAsync);
         }
     }
 
@@ -76,12 +76,12 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private string TermsValidationText()
     {
         var problems = new List<string>();
-        if (abp?.MarkupError is { } markupError)
+        if (savedTerms?.MarkupError is { } markupError)
         {
             problems.Add(Loc.Format("{0}: {1} {2}", Loc[OrdersLoc.OrderMarkupLabel], Loc.Text(markupError), DecimalParser.Format(Order.MarkupPercent)));
         }
 
-        if (abp?.DiscountError is { } discountError)
+        if (savedTerms?.DiscountError is { } discountError)
         {
             // A fixed discount is shown in the OrdersLoc.Zl unit, any other kind in the order
             // currency code.
@@ -105,7 +105,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             return true;
         }
 
-        abi.Dialogs.ShowError(Loc.Format(OrdersLoc.TermsErrorFormat, TermsError));
+        services.Dialogs.ShowError(Loc.Format(OrdersLoc.TermsErrorFormat, TermsError));
         return false;
     }
 
@@ -114,32 +114,32 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private Task ChangeStatus(StatusAction action)
     {
         // A null action does nothing, and the edit gate is checked before anything is queued.
-        return action is null || !abi.Gate.EnsureCanEdit()
+        return action is null || !services.Gate.EnsureCanEdit()
             ? Task.CompletedTask
-            : RunExclusiveAsync(() => ChangeStatusCoreAsync(action));
+            : Mutate(() => RunStatusActionAsync(action));
     }
 
     [RelayCommand]
     private Task RefreshPrices()
     {
-        return abi.Gate.EnsureCanEdit()
-            ? RunExclusiveAsync(RefreshPricesCoreAsync)
+        return services.Gate.EnsureCanEdit()
+            ? Mutate(RefreshPricingAsync)
             : Task.CompletedTask;
     }
 
     [RelayCommand]
     private Task RefreshSnapshot()
     {
-        return abi.Gate.EnsureCanEdit()
-            ? RunExclusiveAsync(RefreshSnapshotCoreAsync)
+        return services.Gate.EnsureCanEdit()
+            ? Mutate(UpdateSnapshotAsync)
             : Task.CompletedTask;
     }
 
     [RelayCommand(CanExecute = nameof(CanPinProfiles))]
     private Task PinProfiles()
     {
-        return abi.Gate.EnsureCanEdit()
-            ? RunExclusiveAsync(PinProfilesCoreAsync)
+        return services.Gate.EnsureCanEdit()
+            ? Mutate(PinItemsAsync)
             : Task.CompletedTask;
     }
 
@@ -147,21 +147,21 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private string FormatBarcodeChanges(IEnumerable<PositionPins> changes)
     {
         return string.Join("; ", changes
-            .Where(change => change.BarcodeNumber is not null)
-            .Select(FormatBarcodeChange));
+            .Where(change => change.Pins.Count > 0)
+            .Select(PinSummaryLine));
     }
 
     [RelayCommand(CanExecute = nameof(CanEditItem))]
     private Task EditItem()
     {
-        return RunOnSelectedItemAsync(EditItemCoreAsync);
+        return RunOnSelectedItemAsync(EditItemAsync);
     }
 
     [RelayCommand(CanExecute = nameof(CanEditItem))]
     private Task DuplicateItem()
     {
-        return abi.Gate.EnsureCanEdit()
-            ? RunOnSelectedItemAsync(DuplicateItemCoreAsync)
+        return services.Gate.EnsureCanEdit()
+            ? RunOnSelectedItemAsync(DuplicateItemAsync)
             : Task.CompletedTask;
     }
 
@@ -169,7 +169,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private Task MoveUp()
     {
         // MoveUp and MoveDown shift by one place, upward with the negative offset.
-        return !abi.Gate.EnsureCanEdit()
+        return !services.Gate.EnsureCanEdit()
             ? Task.CompletedTask
             : MoveSelectedAsync(-1);
     }
@@ -177,7 +177,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     [RelayCommand(CanExecute = nameof(CanEditItem))]
     private Task MoveDown()
     {
-        return !abi.Gate.EnsureCanEdit()
+        return !services.Gate.EnsureCanEdit()
             ? Task.CompletedTask
             : MoveSelectedAsync(1);
     }
@@ -185,8 +185,8 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     [RelayCommand(CanExecute = nameof(CanEditItem))]
     private Task DeleteItem()
     {
-        return abi.Gate.EnsureCanEdit()
-            ? RunOnSelectedItemAsync(DeleteItemCoreAsync)
+        return services.Gate.EnsureCanEdit()
+            ? RunOnSelectedItemAsync(DeleteItemAsync)
             : Task.CompletedTask;
     }
 
@@ -198,18 +198,18 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     [RelayCommand]
     private Task Recalculate()
     {
-        return RunExclusiveAsync(RecalculateCoreAsync);
+        return Mutate(RecalculateCoreAsync);
     }
 
     /// <summary>Спрашивает подтверждение, если есть позиции с ошибками или незакреплённые профили.</summary>
     private bool ConfirmPositionChecks()
     {
         var message = Loc.PositionsQuestion(
-            PositionCheck.Failures(Order, abm),
+            PositionCheck.Failures(Order, catalog),
             PositionCheck.Unpinned(Order));
         // No question is asked when neither failing nor unpinned positions exist, which returns
         // null; otherwise the user's answer decides.
-        return message is null || abi.Dialogs.Confirm(message);
+        return message is null || services.Dialogs.Confirm(message);
     }
 
     /// <summary>Выбор языка для PDF (BL-030).</summary>
@@ -239,9 +239,9 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     /// <summary>Предупреждения правил стекла; без предупреждений вопрос не задаётся.</summary>
     private bool ConfirmGlassRules()
     {
-        var warnings = GlassRuleCheck.Warnings(Order, abm);
+        var warnings = GlassRuleCheck.Warnings(Order, catalog);
         // Printing continues without a question when there are no glass rule warnings.
-        return warnings.Count == 0 || abi.Dialogs.Confirm(Loc.GlassRulesQuestion(warnings));
+        return warnings.Count == 0 || services.Dialogs.Confirm(Loc.GlassRulesQuestion(warnings));
     }
 
     [RelayCommand]
@@ -250,7 +250,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     /// <summary>Печатает документ в очереди операций заказа.</summary>
     private Task PrintAsync(string label, PdfExportService.Generator report, bool forceApply = false, Func<bool> confirm = null)
     {
-        return RunExclusiveAsync(() => PrintCoreAsync(label, report, forceApply, confirm));
+        return Mutate(() => ExportAsync(!forceApply, confirm, label, report));
     }
 
     /// <summary>Сдвигает выбранную позицию на указанное число мест.</summary>
@@ -265,7 +265,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // The id is captured now, before the exclusive queue runs the action, so a later change of
         // selection does not redirect the action to another position.
         var itemId = SelectedItem?.Item.Id;
-        return RunExclusiveAsync(() => ApplyToItemAsync(itemId, action));
+        return Mutate(() => RunOnItemAsync(item => item.Id == itemId, action));
     }
 
     /// <summary>Показывает ошибки проверки одним сообщением, по строке на ошибку.</summary>
@@ -274,7 +274,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // With an empty list no dialog is shown.
         if (errors.Count > 0)
         {
-            abi.Dialogs.ShowError(string.Join(Environment.NewLine, errors.Select(Loc.Text)));
+            services.Dialogs.ShowError(string.Join(Environment.NewLine, errors.Select(Loc.Text)));
         }
     }
 
@@ -292,13 +292,13 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // from the stored order.
         if (!Order.IsEditable)
         {
-            abp = null;
-            acg = null;
+            savedTerms = null;
+            _advancePercentError = null;
         }
 
         // Advance text is rewritten only when it has no input error, keeping the invalid text
         // visible next to its message.
-        if (acg is null)
+        if (_advancePercentError is null)
         {
             AdvancePercentText = Order.AdvancePercent is { } advancePercent
                 ? DecimalParser.Format(advancePercent)
@@ -310,12 +310,12 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         SelectedCurrency = Currencies.FirstOrDefault(option => option.Value == Order.Currency);
         // Markup and discount follow the same rule: a field with an input error keeps the typed
         // text instead of the stored value.
-        if (abp?.MarkupError is null)
+        if (savedTerms?.MarkupError is null)
         {
             MarkupText = DecimalParser.Format(Order.MarkupPercent);
         }
 
-        if (abp?.DiscountError is null)
+        if (savedTerms?.DiscountError is null)
         {
             SelectedDiscountKind = DiscountKinds.FirstOrDefault(option => option.Value == Order.DiscountKind);
             DiscountText = DecimalParser.Format(Order.DiscountValue);
@@ -333,21 +333,21 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     /// </summary>
     private void Refresh(int? focusPosition = null)
     {
-        abm = abl.CatalogOf(Order);
-        // A non-zero abo means a terms edit was queued by CommitTerms, so the header is left alone
+        catalog = pricingData.CatalogOf(Order);
+        // A non-zero loadVersion means a terms edit was queued by CommitTerms, so the header is left alone
         // and the user's typing is not overwritten by the stored order.
-        if (abo == 0)
+        if (loadVersion == 0)
         {
-            // abn stays true while the header fields are filled, so their change handlers reach
+            // isLoading stays true while the header fields are filled, so their change handlers reach
             // CommitTerms without queuing a save of the values just read back.
-            abn = true;
+            isLoading = true;
             try
             {
                 LoadHeader();
             }
             finally
             {
-                abn = false;
+                isLoading = false;
             }
         }
 
@@ -356,7 +356,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         var unpinned = Order.Status == OrderStatus.Cancelled
             ? new Dictionary<int, UnpinnedPosition>()
             : PositionCheck.Unpinned(Order).ToDictionary(position => position.Position);
-        var totals = Order.CalculateTotals(abl.Vat);
+        var totals = Order.CalculateTotals(pricingData.Vat);
         var customerPrices = Order.CustomerPrices(totals);
         var profit = OrderProfit.Calculate(Order, totals);
 
@@ -382,34 +382,34 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         }
 
         SelectedItem = Items.FirstOrDefault(row => row.Item.Position == focusPosition);
-        HasIncompletePrices = Items.Any(row => row.HasIncompletePrice);
+        HasIncompletePrices = Items.Any(row => row.IsPriceIncomplete);
         HasUnpinned = unpinned.Count > 0;
         // The button is shown only for statuses where CanPinLocked allows pinning, and only when
         // some position is unpinned.
         ShowPinProfiles = HasUnpinned && OrderStatusRules.CanPinLocked(Order.Status);
         // It is enabled only if at least one item can still change its product scope; the
         // attribute on CanPinProfiles refreshes PinProfilesCommand.
-        CanPinProfiles = ShowPinProfiles && Order.OrderedItems.Any(item => item.CanChangeProductScope);
-        IsOutdated = abm.IsOutdated;
+        CanPinProfiles = ShowPinProfiles && Order.OrderedItems.Any(item => !item.IsPriceFixed);
+        IsOutdated = catalog.IsOutdated;
         // Set only for frozen prices with a snapshot present, in a pinnable status, with at least
         // one failing position check.
         IsSnapshotIncomplete =
             Order.IsPriceFrozen && !IsSnapshotMissing && OrderStatusRules.CanPinLocked(Order.Status)
-            && PositionCheck.Failures(Order, abm).Count > 0;
+            && PositionCheck.Failures(Order, catalog).Count > 0;
         StatusActions = OrderStatusRules.AllowedTargets(Order.Status)
-            .Select(status => new StatusAction(Loc[OrderStatusNames.Key(status)], status))
+            .Select(CreateStatusAction)
             .ToList();
         Totals = TotalLines(totals);
-        ApplySummary(customerPrices, profit);
-        ApplyExtras();
+        ApplyProfit(customerPrices, profit);
+        UpdatePayments();
         // These properties have no backing field change here, so their bindings are raised by hand
         // after the catalog and order are read again.
-        OnPropertyChanged(nameof(Sheet));
-        OnPropertyChanged(nameof(ProductInfos));
-        OnPropertyChanged(nameof(Profile));
-        OnPropertyChanged(nameof(IsProfileIncomplete));
-        OnPropertyChanged(nameof(ProfileError));
-        OnPropertyChanged(nameof(Glass));
+        OnPropertyChanged(nameof(StatusText));
+        OnPropertyChanged(nameof(FrozenText));
+        OnPropertyChanged(nameof(IsEditable));
+        OnPropertyChanged(nameof(IsFrozen));
+        OnPropertyChanged(nameof(IsSnapshotMissing));
+        OnPropertyChanged(nameof(Number));
         // The item commands depend on SelectedItem and IsEditable through CanEditItem, so their
         // state is refreshed after the selection is restored.
         EditItemCommand.NotifyCanExecuteChanged();
@@ -427,7 +427,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     }
 
     /// <summary>Строки доборов выбранного заказа.</summary>
-    public ObservableCollection<OrderExtraRow> Extras => acc;
+    public ObservableCollection<OrderExtraRow> Extras => extras;
 
     [ObservableProperty]
     [NotifyCanExecuteChangedFor(nameof(EditExtraCommand), nameof(DeleteExtraCommand), nameof(MoveExtraUpCommand), nameof(MoveExtraDownCommand))]

@@ -29,15 +29,15 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             Extras.Add(new OrderExtraRow(
                 extra,
                 item,
-                item is null ? _strings[S.OrderExtraStandalone] : ItemLabel(item),
+                item is null ? Loc[S.OrderExtraStandalone] : ItemLabel(item),
                 extra.Quantity is { } quantity
                     ? extra.Unit == ExtraUnit.Piece
                         ? FormatQuantity(quantity)
-                        : FormatQuantity(quantity) + UnitSeparator + _strings.EnumText(extra.Unit)
-                    : _strings[S.OrderExtraNotSetYet],
-                extra.UnitPrice is not null ? OrderFormat.Amount(_strings, line.UnitPrice) : _strings[S.OrderExtraNotSetYet],
-                extra.IsCalculated ? OrderFormat.Amount(_strings, line.Total) : NoAmount,
-                ProfitText.Of(_strings, profit.Extras[index]),
+                        : FormatQuantity(quantity) + UnitSeparator + Loc.EnumText(extra.Unit)
+                    : Loc[S.OrderExtraNotSetYet],
+                extra.UnitPrice is not null ? OrderFormat.Amount(Loc, line.UnitPrice) : Loc[S.OrderExtraNotSetYet],
+                extra.IsCalculated ? OrderFormat.Amount(Loc, line.Total) : NoAmount,
+                ProfitText.Of(Loc, profit.Extras[index]),
                 ChangeNote(extra)));
             // index is both the price line offset and the slot in profit.Extras, so it must
             // advance once per extra in the same order ExtraIndex yields.
@@ -48,8 +48,8 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // becomes null and the extra commands turn off.
         SelectedExtra = Extras.FirstOrDefault(row => row.Line.Id == selectedExtraId);
         // Free extras never count as incomplete, even with no amount.
-        HasIncompleteExtras = Extras.Any(row => row is { IsFree: false, HasAmount: false });
-        Profit = ProfitText.Of(_strings, profit.Total);
+        HasIncompleteExtras = Extras.Any(row => !row.Line.IsFree && row.IsIncomplete);
+        Profit = ProfitText.Of(Loc, profit.Total);
         // An empty order has no cost either, but that is not shown as unknown profit.
         IsProfitUnknown = profit.Total.Cost is null && !Order.IsEmpty;
         // The position in OrderedItems is used as the index into profit.Items, so both must come
@@ -59,16 +59,16 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             .Select(ItemLabel)
             .Concat(Extras
                 .Where(row => row.Profit.IsLoss)
-                .Select(row => row.Extra.Name))
+                .Select(row => row.Line.Name))
             .ToList();
         // Named losses take precedence; the total-loss warning appears only when no single item or
         // extra is at a loss.
         LossText = lossNames.Count > 0
-            ? _strings.Format(S.OrderAtALoss, string.Join(ListSeparator, lossNames))
-            : profit.Total.IsLoss ? _strings[S.OrderAtTotalLoss] : string.Empty;
+            ? Loc.Format(S.OrderAtALoss, string.Join(ListSeparator, lossNames))
+            : profit.Total.IsLoss ? Loc[S.OrderAtTotalLoss] : string.Empty;
         // The command states depend on the rebuilt rows and selection, so they are refreshed after
         // both are set.
-        OnPropertyChanged(nameof(ActiveFactor));
+        OnPropertyChanged(nameof(HasExtras));
         AddExtraCommand.NotifyCanExecuteChanged();
         EditExtraCommand.NotifyCanExecuteChanged();
         DeleteExtraCommand.NotifyCanExecuteChanged();
@@ -86,7 +86,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private static string ItemLabel(OrderItem item) => $"{item.Position} {item.Name}";
 
     private string FormatQuantity(decimal value)
-        => value.ToString(OrderFormat.QuantityDigits, _strings.Culture);
+        => value.ToString(OrderFormat.QuantityDigits, Loc.Culture);
 
     /// <summary>What an extra's manual quantity or price replaced, or null when nothing was replaced.</summary>
     private string? ChangeNote(OrderExtra extra)
@@ -97,11 +97,11 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // The calculated quantity is noted only when it differs from the manual one; an equal
         // manual value adds no note.
         if (extra.IsQuantityManual && extra.AutoQuantity is { } automatic && automatic != extra.Quantity)
-            notes.Add(_strings.Format(S.OrderExtraCalculatedQuantity, FormatQuantity(automatic)));
+            notes.Add(Loc.Format(S.OrderExtraCalculatedQuantity, FormatQuantity(automatic)));
         if (extra.IsPriceManual)
             notes.Add(extra.CatalogPrice is { } catalog
-                ? _strings.Format(S.OrderExtraCatalogPrice, OrderFormat.Amount(_strings, catalog))
-                : _strings[S.OrderExtraNotPricedYet]);
+                ? Loc.Format(S.OrderExtraCatalogPrice, OrderFormat.Amount(Loc, catalog))
+                : Loc[S.OrderExtraNotPricedYet]);
         return notes.Count > 0 ? string.Join(LineJoiner, notes) : null;
     }
 
@@ -111,18 +111,18 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // The item id is read before the gate check so the new extra is tied to the position
         // selected at click time.
         var itemId = SelectedItem?.Item.Id;
-        return _window.Gate.EnsureCanEdit()
-            ? RunEditAsync(() => OpenNewExtraAsync(itemId))
+        return services.Gate.EnsureCanEdit()
+            ? Mutate(() => AddExtraAsync(itemId))
             : Task.CompletedTask;
     }
 
     [RelayCommand(CanExecute = nameof(CanEditExtra))]
     private Task EditExtra()
-        => EditExtrasAsync(OpenExtraEditorAsync);
+        => EditExtrasAsync(EditExtraAsync);
 
     [RelayCommand(CanExecute = nameof(CanEditExtra))]
     private Task DeleteExtra()
-        => EditExtrasAsync(RemoveExtraAsync);
+        => EditExtrasAsync(DeleteExtraAsync);
 
     [RelayCommand(CanExecute = nameof(CanEditExtra))]
     private Task MoveExtraUp() => MoveExtraAsync(-1);
@@ -155,15 +155,15 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     {
         // The id is read now because the selection may be rebuilt while the edit runs.
         var selectedId = SelectedExtra?.Line.Id;
-        return _window.Gate.EnsureCanEdit() ? RunEditAsync(() => ApplyExtrasChangeAsync(action, selectedId)) : Task.CompletedTask;
+        return services.Gate.EnsureCanEdit() ? Mutate(() => ApplyExtrasChangeAsync(action, selectedId)) : Task.CompletedTask;
     }
 
     private OrderExtraEditorViewModel BuildExtraEditor(OrderExtra? extra, OrderItem? item)
     {
         var rows = Order.OrderedItems.ToList();
         var editor = new OrderExtraEditorViewModel(
-            _strings, extra, item, rows, _file.Extras,
-            ApplyExtraEdit,
+            Loc, extra, item, rows, pricingData.Extras,
+            ApplyExtraPricing,
             Order.Currency);
         // The save handler always reports success, so closing the editor only depends on
         // ApplyExtraEdit.
@@ -182,7 +182,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         try
         {
             // Looking the item up in OrderedItems matches how profit.Items is ordered.
-            return OrderProfit.Calculate(Order, Order.CalculateTotals(_file.Vat)).Items[Order.OrderedItems.ToList().IndexOf(item)];
+            return OrderProfit.Calculate(Order, Order.CalculateTotals(pricingData.Vat)).Items[Order.OrderedItems.ToList().IndexOf(item)];
         }
         finally
         {
@@ -202,34 +202,34 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // An order without manual amounts needs no rate.
         var priced = Order.HasManualAmounts;
         // A rate for both currencies is required only when the order has manual amounts.
-        var canChange = !priced || _file.Rates.HasRate(from) && _file.Rates.HasRate(currency);
+        var canChange = !priced || pricingData.Rates.HasRate(from) && pricingData.Rates.HasRate(currency);
         // Recorded payments block the change even when a rate exists, and the rate error is then
         // not shown.
-        if (_payments.Count > 0)
+        if (payments.Count > 0)
         {
-            _window.Dialogs.ShowError(_strings[S.OrderCurrencyHasPayments]);
+            services.Dialogs.ShowError(Loc[S.OrderCurrencyHasPayments]);
             canChange = false;
         }
         else if (!canChange)
-            _window.Dialogs.ShowError(_strings.Format(S.OrderRateMissing, from, currency));
+            services.Dialogs.ShowError(Loc.Format(S.OrderRateMissing, from, currency));
 
         if (canChange)
         {
             // Only orders with manual amounts need confirmation before their amounts are
             // converted.
-            if (!priced || _window.Dialogs.Confirm(_strings.Format(S.OrderCurrencyNoticeKeepAmounts, from, currency)))
+            if (!priced || services.Dialogs.Confirm(Loc.Format(S.OrderCurrencyNoticeKeepAmounts, from, currency)))
             {
-                if (Order.ChangeCurrency(currency, _file.Rates))
+                if (Order.ChangeCurrency(currency, pricingData.Rates))
                 {
                     // The discount text is rewritten only when it parsed; a pending discount error
                     // keeps the user's typed text.
-                    if (_discount?.DiscountError is null)
+                    if (savedTerms?.DiscountError is null)
                     {
                         // The flag stops the property handlers from treating this programmatic
                         // update as a user edit.
-                        _changingCurrency = true;
+                        isLoading = true;
                         DiscountText = DecimalParser.Format(Order.DiscountValue);
-                        _changingCurrency = false;
+                        isLoading = false;
                     }
                     return true;
                 }
@@ -237,11 +237,11 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         }
 
         // The picker rebound to the new selection; put it back to the order's currency.
-        _changingCurrency = true;
+        isLoading = true;
         // If the change is refused or fails, the picker goes back to the old currency; the flag
         // keeps this reset from starting another change.
         SelectedCurrency = Currencies.FirstOrDefault(option => option.Value == from);
-        _changingCurrency = false;
+        isLoading = false;
         return false;
     }
 
@@ -253,7 +253,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         var missingRates = Order.OrderedItems.Where(item => item.FixedUnitPrice is not null).Select(item => item.Position)
             .ToList();
         if (missingRates.Count > 0)
-            problems.Add(_strings.Format(S.OrderItemsRateMissing, string.Join(ListSeparator, missingRates)));
+            problems.Add(Loc.Format(S.OrderItemsRateMissing, string.Join(ListSeparator, missingRates)));
         if (LossText.Length > 0)
             problems.Add(LossText);
         return problems.Count > 0 ? string.Join(LineSeparator, problems) : null;
@@ -267,6 +267,6 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         var names = Order.AllExtras.Where(extra => !extra.IsFree && extra.UnitPrice is null).Select(extra => extra.Name)
             .ToList();
         return names.Count == 0
-            || _window.Dialogs.Confirm(_strings.Format(S.OrderExtrasIncomplete, string.Join(ListSeparator, names)));
+            || services.Dialogs.Confirm(Loc.Format(S.OrderExtrasIncomplete, string.Join(ListSeparator, names)));
     }
 }

@@ -16,66 +16,66 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     public async Task EditPricingAsync()
     {
         var payments = Balance();
-        var missingAdvance = payments.ExpectedAdvance(AdvancePercent()) - payments.AdvancePaid;
+        var missingAdvance = payments.ExpectedAdvance(Percent()) - payments.AdvancePaid;
         // A full-advance suggestion is offered only for an open order with no advance payment yet,
         // an unpaid shortfall, and an advance percent below 100.
-        var suggestFullAdvance = Order.Status != OrderStatus.Completed && !_payments.Any(p => p.IsAdvance) && missingAdvance > 0 && AdvancePercent() < 100;
+        var suggestFullAdvance = Order.Status != OrderStatus.Completed && !this.payments.Any(p => p.IsAdvance) && missingAdvance > 0 && Percent() < 100;
         // For a completed order the default is a refund of everything paid, as a negative amount;
         // otherwise the missing advance or the remaining balance, and no default when nothing is
         // owed.
         decimal? initialAmount = Order.Status == OrderStatus.Completed
-            ? payments.Paid > 0 ? -payments.Paid : null
-            : suggestFullAdvance ? missingAdvance : payments.Remaining > 0 ? payments.Remaining : null;
-        var editor = new PaymentEditorViewModel(Loc(), Order, null, _pricing.Rates, initialAmount, suggestFullAdvance);
+            ? payments.Paid > 0 ? -payments.Paid : (decimal?)null
+            : suggestFullAdvance ? missingAdvance : payments.Remaining > 0 ? payments.Remaining : (decimal?)null;
+        var editor = new PaymentEditorViewModel(Loc, Order, null, pricingData.Rates, initialAmount, suggestFullAdvance);
         // Saving records the payment and the debit together through SettleCustomerAsync.
-        editor.SetSaveHandler(() => SettleCustomerAsync(editor.CreatePayment(), editor.CreateDebit()));
-        if (!_services.Dialogs.ShowEditor(editor))
+        editor.SetSaveHandler(() => SavePaymentAsync(editor));
+        if (!services.Dialogs.ShowEditor(editor))
             return;
         // Reload after the dialog, because settling the customer may lock the order.
-        await ReloadAfterLockAsync();
+        await RefreshAsync(null);
     }
 
     public async Task CompleteOrderAsync()
     {
-        var update = await _services.Snapshots.PrepareCompletionAsync(Order.Id);
+        var update = await services.Snapshots.PrepareCompletionAsync(Order.Id);
 
         // A position changed in several ways is listed once, e.g. changes on positions 2, 2 and 5
         // give "2, 5".
-        var changedPositions = string.Join(", ", update.Changes.Select(c => c.PositionNumber).Distinct());
-        await CompleteAsync(update, Loc().Format("orderDetail.completed", Order.Number, changedPositions));
+        var changedPositions = string.Join(", ", update.Changes.Select(c => c.Position).Distinct());
+        await ApplyUpdateAsync(update, Loc.Format("orderDetail.completed", Order.Number, changedPositions));
     }
 
     public async Task EditItemAsync(OrderItem item)
     {
-        var editor = new OrderItemEditorViewModel(Loc(), item, Order.Currency, (sell, qty) => { var b = _pricing.RateFor(sell, qty); return new ProfitLine(Loc().Get("orderDetail.profitLine"), b.SellingUnit, b.PermissibleDiscountPercent); });
+        var editor = new OrderItemEditorViewModel(Loc, item, Order.Currency, (price, quantity) => ItemPreview(item, price, quantity));
         editor.SetSaveHandler(() => Task.FromResult(true));
-        if (!_services.Dialogs.ShowEditor(editor))
+        if (!services.Dialogs.ShowEditor(editor))
             return;
         editor.ApplyTo(item);
-        await RefreshAsync();
+        await SaveAsync(null);
     }
 
     public async Task DeleteItemAsync(OrderItem item)
     {
-        var message = Loc().Format("Confirm_Delete", $"{item.Position}. {item.Name}");
+        var message = Loc.Format("Confirm_Delete", $"{item.Position}. {item.Name}");
         if (item.Extras.Count > 0)
-            message += $"\n{Loc().Format("Order_DeleteWithExtras", string.Join(", ", item.OrderedExtras.Select(e => e.Name)))}";
-        if (!_services.Dialogs.Confirm(message))
+            message += $"\n{Loc.Format("Order_DeleteWithExtras", string.Join(", ", item.OrderedExtras.Select(e => e.Name)))}";
+        if (!services.Dialogs.Confirm(message))
             return;
         Order.RemoveItem(item);
-        await RefreshAsync();
+        await SaveAsync(null);
     }
 
     public async Task DuplicateItemAsync(OrderItem item)
     {
         var copy = Order.DuplicateItem(item);
-        await RefreshAsync(copy.Position);
+        await SaveAsync(copy.Position);
     }
 
     public async Task EditExtraAsync(OrderExtra? extra, OrderItem? item)
     {
-        var editor = EditorFor(extra, item);
-        if (!_services.Dialogs.ShowEditor(editor))
+        var editor = BuildExtraEditor(extra, item);
+        if (!services.Dialogs.ShowEditor(editor))
             return;
         var line = editor.CreateLine();
         // Same owner means the extra is edited in place and keeps its position number.
@@ -95,24 +95,25 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             line.Position = target.Count + 1;
             target.Add(line);
         }
-        await RefreshAsync();
+        await SaveAsync(null);
     }
 
     public async Task DeleteExtraAsync(OrderExtra extra, OrderItem? item)
     {
-        if (!_services.Dialogs.Confirm(Loc().Format("Confirm_Delete", extra.Name)))
+        if (!services.Dialogs.Confirm(Loc.Format("Confirm_Delete", extra.Name)))
             return;
         (item?.Extras ?? Order.Extras).Remove(extra);
-        await RefreshAsync();
+        await SaveAsync(null);
     }
 
+    [RelayCommand]
     public async Task GeneratePdfAsync()
     {
         // Export stops at the first failed check, so later checks run only after earlier ones
         // pass.
-        if (!_services.Gate.EnsureCanExport() || !IsSaved() || !Integrity() || !RequireCurrentPricing())
+        if (!services.Gate.EnsureCanExport() || !EnsureTermsValid() || !ConfirmPositionChecks() || !ConfirmIncompleteExtras())
             return;
-        var path = _services.Dialogs.PickSaveFile(Loc()["Pdf_FileFilter"], $"{Order.Number}.pdf", null);
+        var path = services.Dialogs.PickSaveFile(Loc["Excel_FileFilter"], $"{Order.Number}.xlsx", null);
         if (path is null) return;
         try
         {
@@ -120,36 +121,36 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             // user is told it was saved.
             await using (var stream = File.Create(path))
             {
-                OrderWorkbook.Write(stream, Order, Order.CalculateTotals(_pricing.Vat), _pricing.Settings.Name, Loc().Culture, _services.Licence.Current.IsTrial());
+                OrderWorkbook.Write(stream, Order, Order.CalculateTotals(pricingData.Vat), pricingData.Settings.Name, Loc.Culture, services.Licence.Current.IsTrial());
             }
-            _services.Dialogs.ShowInfo(Loc().Format("Excel_ExportDone", path));
+            services.Dialogs.ShowInfo(Loc.Format("Excel_ExportDone", path));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            _services.Dialogs.ShowError(Loc().Format("Error_FileWrite", ex.Message));
+            services.Dialogs.ShowError(Loc.Format("Error_FileWrite", ex.Message));
         }
     }
 
     async Task PinItemsAsync()
     {
-        var pins = await _services.Orders.FindPinsAsync(Order.Id);
-        // With no valid pin, nothing is pinned; pricing is reloaded and the order refreshed
+        var pins = await services.Orders.FindPinsAsync(Order.Id);
+        // With no valid pin, nothing is pinned; pricingData is reloaded and the order refreshed
         // without asking.
-        if (!pins.Any(p => p.IsValid))
+        if (!pins.Any(p => p.Reasons.Count == 0))
         {
-            _pricing = await LoadPricingAsync(_services);
-            await ReloadAfterLockAsync();
+            pricingData = await LoadPricingAsync(services);
+            await RefreshAsync(null);
             return;
         }
-        var message = Loc().Format("Order_PinQuestion", Order.Number, JoinPositions(pins));
-        var invalid = pins.Where(p => !p.IsValid).Select(PinLabel).ToList();
+        var message = Loc.Format("Order_PinQuestion", Order.Number, DescribePins(pins));
+        var invalid = pins.Where(p => p.Reasons.Count > 0).Select(PinFailureLine).ToList();
         // Invalid pins are listed in the confirmation but never sent for pinning.
         if (invalid.Count > 0)
-            message += "\n" + Loc().Format("Order_PinSkipped", string.Join(", ", invalid));
-        if (!_services.Dialogs.Confirm(message))
+            message += "\n" + Loc.Format("Order_PinSkipped", string.Join(", ", invalid));
+        if (!services.Dialogs.Confirm(message))
             return;
-        var errors = await _services.Orders.PinLockedAsync(Order.Id, pins);
-        ReportPinErrors(errors);
-        await ReloadAfterLockAsync();
+        var errors = await services.Orders.PinLockedAsync(Order.Id, pins);
+        ShowErrors(errors);
+        await RefreshAsync(null);
     }
 }

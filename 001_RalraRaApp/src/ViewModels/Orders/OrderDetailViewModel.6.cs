@@ -11,13 +11,13 @@ namespace RalraRa.App.ViewModels.Orders;
 
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
-    // ---- pricing catalog ----
+    // ---- pricingData catalog ----
     [RelayCommand]
     private async Task RefreshPricingAsync()
     {
         // The catalog must be swapped in before the recalculation so that it prices with the new
         // values.
-        pricing = await LoadPricingAsync(services).ConfigureAwait(true);
+        pricingData = await LoadPricingAsync(services).ConfigureAwait(true);
         await RefreshAsync(null).ConfigureAwait(true);
     }
 
@@ -26,21 +26,21 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     {
         SnapshotUpdate update = await services.Snapshots.PrepareUpdateAsync(Order.Id).ConfigureAwait(true);
         string prompt = update.IsFirst
-            ? Localizer().Format(jg.ti.gF(), Order.Number)
-            : Localizer().Format(jg.ti.ge(), Order.Number, CalculationChangeText.List(update.Changes, Localizer().Culture));
+            ? Loc.Format(jg.ti.gF(), Order.Number)
+            : Loc.Format(jg.ti.ge(), Order.Number, CalculationChangeText.List(update.Changes, Loc.Culture));
         // The cut notice takes priority over the production notice, and only one of them is added.
         if (update.IsCut)
-            prompt = Localizer()[jg.ti.gf()] + jg.ti.cB() + prompt;
+            prompt = Loc[jg.ti.gf()] + jg.ti.cB() + prompt;
         else if (Order.Status == OrderStatus.InProduction)
-            prompt = Localizer()[jg.ti.gG()] + jg.ti.cB() + prompt;
-        await ApplySnapshotUpdateAsync(update, prompt).ConfigureAwait(true);
+            prompt = Loc[jg.ti.gG()] + jg.ti.cB() + prompt;
+        await ApplyUpdateAsync(update, prompt).ConfigureAwait(true);
     }
 
     // Moves the order to the action's status once the operator has confirmed
     // what the move implies (frozen pins, calculation changes, warnings).
     private async Task RunStatusActionAsync(StatusAction action)
     {
-        if (!EnsureSaved())
+        if (!EnsureTermsValid())
             return;
 
         OrderStatus current = Order.Status;
@@ -54,7 +54,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         IReadOnlyList<PositionPins> pins = OrderStatusRules.Freezes(current, action.Target)
             ? await services.Orders.FindPinsAsync(Order.Id).ConfigureAwait(true)
             : Array.Empty<PositionPins>();
-        string? prompt = format is null ? null : Localizer().Format(format, Order.Number);
+        string? prompt = format is null ? null : Loc.Format(format, Order.Number);
 
         IReadOnlyList<CalculationChange>? changes = null;
         bool changed = OrderStatusRules.Unfreezes(current, action.Target);
@@ -66,12 +66,12 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             changed = changes is { Count: > 0 };
         }
         if (changed)
-            prompt = prompt + jg.ti.cB() + Localizer().Format(jg.ti.JI(), CalculationChangeText.List(changes!, Localizer().Culture));
+            prompt = prompt + jg.ti.cB() + Loc.Format(jg.ti.JI(), CalculationChangeText.List(changes!, Loc.Culture));
         if (pins.Any(p => p.Pins.Count > 0))
-            prompt = prompt + jg.ti.cB() + Localizer().Format(jg.ti.Ji(), DescribePins(pins));
-        if (action.Target == OrderStatus.Completed && OutstandingWarning() is { } outstanding)
+            prompt = prompt + jg.ti.cB() + Loc.Format(jg.ti.Ji(), DescribePins(pins));
+        if (action.Target == OrderStatus.Completed && PaymentNotice() is { } outstanding)
             prompt = prompt + jg.ti.cB() + outstanding;
-        if (OrderStatusRules.Freezes(current, action.Target) && FreezeWarning() is { } freeze)
+        if (OrderStatusRules.Freezes(current, action.Target) && CurrencyError() is { } freeze)
             prompt = prompt + jg.ti.cB() + freeze;
         // The operator is asked only when some part produced text; a move with no format, changes,
         // pins or warnings goes through without a dialog.
@@ -90,14 +90,14 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // A draft only has to be non-empty, while the other documents need at least one line.
         if (draft ? Order.IsEmpty : Order.Items.Count == 0)
         {
-            services.Dialogs.ShowError(Localizer()[jg.ti.JJ()]);
+            services.Dialogs.ShowError(Loc[jg.ti.JJ()]);
             return;
         }
         // Checks stop at the first refusal, so later checks and the caller's gate never run;
-        // saving and pricing are required only for drafts.
-        if (!services.Gate.EnsureCanExport() || (draft && !EnsureSaved()) || !EnsureCalculable() || (draft && !EnsurePriced()) || (gate is not null && !gate()))
+        // saving and pricingData are required only for drafts.
+        if (!services.Gate.EnsureCanExport() || (draft && !EnsureTermsValid()) || !ConfirmPositionChecks() || (draft && !ConfirmIncompleteExtras()) || (gate is not null && !gate()))
             return;
-        await services.Pdf.ExportAsync(Order.Number, Localizer().Format(titleFormat, Order.Number), BuildReport(), Order.Number, Order.Date, generator).ConfigureAwait(true);
+        await services.Pdf.ExportAsync(Order.Number, Loc.Format(titleFormat, Order.Number), DocumentLanguage, Order.Number, Order.Date, generator).ConfigureAwait(true);
     }
 
     // ---- items ----
@@ -106,6 +106,6 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     {
         // The list is refreshed only when the move actually happened.
         if (Order.MoveItem(item, step))
-            await RefreshItemsAsync(item.Position).ConfigureAwait(true);
+            await SaveAsync(item.Position).ConfigureAwait(true);
     }
 }

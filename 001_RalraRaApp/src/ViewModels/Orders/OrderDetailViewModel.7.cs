@@ -33,12 +33,12 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // An item qualifies only if its position was unpinned and PositionCheck now gives no
         // reasons against it.
         return item => unpinned.ContainsKey(item.Position)
-            && PositionCheck.Reasons(item, this._positionSettings).Count == 0;
+            && PositionCheck.Reasons(item, this.catalog).Count == 0;
     }
 
     private StatusAction CreateStatusAction(OrderStatus status)
     {
-        return new StatusAction(status, this.T().Format(Text.ChangeStatusTo, this.T().EnumText(status)));
+        return new StatusAction(status, this.Loc.Format(Text.ChangeStatusTo, this.Loc.EnumText(status)));
     }
 
     private static Func<OrderExtraRow, bool> IsExtra(int? extraId)
@@ -62,10 +62,10 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     private async Task AddExtraAsync(int? itemId)
     {
-        OrderExtraEditorViewModel editor = this.CreateExtraEditor(
+        OrderExtraEditorViewModel editor = this.BuildExtraEditor(
             null,
             Enumerable.FirstOrDefault(this.Order.Items, item => item.Id == itemId));
-        if (!this._services.Dialogs.ShowEditor(editor))
+        if (!this.services.Dialogs.ShowEditor(editor))
             return;
 
         OrderExtra orderExtra = editor.CreateLine();
@@ -76,7 +76,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // the new line gets position 4.
         orderExtra.Position = orderExtraList.Count + 1;
         orderExtraList.Add(orderExtra);
-        await this.ReloadAsync(null);
+        await this.SaveAsync(null);
     }
 
     private async Task MoveExtraAsync(int? extraId, int delta)
@@ -86,12 +86,12 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             // Nothing is reloaded when Move returns false, for example at either end of the list.
             if (!OrderExtra.Move(owner?.Extras ?? this.Order.Extras, extra, delta))
                 return;
-            await this.ReloadAsync(null);
+            await this.SaveAsync(null);
         };
 
         // The ToList snapshot is taken before any move runs, because Move reorders the owning list
         // and ReloadAsync rebuilds the order while the loop is still going.
-        foreach ((OrderExtra extra, OrderItem? owner) in this.AllExtras().Where(l => l.Item1.Id == extraId).ToList())
+        foreach ((OrderExtra extra, OrderItem? owner) in this.ExtraIndex().Where(l => l.Item1.Id == extraId).ToList())
             await move(extra, owner);
     }
 
@@ -99,7 +99,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     {
         // The cast picks the IEnumerable overload of the project's FirstOrDefault. A currency not
         // in the list gives null.
-        return RalraRa.Core.Linq.LinqExtensions.FirstOrDefault<Option<Currency>>((IEnumerable<Option<Currency>>) this.Currencies, x => x.Value == code);
+        return this.Currencies.FirstOrDefault(x => x.Value == code);
     }
 
     private static Func<PaymentRow, bool> IsPayment(int? paymentId)
@@ -109,17 +109,17 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     private async Task AddPayReal()
     {
-        if (this.HasError || !this.CanEditPayment)
+        if (this.TermsError.Length > 0 || !this.services.Gate.CanWrite)
             return;
         PaymentEditorViewModel editor = new PaymentEditorViewModel(
-            this.T(),
+            this.Loc,
             this.Order,
             (OrderPayment?) null,
-            this._exchange.Rates);
+            this.pricingData.Rates);
         editor.SetSaveHandler(() => this.SavePaymentAsync(editor));
-        if (!this._services.Dialogs.ShowEditor(editor))
+        if (!this.services.Dialogs.ShowEditor(editor))
             return;
-        await this.ReloadAsync(null);
+        await this.RefreshAsync(null);
     }
 
     private async Task EditPayAsync(PaymentRow row)
@@ -134,16 +134,16 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         else
         {
             PaymentEditorViewModel editor = new PaymentEditorViewModel(
-                this.T(),
+                this.Loc,
                 this.Order,
                 row.Payment,
-                this._exchange.Rates,
+                this.pricingData.Rates,
                 null,
                 false);
             editor.SetSaveHandler(() => this.SavePaymentAsync(editor));
-            if (!this._services.Dialogs.ShowEditor(editor))
+            if (!this.services.Dialogs.ShowEditor(editor))
                 return;
-            await this.ReloadAsync(null);
+            await this.RefreshAsync(null);
         }
     }
 
@@ -156,16 +156,16 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         }
         else
         {
-            if (!this._services.Dialogs.Confirm(
-                this.T().Format(Text.ConfirmDeletePayment, row.NumberText, row.DateText, row.AmountText)))
+            if (!this.services.Dialogs.Confirm(
+                this.Loc.Format(Text.ConfirmDeletePayment, row.NumberText, row.DateText, row.AmountText)))
             {
                 return;
             }
 
             // Errors from the delete are shown, and the order is reloaded whether or not the
             // delete succeeded.
-            this.ShowErrors(await this._services.Payments.DeleteAsync(row.Payment.Id));
-            await this.ReloadAsync(null);
+            this.ShowErrors(await this.services.Payments.DeleteAsync(row.Payment.Id));
+            await this.RefreshAsync(null);
         }
     }
 
@@ -179,21 +179,21 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         else
         {
             PaymentVoidViewModel editor = new PaymentVoidViewModel(
-                this.T(),
-                this.T().Format(Text.ConfirmVoidPayment, row.NumberText, row.DateText, row.AmountText));
+                this.Loc,
+                this.Loc.Format(Text.ConfirmVoidPayment, row.NumberText, row.DateText, row.AmountText));
             // The handler's result decides whether the dialog saves, so the void dialog stays open
             // while the service reports errors.
             editor.SetSaveHandler(() => this.VoidPaymentAsync(row, editor));
-            if (!this._services.Dialogs.ShowEditor(editor))
+            if (!this.services.Dialogs.ShowEditor(editor))
                 return;
-            await this.ReloadAsync(null);
+            await this.RefreshAsync(null);
         }
     }
 
     private async Task<bool> VoidPaymentAsync(PaymentRow row, PaymentVoidViewModel editor)
     {
         IReadOnlyList<ValidationError> validationErrorList =
-            await this._services.Payments.VoidAsync(row.Payment.Id, editor.Reason);
+            await this.services.Payments.VoidAsync(row.Payment.Id, editor.Reason);
         this.ShowErrors(validationErrorList);
         // Success means the service returned an empty error list; a null result would throw here.
         return validationErrorList.Count == 0;

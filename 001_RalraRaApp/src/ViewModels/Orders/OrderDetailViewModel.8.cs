@@ -17,22 +17,22 @@ namespace RalraRa.App.ViewModels.Orders;
 
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
-    public static async Task<OrderDetailViewModel> LoadAsync(OrderServices services, OrdersViewModel parent, int orderId)
+    public static async Task<OrderDetailViewModel> LoadAsync(OrderServices services, OrdersViewModel orders, int orderId)
     {
         var order = await services.Orders.GetAsync(orderId);
         // Callers get null for an unknown order id.
         if (order is null)
             return null;
 
-        var pricing = await LoadPricing(services);
+        var pricingData = await LoadPricingAsync(services);
         var customers = await services.Customers.ListAsync();
         var payments = await services.Payments.ListAsync(orderId);
-        var defaultAdvancePercent = await services.Payments.DefaultAdvancePercentAsync();
+        var advancePercent = await services.Payments.DefaultAdvancePercentAsync();
 
-        return new OrderDetailViewModel(services, parent, order, pricing, customers, payments, defaultAdvancePercent);
+        return new OrderDetailViewModel(services, orders, order, pricingData, customers, payments, advancePercent);
     }
 
-    private static async Task<PricingData> LoadPricing(OrderServices services)
+    private static async Task<PricingData> LoadPricingAsync(OrderServices services)
     {
         await using var db = await services.Db.CreateDbContextAsync();
         return await PricingData.LoadAsync(db);
@@ -41,7 +41,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private async Task ReloadPaymentsAsync()
     {
         payments = await services.Payments.ListAsync(Order.Id);
-        defaultAdvancePercent = await services.Payments.DefaultAdvancePercentAsync();
+        advancePercent = await services.Payments.DefaultAdvancePercentAsync();
     }
 
     [RelayCommand]
@@ -49,9 +49,9 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     {
         // Waiting on the gate and releasing it at once lets any operation holding it finish before
         // the detail closes, without keeping the gate held.
-        await membershipGate.WaitAsync();
-        membershipGate.Release();
-        await parent.CloseDetailAsync();
+        await gate.WaitAsync();
+        gate.Release();
+        await orders.CloseDetailAsync();
     }
 
     private async Task ApplyUpdateAsync(SnapshotUpdate update, string confirmMessage)
@@ -59,7 +59,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // Validation errors stop here, before any confirmation or save.
         if (update.Errors.Count > 0)
         {
-            ApplyErrors(update.Errors);
+            ShowErrors(update.Errors);
             return;
         }
 
@@ -67,13 +67,13 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             return;
 
         var errors = await services.Snapshots.ApplyAsync(update);
-        ApplyErrors(errors);
+        ShowErrors(errors);
         // Pricing and the page are reloaded even when saving returned errors, so the screen shows
         // what was actually stored.
-        pricing = await LoadPricing(services);
+        pricingData = await LoadPricingAsync(services);
         await ReloadAsync();
         if (errors.Count == 0)
-            services.Dialogs.ShowInfo(L["Order_SnapshotUpdated"]);
+            services.Dialogs.ShowInfo(Loc["Order_SnapshotUpdated"]);
     }
 
     /// <summary>
@@ -94,14 +94,14 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // Only the first print of a payment that is not voided asks for confirmation; reprints and
         // voided payments go straight to export.
         if (!receipt.Payment.IsPrinted && !receipt.Payment.IsVoided &&
-            !services.Dialogs.Confirm(L.Format("Payment_PrintLockAsk", receipt.ReceiptNumber)))
+            !services.Dialogs.Confirm(Loc.Format("Payment_PrintLockAsk", receipt.ReceiptNumber)))
             return;
 
         var model = new PaymentReceiptModel(receipt.Payment, receipt.Order, receipt.BalanceAfter);
         var exported = await services.Pdf.ExportAsync(
             Order.Number,
-            L.Format("Pdf_FileReceipt", receipt.ReceiptNumber.Replace('/', '-')),
-            ReceiptPdfModule, Order.Number, receipt.Payment.Date,
+            Loc.Format("Pdf_FileReceipt", receipt.ReceiptNumber.Replace('/', '-')),
+            DocumentLanguage, Order.Number, receipt.Payment.Date,
             context => PaymentReceiptDocument.Generate(model, context));
         // The payment is marked printed only after a successful export, and only once, so a
         // cancelled or failed export leaves it unprinted.

@@ -46,7 +46,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         }
         catch (ConstructionFormatException error)
         {
-            services.Dialogs.ShowError(Strings().Format(Text.LineShapeNotOpened, error.Message));
+            services.Dialogs.ShowError(Loc.Format(Text.LineShapeNotOpened, error.Message));
             return;
         }
 
@@ -57,7 +57,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private async Task Mutate(Func<Task> action)
     {
         // Changes wait their turn here, so two commits never save the order at the same time.
-        await mutations.WaitAsync();
+        await gate.WaitAsync();
         IsBusy = true;
         try
         {
@@ -67,16 +67,16 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             }
             catch (OrderLockedException)
             {
-                services.Dialogs.ShowError(Strings()[Text.OrderBusy]);
+                services.Dialogs.ShowError(Loc[Text.OrderBusy]);
                 // After a lock the order is reloaded, so the screen shows the stored state instead
                 // of the rejected change.
-                await ReloadAsync(null);
+                await RefreshAsync(null);
             }
         }
         finally
         {
             IsBusy = false;
-            mutations.Release();
+            gate.Release();
         }
     }
 
@@ -85,7 +85,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     {
         IReadOnlyList<ValidationError> errors = await services.Orders.SaveAsync(Order);
         ShowErrors(errors);
-        await ReloadAsync(selectItemNumber);
+        await RefreshAsync(selectItemNumber);
     }
 
     /// <summary>Write the typed fields back to the order and save it.</summary>
@@ -97,7 +97,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         if (IsEditable && SelectedCurrency is not null && SelectedCurrency.Value != Order.Currency)
             await Dispatcher.Yield(DispatcherPriority.Background);
 
-        pendingSaves--;
+        loadVersion--;
         Order.Note = Note;
         // Terms longer than 4000 characters are cut to their first 4000.
         Order.QuoteTerms = QuoteTerms.Length > 4000 ? QuoteTerms.Substring(0, 4000) : QuoteTerms;
@@ -105,10 +105,10 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // terms are always written.
         if (Order.IsEditable)
         {
-            termsInput = OrderTermsInput.Read(MarkupText, SelectedDiscountKind?.Value, DiscountText, Order.Terms);
-            Order.MarkupPercent = termsInput.Terms.MarkupPercent;
-            Order.DiscountKind = termsInput.Terms.DiscountKind;
-            Order.DiscountValue = termsInput.Terms.DiscountValue;
+            savedTerms = OrderTermsInput.Read(MarkupText, SelectedDiscountKind?.Value, DiscountText, Order.Terms);
+            Order.MarkupPercent = savedTerms.Terms.MarkupPercent;
+            Order.DiscountKind = savedTerms.Terms.DiscountKind;
+            Order.DiscountValue = savedTerms.Terms.DiscountValue;
             Order.Date = DateOnly.FromDateTime(Date ?? DateTime.Today);
             // No customer chosen keeps the order's present customer.
             Order.CustomerId = SelectedCustomer?.Value ?? Order.CustomerId;
@@ -127,24 +127,24 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         PaymentInput input = editor.CreateInput();
         OrderPayment payment = new() { Id = editor.Existing?.Id ?? 0 };
         payment.Apply(input, Order.Currency);
-        PaymentBalance before = CurrentBalance();
+        PaymentBalance before = Balance();
         // The balance is worked out as if this payment were already saved, replacing the one with
         // the same id.
         PaymentBalance after = PaymentBalance.After(Order, payments, payment);
 
         // A refund that would leave the paid amount below zero needs confirming.
         if (payment.IsRefund && after.Paid < 0m
-            && !services.Dialogs.Confirm(Strings().Format("", OrderFormat.Money(Strings(), before.Paid, Order.Currency))))
+            && !services.Dialogs.Confirm(Loc.Format("", OrderFormat.Money(Loc, before.Paid, Order.Currency))))
             return false;
 
         // An overpayment is asked about only when it makes the remaining amount more negative than
         // before, and never on a cancelled order.
         if (!payment.IsRefund && after.Remaining < 0m && after.Remaining < before.Remaining
             && Order.Status != OrderStatus.Cancelled
-            && !services.Dialogs.Confirm(Strings().Format(
+            && !services.Dialogs.Confirm(Loc.Format(
                 "",
-                OrderFormat.Money(Strings(), -after.Remaining, Order.Currency),
-                OrderFormat.Money(Strings(), after.Due, Order.Currency))))
+                OrderFormat.Money(Loc, -after.Remaining, Order.Currency),
+                OrderFormat.Money(Loc, after.Due, Order.Currency))))
             return false;
 
         OrderPayment? existing = editor.Existing;

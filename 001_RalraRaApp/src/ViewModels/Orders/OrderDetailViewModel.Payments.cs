@@ -30,7 +30,7 @@ public sealed partial class OrderDetailViewModel
     [ObservableProperty]
     public partial string? AdvancePercentText { get; set; }
 
-    public string? AdvanceHint => _strings.Format(S.PaymentAdvanceDefaultHint, DecimalParser.Format(_recommendedAdvance));
+    public string? AdvanceHint => Loc.Format(S.PaymentAdvanceDefaultHint, DecimalParser.Format(advancePercent));
 
     [ObservableProperty]
     public partial PaymentState PaymentState { get; private set; }
@@ -54,11 +54,11 @@ public sealed partial class OrderDetailViewModel
     /// </summary>
     public double PageMinHeight => 990 + (HasExtras ? 160 : 0) + (HasPayments ? 150 : 0);
 
-    private PaymentBalance Balance() => PaymentBalance.Of(Order, _payments);
+    private PaymentBalance Balance() => PaymentBalance.Of(Order, payments);
     /// <summary>
     /// Percent falls back to the recommended advance when the order has no percent of its own.
     /// </summary>
-    private decimal Percent() => Order.AdvancePercentOr(_recommendedAdvance);
+    private decimal Percent() => Order.AdvancePercentOr(advancePercent);
 
     /// <summary>Parses the advance entry into the order, the rule's default when nothing is typed.</summary>
     private void ChangeAdvancePercent()
@@ -72,7 +72,7 @@ public sealed partial class OrderDetailViewModel
                  && PaymentRules.ValidateAdvancePercent(percent, string.Empty).Count == 0)
             Order.AdvancePercent = percent;
         else
-            _advancePercentError = _strings.Format(S.ValidationBetween, 0, DecimalParser.Format(100));
+            _advancePercentError = Loc.Format(S.ValidationBetween, 0, DecimalParser.Format(100));
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ public sealed partial class OrderDetailViewModel
     private string? AdvancePercentError()
         => _advancePercentError is null
             ? null
-            : _strings.Format(S.ValidationField, _strings[S.ViewOrderAdvancePercentLabel], _advancePercentError,
+            : Loc.Format(S.ValidationField, Loc[S.ViewOrderAdvancePercentLabel], _advancePercentError,
                 Order.AdvancePercent is { } percent ? DecimalParser.Format(percent) + PercentSuffix : AdvanceHint);
 
     /// <summary>Rebuilds the payments panel and the balance lines.</summary>
@@ -91,27 +91,27 @@ public sealed partial class OrderDetailViewModel
         // Payment rows are rebuilt from scratch, so the selection is restored by payment id.
         var previous = SelectedPayment?.Payment.Id;
         Payments.Clear();
-        foreach (var payment in _payments)
+        foreach (var payment in payments)
             Payments.Add(new PaymentRow(
                 payment,
                 payment.ReceiptNumber(Order.Number),
-                payment.Date.ToString(RalraRa.App.Printing.PageDocument.DateFormat, _strings.Culture),
-                OrderFormat.Money(_strings, payment.Amount, payment.Currency),
-                payment.Rate is null ? string.Empty : OrderFormat.Money(_strings, payment.OrderAmount, Order.Currency),
-                _strings.EnumText(payment.Method),
+                payment.Date.ToString(DateTimeFormats.Date, Loc.Culture),
+                OrderFormat.Money(Loc, payment.Amount, payment.Currency),
+                payment.Rate is null ? string.Empty : OrderFormat.Money(Loc, payment.OrderAmount, Order.Currency),
+                Loc.EnumText(payment.Method),
                 PaymentNote(payment)));
 
         SelectedPayment = Payments.FirstOrDefault(row => row.Payment.Id == previous);
 
         var balance = Balance();
         PaymentState = balance.State;
-        PaymentStateText = _strings.EnumText(balance.State);
-        BalanceText = _strings.Format(S.OrderBalance, OrderFormat.Money(_strings, balance.Due, Order.Currency),
-            OrderFormat.Money(_strings, balance.Paid, Order.Currency), OrderFormat.Money(_strings, balance.Remaining, Order.Currency));
+        PaymentStateText = Loc.EnumText(balance.State);
+        BalanceText = Loc.Format(S.OrderBalance, OrderFormat.Money(Loc, balance.Due, Order.Currency),
+            OrderFormat.Money(Loc, balance.Paid, Order.Currency), OrderFormat.Money(Loc, balance.Remaining, Order.Currency));
         // The advance line is hidden when the percent is zero or the order is already placed.
         AdvanceText = Percent() == 0 || Order.Status == OrderStatus.Completed ? string.Empty
-            : _strings.Format(S.OrderAdvance, OrderFormat.Money(_strings, balance.ExpectedAdvance(Percent()), Order.Currency),
-                DecimalParser.Format(Percent()), OrderFormat.Money(_strings, balance.AdvancePaid, Order.Currency));
+            : Loc.Format(S.OrderAdvance, OrderFormat.Money(Loc, balance.ExpectedAdvance(Percent()), Order.Currency),
+                DecimalParser.Format(Percent()), OrderFormat.Money(Loc, balance.AdvancePaid, Order.Currency));
         // The notice appears only when payments exist and the status still lets the total change.
         ShowOpenOrderNotice = HasPayments && PaymentRules.TotalMayChange(Order.Status);
         OnPropertyChanged(nameof(PageMinHeight));
@@ -123,12 +123,12 @@ public sealed partial class OrderDetailViewModel
     private string PaymentNote(OrderPayment payment)
     {
         if (payment.IsVoided)
-            return _strings.Format(S.PaymentVoidedNotice, payment.VoidedOn?.ToString(RalraRa.App.Printing.PageDocument.DateFormat, _strings.Culture) ?? string.Empty,
+            return Loc.Format(S.PaymentVoidedNotice, payment.VoidedOn?.ToString(DateTimeFormats.Date, Loc.Culture) ?? string.Empty,
                 payment.VoidReason ?? string.Empty);
         if (!payment.IsPrinted)
             return string.Empty;
-        var printed = _strings.Format(S.PaymentPrintedNotice,
-            payment.PrintedAtUtc!.Value.ToLocalTime().ToString(RalraRa.App.Printing.PageDocument.DateFormat, _strings.Culture));
+        var printed = Loc.Format(S.PaymentPrintedNotice,
+            payment.PrintedAtUtc!.Value.ToLocalTime().ToString(DateTimeFormats.Date, Loc.Culture));
         return printed;
     }
 
@@ -138,29 +138,29 @@ public sealed partial class OrderDetailViewModel
         // Written as not-greater-than-zero, so zero or negative paid totals both give no notice.
         if (!(Balance().Paid > 0))
             return null;
-        return _strings.Format(S.PaymentOverWarning, OrderFormat.Money(_strings, Balance().Paid, Order.Currency));
+        return Loc.Format(S.PaymentOverWarning, OrderFormat.Money(Loc, Balance().Paid, Order.Currency));
     }
 
     // ─── Payments ─────────────────────────────────────────────────────────────
 
     [RelayCommand]
     private Task AddAdvanceAsync()
-        => _window.Gate.EnsureCanEdit() ? RunEditAsync(AddAdvanceInternalAsync) : Task.CompletedTask;
+        => services.Gate.EnsureCanEdit() ? Mutate(EditPricingAsync) : Task.CompletedTask;
 
     [RelayCommand(CanExecute = nameof(HasSelectedPayment))]
     private Task EditPaymentAsync()
-    { var payment = SelectedPayment?.Payment; return payment is not null && _window.Gate.EnsureCanEdit() ? RunEditAsync(() => OpenPaymentAsync(payment)) : Task.CompletedTask; }
+    { var payment = SelectedPayment?.Payment; return payment is not null && services.Gate.EnsureCanEdit() ? Mutate(() => EditPayAsync(SelectedPayment!)) : Task.CompletedTask; }
 
     [RelayCommand(CanExecute = nameof(HasSelectedPayment))]
     private Task VoidPaymentAsync()
-        => SelectedPayment is { } selected && _window.Gate.EnsureCanEdit()
-            ? RunEditAsync(() => VoidPaymentRowAsync(selected))
+        => SelectedPayment is { } selected && services.Gate.EnsureCanEdit()
+            ? Mutate(() => Void(selected))
             : Task.CompletedTask;
 
     [RelayCommand(CanExecute = nameof(HasSelectedPayment))]
     private Task DeletePaymentAsync()
-        => SelectedPayment is { } selected && _window.Gate.EnsureCanEdit()
-            ? RunEditAsync(() => DeletePaymentRowAsync(selected))
+        => SelectedPayment is { } selected && services.Gate.EnsureCanEdit()
+            ? Mutate(() => DeletePayAsync(selected))
             : Task.CompletedTask;
 
     private bool HasSelectedPayment() => SelectedPayment is not null;

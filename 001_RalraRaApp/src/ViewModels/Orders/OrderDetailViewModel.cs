@@ -32,27 +32,27 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     /// <summary>
     /// Private: instances are built only through code in this class, which supplies the order
-    /// together with its pricing data, customers, payments and advance percent.
+    /// together with its pricingData data, customers, payments and advance percent.
     /// </summary>
     private OrderDetailViewModel(OrderServices services, OrdersViewModel orders, Order order, PricingData pricingData, IReadOnlyList<CustomerSummary> customers, IReadOnlyList<OrderPayment> payments, decimal advancePercent)
     {
         this.services = services;
         this.orders = orders;
         this.pricingData = pricingData;
-        // The catalog comes from the pricing data for this particular order, so IsSnapshotMissing
+        // The catalog comes from the pricingData data for this particular order, so IsSnapshotMissing
         // reflects this order's snapshot rather than a shared catalog.
         this.catalog = pricingData.CatalogOf(order);
         this.Order = order;
         this.payments = payments;
         this.advancePercent = advancePercent;
-        this.customers = customers.Select(c => new Option<int>(c.Id, c.Name)).ToList();
+        this.customers = customers.Select(c => new Option<int>(c.Customer.Id, c.Customer.Name)).ToList();
         // Order fields must be loaded before the items are rebuilt, and the order must already be
         // assigned, because both read from Order.
         this.LoadOrderFields();
-        this.RebuildItems(null);
+        this.Refresh(null);
         // Falls back to the first document language when none matches the order, so
         // DocumentLanguages must never be empty here or indexing throws.
-        this.SelectedDocumentLanguage = this.DocumentLanguages.FirstOrDefault(this.MatchesOrderLanguage) ?? this.DocumentLanguages[0];
+        this.SelectedDocumentLanguage = this.DocumentLanguages.FirstOrDefault(this.IsCurrentLanguage) ?? this.DocumentLanguages[0];
     }
 
     private Loc Loc => this.services.Loc;
@@ -81,7 +81,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         }
     }
 
-    private readonly global::System.Collections.Generic.IReadOnlyList<RalraRa.App.Localization.Option<int>> customers;
+    private global::System.Collections.Generic.IReadOnlyList<RalraRa.App.Localization.Option<int>> customers;
     /// <summary>Customers available for selection.</summary>
     public IReadOnlyList<Option<int>> Customers 
     {
@@ -145,7 +145,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             // order is ignored.
             if (this.Order.IsPriceFrozen && this.Order.PriceFrozenAtUtc is { } frozenAt)
             {
-                parts.Add(this.Loc.Format(Strings.FrozenOn, frozenAt.ToLocalTime().ToString(Strings.DateTimeFormat, this.Loc.Culture)));
+                parts.Add(this.Loc.Format(Keys.FrozenOn, frozenAt.ToLocalTime().ToString(Keys.DateTimeFormat, this.Loc.Culture)));
             }
 
             // Snapshot details appear only for frozen orders, so an unfrozen order with a snapshot
@@ -154,12 +154,12 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             {
                 // The format key is built by appending the snapshot origin to the SnapshotFrom
                 // prefix, so each origin needs its own resource entry.
-                parts.Add(this.Loc.Format($"{Strings.SnapshotFrom}{snapshot.Origin}", snapshot.TakenAtUtc.ToLocalTime().ToString(Strings.DateTimeFormat, this.Loc.Culture)));
+                parts.Add(this.Loc.Format($"{Keys.SnapshotFrom}{snapshot.Origin}", snapshot.TakenAtUtc.ToLocalTime().ToString(Keys.DateTimeFormat, this.Loc.Culture)));
             }
 
             // With neither part present the result is an empty string, and with one part there is
             // no separator.
-            return string.Join(Strings.MarkupSeparator, parts);
+            return string.Join(Keys.MarkupSeparator, parts);
         }
     }
 
@@ -215,4 +215,83 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private string paymentNoteText = string.Empty;
     private string paymentError = string.Empty;
     private string saveError = string.Empty;
+
+    // ─── Names the parts of this class call one another by ───────────────────
+
+    private const string UnitSeparator = " ";
+    private const string ListSeparator = Keys.ListSeparator;
+    private const string LineSeparator = Keys.LineSeparator;
+    private const string LineJoiner = "; ";
+    private const string NoAmount = Keys.NoAmount;
+    private const string PercentSuffix = "%";
+
+    /// <summary>The advance percent as typed could not be read; null when it could.</summary>
+    private string? _advancePercentError;
+
+    /// <summary>Option lists and header fields from the order, without queuing a save of them.</summary>
+    private void LoadOrderFields()
+    {
+        isLoading = true;
+        try
+        {
+            RefreshOptions();
+            LoadHeader();
+        }
+        finally
+        {
+            isLoading = false;
+        }
+    }
+
+    /// <summary>Re-prices the order with the current catalog and saves it when a price changed.</summary>
+    private async Task RecalculateCoreAsync()
+    {
+        if (pricingData.Reprice(Order))
+            await SaveAsync(SelectedItem?.Item?.Position);
+        else
+            Refresh(SelectedItem?.Item?.Position);
+    }
+
+    /// <summary>One line per position whose materials get pinned, naming them.</summary>
+    private string DescribePins(IEnumerable<PositionPins> pins) =>
+        string.Join(LineSeparator, pins.Where(p => p.Pins.Count > 0).Select(PinSummaryLine));
+
+    private async Task LoadCustomersAsync()
+    {
+        customers = (await services.Customers.ListAsync()).Select(c => new Option<int>(c.Customer.Id, c.Customer.Name)).ToList();
+        OnPropertyChanged(nameof(Customers));
+    }
+
+    private void RestoreSelection(int? position) => Refresh(position);
+
+    private void UpdateTotals() => Totals = TotalLines(Order.CalculateTotals(pricingData.Vat));
+
+    /// <summary>Runs a change on the extra with the given id and saves the order.</summary>
+    private async Task ApplyExtrasChangeAsync(Func<OrderExtra, OrderItem?, Task> action, int? extraId)
+    {
+        foreach (var (extra, owner) in ExtraIndex().Where(e => e.Extra.Id == extraId).ToList())
+        {
+            await action(extra, owner);
+            await SaveAsync(SelectedItem?.Item?.Position);
+        }
+    }
+
+    // Header edits are written back to the order; CommitTerms skips the values the view model sets
+    // itself while loading.
+    partial void OnDateChanged(DateTime? value) => CommitTerms();
+    partial void OnSelectedCustomerChanged(Option<int> value) => CommitTerms();
+    partial void OnSelectedCurrencyChanged(Option<Currency> value) => CommitTerms();
+    partial void OnMarkupTextChanged(string value) => CommitTerms();
+    partial void OnSelectedDiscountKindChanged(Option<DiscountKind> value) => CommitTerms();
+    partial void OnDiscountTextChanged(string value) => CommitTerms();
+    partial void OnNoteChanged(string value) => CommitTerms();
+    partial void OnQuoteTermsChanged(string value) => CommitTerms();
+
+    partial void OnAdvancePercentTextChanged(string? value)
+    {
+        if (isLoading)
+            return;
+        ChangeAdvancePercent();
+        CommitTerms();
+    }
 }

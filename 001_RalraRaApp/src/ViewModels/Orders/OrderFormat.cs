@@ -9,6 +9,9 @@ namespace RalraRa.App.ViewModels.Orders;
 /// <summary>Money and size rendering for the order screens.</summary>
 public static class OrderFormat
 {
+    /// <summary>Format of quantities: up to three decimals, as quantities are rounded.</summary>
+    public const string QuantityDigits = "0.###";
+
     /// <summary>An amount with its currency.</summary>
     public static string Money(Loc loc, decimal amount, Currency currency)
         => amount.ToString(JgGelol.ti.Ea(), loc.Culture) + JgGelol.ti.DL() + currency;

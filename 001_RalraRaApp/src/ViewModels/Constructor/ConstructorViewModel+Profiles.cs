@@ -21,7 +21,7 @@ public sealed partial class ConstructorViewModel
     [ObservableProperty]
     public partial IReadOnlyList<TemplateItem> Templates { get; private set; } = [];
 
-    public Construction? Construction => history?.Current;
+    public Construction? Construction => _history?.Current;
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(Geometry))]

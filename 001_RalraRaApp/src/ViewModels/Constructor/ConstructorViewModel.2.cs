@@ -50,8 +50,8 @@ public sealed partial class ConstructorViewModel : PageViewModel
             if (SelectedNodeId is { } paneId && Geometry?.Pane(paneId) is { } pane)
             {
                 return string.Join(Environment.NewLine,
-                    Loc.Format(Keys.ConstructorFieldSizeLight, A(pane.Light.Width), A(pane.Light.Height)),
-                    Loc.Format(Keys.ConstructorFieldSizeGlass, A(pane.Glass.Width), A(pane.Glass.Height)));
+                    Loc.Format(Keys.ConstructorFieldSizeLight, FormatMm(pane.Light.Width), FormatMm(pane.Light.Height)),
+                    Loc.Format(Keys.ConstructorFieldSizeGlass, FormatMm(pane.Glass.Width), FormatMm(pane.Glass.Height)));
             }
 
             if (SelectedNodeId is not { } fieldId || Geometry?.Field(fieldId) is not { } @field)
@@ -61,11 +61,11 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
             var lines = new List<string>
             {
-                Loc.Format(Keys.ConstructorFieldSizeLight, A(@field.Light.Width), A(@field.Light.Height)),
+                Loc.Format(Keys.ConstructorFieldSizeLight, FormatMm(@field.Light.Width), FormatMm(@field.Light.Height)),
             };
             if (@field.Sash is { } sash)
             {
-                lines.Add(Loc.Format(Keys.ConstructorFieldSizeSashOuter, A(sash.Outer.Width), A(sash.Outer.Height)));
+                lines.Add(Loc.Format(Keys.ConstructorFieldSizeSashOuter, FormatMm(sash.Outer.Width), FormatMm(sash.Outer.Height)));
             }
 
             // A divided field shows no glass size because its glass belongs to the inner panes.
@@ -74,7 +74,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
                 return string.Join(Environment.NewLine, lines);
             }
 
-            lines.Add(Loc.Format(Keys.ConstructorFieldSizeGlass, A(@field.Glass.Width), A(@field.Glass.Height)));
+            lines.Add(Loc.Format(Keys.ConstructorFieldSizeGlass, FormatMm(@field.Glass.Width), FormatMm(@field.Glass.Height)));
             return string.Join(Environment.NewLine, lines);
         }
     }
@@ -131,8 +131,8 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // The limits are rounded inward, minimum up and maximum down, so both shown values lie
             // inside the allowed range; 12.3 to 987.6 shows 13 to 987.
             return Loc.Format(Keys.ConstructorPositionRange,
-                A(Math.Ceiling(divider.MinPositionMm)),
-                A(Math.Floor(divider.MaxPositionMm)));
+                FormatMm(Math.Ceiling(divider.MinPositionMm)),
+                FormatMm(Math.Floor(divider.MaxPositionMm)));
         }
     }
 
@@ -143,7 +143,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
     protected override void OnLanguageChanged()
     {
-        // A language change refreshes every localised text, including history, geometry-derived
+        // A language change refreshes every localised text, including _history, geometry-derived
         // labels and the parameter editors.
         NotifyHistoryStateChanged();
         NotifyGeometryChanged();
@@ -153,12 +153,12 @@ public sealed partial class ConstructorViewModel : PageViewModel
     [RelayCommand(CanExecute = nameof(CanApplyTemplate))]
     private void ApplyTemplate(TemplateItem? template)
     {
-        if (template is null || bdf is null)
+        if (template is null || _history is null)
         {
             return;
         }
 
-        bdf.Replace(CreateConstruction(template.Template, null));
+        _history.Replace(Template(template.Template, null));
         SelectedNodeId = null;
     }
 
@@ -243,7 +243,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         // The edit permission check runs before any removal check so no dialog is shown to a user
         // who cannot edit.
-        if (!bdb.EnsureCanEdit())
+        if (!_gate.EnsureCanEdit())
         {
             return;
         }
@@ -256,26 +256,26 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         if (removal == DividerRemoval.BlockedByInnerDividers)
         {
-            bcz.ShowInfo(Loc[Keys.SelectionRemoveSplitImpossible]);
+            _dialogs.ShowInfo(Loc[Keys.SelectionRemoveSplitImpossible]);
             return;
         }
 
         if (removal == DividerRemoval.BlockedByStulp)
         {
-            bcz.ShowInfo(Loc[Keys.SelectionRemoveSplitForbidden]);
+            _dialogs.ShowInfo(Loc[Keys.SelectionRemoveSplitForbidden]);
             return;
         }
 
         // Only a removal that drops a sash needs confirmation; the other refusals just inform and
         // return.
-        if (removal == DividerRemoval.LosesSash && !bcz.Confirm(Loc[Keys.ConstructorRemoveSplitDropsSash]))
+        if (removal == DividerRemoval.LosesSash && !_dialogs.Confirm(Loc[Keys.ConstructorRemoveSplitDropsSash]))
         {
             return;
         }
 
         Guid? selection = null;
         // The lambda captures the node returned by the edit so it can be selected after the
-        // history step runs.
+        // _history step runs.
         Replace(construction => selection = ConstructionEditor.RemoveDivider(construction, split.Id));
         SelectedNodeId = selection;
     }
@@ -283,28 +283,28 @@ public sealed partial class ConstructorViewModel : PageViewModel
     [RelayCommand(CanExecute = nameof(CanUndo))]
     private void Undo()
     {
-        bdf?.Undo();
+        _history?.Undo();
     }
 
-    private bool CanUndo() => bdf?.CanUndo ?? false;
+    private bool CanUndo() => _history?.CanUndo ?? false;
 
     [RelayCommand(CanExecute = nameof(CanRedo))]
     private void Redo()
     {
-        bdf?.Redo();
+        _history?.Redo();
     }
 
-    private bool CanRedo() => bdf?.CanRedo ?? false;
+    private bool CanRedo() => _history?.CanRedo ?? false;
 
     [RelayCommand]
     private void OpenProject()
     {
-        if (bdf is null)
+        if (_history is null)
         {
             return;
         }
 
-        var path = bcz.PickOpenFile(Loc[Keys.ConstructorDialogFilterWindow]);
+        var path = _dialogs.PickOpenFile(Loc[Keys.ConstructorDialogFilterWindow]);
         if (path is null)
         {
             return;
@@ -316,18 +316,18 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // Selection is cleared before the reset because node ids from the old construction do
             // not exist in the loaded one.
             SelectedNodeId = null;
-            bdf.Reset(construction);
+            _history.Reset(construction);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or ConstructionFormatException)
         {
-            bcz.ShowError(Loc.Format(Keys.ConstructorOpenProjectError, ex.Message));
+            _dialogs.ShowError(Loc.Format(Keys.ConstructorOpenProjectError, ex.Message));
         }
     }
 
     [RelayCommand]
     private void SaveProject()
     {
-        if (!bdb.EnsureCanEdit())
+        if (!_gate.EnsureCanEdit())
         {
             return;
         }
@@ -339,8 +339,8 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         // The suggested file name is built from the width and height in millimetres, separated and
         // suffixed by the key strings.
-        var suggested = $"{A(construction.WidthMm)}{Keys.ConstructorDialogNameSeparator}{A(construction.HeightMm)}{Keys.ConstructorDialogNameProjectSuffix}";
-        var path = bcz.PickSaveFile(Loc[Keys.ConstructorDialogFilterWindow], suggested, null);
+        var suggested = $"{FormatMm(construction.WidthMm)}{Keys.ConstructorDialogNameSeparator}{FormatMm(construction.HeightMm)}{Keys.ConstructorDialogNameProjectSuffix}";
+        var path = _dialogs.PickSaveFile(Loc[Keys.ConstructorDialogFilterWindow], suggested, null);
         if (path is null)
         {
             return;
@@ -360,7 +360,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            bcz.ShowError(Loc.Format(Keys.ConstructorSaveProjectError, ex.Message));
+            _dialogs.ShowError(Loc.Format(Keys.ConstructorSaveProjectError, ex.Message));
         }
     }
 
@@ -369,17 +369,17 @@ public sealed partial class ConstructorViewModel : PageViewModel
     {
         if (Geometry is not { } geometry || Construction is not { } construction)
         {
-            bcz.ShowError(Loc[Keys.ConstructorValidateErrorNoConstruction]);
+            _dialogs.ShowError(Loc[Keys.ConstructorValidateErrorNoConstruction]);
             return;
         }
 
-        if (!bdb.EnsureCanExport())
+        if (!_gate.EnsureCanExport())
         {
             return;
         }
 
-        var suggested = $"{A(construction.WidthMm)}{Keys.ConstructorDialogNameSeparator}{A(construction.HeightMm)}{Keys.ConstructorDialogNameDrawingSuffix}";
-        var path = bcz.PickSaveFile(Loc[Keys.ConstructorDialogFilterPng], suggested, null);
+        var suggested = $"{FormatMm(construction.WidthMm)}{Keys.ConstructorDialogNameSeparator}{FormatMm(construction.HeightMm)}{Keys.ConstructorDialogNameDrawingSuffix}";
+        var path = _dialogs.PickSaveFile(Loc[Keys.ConstructorDialogFilterPng], suggested, null);
         if (path is null)
         {
             return;
@@ -388,7 +388,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // Trial licences add a watermark text; otherwise the watermark is left null.
         var options = DrawingOptions with
         {
-            Watermark = bda.Current.IsTrial() ? Loc[Keys.ConstructorStatusReady3] : null
+            Watermark = _licensing.Current.IsTrial() ? Loc[Keys.ConstructorStatusReady3] : null
         };
         // The image size is derived from the geometry with 2000 as the size limit passed to the
         // exporter.
@@ -396,11 +396,11 @@ public sealed partial class ConstructorViewModel : PageViewModel
         try
         {
             File.WriteAllBytes(path, ConstructionImageExporter.ExportPng(geometry, options, width, height));
-            bcz.ShowInfo(Loc.Format(Keys.ConstructorExportImageOk, path));
+            _dialogs.ShowInfo(Loc.Format(Keys.ConstructorExportImageOk, path));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            bcz.ShowError(Loc.Format(Keys.ConstructorSaveProjectError, ex.Message));
+            _dialogs.ShowError(Loc.Format(Keys.ConstructorSaveProjectError, ex.Message));
         }
     }
 
@@ -409,17 +409,17 @@ public sealed partial class ConstructorViewModel : PageViewModel
     {
         if (Geometry is not { } geometry || Construction is not { } construction)
         {
-            bcz.ShowError(Loc[Keys.ConstructorValidateErrorNoConstruction]);
+            _dialogs.ShowError(Loc[Keys.ConstructorValidateErrorNoConstruction]);
             return;
         }
 
-        if (!bdb.EnsureCanExport())
+        if (!_gate.EnsureCanExport())
         {
             return;
         }
 
-        var suggested = $"{A(construction.WidthMm)}{Keys.ConstructorDialogNameSeparator}{A(construction.HeightMm)}{Keys.ConstructorDialogNameDxfSuffix}";
-        var path = bcz.PickSaveFile(Loc[Keys.ConstructorDialogFilterDxf], suggested, null);
+        var suggested = $"{FormatMm(construction.WidthMm)}{Keys.ConstructorDialogNameSeparator}{FormatMm(construction.HeightMm)}{Keys.ConstructorDialogNameDxfSuffix}";
+        var path = _dialogs.PickSaveFile(Loc[Keys.ConstructorDialogFilterDxf], suggested, null);
         if (path is null)
         {
             return;
@@ -431,14 +431,14 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // user is told it was written.
             using (var stream = File.Create(path))
             {
-                ConstructionDxfExporter.Write(stream, geometry, DrawingOptions.HandleHeights, bda.Current.IsTrial() ? Loc[Keys.ConstructorStatusReady3] : null);
+                ConstructionDxfExporter.Write(stream, geometry, DrawingOptions.HandleHeights, _licensing.Current.IsTrial() ? Loc[Keys.ConstructorStatusReady3] : null);
             }
 
-            bcz.ShowInfo(Loc.Format(Keys.ConstructorExportImageOk, path));
+            _dialogs.ShowInfo(Loc.Format(Keys.ConstructorExportImageOk, path));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            bcz.ShowError(Loc.Format(Keys.ConstructorSaveProjectError, ex.Message));
+            _dialogs.ShowError(Loc.Format(Keys.ConstructorSaveProjectError, ex.Message));
         }
     }
 
@@ -454,7 +454,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // 400".
             if (!DecimalParser.TryParse(part, out var value) || value <= 0)
             {
-                ResetRangeTexts();
+                RefreshProperties();
                 return;
             }
 
@@ -465,15 +465,15 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // treated as no edit and only resets the texts.
         if (Construction is not { } construction || parsed.Count != current.Count || parsed.SequenceEqual(current))
         {
-            ResetRangeTexts();
+            RefreshProperties();
             return;
         }
 
         // The move is tried on a throwaway clone first so a rejected value resets the text boxes
-        // without adding a history entry.
+        // without adding a _history entry.
         if (!move(construction.DeepClone(), parsed))
         {
-            ResetRangeTexts();
+            RefreshProperties();
             return;
         }
 
@@ -492,7 +492,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
     private void Replace(Action<Construction> edit)
     {
-        bdf?.Execute(edit);
+        _history?.Execute(edit);
     }
 
     private void Replace(Action<Construction> edit, Func<IReadOnlyList<ProfileRole>, string?> missingText, Action<RalraRa.Core.Common.ValidationError>? slidingRefusal = null)
@@ -515,7 +515,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // sees one message at a time.
         var missing = refusal is null ? ProfileRequirements.NewlyMissingRoles(current, preview, catalog) : Array.Empty<ProfileRole>();
         // A refused or incomplete edit is not stopped here; it is applied just below and then
-        // undone by Report, so it still passes through the history.
+        // undone by Report, so it still passes through the _history.
         if (missing.Count > 0 || refusal is not null)
         {
             void Report()
@@ -523,11 +523,11 @@ public sealed partial class ConstructorViewModel : PageViewModel
                 if (refusal is not null)
                 {
                     ShowModelRefusal(refusal);
-                    // Undo is guarded because the history may be empty; without the guard the
+                    // Undo is guarded because the _history may be empty; without the guard the
                     // refused edit could not be rolled back and no undo would be attempted.
-                    if (bdf?.CanUndo == true)
+                    if (_history?.CanUndo == true)
                     {
-                        bdf.Undo();
+                        _history.Undo();
                     }
 
                     // Selection is cleared because the selected node may no longer exist once the
@@ -537,10 +537,10 @@ public sealed partial class ConstructorViewModel : PageViewModel
                 }
                 else
                 {
-                    bcz.ShowInfo(Loc.Format(Keys.ConstructorPartialTemplateInfo, missingText(missing)));
-                    if (bdf?.CanUndo == true)
+                    _dialogs.ShowInfo(Loc.Format(Keys.ConstructorPartialTemplateInfo, missingText(missing)));
+                    if (_history?.CanUndo == true)
                     {
-                        bdf.Undo();
+                        _history.Undo();
                     }
 
                     SelectedNodeId = null;
@@ -576,7 +576,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             _ => Loc.Format(refusal.MessageKey, refusal.Args)
         };
 
-        bcz.ShowInfo(text);
+        _dialogs.ShowInfo(text);
     }
 
     private void ShowModelRefusal(string systemCode, RalraRa.Core.Common.ValidationError refusal)
@@ -596,18 +596,18 @@ public sealed partial class ConstructorViewModel : PageViewModel
             : TemplateForModel(system);
         if (template is null)
         {
-            bcz.ShowInfo(story);
+            _dialogs.ShowInfo(story);
             return;
         }
 
         // Reopening replaces the whole construction with a fresh one of the fitting template for
         // this system, and only after the user confirms.
-        if (!bcz.Confirm(story + Environment.NewLine + Environment.NewLine + Loc.Format(Keys.TemplateMismatchOfferReopen, Loc.EnumText(template.Value), systemCode)))
+        if (!_dialogs.Confirm(story + Environment.NewLine + Environment.NewLine + Loc.Format(Keys.TemplateMismatchOfferReopen, Loc.EnumText(template.Value), systemCode)))
         {
             return;
         }
 
-        bdf?.Replace(CreateConstruction(template.Value, system!.Code));
+        _history?.Replace(Template(template.Value, system!.Code));
         SelectedNodeId = null;
     }
 

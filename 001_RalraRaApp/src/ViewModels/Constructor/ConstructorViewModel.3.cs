@@ -28,7 +28,7 @@ public sealed partial class ConstructorViewModel
             return;
         }
 
-        MutateConstruction(c =>
+        Replace(c =>
         {
             if (c.Find(id) is FieldNode field)
             {
@@ -47,7 +47,7 @@ public sealed partial class ConstructorViewModel
             && value > 0
             && value != current(c))
         {
-            MutateConstruction(target => apply(target, value));
+            Replace(target => apply(target, value));
         }
         else
         {
@@ -149,7 +149,7 @@ public sealed partial class ConstructorViewModel
                 ? string.Join("  ", CurtainWallGrid.Columns(geometry).Select(FormatMm))
                 : string.Empty;
             GridRowsText = geometry is not null && IsCurtainWall
-                ? string.Join("  ", CurtainWallGrid.Rows(geometry, GridRows()).Select(FormatMm))
+                ? string.Join("  ", CurtainWallGrid.Rows(geometry, SelectedGridColumn).Select(FormatMm))
                 : string.Empty;
 
             var split = SelectedSplit;
@@ -195,7 +195,7 @@ public sealed partial class ConstructorViewModel
         SplitSashVerticalCommand.NotifyCanExecuteChanged();
         SplitSashHorizontalCommand.NotifyCanExecuteChanged();
         SplitStulpCommand.NotifyCanExecuteChanged();
-        AnalysisRefreshed?.Invoke(this, EventArgs.Empty);
+        DrawingInvalidated?.Invoke(this, EventArgs.Empty);
     }
 
     private void RefreshProfilePickers()
@@ -435,14 +435,14 @@ public sealed partial class ConstructorViewModel
     /// This and the next property are complementary, so bindings can use either one without a
     /// converter.
     /// </summary>
-    public bool IsEditingOrderItem => _orderItemEdit is not null;
+    public bool IsEditingOrderItem => _orderEdit is not null;
 
-    public bool IsNotEditingOrderItem => _orderItemEdit is null;
+    public bool IsNotEditingOrderItem => _orderEdit is null;
 
     /// <summary>
     /// The banner is empty outside order-line editing.
     /// </summary>
-    public string OrderItemBannerText => _orderItemEdit is { } edit
+    public string OrderItemBannerText => _orderEdit is { } edit
         ? Loc.Format("Constructor_EditingOrderItem", edit.OrderNumber, edit.Item.Position, edit.Item.Name)
         : string.Empty;
 }

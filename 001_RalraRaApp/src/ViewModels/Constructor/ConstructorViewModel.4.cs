@@ -97,7 +97,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // Differences are recomputed at the moment of adoption rather than taken from the shown
         // notice, so the latest catalog state is applied.
         var selections = ReinforcementPins.Differences(construction, catalog);
-        Restructure(c => ReinforcementPins.Adopt(c, selections));
+        Replace(c => ReinforcementPins.Adopt(c, selections));
     }
 
     /// <summary>Paima užsakymo poziciją redagavimui.</summary>
@@ -203,8 +203,8 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        // Restore runs before the history reset: it clears the edit and, given a backup and an
-        // existing history, resets history to that backup; the reset then replaces it with the
+        // Restore runs before the _history reset: it clears the edit and, given a backup and an
+        // existing _history, resets _history to that backup; the reset then replaces it with the
         // reopened reference if one is still pending.
         RestoreOrderEditBackup();
         ResetHistoryToOrderEditReference();

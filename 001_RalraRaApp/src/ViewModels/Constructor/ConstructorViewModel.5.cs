@@ -18,7 +18,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
 {
     public async Task LoadAsync()
     {
-        await using var db = await _factory.CreateDbContextAsync();
+        await using var db = await _dbContextFactory.CreateDbContextAsync();
         // Split queries keep the two profile includes and the two rule collections from
         // multiplying into one wide joined result; each collection loads in its own query.
         var profileSystems = await db.ProfileSystems.AsNoTracking()
@@ -31,7 +31,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         var hardware = await db.Hardware.AsNoTracking().OrderBy(h => h.Code).ToListAsync();
         var reinforcements = await db.Reinforcements.AsNoTracking().OrderBy(r => r.Code).ToListAsync();
         var rates = await db.CurrencyRates.AsNoTracking().ToListAsync();
-        _cbrRates = BuildCbrRates(rates);
+        _rates = BuildCbrRates(rates);
         var settings = await db.CompanySettings.AsNoTracking().FirstOrDefaultAsync();
         var defaultQuoteCurrency = settings?.DefaultQuoteCurrency ?? Currency.GEL;
         Catalog = new ConstructionCatalog(profileSystems, glass, colors, hardware, reinforcements);
@@ -55,11 +55,11 @@ public sealed partial class ConstructorViewModel : PageViewModel
             var system = Catalog.FindSystem(Systems.FirstOrDefault()?.Value);
             // With no available system, or no template for it, the design starts from the plain
             // window template.
-            var template = (system is null ? (ConstructionTemplate?)null : GetTemplate(system))
+            var template = (system is null ? (ConstructionTemplate?)null : TemplateForModel(system))
                 ?? ConstructionTemplate.SingleSashWindow;
-            // The undo history keeps at most 100 steps.
-            _history = new ConstructionHistory(CreateConstruction(template), 100);
-            _history.Changed += HistoryChanged;
+            // The undo _history keeps at most 100 steps.
+            _history = new ConstructionHistory(Template(template), 100);
+            _history.Changed += OnHistoryChanged;
         }
 
         RefreshOutputs();

@@ -19,7 +19,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     {
         // Both saving commands first check that editing is allowed and quietly stop when it is
         // not.
-        if (!orderEditing.EnsureCanEdit())
+        if (!_gate.EnsureCanEdit())
         {
             return;
         }
@@ -27,7 +27,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         Construction? construction = Construction;
         if (construction is null || Geometry is null)
         {
-            dialogs.ShowError(Loc["Bom_NoGeometry"]);
+            _dialogs.ShowError(Loc["Bom_NoGeometry"]);
             return;
         }
 
@@ -39,12 +39,12 @@ public sealed partial class ConstructorViewModel : PageViewModel
             IReadOnlyList<ValidationError> missing = MaterialUsage.Missing(analysis);
             if (missing is { Count: > 0 })
             {
-                dialogs.ShowError(string.Join("\n", missing.Select(Loc.Text)));
+                _dialogs.ShowError(string.Join("\n", missing.Select(Loc.Text)));
                 return;
             }
         }
-        IReadOnlyList<CustomerSummary> customers = await this.customers.ListAsync();
-        IReadOnlyList<OrderSummary> all = await orders.ListEditableAsync();
+        IReadOnlyList<CustomerSummary> customers = await _customers.ListAsync();
+        IReadOnlyList<OrderSummary> all = await _orders.ListEditableAsync();
         string defaultDetail = Loc.EnumText(construction.Type) + " · " + OrderFormat.Size(construction.WidthMm, construction.HeightMm);
         AddToOrderEditorViewModel editor = new(
             Loc,
@@ -63,10 +63,10 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // A null id keeps the editor open.
             return id != null;
         });
-        if (dialogs.ShowEditor(editor) && id is { } orderId &&
-            dialogs.Confirm(Loc.Format("Constructor_AddedToOrder", [customer])))
+        if (_dialogs.ShowEditor(editor) && id is { } orderId &&
+            _dialogs.Confirm(Loc.Format("Constructor_AddedToOrder", [customer])))
         {
-            await orderSession.OpenOrderAsync(orderId);
+            await _navigator.OpenOrderAsync(orderId);
         }
     }
 
@@ -75,7 +75,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     [RelayCommand(CanExecute = nameof(SaveEditCanExecute))]
     public async Task SaveEditAsync()
     {
-        if (!orderEditing.EnsureCanEdit())
+        if (!_gate.EnsureCanEdit())
         {
             return;
         }
@@ -94,24 +94,24 @@ public sealed partial class ConstructorViewModel : PageViewModel
         item.Thumbnail = Snapshot();
         try
         {
-            await orders.UpdateItemAsync(item);
+            await _orders.UpdateItemAsync(item);
         }
         catch (OrderLockedException)
         {
             // A locked order leaves the item unsaved and the page open.
-            dialogs.ShowError(Loc["Order_Locked"]);
+            _dialogs.ShowError(Loc["Order_Locked"]);
             return;
         }
 
         // Pending commands are cancelled before the page leaves for the order, here and in
         // EditAsync.
         CancelCommands();
-        await orderSession.OpenOrderAsync(request.OrderId);
+        await _navigator.OpenOrderAsync(request.OrderId);
         // The note appears only when the price is fixed and the saved JSON actually differs, so
         // saving an unchanged design stays silent.
         if (item.IsPriceFixed && item.ConstructionJson != oldConstruction)
         {
-            dialogs.ShowInfo(Loc.Format("Orders.AddToOrderLocked", [$"{item.Position}. {item.Name}"]));
+            _dialogs.ShowInfo(Loc.Format("Orders.AddToOrderLocked", [$"{item.Position}. {item.Name}"]));
         }
     }
 
@@ -127,7 +127,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         }
 
         CancelCommands();
-        await orderSession.OpenOrderAsync(request.OrderId);
+        await _navigator.OpenOrderAsync(request.OrderId);
     }
 
     /// <summary>A drawn construction can be added to an order while no order line is being edited.</summary>

@@ -54,7 +54,7 @@ public sealed partial class ConstructorViewModel
     {
         // Skips changes made while the view model itself writes the text boxes, so loading values
         // is not applied back as an edit.
-        if (suspendUpdate)
+        if (_suppressEdit)
         {
             return;
         }
@@ -64,7 +64,7 @@ public sealed partial class ConstructorViewModel
         if (!DecimalParser.TryParse(text, out var value) || value < 0 ||
             value == 0 && !allowZero)
         {
-            NotifyChanged();
+            RefreshProperties();
             return;
         }
 
@@ -74,16 +74,16 @@ public sealed partial class ConstructorViewModel
     private void ApplyShape(Func<Construction, ShapeParameters, ShapeParameters> change)
     {
         // Nothing is modified when there is no construction, the change yields null, or the result
-        // equals the current parameters, so no empty history step is recorded.
+        // equals the current parameters, so no empty _history step is recorded.
         if (Construction is not { } construction ||
             change(construction, ShapeParameters.Of(construction)) is not { } shape ||
             shape == ShapeParameters.Of(construction))
         {
-            NotifyChanged();
+            RefreshProperties();
             return;
         }
 
-        // Goes through Modify, so the shape change becomes one history step.
-        Modify(c => shape.ApplyTo(c));
+        // Goes through Modify, so the shape change becomes one _history step.
+        Replace(c => shape.ApplyTo(c));
     }
 }

@@ -43,13 +43,13 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
     private readonly Navigator _navigator;
 
-    private OrderItemEditRequest _request;
+    private OrderItemEditRequest _orderEdit;
 
     private Construction? _baseDefinition;
 
     private ConstructionHistory _history;
 
-    private bool _suppressHistory;
+    private bool _suppressEdit;
 
     public override string TitleKey => "Menu_Constructor";
 
@@ -70,7 +70,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     public bool HasBomWarnings => BomWarnings.Count > 0;
 
     /// <summary>Валюты расчета спецификации.</summary>
-    public IReadOnlyList<Option<Currency>> QuoteCurrencies => bcv;
+    public IReadOnlyList<Option<Currency>> QuoteCurrencies => _quoteCurrencies;
 
     [ObservableProperty]
     public partial Option<Currency>? SelectedQuoteCurrency { get; set; }
@@ -98,7 +98,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         BillOfMaterials bom = BomCalculator.Calculate(
             construction,
             Catalog,
-            new BomPricing(new CurrencyConverter(bcs), SelectedQuoteCurrency.Value));
+            new BomPricing(new CurrencyConverter(_rates), SelectedQuoteCurrency.Value));
         BomText text = new(Loc.Culture);
         // Each group gets exactly one header object, so all rows of a group share the same
         // instance and the grouping below puts them under a single header.
@@ -150,7 +150,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // name.
         if (!_gate.EnsureCanExport()) return;
 
-        string size = FormatLength(construction.WidthMm) + "×" + FormatLength(construction.HeightMm);
+        string size = FormatMm(construction.WidthMm) + "×" + FormatMm(construction.HeightMm);
         string? path = _dialogs.PickSaveFile(
             Loc[Tr.ExportBomXlsxTitle],
             Loc.Format(Tr.ExportBomFileNameFormat, size) + ".xlsx");
@@ -159,7 +159,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         ProfileSystem? system = Catalog?.FindSystem(construction.SystemCode);
         Color? color = Catalog?.FindColor(construction.ColorCode);
         string title = Loc.Format(Tr.ExportBomTitleFormat,
-            Loc.EnumText(construction.Type), FormatLength(construction.WidthMm), FormatLength(construction.HeightMm));
+            Loc.EnumText(construction.Type), FormatMm(construction.WidthMm), FormatMm(construction.HeightMm));
         IReadOnlyList<string> meta =
         [
             Loc.Format(Tr.SystemFormat, system is null ? construction.SystemCode : $"{system.Code} — {system.Name}"),

@@ -230,6 +230,13 @@ public class Keys
     public const string DateTimeFormat = "g";
     public const string MarkupSeparator = " · ";
 
+    // ── Order documents (OrderResources): file names ──
+    public const string ForAcceptance = "Pdf_FileConfirmation";
+    public const string ForOffer = "Pdf_FileQuote";
+    public const string ForProductionSheet = "Pdf_FileDrawings";
+    public const string ForSupply = "Pdf_FileGlass";
+    public const string ForHardwareList = "Pdf_FileHardware";
+
     // ── Payment report ──
     public const string OrdReportFromAfterTo = "Payments_PeriodInvalid";
     public const string OrdReportVoided = "Payment_VoidedText";

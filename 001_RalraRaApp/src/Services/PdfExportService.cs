@@ -80,7 +80,7 @@ public sealed class PdfExportService
         // renders with blank company fields.
         var company = await LoadCompanyAsync();
         var context = new PdfDocumentContext(
-            CultureInfo.GetCultureInfo(AppLanguages.Normalize(language)), company, licence.Current.IsTrial(), orderNumber, date);
+            CultureInfo.GetCultureInfo(AppLanguages.Normalize(language)), company, licence.Current.Licence?.CustomerName, orderNumber, date);
 
         byte[] pdf;
         try

@@ -90,7 +90,6 @@ public sealed partial class ConstructorViewModel
     private string? MissingText(ProfileRole? role) => role switch
     {
         null => null,
-        ProfileRole.Track => Loc["Validation_Construction_SlidingTrack"],
         _ => Loc.Format("Validation_Construction_ProfileMissing", Loc.EnumText(role.Value))
     };
 

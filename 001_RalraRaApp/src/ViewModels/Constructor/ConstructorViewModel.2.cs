@@ -93,7 +93,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // its panes, and any other node gives none.
             var panes = pane is not null ? new[] { pane } : geometry.Field(id)?.Panes ?? [];
             return string.Join(Environment.NewLine,
-                panes.SelectMany(p => p.Issues).Distinct().Select(Loc.Format));
+                panes.SelectMany(p => p.RuleIssues).Distinct().Select(issue => Loc.Format(issue.MessageKey, issue.Args)));
         }
     }
 
@@ -200,7 +200,10 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         var isPane = IsPaneSelected;
 
-        Replace(construction => ConstructionEditor.SplitSash(construction, id, orientation, isPane));
+        // A pane inside a sash is divided as a field of that sash; a field's undivided sash gets its own division.
+        Replace(construction => _ = isPane
+            ? ConstructionEditor.SplitField(construction, geometry, id, orientation)
+            : ConstructionEditor.SplitSash(construction, geometry, id, orientation));
     }
 
     [RelayCommand(CanExecute = nameof(CanSplitStulp))]
@@ -211,7 +214,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        Replace(construction => ConstructionEditor.SplitStulp(construction, id));
+        Replace(construction => ConstructionEditor.SplitStulp(construction, geometry, id));
     }
 
     /// <summary>
@@ -230,7 +233,11 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        Replace(construction => ConstructionEditor.ToggleStulpPassive(construction, split.Id));
+        Replace(construction =>
+        {
+            if (construction.Find(split.Id) is SplitNode stulp)
+                ConstructionEditor.SwapStulp(stulp);
+        });
     }
 
     [RelayCommand(CanExecute = nameof(IsSplitSelected))]
@@ -276,7 +283,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         Guid? selection = null;
         // The lambda captures the node returned by the edit so it can be selected after the
         // _history step runs.
-        Replace(construction => selection = ConstructionEditor.RemoveDivider(construction, split.Id));
+        Replace(construction => selection = ConstructionEditor.RemoveDivider(construction, split.Id)?.Id);
         SelectedNodeId = selection;
     }
 
@@ -487,7 +494,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        Replace(construction => ConstructionEditor.Split(construction, id, orientation));
+        Replace(construction => ConstructionEditor.SplitField(construction, geometry, id, orientation));
     }
 
     private void Replace(Action<Construction> edit)

@@ -207,15 +207,15 @@ public sealed partial class ConstructorViewModel
         var mullion = Construction?.MullionProfileCode ?? Resolved(ProfileRole.Mullion);
         var profiles = new[]
         {
-            Resolved(ProfileRole.FrameOuter),
-            Resolved(ProfileRole.FrameInner),
+            Resolved(ProfileRole.Frame),
+            Resolved(ProfileRole.VentFrame),
             mullion,
             Resolved(ProfileRole.Transom) ?? mullion,
             Resolved(ProfileRole.Sash),
             Resolved(ProfileRole.Bead),
-            Resolved(ProfileRole.FaceConnectorFrame),
-            Resolved(ProfileRole.FaceConnectorTransom),
-            Resolved(ProfileRole.CurtainWallTransom),
+            Resolved(ProfileRole.Cap),
+            Resolved(ProfileRole.PressurePlate),
+            Resolved(ProfileRole.Stulp),
             Resolved(ProfileRole.Threshold),
         };
         var hasThreshold = Construction?.HasThreshold ?? false;
@@ -228,18 +228,18 @@ public sealed partial class ConstructorViewModel
         {
             var applicable = ProfilePickers[i].LabelKey switch
             {
-                "ConstructorFrameOuterLabel" or "ConstructorFrameInnerLabel"
-                    or "ConstructorMullionLabel" => !isCurtainWall,
-                "ConstructorTransomLabel" => isCurtainWall,
-                nameof(Strings.ConstructorThresholdLabel) => hasThreshold,
-                nameof(Strings.ConstructorStulpLabel) => hasStulps,
-                "ConstructorFaceConnectorFrameLabel" or
-                    nameof(Strings.ConstructorFaceConnectorTransomLabel)
+                "Constructor_FrameProfile" or "Constructor_VentFrameProfile"
+                    or "Constructor_MullionProfile" => !isCurtainWall,
+                "Constructor_TransomProfile" => isCurtainWall,
+                "Constructor_ThresholdProfile" => hasThreshold,
+                "Constructor_StulpProfile" => hasStulps,
+                "Constructor_CapProfile" or
+                    "Constructor_PressurePlateProfile"
                     => isCurtainWall && (Construction?.Fields.Any(f =>
                         f.Fill == FieldFill.DoorLeaf) ?? false),
                 _ => true,
             };
-            ProfilePickers[i].Update(
+            ProfilePickers[i].Refresh(
                 Loc, system, Construction, profiles[i], applicable);
         }
 
@@ -249,7 +249,7 @@ public sealed partial class ConstructorViewModel
             : Array.Empty<HardwareKind>();
         foreach (var row in HardwarePickers)
         {
-            row.Update(Loc, Catalog, system, Construction, needs.Contains(row.Kind));
+            row.Refresh(Loc, Catalog, system, Construction, needs.Contains(row.Kind));
         }
 
         OnPropertyChanged(nameof(HardwarePickers));
@@ -257,7 +257,7 @@ public sealed partial class ConstructorViewModel
         var sashProfile = Construction?.SashProfileCode ?? profiles[4];
         // The sash picker applies only when the selected field's fill has a sash. With no
         // selection it does not apply.
-        FieldSashPicker.Update(
+        FieldSashPicker.Refresh(
             Loc, system, Construction, sashProfile,
             SelectedField?.Fill.HasSash() ?? false);
 
@@ -272,12 +272,12 @@ public sealed partial class ConstructorViewModel
             : beadProfile;
         // A bead is offered only for a glazed non-curtain-wall field, and only when the system has
         // glazing rules or the field already carries a bead code.
-        PaneBeadPicker.Update(
+        PaneBeadPicker.Refresh(
             Loc, system, Construction, beadDefault,
             beadApplicable && (system?.GlazingRules.Count > 0 || SelectedField?.BeadProfileCode is not null));
         foreach (var picker in GasketPickers)
         {
-            picker.Update(Loc, Catalog, system, SelectedField, glazed);
+            picker.Refresh(Loc, Catalog, system, SelectedField, glazed);
         }
 
         OnPropertyChanged(nameof(GasketPickers));
@@ -286,7 +286,7 @@ public sealed partial class ConstructorViewModel
         var dividerCode = Construction?.TransomProfileCode ?? profiles[3];
         // When a sash divider is selected, the picker edits the transom code. Otherwise it shows
         // the mullion.
-        DividerPicker.Update(
+        DividerPicker.Refresh(
             Loc, system, Construction,
             IsSashDividerSelected ? dividerCode : mullion,
             IsSashDividerSelected);
@@ -299,26 +299,26 @@ public sealed partial class ConstructorViewModel
             return [];
         }
 
-        // Slot numbers are 1-based, in geometry order. ToDictionary throws if a field id repeats.
-        var fieldSlots = analysis.Geometry?.Fields.Select((f, i) => (f.Field.Id, i + 1))
-            .ToDictionary(t => t.Id, t => t.Item2)
-            ?? [];
-        // Take(1) keeps only the first pane's label for each field, so each id appears at most
-        // once.
-        var fieldPanes = analysis.Geometry?.Fields.SelectMany((f, i) =>
-            f.PaneRects.Select((_, p) => (f.Field.Id, GasketPicker.PaneLabel(Construction!, i + 1, p)))
-                .Take(1))
-            .ToDictionary(t => t.Id, t => t.Item2)
-            ?? [];
-        // Divider numbers are 1-based, in the order AllDividers yields them.
-        var dividerPositions = analysis.Geometry?.AllDividers
-            .Select((d, i) => (d.Split.Id, i + 1)).ToDictionary(t => t.Id, t => t.Item2)
-            ?? [];
+        // An error that names a node carries its id, so choosing the error can select the node.
         return analysis.Errors
-            .Select(e => new ConstructionErrorItem(
-                e.Category,
-                ErrorText.Localize(Loc, e, fieldSlots, fieldPanes, dividerPositions)))
+            .Select(e => new ConstructionErrorItem(Guid.TryParse(e.Field, out var id) ? id : null, Loc.Text(e)))
             .ToList();
+    }
+
+    /// <summary>Why a template does not fit the construction's system, or null when it fits.</summary>
+    private string? TemplateMissingText(ConstructionTemplate template)
+    {
+        if (SystemProfile is not { } system)
+        {
+            return null;
+        }
+
+        return MissingText(ProfileRequirements.MissingForTemplate(system, template))
+            ?? (CurtainWalls.TemplateMismatch(system, template) ?? SlidingFrames.TemplateMismatch(system, template)) switch
+            {
+                { } refusal => Loc.Text(refusal),
+                null => null,
+            };
     }
 
     private Construction? Template(ConstructionTemplate template, string? systemCode = null)
@@ -329,11 +329,11 @@ public sealed partial class ConstructorViewModel
         // The current construction's colour, else the catalog's first.
         var color = Construction is not null
             ? Construction.ColorCode
-            : Catalog?.Colors.FirstOrDefault(c => c.Kg)?.Code;
+            : Catalog?.Colors.FirstOrDefault(c => !c.IsArchived)?.Code;
         // Reuses the first glass code set on any field. Otherwise it takes the first catalog glass
         // with Kg.
         var glass = Construction?.Fields.Select(f => f.GlassCode).FirstOrDefault(c => c is not null)
-            ?? Catalog?.Glasses.FirstOrDefault(g => g.Kg)?.Code;
+            ?? Catalog?.Glasses.FirstOrDefault(g => !g.IsArchived)?.Code;
         var construction = ConstructionTemplates.Create(template, system, color, glass);
         // Glazing defaults are applied only when a catalog is loaded. Without one, the template is
         // returned as created.
@@ -369,7 +369,7 @@ public sealed partial class ConstructorViewModel
     private void RefreshTemplates()
     {
         var templates = Enum.GetValues<ConstructionTemplate>()
-            .Select(t => new TemplateItem(t, t.Localize(Loc)))
+            .Select(t => new TemplateItem(t, Loc.EnumText(t), TemplateMissingText(t)))
             .ToList();
         // Replaced only when items differ, for example after a language change. Otherwise the
         // bound list is left as it is.
@@ -401,7 +401,7 @@ public sealed partial class ConstructorViewModel
 
     private List<Option<string>> ColorOptions(string? current)
     {
-        return ColorOptions(Loc[nameof(Strings.ConstructorNoRule)], Catalog?.Colors ?? [], current);
+        return ColorOptions(Loc["Constructor_NoColor"], Catalog?.Colors ?? [], current);
     }
 
     private List<Option<string>> GlassOptions(string? current)
@@ -413,16 +413,16 @@ public sealed partial class ConstructorViewModel
     /// from them stays selectable under its own code.</summary>
     private List<Option<string>> ColorOptions(string noneLabel, IEnumerable<ICatalogMaterial> materials, string? current)
     {
-        // Only Kg materials are offered. The first option is always the "none" entry with a null
-        // code.
-        var kg = materials.Where(m => m.Kg).ToList();
+        // Only materials not archived are offered. The first option is always the "none" entry
+        // with a null code.
+        var kg = materials.Where(m => !m.IsArchived).ToList();
         var options = new List<Option<string>> { new(null, noneLabel) };
         options.AddRange(kg.Select(m => new Option<string>(m.Code, m.Name)));
-        // A current code that matches no Kg material is appended under its own code, so loading an
+        // A current code that matches no offered material is appended under its own code, so loading an
         // older construction does not drop its value.
         if (current is not null && !kg.Any(m => m.Code == current))
         {
-            options.Add(new Option<string>(current, Loc.Format(nameof(Strings.ConstructorLegacyColorFormat), current)));
+            options.Add(new Option<string>(current, Loc.Format(Keys.Loc.MissingCodeOption, current)));
         }
 
         return options;

@@ -71,7 +71,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
                 : null;
             return differences is { Count: > 0 }
                 ? string.Join(Loc["PositionTable.Separator"], differences.Select(
-                    d => Loc.Format("Constructor_ReinforcementDiffers", d.Reference, d.Pinned, d.Selected)))
+                    d => Loc.Format("Constructor_ReinforcementDiffers", d.Profile, d.Pinned, d.Required)))
                 : null;
         }
     }
@@ -97,7 +97,11 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // Differences are recomputed at the moment of adoption rather than taken from the shown
         // notice, so the latest catalog state is applied.
         var selections = ReinforcementPins.Differences(construction, catalog);
-        Replace(c => ReinforcementPins.Adopt(c, selections));
+        Replace(c =>
+        {
+            foreach (var (profile, _, required) in selections)
+                ReinforcementPins.Set(c, profile, required);
+        });
     }
 
     /// <summary>Paima užsakymo poziciją redagavimui.</summary>
@@ -170,18 +174,14 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         try
         {
-            await request.SaveAsync();
-            // The edit state is cleared only after a successful save; on failure the request stays
-            // open so the user can retry or cancel.
-            _orderEdit = null;
-            _orderEditBackup = null;
-            ApplyOrderEditChrome();
+            // Saving ends the edit only when it succeeds; on failure the request stays open so the
+            // user can retry or cancel.
+            await SaveEditAsync();
         }
         catch (Exception ex)
         {
-            // The exception is reported through the request rather than rethrown, so the command
-            // itself never faults.
-            request.ReportFailure(ex.Message);
+            // The failure is shown rather than rethrown, so the command itself never faults.
+            _dialogs.ShowError(ex.Message);
         }
     }
 
@@ -194,11 +194,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        // A lock reason, when present, is appended after a blank line to the confirmation text.
-        var message = request.ProjectLockReason == null
-            ? Loc["Constructor.OrderEdit.CancelBody"]
-            : $"{Loc["Constructor.OrderEdit.CancelBody"]}{Environment.NewLine}{Environment.NewLine}{request.ProjectLockReason}";
-        if (!await Dialogs.ConfirmAsync(request.Owner, Loc["Constructor.OrderEdit.CancelTitle"], message))
+        if (!_dialogs.Confirm(Loc["Constructor.OrderEdit.CancelBody"]))
         {
             return;
         }
@@ -208,6 +204,8 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // reopened reference if one is still pending.
         RestoreOrderEditBackup();
         ResetHistoryToOrderEditReference();
+        // The edit was opened from the order, so cancelling returns there.
+        await _navigator.OpenOrderAsync(request.OrderId);
     }
 
     private byte[]? ExportThumbnailPng()

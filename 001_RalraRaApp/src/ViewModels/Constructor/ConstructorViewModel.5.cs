@@ -31,7 +31,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         var hardware = await db.Hardware.AsNoTracking().OrderBy(h => h.Code).ToListAsync();
         var reinforcements = await db.Reinforcements.AsNoTracking().OrderBy(r => r.Code).ToListAsync();
         var rates = await db.CurrencyRates.AsNoTracking().ToListAsync();
-        _rates = BuildCbrRates(rates);
+        _rates = ToRateMap(rates);
         var settings = await db.CompanySettings.AsNoTracking().FirstOrDefaultAsync();
         var defaultQuoteCurrency = settings?.DefaultQuoteCurrency ?? Currency.GEL;
         Catalog = new ConstructionCatalog(profileSystems, glass, colors, hardware, reinforcements);
@@ -46,8 +46,8 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         HasCatalog = profileSystems.Any(s => s.IsActive);
         Systems = profileSystems.Where(IsSystemAvailable).Select(s => Option(s.Code, s.Name)).ToList();
-        RefreshCatalogGroups();
-        SyncLabelPatterns();
+        RefreshSwatches();
+        RefreshProfilePickers();
 
         // History is created once; later loads keep the user's design and undo stack.
         if (_history is null && HasCatalog)

@@ -48,11 +48,13 @@ public sealed partial class ConstructorViewModel : PageViewModel
         string defaultDetail = Loc.EnumText(construction.Type) + " · " + OrderFormat.Size(construction.WidthMm, construction.HeightMm);
         AddToOrderEditorViewModel editor = new(
             Loc,
-            dialogs,
-            this.customers,
+            _dialogs,
+            _customers,
             customers,
             all,
-            defaultDetail);
+            defaultDetail,
+            _orders,
+            AddItemToOrderAsync);
         // Filled by the save handler, which runs inside the dialog. The order opens only when the
         // dialog succeeds, a save returned an id and the user confirms.
         int? id = default;
@@ -91,7 +93,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // something to compare against.
         string oldConstruction = item.ConstructionJson;
         item.SetConstruction(construction);
-        item.Thumbnail = Snapshot();
+        item.Thumbnail = ExportThumbnailPng();
         try
         {
             await _orders.UpdateItemAsync(item);
@@ -155,9 +157,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // numbering gap marks a skipped field. A missing analysis or geometry leaves the map
         // empty.
         Dictionary<Guid, string> paneNames = Analysis?.Geometry?.Fields
-            .SelectMany<FieldGeometry, (Guid Id, string Name)>((field, index) => field.Node is { } node
-                ? [(node.Id, (index + 1).ToString(CultureInfo.InvariantCulture))]
-                : [])
+            .Select((field, index) => (field.Field.Id, Name: (index + 1).ToString(CultureInfo.InvariantCulture)))
             .ToDictionary(pair => pair.Id, pair => pair.Name) ?? [];
         foreach (GlazingIssue issue in issues)
         {

@@ -39,7 +39,7 @@ public sealed class HardwarePicker : CodePicker
         // read as inherited and fall back to the system default.
         if (code != null)
             (construction.HardwareCodes ??= new SortedDictionary<HardwareKind, string?>())[Kind] =
-                code == Construction.NoProfile ? null : code;
+                code == None ? null : code;
         // Dropping the last entry restores null.
         else if (construction.HardwareCodes?.Remove(Kind) == true
             && construction.HardwareCodes.Count == 0)
@@ -52,7 +52,7 @@ public sealed class HardwarePicker : CodePicker
         // A stored null is the explicit "none" choice, mapped back to the NoProfile entry; a
         // missing key leaves bound null, selecting the built-in default entry.
         if (construction?.HardwareCodes?.TryGetValue(Kind, out var stored) == true)
-            bound = stored ?? Construction.NoProfile;
+            bound = stored ?? None;
         IReadOnlyCollection<Hardware> hardware = catalog?.Hardware ?? Array.Empty<Hardware>();
         var defaultCode = system == null ? null : DefaultHardware.Of(hardware, system.Id, Kind)?.Code;
         // The bound code passes the filter whatever its kind, archive state or system, so a saved
@@ -70,7 +70,7 @@ public sealed class HardwarePicker : CodePicker
             new(null, defaultCode == null
                 ? loc[Keys.Loc.HardwareDefaultNone]
                 : loc.Format(Keys.Loc.ConstructionDefaultNamed, defaultCode)),
-            new(Construction.NoProfile, loc[Keys.Loc.ConstructionProfileNone]),
+            new(None, loc[Keys.Loc.ConstructionProfileNone]),
         };
         options.AddRange(items.Select(h => new Option<string>(h.Code,
             h.IsArchived ? loc.Format(Keys.Loc.ProfileArchivedOption, h.Code + " — " + h.Name)
@@ -134,8 +134,8 @@ public sealed class ProfilePicker : CodePicker
         // and a concrete profile says whether the construction overrides the default at all.
         var options = new List<Option<string>> { new(null, none) };
         // The explicit "no frame" entry is offered only while it is already the bound value.
-        options.AddRange(bound == Construction.NoProfile
-            ? new[] { new Option<string>(Construction.NoProfile, loc[Keys.Loc.ConstructionProfileNone]) }
+        options.AddRange(bound == None
+            ? new[] { new Option<string>(None, loc[Keys.Loc.ConstructionProfileNone]) }
             : Array.Empty<Option<string>>()); // explicit "no frame"
         // An archived profile is listed only when it is the bound code; a role outside this
         // picker's roles is never listed, even if bound.

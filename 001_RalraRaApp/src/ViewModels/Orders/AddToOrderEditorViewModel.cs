@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using RalraRa.App.Localization;
+using RalraRa.App.Services;
 using RalraRa.App.ViewModels.Common;
 using RalraRa.Core.Orders;
 using RalraRa.Data.Services;
@@ -15,6 +16,55 @@ using UI = RalraRa.App.Localization.Keys;
 public sealed partial class AddToOrderEditorViewModel : CustomerChoiceEditorViewModel
 {
     private readonly IReadOnlyList<Option<int>> _orders;
+    private readonly IReadOnlyList<OrderSummary> _summaries;
+    private readonly OrderService _orderService;
+    private readonly Func<int, string, int, Task> _addItem;
+
+    /// <summary>
+    /// Offers the editable <paramref name="orders"/> and a new order for one of the customers;
+    /// <paramref name="addItem"/> puts the position (order id, name, quantity) into the chosen order.
+    /// </summary>
+    public AddToOrderEditorViewModel(Loc loc, IDialogService dialogs, CustomerService customerService,
+        IReadOnlyList<CustomerSummary> customers, IReadOnlyList<OrderSummary> orders, string defaultName,
+        OrderService orderService, Func<int, string, int, Task> addItem)
+        : base(loc, dialogs, customerService, customers)
+    {
+        _summaries = orders;
+        _orderService = orderService;
+        _addItem = addItem;
+        _orders = orders.Select(o => new Option<int>(o.Id,
+            $"{o.Number} — {o.CustomerName} — {loc.EnumText(o.Status)}")).ToList();
+        // Without an order to add to, only a new order is possible.
+        ToNewOrder = _orders.Count == 0;
+        SelectedOrder = _orders.FirstOrDefault()!;
+        Name = defaultName;
+        Quantity = "1";
+        EndInitialization();
+    }
+
+    /// <summary>
+    /// Creates the order when a new one is chosen, then adds the position to it. Returns the
+    /// order's id and its customer's name.
+    /// </summary>
+    public async Task<(int? OrderId, string? Customer)> SaveAsync()
+    {
+        int orderId;
+        string? customer;
+        if (ToNewOrder)
+        {
+            var order = await _orderService.CreateAsync(SelectedCustomer.Value);
+            orderId = order.Id;
+            customer = SelectedCustomer.Display;
+        }
+        else
+        {
+            orderId = SelectedOrder.Value;
+            customer = _summaries.FirstOrDefault(o => o.Id == orderId)?.CustomerName;
+        }
+
+        await _addItem(orderId, Name!.Trim(), QuantityValue);
+        return (orderId, customer);
+    }
 
     public IReadOnlyList<Option<int>> Orders => _orders;
     /// <summary>

@@ -13,6 +13,7 @@ namespace RalraRa.App.ViewModels.Orders;
 
 
 using OrdersLoc = RalraRa.App.Localization.Keys;
+using OrderResources = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Вью-модель открытого заказа — шапка и список позиций.
 /// </summary>
@@ -225,15 +226,15 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     /// <summary>Печать документов из бокового меню (BL-019).</summary>
     [RelayCommand]
-    private Task PrintConfirmation() => PrintAsync(OrderResources.ForAcceptance, (data, output, logo) => new ProfessionalConfirmation().Create(data, output, logo, DocumentLanguage), forceApply: true);
+    private Task PrintConfirmation() => PrintAsync(OrderResources.ForAcceptance, QuotePdf, forceApply: true);
 
     [RelayCommand]
-    private Task PrintOffer() => PrintAsync(OrderResources.ForOffer, (data, output, logo) => new ProfessionalOffer().Create(data, output, logo, DocumentLanguage));
+    private Task PrintOffer() => PrintAsync(OrderResources.ForOffer, QuotePdf);
 
     [RelayCommand]
     private Task PrintProductionSheet()
     {
-        return PrintAsync(OrderResources.ForProductionSheet, (data, output, logo) => new ProfessionalProductionSheet().Create(data, output, logo, DocumentLanguage), confirm: ConfirmGlassRules);
+        return PrintAsync(OrderResources.ForProductionSheet, PositionsSheetPdf, confirm: ConfirmGlassRules);
     }
 
     /// <summary>Предупреждения правил стекла; без предупреждений вопрос не задаётся.</summary>
@@ -244,8 +245,13 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         return warnings.Count == 0 || services.Dialogs.Confirm(Loc.GlassRulesQuestion(warnings));
     }
 
+    /// <summary>The supply order is the glass order and the hardware list, one file each.</summary>
     [RelayCommand]
-    private Task PrintSupplyOrder() => PrintAsync(OrderResources.ForSupply, (data, output, logo) => new ProfessionalSupplyOrder().Create(data, output, logo));
+    private async Task PrintSupplyOrder()
+    {
+        await PrintAsync(OrderResources.ForSupply, GlassOrderPdf);
+        await PrintAsync(OrderResources.ForHardwareList, HardwareListPdf);
+    }
 
     /// <summary>Печатает документ в очереди операций заказа.</summary>
     private Task PrintAsync(string label, PdfExportService.Generator report, bool forceApply = false, Func<bool> confirm = null)

@@ -101,6 +101,8 @@ public partial class App : Application
         services.AddSingleton<IDialogService, WpfDialogService>();
         // The factory captures whether the database file existed at startup; it is a singleton, so
         // it runs once, on first resolve.
+        services.AddSingleton(_ => new LicenceService(AppPaths.DataDirectory, MajorVersion));
+        services.AddSingleton<ModuleLicences>();
         services.AddSingleton(provider => CreateActivationAttempt(provider, databaseExisted));
         services.AddSingleton<LicenceMessages>();
         services.AddSingleton<ActivationService>();

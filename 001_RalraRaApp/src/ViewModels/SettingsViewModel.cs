@@ -126,8 +126,13 @@ public sealed partial class SettingsViewModel : PageViewModel
         return true;
     }
 
+    /// <summary>A successful activation changes the licence facts shown on the page.</summary>
     [RelayCommand]
-    private void ActivateLicence() => _activation.ShowActivation();
+    private void ActivateLicence()
+    {
+        if (_activation.ShowActivation())
+            RefreshLicenceFacts();
+    }
 
     [RelayCommand]
     private void ShowAbout() => _activation.ShowAbout();

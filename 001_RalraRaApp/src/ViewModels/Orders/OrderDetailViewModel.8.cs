@@ -71,7 +71,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // Pricing and the page are reloaded even when saving returned errors, so the screen shows
         // what was actually stored.
         pricingData = await LoadPricingAsync(services);
-        await ReloadAsync();
+        await RefreshAsync(null);
         if (errors.Count == 0)
             services.Dialogs.ShowInfo(Loc["Order_SnapshotUpdated"]);
     }
@@ -87,7 +87,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         if (receipt is null)
         {
             // A missing receipt means the list shown is stale, so the page is reloaded instead.
-            await ReloadAsync();
+            await RefreshAsync(null);
             return;
         }
 
@@ -108,7 +108,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         if (exported && !receipt.Payment.IsPrinted)
         {
             await services.Payments.MarkPrintedAsync(receipt.Payment.Id);
-            await ReloadAsync();
+            await RefreshAsync(null);
         }
     }
 }

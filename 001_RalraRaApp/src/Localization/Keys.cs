@@ -250,7 +250,7 @@ public class Keys
     public const string CuttingSelectLength = "Cutting_NoLengthChosen";
     public const string CuttingQuestionSkipUnbilled = "Cutting_AlreadyCutWarning";
     public const string DialogFileCutting = "Cutting_FileName";
-    public const string CuttingPdfTitle = "Cutting_DocumentTitle";
+    public const string CuttingPdfTitle = "Cutting_PdfFile";
     public const string CuttingConfirmPrompt = "Cutting_ConfirmQuestion";
     public const string ConfirmWarnings = "Cutting_ConfirmWithWarnings";
     public const string CuttingConfirmedInfo = "Cutting_Confirmed";

@@ -402,7 +402,11 @@ public sealed partial class ConstructorViewModel : PageViewModel
         var (width, height) = ConstructionImageExporter.SizeFor(geometry, 2000);
         try
         {
-            File.WriteAllBytes(path, ConstructionImageExporter.ExportPng(geometry, options, width, height));
+            // The save dialog offers PNG and SVG; the chosen file's extension says which is written.
+            if (string.Equals(Path.GetExtension(path), ".svg", StringComparison.OrdinalIgnoreCase))
+                File.WriteAllText(path, ConstructionSvgExporter.ExportSvg(geometry, options, width, height));
+            else
+                File.WriteAllBytes(path, ConstructionImageExporter.ExportPng(geometry, options, width, height));
             _dialogs.ShowInfo(Loc.Format(Keys.ConstructorExportImageOk, path));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)

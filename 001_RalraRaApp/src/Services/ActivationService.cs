@@ -1,6 +1,6 @@
+using RalraRa.Licensing;
 using RalraRa.App.Localization;
 using RalraRa.App.ViewModels.Licence;
-using RalraRa.Licensing;
 
 using Strings = jg.ti;
 

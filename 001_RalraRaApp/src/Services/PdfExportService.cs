@@ -11,6 +11,8 @@ using RalraRa.Reports.Pdf;
 
 namespace RalraRa.App.Services;
 
+
+using LocKeys = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Saves a generated order document as PDF: checks the licence gate, asks for a path, builds the
 /// document off the UI thread, writes it and opens it. Returns false on any refusal, cancel or
@@ -78,7 +80,7 @@ public sealed class PdfExportService
         // renders with blank company fields.
         var company = await LoadCompanyAsync();
         var context = new PdfDocumentContext(
-            CultureInfo.GetCultureInfo(AppLanguages.Normalize(language)), company, licence.Current.IsTrial(), orderNumber, date);
+            CultureInfo.GetCultureInfo(AppLanguages.Normalize(language)), company, licence.Current.Licence?.CustomerName, orderNumber, date);
 
         byte[] pdf;
         try

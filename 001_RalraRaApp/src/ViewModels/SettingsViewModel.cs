@@ -45,12 +45,14 @@ public sealed partial class SettingsViewModel : PageViewModel
     public partial bool CanActivateLicence { get; set; }
 
     public SettingsViewModel(
+        Loc loc,
         ISettingsService settings,
         IDbContextFactory<RalraRaDbContext> dbFactory,
         IDialogService dialogs,
         LicenceService license,
         LicenceMessages licenceMessages,
         ActivationService activation)
+        : base(loc)
     {
         _settings = settings;
         _dbFactory = dbFactory;
@@ -124,8 +126,13 @@ public sealed partial class SettingsViewModel : PageViewModel
         return true;
     }
 
+    /// <summary>A successful activation changes the licence facts shown on the page.</summary>
     [RelayCommand]
-    private void ActivateLicence() => _activation.ShowActivation();
+    private void ActivateLicence()
+    {
+        if (_activation.ShowActivation())
+            RefreshLicenceFacts();
+    }
 
     [RelayCommand]
     private void ShowAbout() => _activation.ShowAbout();
@@ -143,4 +150,12 @@ public sealed partial class SettingsViewModel : PageViewModel
     }
 
     private string ComputeMachineId() => _license.GetMachineId();
+
+    /// <summary>The licence rows and whether activation is offered, read from the current licence.</summary>
+    private void RefreshLicenceFacts()
+    {
+        var status = _license.Current;
+        LicenceRows = _licenceMessages.Rows(status);
+        CanActivateLicence = status.Licence is null;
+    }
 }

@@ -3,16 +3,18 @@ using System.IO;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RalraRa;
 using RalraRa.App;
 using RalraRa.App.Services;
 using RalraRa.Core.Catalog.Import;
+using RalraRa.Core.Snapshots;
 using RalraRa.Data.Services;
 using RalraRa.Licensing;
 using RalraRa.Reports.Excel;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
+
+using Lang = RalraRa.App.Localization.Keys;
 /// <summary>Catalog page: catalog tabs, template export and workbook import.</summary>
 public sealed partial class CatalogViewModel : PageViewModel
 {
@@ -176,7 +178,7 @@ public sealed partial class CatalogViewModel : PageViewModel
     {
         // The user picks which reinforcement changes to take; null means cancel, and nothing is
         // applied.
-        var selection = ReinforcementChangeConfirmation.Confirm(Loc, _dialogs, reinforcementChanges);
+        var selection = ReinforcementChangeConfirmation.Run(Loc, _dialogs, reinforcementChanges);
         if (selection is null)
             return null;
         return await _importService.ApplyAsync(plan, reinforcementChanges, selection);

@@ -7,6 +7,8 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Catalog
 {
+    using TextKey = RalraRa.App.Localization.Keys;
+
     /// <summary>Диалог «Дополнительный параметр».</summary>
     public sealed partial class ExtraEditorViewModel : EditorViewModel
     {
@@ -39,7 +41,7 @@ namespace RalraRa.App.ViewModels.Catalog
             Name = e.Name;
             // A missing cost shows as an empty box, and ApplyTo turns an empty box back into null.
             Cost = e.Cost is { } d ? DecimalParser.Format(d) : string.Empty;
-            Price = ReinforcementEditorViewModel.Money(e.Price, existing);
+            Price = ReinforcementEditorViewModel.FormatOrBlank(e.Price, existing);
             SelectedCurrency = Currencies.First(c => c.Value == e.Currency);
             AppliesMarkup = e.AppliesMarkup;
             // Rules are loaded before the unit is set, because setting the unit fires
@@ -69,8 +71,8 @@ namespace RalraRa.App.ViewModels.Catalog
             e.Unit = SelectedUnit.Value;
             // If no rule is selected, the enum default is written.
             e.QuantityRule = SelectedQuantityRule?.Value ?? default;
-            e.Cost = string.IsNullOrWhiteSpace(Cost) ? null : ReinforcementEditorViewModel.Money(Cost);
-            e.Price = ReinforcementEditorViewModel.Money(Price);
+            e.Cost = string.IsNullOrWhiteSpace(Cost) ? null : ReinforcementEditorViewModel.ParseOrZero(Cost);
+            e.Price = ReinforcementEditorViewModel.ParseOrZero(Price);
             e.Currency = SelectedCurrency.Value;
             e.AppliesMarkup = AppliesMarkup;
         }
@@ -78,13 +80,13 @@ namespace RalraRa.App.ViewModels.Catalog
         {
             // The uniqueness check runs only when the required check returns the trimmed code;
             // takenCodes is expected to exclude this item's own code.
-            if (errors.Required(TextKey.FieldCode, Code, 50) is { } c && takenCodes.Contains(c))
-                errors.Add(TextKey.FieldCode, TextKey.ValidationCodeExists);
-            errors.Required(TextKey.FieldName, Name, 200);
+            if (errors.Required(nameof(Code), Code, 50) is { } c && takenCodes.Contains(c))
+                errors.Add(nameof(Code), TextKey.ValidationCodeExists);
+            errors.Required(nameof(Name), Name, 200);
             // Cost and price both must lie between 0 and 1000000; they differ only in the last
             // flag.
-            errors.Number(TextKey.FieldCost, Cost, 0, 1000000, false, false);
-            errors.Number(TextKey.FieldPrice, Price, 0, 1000000, false, true);
+            errors.Number(nameof(Cost), Cost, 0, 1000000, false, false);
+            errors.Number(nameof(Price), Price, 0, 1000000, false, true);
         }
         /// <summary>Правила, допустимые для единицы, с подписями для выбора.</summary>
         private List<Option<ExtraQuantityRule>> RulesFor(ExtraUnit unit) =>

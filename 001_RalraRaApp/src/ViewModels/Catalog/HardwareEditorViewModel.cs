@@ -2,10 +2,13 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using RalraRa.App.Localization;
 using RalraRa.App.ViewModels.Common;
 using RalraRa.Core.Catalog;
+using RalraRa.Core.Common;
 using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
+
+using Tr = RalraRa.App.Localization.Keys;
 /// <summary>Диалог добавления/редактирования фурнитуры.</summary>
 public sealed partial class HardwareEditorViewModel : EditorViewModel
 {
@@ -30,12 +33,12 @@ public sealed partial class HardwareEditorViewModel : EditorViewModel
 
         // A new item starts with a zero price in rubles, so the currency picker always has a
         // matching option when nothing is being edited.
-        var h = existing ?? new Hardware { Price = Money.Zero(Currency.Rub) };
+        var h = existing ?? new Hardware { Price = Money.Zero(Currency.GEL) };
         Code = h.Code;
         Name = h.Name;
         SelectedKind = Kinds.First(c => c.Value == h.Kind);
         SelectedUnit = Units.First(c => c.Value == h.Unit);
-        Price = ReinforcementEditorViewModel.FormatDecimal(h.Price.Amount);
+        Price = DecimalParser.Format(h.Price.Amount);
         SelectedCurrency = Currencies.First(c => c.Value == h.Price.Currency);
         SelectedSystem = Systems.FirstOrDefault(c => c.Value == h.ProfileSystemId)
                          ?? Systems[0];
@@ -68,18 +71,18 @@ public sealed partial class HardwareEditorViewModel : EditorViewModel
         h.Unit = SelectedUnit.Value;
         // Price is parsed without a guard here, so ApplyTo expects Validate to have accepted it
         // first.
-        h.Price = new Money(ReinforcementEditorViewModel.ParseDecimal(Price!), SelectedCurrency.Value);
+        h.Price = new Money(ReinforcementEditorViewModel.ParseOrZero(Price!), SelectedCurrency.Value);
         h.ProfileSystemId = SelectedSystem.Value;
     }
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(Tr.NomenclatureArticle, Code, 50);
+        var code = errors.Required(nameof(Code), Code, 50);
         // The uniqueness check runs only when the required-code check returned a value; the set of
         // taken codes is supplied by the caller.
         if (code is not null && _taken.Contains(code))
-            errors.Add(Tr.NomenclatureArticle, Tr.ArticleExists);
-        errors.Required(Tr.NomenclatureName, Name, 200);
-        errors.Number(Tr.NomenclaturePrice, Price, 0, 1000000, allowEmpty: false);
+            errors.Add(nameof(Code), Tr.ArticleExists);
+        errors.Required(nameof(Name), Name, 200);
+        errors.Number(nameof(Price), Price, 0, 1000000, required: true);
     }
 }

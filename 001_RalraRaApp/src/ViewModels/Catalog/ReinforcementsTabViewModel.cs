@@ -11,6 +11,8 @@ using static Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
+
+using Tr = RalraRa.App.Localization.Keys;
 /// <summary>Armatūros katalogas.</summary>
 public sealed class ReinforcementsTabViewModel(CatalogServices services)
     : MaterialTabViewModel<Reinforcement>(services, MaterialKind.Reinforcement)
@@ -33,7 +35,7 @@ public sealed class ReinforcementsTabViewModel(CatalogServices services)
         if (profiles.Count > 0)
         {
             Services.Dialogs.ShowInfo(Loc.Format(
-                ReinforcementTranslations.TabViewModelUsedInProfilesProvider(),
+                Tr.ReinforcementUsedInProfiles,
                 DisplayName(r), string.Join(", ", profiles)));
             return;
         }
@@ -48,7 +50,7 @@ public sealed class ReinforcementsTabViewModel(CatalogServices services)
     protected override IEnumerable<string> Changes(Reinforcement existing, Reinforcement edited)
     {
         if (existing.EndDeductionMm != edited.EndDeductionMm)
-            yield return Loc.Format(ReinforcementTranslations.TabViewModelChangedEndDeductionMmProvider(),
+            yield return Loc.Format(Tr.ReinforcementEndDeductionChange,
                 DecimalParser.Format(existing.EndDeductionMm), DecimalParser.Format(edited.EndDeductionMm));
     }
 
@@ -75,7 +77,7 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
 
         // A new bar starts with a zero price in euros, so the currency and price unit pickers
         // always have a value to select.
-        var source = existing ?? new Reinforcement { Price = Money.Zero(global::RalraRa.Core.Pricing.Currency.Eur) };
+        var source = existing ?? new Reinforcement { Price = Money.Zero(global::RalraRa.Core.Pricing.Currency.EUR) };
         Code = source.Code;
         Name = source.Name;
         // New bars show blank number fields rather than zeros; a bar that already exists shows its
@@ -126,31 +128,31 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(Tr.MaterialCode, Code, 50);
+        var code = errors.Required(nameof(Code), Code, 50);
         // The uniqueness check uses the code returned by the required-field check; nothing is
         // checked if that code is null.
         if (code is not null && _takenCodes.Contains(code))
-            errors.Add(Tr.MaterialCode, Tr.CodeMustBeUnique);
+            errors.Add(nameof(Code), Tr.CodeMustBeUnique);
 
-        errors.Required(Tr.Name, Name, 200);
-        errors.Number(Tr.ThicknessMm, ThicknessMm, 0, 20);
+        errors.Required(nameof(Name), Name, 200);
+        errors.Number(nameof(ThicknessMm), ThicknessMm, 0, 20);
 
-        var weight = errors.Number(Tr.WeightKgPerM, WeightKgPerM, 0, 100);
-        errors.Number(Tr.Price, Price, 0, 1000000);
-        errors.Number(Tr.EndDeductionMm, EndDeductionMm, 0, 500);
+        var weight = errors.Number(nameof(WeightKgPerM), WeightKgPerM, 0, 100);
+        errors.Number(nameof(Price), Price, 0, 1000000);
+        errors.Number(nameof(EndDeductionMm), EndDeductionMm, 0, 500);
 
-        var stockError = StockLengths.Validate(StockBarLengthsText, Tr.StockBarLengths);
-        if (stockError is not null) errors.Add(Tr.StockBarLengths, stockError);
+        var stockError = StockLengths.Validate(StockBarLengthsText, nameof(StockBarLengthsText));
+        if (stockError is not null) errors.Add(nameof(StockBarLengthsText), stockError);
 
         // Pricing per piece requires a weight above zero; "weight is <= 0" is false when the
         // weight could not be read, so only the number error is shown then.
-        if (SelectedPriceUnit.Value == PriceUnit.PerPiece && weight is <= 0)
+        if (SelectedPriceUnit.Value == PriceUnit.PerKg && weight is <= 0)
         {
-            errors.Add(Tr.WeightKgPerM, Tr.UnitCountHasNoPrice);
+            errors.Add(nameof(WeightKgPerM), Tr.UnitCountHasNoPrice);
         }
     }
 
-    internal static string FormatOrBlank(decimal value, Reinforcement? existing) =>
+    internal static string FormatOrBlank(decimal value, object? existing) =>
         existing is null && value == 0 ? "" : DecimalParser.Format(value);
 
     internal static decimal ParseOrZero(string text) =>

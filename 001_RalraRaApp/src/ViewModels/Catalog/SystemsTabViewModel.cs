@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
+using RalraRa.App.Views;
 using RalraRa.Core.Catalog;
-using RalraRa.Core.Catalog.Dimensions;
+using RalraRa.App.Localization;
 using RalraRa.Data;
 using RalraRa.Data.Services;
 using RalraRa.Localization;
@@ -86,7 +87,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
             // Only belt hardware is offered to the editor. It is catalog-wide and not filtered by
             // system.
             hardware = await seedDb.Hardware.AsNoTracking()
-                .Where(x => x.Kind == HardwareKind.Belt)
+                .Where(x => x.Kind == HardwareKind.Gasket)
                 .OrderBy(x => x.Code)
                 .ToListAsync();
         }
@@ -145,7 +146,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
                     db.GlazingRules.Add(row.ToRule(system.Id));
                 }
             },
-            canClose: () =>
+            confirm: () =>
                 ConfirmSystemClosingChanges(existing, editor.SelectedSystemKind!.Value, orderUses)
                 && ConfirmSystemCodeChange(existing, editor.Code.Trim(),
                     orderUses.Where(o => o.IsAffected).ToList()));
@@ -161,7 +162,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
         || newCode == existing.Code
         || Services.Dialogs.Confirm(Loc.Format(Keys.CatalogSystemCodeChangeConfirm, orderUses.Count,
             Loc.Format(Keys.CatalogSystemCodeChangeDetail, existing.Code, newCode),
-            OrderDescriptions.Describe(Loc, orderUses)));
+            ProfileChangeMessages.FormatOrderUses(Loc, orderUses)));
 
     /// <summary>
     /// A change of the system kind is refused while recalculated orders use the system.
@@ -178,7 +179,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
         }
 
         Services.Dialogs.ShowInfo(Loc.Format(Keys.CatalogSystemClosingLocked, existing.Code,
-            OrderDescriptions.Describe(Loc, locked)));
+            ProfileChangeMessages.FormatOrderUses(Loc, locked)));
         return false;
     }
 }

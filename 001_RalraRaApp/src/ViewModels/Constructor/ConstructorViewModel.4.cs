@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SkiaSharp;
-using RalraRa.App.Common;
 using RalraRa.App.Localization;
 using RalraRa.App.Services;
 using RalraRa.Core.Catalog;
@@ -41,12 +40,12 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // proposed but unpinned materials remain.
             if (proposed.Count > 0)
             {
-                return Loc.Format("Constructor.Pin.Unpinned", Loc.PinsText(proposed));
+                return Loc.Format("Constructor_UnpinnedWillPin", Loc.PinsText(proposed));
             }
 
             return MaterialPinning.Unpinned(construction).IsEmpty
                 ? null
-                : Loc["Constructor.Pin.Stale"];
+                : Loc["Constructor_UnpinnedCannotPin"];
         }
     }
 
@@ -72,7 +71,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
                 : null;
             return differences is { Count: > 0 }
                 ? string.Join(Loc["PositionTable.Separator"], differences.Select(
-                    d => Loc.Format("Constructor.Reinforcement.Row", d.Reference, d.Pinned, d.Selected)))
+                    d => Loc.Format("Constructor_ReinforcementDiffers", d.Profile, d.Pinned, d.Required)))
                 : null;
         }
     }
@@ -98,7 +97,11 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // Differences are recomputed at the moment of adoption rather than taken from the shown
         // notice, so the latest catalog state is applied.
         var selections = ReinforcementPins.Differences(construction, catalog);
-        Restructure(c => ReinforcementPins.Adopt(c, selections));
+        Replace(c =>
+        {
+            foreach (var (profile, _, required) in selections)
+                ReinforcementPins.Set(c, profile, required);
+        });
     }
 
     /// <summary>Paima užsakymo poziciją redagavimui.</summary>
@@ -171,18 +174,14 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         try
         {
-            await request.SaveAsync();
-            // The edit state is cleared only after a successful save; on failure the request stays
-            // open so the user can retry or cancel.
-            _orderEdit = null;
-            _orderEditBackup = null;
-            ApplyOrderEditChrome();
+            // Saving ends the edit only when it succeeds; on failure the request stays open so the
+            // user can retry or cancel.
+            await SaveEditAsync();
         }
         catch (Exception ex)
         {
-            // The exception is reported through the request rather than rethrown, so the command
-            // itself never faults.
-            request.ReportFailure(ex.Message);
+            // The failure is shown rather than rethrown, so the command itself never faults.
+            _dialogs.ShowError(ex.Message);
         }
     }
 
@@ -195,20 +194,18 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        // A lock reason, when present, is appended after a blank line to the confirmation text.
-        var message = request.ProjectLockReason == null
-            ? Loc["Constructor.OrderEdit.CancelBody"]
-            : $"{Loc["Constructor.OrderEdit.CancelBody"]}{Environment.NewLine}{Environment.NewLine}{request.ProjectLockReason}";
-        if (!await Dialogs.ConfirmAsync(request.Owner, Loc["Constructor.OrderEdit.CancelTitle"], message))
+        if (!_dialogs.Confirm(Loc["Constructor.OrderEdit.CancelBody"]))
         {
             return;
         }
 
-        // Restore runs before the history reset: it clears the edit and, given a backup and an
-        // existing history, resets history to that backup; the reset then replaces it with the
+        // Restore runs before the _history reset: it clears the edit and, given a backup and an
+        // existing _history, resets _history to that backup; the reset then replaces it with the
         // reopened reference if one is still pending.
         RestoreOrderEditBackup();
         ResetHistoryToOrderEditReference();
+        // The edit was opened from the order, so cancelling returns there.
+        await _navigator.OpenOrderAsync(request.OrderId);
     }
 
     private byte[]? ExportThumbnailPng()
@@ -230,7 +227,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             : (Math.Max(60, (int)(maxSide * w / h)), maxSide);
         // The preview is always an elevation without dimensions or field numbers, whatever the
         // current drawing options are.
-        var options = DrawingOptions with { View = DrawingView.Elevation, ShowDimensions = false, ShowFieldNumbers = false };
+        var options = DrawingOptions with { View = DrawingView.Inside, ShowDimensions = false, ShowFieldNumbers = false };
         return ConstructionImageExporter.ExportPng(geometry, options, pixelWidth, pixelHeight);
     }
 }

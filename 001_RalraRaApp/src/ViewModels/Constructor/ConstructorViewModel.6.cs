@@ -19,7 +19,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     {
         // Both saving commands first check that editing is allowed and quietly stop when it is
         // not.
-        if (!orderEditing.EnsureCanEdit())
+        if (!_gate.EnsureCanEdit())
         {
             return;
         }
@@ -27,7 +27,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         Construction? construction = Construction;
         if (construction is null || Geometry is null)
         {
-            dialogs.ShowError(Loc["Constructions.NoConstruction"]);
+            _dialogs.ShowError(Loc["Bom_NoGeometry"]);
             return;
         }
 
@@ -39,20 +39,22 @@ public sealed partial class ConstructorViewModel : PageViewModel
             IReadOnlyList<ValidationError> missing = MaterialUsage.Missing(analysis);
             if (missing is { Count: > 0 })
             {
-                dialogs.ShowError(string.Join("\n", missing.Select(Loc.Text)));
+                _dialogs.ShowError(string.Join("\n", missing.Select(Loc.Text)));
                 return;
             }
         }
-        IReadOnlyList<CustomerSummary> customers = await this.customers.ListAsync();
-        IReadOnlyList<OrderSummary> all = await orders.ListEditableAsync();
+        IReadOnlyList<CustomerSummary> customers = await _customers.ListAsync();
+        IReadOnlyList<OrderSummary> all = await _orders.ListEditableAsync();
         string defaultDetail = Loc.EnumText(construction.Type) + " · " + OrderFormat.Size(construction.WidthMm, construction.HeightMm);
         AddToOrderEditorViewModel editor = new(
             Loc,
-            dialogs,
-            this.customers,
+            _dialogs,
+            _customers,
             customers,
             all,
-            defaultDetail);
+            defaultDetail,
+            _orders,
+            AddItemToOrderAsync);
         // Filled by the save handler, which runs inside the dialog. The order opens only when the
         // dialog succeeds, a save returned an id and the user confirms.
         int? id = default;
@@ -63,10 +65,10 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // A null id keeps the editor open.
             return id != null;
         });
-        if (dialogs.ShowEditor(editor) && id is { } orderId &&
-            dialogs.Confirm(Loc.Format("Orders.AddToOrderSaved", [customer])))
+        if (_dialogs.ShowEditor(editor) && id is { } orderId &&
+            _dialogs.Confirm(Loc.Format("Constructor_AddedToOrder", [customer])))
         {
-            await orderSession.OpenOrderAsync(orderId);
+            await _navigator.OpenOrderAsync(orderId);
         }
     }
 
@@ -75,7 +77,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     [RelayCommand(CanExecute = nameof(SaveEditCanExecute))]
     public async Task SaveEditAsync()
     {
-        if (!orderEditing.EnsureCanEdit())
+        if (!_gate.EnsureCanEdit())
         {
             return;
         }
@@ -91,27 +93,27 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // something to compare against.
         string oldConstruction = item.ConstructionJson;
         item.SetConstruction(construction);
-        item.Thumbnail = Snapshot();
+        item.Thumbnail = ExportThumbnailPng();
         try
         {
-            await orders.UpdateItemAsync(item);
+            await _orders.UpdateItemAsync(item);
         }
         catch (OrderLockedException)
         {
             // A locked order leaves the item unsaved and the page open.
-            dialogs.ShowError(Loc["Orders.Locked"]);
+            _dialogs.ShowError(Loc["Order_Locked"]);
             return;
         }
 
         // Pending commands are cancelled before the page leaves for the order, here and in
         // EditAsync.
         CancelCommands();
-        await orderSession.OpenOrderAsync(request.OrderId);
+        await _navigator.OpenOrderAsync(request.OrderId);
         // The note appears only when the price is fixed and the saved JSON actually differs, so
         // saving an unchanged design stays silent.
         if (item.IsPriceFixed && item.ConstructionJson != oldConstruction)
         {
-            dialogs.ShowInfo(Loc.Format("Orders.AddToOrderLocked", [$"{item.Position}. {item.Name}"]));
+            _dialogs.ShowInfo(Loc.Format("Orders.AddToOrderLocked", [$"{item.Position}. {item.Name}"]));
         }
     }
 
@@ -127,8 +129,17 @@ public sealed partial class ConstructorViewModel : PageViewModel
         }
 
         CancelCommands();
-        await orderSession.OpenOrderAsync(request.OrderId);
+        await _navigator.OpenOrderAsync(request.OrderId);
     }
+
+    /// <summary>A drawn construction can be added to an order while no order line is being edited.</summary>
+    private bool AddToOrderCanExecute() => Construction is not null && EditRequest is null;
+
+    /// <summary>The edited order line can be saved while it is open here.</summary>
+    private bool SaveEditCanExecute() => Construction is not null && EditRequest is not null;
+
+    /// <summary>Going back to the order needs an order line open here.</summary>
+    private bool EditCanExecute() => EditRequest is not null;
 
     /// <summary>Builds the glazing issue texts of a construction.</summary>
     /// <param name="construction">The construction.</param>
@@ -146,9 +157,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // numbering gap marks a skipped field. A missing analysis or geometry leaves the map
         // empty.
         Dictionary<Guid, string> paneNames = Analysis?.Geometry?.Fields
-            .SelectMany<FieldGeometry, (Guid Id, string Name)>((field, index) => field.Node is { } node
-                ? [(node.Id, (index + 1).ToString(CultureInfo.InvariantCulture))]
-                : [])
+            .Select((field, index) => (field.Field.Id, Name: (index + 1).ToString(CultureInfo.InvariantCulture)))
             .ToDictionary(pair => pair.Id, pair => pair.Name) ?? [];
         foreach (GlazingIssue issue in issues)
         {

@@ -9,6 +9,8 @@ using RalraRa.Licensing;
 
 namespace RalraRa.App.ViewModels.Licence;
 
+
+using LocKeys = RalraRa.App.Localization.Keys;
 /// <summary>
 /// The About view: version, machine ID and the licence rows, with a way to
 /// open the activation dialog.
@@ -63,6 +65,17 @@ public sealed partial class AboutViewModel : ObservableObject
     public string VersionText => m_VersionText;
 
     public string MachineId => m_MachineId;
+
+    /// <summary>
+    /// Rebuilds the licence rows from the current licence; activation stays offered while the
+    /// program runs without a licence (trial or view only).
+    /// </summary>
+    private void RefreshLicenceRows()
+    {
+        var status = m_Licence.Current;
+        LicenceRows = m_Messages.Rows(status);
+        CanActivate = status.Licence is null;
+    }
 
     /// <summary>
     /// The rows are rebuilt only when the dialog reports a successful activation; a cancelled or

@@ -6,13 +6,12 @@ using RalraRa.App.Services;
 using RalraRa.App.ViewModels.Common;
 using RalraRa.Core.Orders;
 using RalraRa.Core.Pricing;
-using RalraRa.Core.Reports;
 using RalraRa.Data.Services;
-using RalraRa.Drawing.Services;
-using RalraRa.Reports;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using L = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Display row for one order extra, carrying its preformatted texts so the view binds without
 /// further formatting.
@@ -92,5 +91,5 @@ public sealed partial class NewOrderEditorViewModel : CustomerChoiceEditorViewMo
     /// Only the customer is required; a currency is always preselected.
     /// </summary>
     protected override void Validate(ErrorCollector errors) =>
-        errors.NotNull(L.LblCustomer, SelectedCustomer);
+        errors.NotNull(nameof(SelectedCustomer), SelectedCustomer);
 }

@@ -6,12 +6,10 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.EntityFrameworkCore;
 using RalraRa.App.Services;
 using RalraRa.App.ViewModels;
-using RalraRa.App.ViewModels.Payments;
 using RalraRa.Core.Orders;
 using RalraRa.Core.Payments;
 using RalraRa.Data;
 using RalraRa.Data.Services;
-using RalraRa.Drawing.Models;
 using RalraRa.Localization;
 using RalraRa.Reports.Pdf.Payments;
 
@@ -19,22 +17,22 @@ namespace RalraRa.App.ViewModels.Orders;
 
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
-    public static async Task<OrderDetailViewModel> LoadAsync(OrderServices services, OrdersViewModel parent, int orderId)
+    public static async Task<OrderDetailViewModel> LoadAsync(OrderServices services, OrdersViewModel orders, int orderId)
     {
         var order = await services.Orders.GetAsync(orderId);
         // Callers get null for an unknown order id.
         if (order is null)
             return null;
 
-        var pricing = await LoadPricing(services);
+        var pricingData = await LoadPricingAsync(services);
         var customers = await services.Customers.ListAsync();
         var payments = await services.Payments.ListAsync(orderId);
-        var defaultAdvancePercent = await services.Payments.DefaultAdvancePercentAsync();
+        var advancePercent = await services.Payments.DefaultAdvancePercentAsync();
 
-        return new OrderDetailViewModel(services, parent, order, pricing, customers, payments, defaultAdvancePercent);
+        return new OrderDetailViewModel(services, orders, order, pricingData, customers, payments, advancePercent);
     }
 
-    private static async Task<PricingData> LoadPricing(OrderServices services)
+    private static async Task<PricingData> LoadPricingAsync(OrderServices services)
     {
         await using var db = await services.Db.CreateDbContextAsync();
         return await PricingData.LoadAsync(db);
@@ -43,7 +41,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private async Task ReloadPaymentsAsync()
     {
         payments = await services.Payments.ListAsync(Order.Id);
-        defaultAdvancePercent = await services.Payments.DefaultAdvancePercentAsync();
+        advancePercent = await services.Payments.DefaultAdvancePercentAsync();
     }
 
     [RelayCommand]
@@ -51,9 +49,9 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     {
         // Waiting on the gate and releasing it at once lets any operation holding it finish before
         // the detail closes, without keeping the gate held.
-        await membershipGate.WaitAsync();
-        membershipGate.Release();
-        await parent.CloseDetailAsync();
+        await gate.WaitAsync();
+        gate.Release();
+        await orders.CloseDetailAsync();
     }
 
     private async Task ApplyUpdateAsync(SnapshotUpdate update, string confirmMessage)
@@ -61,7 +59,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // Validation errors stop here, before any confirmation or save.
         if (update.Errors.Count > 0)
         {
-            ApplyErrors(update.Errors);
+            ShowErrors(update.Errors);
             return;
         }
 
@@ -69,48 +67,48 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             return;
 
         var errors = await services.Snapshots.ApplyAsync(update);
-        ApplyErrors(errors);
+        ShowErrors(errors);
         // Pricing and the page are reloaded even when saving returned errors, so the screen shows
         // what was actually stored.
-        pricing = await LoadPricing(services);
-        await ReloadAsync();
+        pricingData = await LoadPricingAsync(services);
+        await RefreshAsync(null);
         if (errors.Count == 0)
-            services.Dialogs.ShowInfo(L["MsgSaved"]);
+            services.Dialogs.ShowInfo(Loc["Order_SnapshotUpdated"]);
     }
 
     /// <summary>
     /// Prints the payment's receipt from the order's detail. Marking the payment
-    /// printed reloads the page.
+    /// printed reloads the page. The command (PrintReceiptCommand) prints the selected payment
+    /// through it.
     /// </summary>
-    [RelayCommand]
     private async Task PrintReceiptAsync(int paymentId)
     {
         var receipt = await services.Payments.ReceiptAsync(paymentId);
         if (receipt is null)
         {
             // A missing receipt means the list shown is stale, so the page is reloaded instead.
-            await ReloadAsync();
+            await RefreshAsync(null);
             return;
         }
 
         // Only the first print of a payment that is not voided asks for confirmation; reprints and
         // voided payments go straight to export.
         if (!receipt.Payment.IsPrinted && !receipt.Payment.IsVoided &&
-            !services.Dialogs.Confirm(L.Format("CfmReceiptPrint", receipt.ReceiptNumber)))
+            !services.Dialogs.Confirm(Loc.Format("Payment_PrintLockAsk", receipt.ReceiptNumber)))
             return;
 
         var model = new PaymentReceiptModel(receipt.Payment, receipt.Order, receipt.BalanceAfter);
         var exported = await services.Pdf.ExportAsync(
             Order.Number,
-            L.Format("ReceiptDefaultFileName", receipt.ReceiptNumber.Replace('/', '-')),
-            ReceiptPdfModule, Order.Number, receipt.Payment.Date,
+            Loc.Format("Pdf_FileReceipt", receipt.ReceiptNumber.Replace('/', '-')),
+            DocumentLanguage, Order.Number, receipt.Payment.Date,
             context => PaymentReceiptDocument.Generate(model, context));
         // The payment is marked printed only after a successful export, and only once, so a
         // cancelled or failed export leaves it unprinted.
         if (exported && !receipt.Payment.IsPrinted)
         {
             await services.Payments.MarkPrintedAsync(receipt.Payment.Id);
-            await ReloadAsync();
+            await RefreshAsync(null);
         }
     }
 }

@@ -13,6 +13,8 @@ using RalraRa.Reports.Payments;
 
 namespace RalraRa.App.ViewModels.Orders;
 
+
+using T = RalraRa.App.Localization.Keys;
 public sealed partial class ProfitReportViewModel : ObservableObject
 {
     private readonly OrderServices _services;
@@ -281,7 +283,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
         // delivery date rather than an order date.
         UndatedText = result.UndatedOrders.Count == 0
             ? string.Empty
-            : Loc.Format(result.Basis == ProfitDateBasis.Delivery ? T.Items.ProfitUndatedDelivery : T.Items.ProfitUndated, result.UndatedOrders.Count, string.Join(", ", result.UndatedOrders));
+            : Loc.Format(result.Basis == ProfitDateBasis.Completed ? T.Items.ProfitUndatedDelivery : T.Items.ProfitUndated, result.UndatedOrders.Count, string.Join(", ", result.UndatedOrders));
 
         PaymentsSummaryText = result.Payments.Count == 0
             ? Loc[T.Items.PaymentsNone]
@@ -337,7 +339,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
     private string System(ProfitSystemKey key) => key.Kind switch
     {
         ProfitSystemKind.System => key.Code,
-        ProfitSystemKind.Assembly => Loc[T.Items.ProfitAssembly],
+        ProfitSystemKind.OrderLines => Loc[T.Items.ProfitAssembly],
         _ => Loc[T.Items.ProfitConfiguration],
     };
 
@@ -371,7 +373,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
             return;
 
         var suggestedName = Loc.Format(T.Items.ProfitReportFileName, period.From.ToString(DateTimeFormats.FileDate), period.To.ToString(DateTimeFormats.FileDate));
-        var path = _services.Dialogs.PickSaveFile(Loc[T.Items.DialogExcelReportTitle], suggestedName, FileFilters.Excel);
+        var path = _services.Dialogs.PickSaveFile(Loc[T.Items.DialogExcelReportTitle], suggestedName);
         if (path is null)
             return;
 

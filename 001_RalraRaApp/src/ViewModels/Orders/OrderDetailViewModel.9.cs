@@ -16,7 +16,7 @@ using Text = RalraRa.App.Localization.Keys;
 /// <summary>The details of one order, with its terms, lines and payments.</summary>
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
-    /// <summary>Reload the order from the database and load its customers, keeping the selected line.</summary>
+    /// <summary>Reload the order, its payments and the customers from the database, keeping the selected line.</summary>
     [RelayCommand]
     private async Task RefreshAsync(int? selectItemNumber)
     {
@@ -29,6 +29,8 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             Order = reloaded;
 
         await LoadCustomersAsync();
+        // Payments change beside the order (added, voided, deleted), so they are read again too.
+        await ReloadPaymentsAsync();
         RestoreSelection(selected);
     }
 

@@ -99,10 +99,10 @@ public partial class App : Application
         services.AddSingleton(Loc.Instance);
         services.AddSingleton<ISettingsService, JsonSettingsService>();
         services.AddSingleton<IDialogService, WpfDialogService>();
-        // The factory captures whether the database file existed at startup; it is a singleton, so
-        // it runs once, on first resolve.
         services.AddSingleton(_ => new LicenceService(AppPaths.DataDirectory, MajorVersion));
         services.AddSingleton<ModuleLicences>();
+        // The factory captures whether the database file existed at startup; it is a singleton, so
+        // it runs once, on first resolve.
         services.AddSingleton(provider => CreateActivationAttempt(provider, databaseExisted));
         services.AddSingleton<LicenceMessages>();
         services.AddSingleton<ActivationService>();

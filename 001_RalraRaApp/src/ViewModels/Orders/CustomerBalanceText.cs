@@ -20,15 +20,15 @@ public sealed record CustomerBalanceText(string Short, string Detail)
 
         string Short(CustomerBalance c)
         {
-            // A negative balance is credit; it is negated so the text shows a positive amount,
-            // e.g. -150 shows as 150.
+            // A negative balance (paid less than due) is debt; it is negated so the text shows a
+            // positive amount, e.g. -150 shows as 150.
             if (c.Balance < 0)
             {
-                return loc.Format("Customer_Credit", Amt(-c.Balance, c.Currency));
+                return loc.Format("Customer_Debt", Amt(-c.Balance, c.Currency));
             }
             if (c.Balance > 0)
             {
-                return loc.Format("Customer_Debt", Amt(c.Balance, c.Currency));
+                return loc.Format("Customer_Credit", Amt(c.Balance, c.Currency));
             }
             // The zero case passes the currency itself, not a formatted amount.
             return loc.Format("Customer_Settled", c.Currency);

@@ -201,6 +201,18 @@ public sealed class MaterialUsageService
             cancellationToken);
 
         // Offcuts are bars only (profile, bead, reinforcement), so no offcut holds a glass code.
+        // Остатки армирования хранят код армирования.
+        if (kind == MaterialKind.Reinforcement)
+        {
+            List<Offcut> bars = await db.Offcuts
+                .Where(o => o.Kind == CutMaterialKind.Reinforcement)
+                .ToListAsync(cancellationToken);
+            foreach (Offcut o in bars.Where(
+                o => ConstructionCatalog.SameCode(o.Code, oldCode)))
+            {
+                o.Code = newCode;
+            }
+        }
 
         // Остальные остатки хранят код цвета.
         if (kind == MaterialKind.Color)

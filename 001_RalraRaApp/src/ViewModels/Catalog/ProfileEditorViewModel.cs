@@ -42,7 +42,8 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
         // archived colour still shows its code and name.
         ColorPrices = new ObservableCollection<ColorPriceRow>(p.ColorPrices.Select(c => new ColorPriceRow(c.ColorId, ColorText(c.ColorId), c.Price)));
 
-        SelectedSystem = Systems.FirstOrDefault(s => s.Value == p.ProfileSystemId);
+        // A new profile starts on the first system; Validate and ApplyTo read the system.
+        SelectedSystem = Systems.FirstOrDefault(s => s.Value == p.ProfileSystemId) ?? Systems.FirstOrDefault();
         Code = p.Code;
         Name = p.Name;
         SelectedRole = Roles.FirstOrDefault(o => o.Value == p.Role);

@@ -34,6 +34,8 @@ internal sealed class OrderConfiguration : IEntityTypeConfiguration<Order>
             .OnDelete(DeleteBehavior.Cascade);
         builder.HasMany(o => o.Extras).WithOne().HasForeignKey(e => e.OrderId)
             .OnDelete(DeleteBehavior.Cascade);
+        // The lines go with every read of an order, so its totals, edits and copies count the extras.
+        builder.Navigation(o => o.Extras).AutoInclude();
         builder.HasOne(o => o.Snapshot).WithOne().HasForeignKey<OrderSnapshot>(s => s.OrderId)
             .OnDelete(DeleteBehavior.Cascade);
     }
@@ -49,6 +51,7 @@ internal sealed class OrderItemConfiguration : IEntityTypeConfiguration<OrderIte
         builder.Ignore(i => i.OrderedExtras);
         builder.HasMany(i => i.Extras).WithOne().HasForeignKey(e => e.OrderItemId)
             .OnDelete(DeleteBehavior.Cascade);
+        builder.Navigation(i => i.Extras).AutoInclude();
     }
 }
 

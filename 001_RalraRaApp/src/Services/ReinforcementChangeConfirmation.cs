@@ -25,7 +25,7 @@ internal static class ReinforcementChangeConfirmation
         var list = string.Join("\n", changed.Select(c =>
             $"  • {c.SystemCode} {c.ProfileCode}: " +
             $"{c.OldCode ?? none} → {c.NewCode ?? none} " +
-            $"({ProfileChangeMessages.FormatOrderUses(loc, c.Orders)}"));
+            $"({ProfileChangeMessages.FormatOrderUses(loc, c.Orders)})"));
 
         // Only orders that can still be edited are offered for recalculation, each listed once
         // even when several changes share it.

@@ -79,15 +79,15 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         var problems = new List<string>();
         if (savedTerms?.MarkupError is { } markupError)
         {
-            problems.Add(Loc.Format("{0}: {1} {2}", Loc[OrdersLoc.OrderMarkupLabel], Loc.Text(markupError), DecimalParser.Format(Order.MarkupPercent)));
+            problems.Add(Loc.Format(OrdersLoc.ValidationField, Loc[OrdersLoc.OrderMarkupLabel], Loc.Text(markupError), DecimalParser.Format(Order.MarkupPercent)));
         }
 
         if (savedTerms?.DiscountError is { } discountError)
         {
-            // A fixed discount is shown in the OrdersLoc.Zl unit, any other kind in the order
+            // A percent discount is shown in the OrdersLoc.Zl unit, a fixed one in the order
             // currency code.
-            var unit = Order.DiscountKind == DiscountKind.Fixed ? OrdersLoc.Zl : Order.Currency.ToString();
-            problems.Add(Loc.Format("{0}: {1} {2}", Loc[OrdersLoc.OrderDiscountLabel], Loc.Text(discountError), DecimalParser.Format(Order.DiscountValue) + " " + unit));
+            var unit = Order.DiscountKind == DiscountKind.Percent ? OrdersLoc.Zl : Order.Currency.ToString();
+            problems.Add(Loc.Format(OrdersLoc.ValidationField, Loc[OrdersLoc.OrderDiscountLabel], Loc.Text(discountError), DecimalParser.Format(Order.DiscountValue) + " " + unit));
         }
 
         if (AdvancePercentError() is { } advanceError)
@@ -133,6 +133,14 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     {
         return services.Gate.EnsureCanEdit()
             ? Mutate(UpdateSnapshotAsync)
+            : Task.CompletedTask;
+    }
+
+    [RelayCommand]
+    private Task CompleteSnapshot()
+    {
+        return services.Gate.EnsureCanEdit()
+            ? Mutate(CompleteOrderAsync)
             : Task.CompletedTask;
     }
 

@@ -80,7 +80,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     /// <summary>Every extra in the order the list shows: each position's first, then the standalone ones.</summary>
     private IEnumerable<(OrderExtra Extra, OrderItem? Item)> ExtraIndex()
-        => Order.OrderedItems.SelectMany(item => item.Extras.Select(extra => (extra, (OrderItem?)item)))
+        => Order.OrderedItems.SelectMany(item => item.OrderedExtras.Select(extra => (extra, (OrderItem?)item)))
             .Concat(Order.Extras.OrderBy(extra => extra.Position).Select(extra => (extra, (OrderItem?)null)));
 
     private static string ItemLabel(OrderItem item) => $"{item.Position} {item.Name}";
@@ -135,7 +135,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     {
         // The array is a copy used for lookup only; the change is made by swapping Position values
         // on the shared extras.
-        OrderExtra[] list = item is null ? [.. Order.Extras] : [.. item.Extras];
+        OrderExtra[] list = item is null ? [.. Order.Extras.OrderBy(e => e.Position)] : [.. item.OrderedExtras];
         var index = Array.IndexOf(list, extra);
         var target = index + step;
         // A move past either end of the list does nothing and leaves the positions as they were.

@@ -42,7 +42,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // A position changed in several ways is listed once, e.g. changes on positions 2, 2 and 5
         // give "2, 5".
         var changedPositions = string.Join(", ", update.Changes.Select(c => c.Position).Distinct());
-        await ApplyUpdateAsync(update, Loc.Format("orderDetail.completed", Order.Number, changedPositions));
+        await ApplyUpdateAsync(update, Loc.Format("Order_SnapshotIncompleteQuestion", Order.Number, changedPositions));
     }
 
     public async Task EditItemAsync(OrderItem item)

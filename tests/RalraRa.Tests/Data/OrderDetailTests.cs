@@ -31,17 +31,19 @@ public class OrderDetailTests
         Assert.Equal(["Sill", "Delivery", "Mounting"], order.AllExtras.Select(e => e.Name));
         Assert.Equal(order.Items.Sum(i => i.Total) + 130m, order.TotalAmount);
 
-        // Saved again unchanged, then with one extra moved and one deleted: nothing doubles.
+        // Saved again unchanged, then with one extra moved, one deleted and the copy deleted: nothing doubles.
         Assert.Empty(await orders.SaveAsync(order));
         order = (await orders.GetAsync(created.Id))!;
         Assert.True(OrderExtra.Move(order.Extras, order.Extras.Single(e => e.Name == "Mounting"), -1));
         order.OrderedItems.First().Extras.Clear();
+        order.RemoveItem(order.OrderedItems.Last());
         Assert.Empty(await orders.SaveAsync(order));
 
         order = (await orders.GetAsync(created.Id))!;
         Assert.Equal(["Mounting", "Delivery"], order.AllExtras.Select(e => e.Name));
+        Assert.Equal([1, 2], order.OrderedItems.Select(i => i.Position));
         using var db = data.Open();
-        Assert.Equal(2, db.OrderExtras.Count());
+        Assert.Equal((2, 2), (db.OrderExtras.Count(), db.OrderItems.Count()));
     }
 
     private static OrderExtra Free(string name, decimal quantity, decimal price) => new()

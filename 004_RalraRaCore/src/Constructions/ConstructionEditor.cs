@@ -150,10 +150,11 @@ public static class ConstructionEditor
         split.Divider = DividerKind.FalseMullion;
         split.FirstIsPassive = true;
         // A first half that is already a door leaf keeps both fills; otherwise a turn becomes turn
-        // plus door leaf, anything else turn plus turn.
+        // plus tilt-turn (a door leaf beside a turn leaf is no stulp pair), anything else turn
+        // plus turn.
         if (first.Fill != FieldFill.DoorLeaf)
         {
-            SetFill(second, first.Fill == FieldFill.Turn ? FieldFill.DoorLeaf : FieldFill.Turn);
+            SetFill(second, first.Fill == FieldFill.Turn ? FieldFill.TiltTurn : FieldFill.Turn);
             SetFill(first, FieldFill.Turn);
         }
         first.Hinge = HingeSide.Left;

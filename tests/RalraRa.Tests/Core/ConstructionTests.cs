@@ -71,6 +71,17 @@ public class ConstructionTests
     }
 
     [Fact]
+    public void A_stulp_on_a_turn_sash_makes_a_valid_pair()
+    {
+        // The double-sash window's left field is a turn sash; the stulp pairs it like the stulp template.
+        var c = CoreCatalog.Window(ConstructionTemplate.DoubleSashWindow);
+        var split = ConstructionEditor.SplitStulp(c, Geometry(c), ((SplitNode)c.Root).First.Id);
+        Assert.Equal((FieldFill.Turn, FieldFill.TiltTurn), (((FieldNode)split.First).Fill, ((FieldNode)split.Second).Fill));
+        Assert.DoesNotContain(ConstructionAnalyzer.Analyze(c, Catalog).Errors,
+            e => e.MessageKey is "Validation_Stulp_Fill" or "Validation_Construction_DoorLeafOnlyInDoor");
+    }
+
+    [Fact]
     public void Undo_keeps_the_earlier_tree_apart_from_later_edits()
     {
         var history = new ConstructionHistory(CoreCatalog.Window());

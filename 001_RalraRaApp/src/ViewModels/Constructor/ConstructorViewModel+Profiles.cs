@@ -11,11 +11,11 @@ namespace RalraRa.App.ViewModels.Constructor;
 /// </summary>
 public sealed partial class ConstructorViewModel
 {
-    // Sequential track numbers from the system profile. A profile without
-    // tracks still offers track 1.
+    // Sequential track numbers from the system profile, shown from 1 while the field counts its
+    // track from 0. A profile without tracks still offers track 1.
     public IReadOnlyList<Option<int>> Tracks =>
         Enumerable.Range(0, Math.Max(1, Geometry?.Frame.Profile.TrackCount ?? 1))
-            .Select(index => new Option<int>(index + 1, $"{index + 1}"))
+            .Select(index => new Option<int>(index, $"{index + 1}"))
             .ToList();
 
     [ObservableProperty]

@@ -569,8 +569,6 @@ public sealed partial class ConstructorViewModel : PageViewModel
             {
                 Report();
             }
-
-            return;
         }
 
         Replace(edit);

@@ -226,17 +226,19 @@ public sealed partial class ConstructorViewModel
         // sash and index 5 is the bead.
         for (var i = 0; i < ProfilePickers.Count; i++)
         {
+            // The roles follow the ones the construction uses (ProfilePinning): a curtain wall
+            // has no frame or bead but its cap, pressure plate and, for a field with a sash, a vent frame;
+            // mullion and transom serve both, under the curtain-wall labels there.
             var applicable = ProfilePickers[i].LabelKey switch
             {
-                "Constructor_FrameProfile" or "Constructor_VentFrameProfile"
-                    or "Constructor_MullionProfile" => !isCurtainWall,
-                "Constructor_TransomProfile" => isCurtainWall,
+                "Constructor_FrameProfile" or "Constructor_BeadProfile" => !isCurtainWall,
+                "Constructor_VentFrameProfile" => isCurtainWall && (Construction?.Fields.Any(f =>
+                        f.Fill.HasSash()) ?? false),
                 "Constructor_ThresholdProfile" => hasThreshold,
                 "Constructor_StulpProfile" => hasStulps,
                 "Constructor_CapProfile" or
                     "Constructor_PressurePlateProfile"
-                    => isCurtainWall && (Construction?.Fields.Any(f =>
-                        f.Fill == FieldFill.DoorLeaf) ?? false),
+                    => isCurtainWall,
                 _ => true,
             };
             ProfilePickers[i].Refresh(

@@ -160,6 +160,10 @@ public sealed partial class ConstructorViewModel : PageViewModel
         OnPropertyChanged(nameof(OrderEditNotice));
         OnPropertyChanged(nameof(HasOrderEdit));
         OnPropertyChanged(nameof(ApplyToOrderLabel));
+        // The view shows the banner and the order buttons by these three.
+        OnPropertyChanged(nameof(IsEditingOrderItem));
+        OnPropertyChanged(nameof(IsNotEditingOrderItem));
+        OnPropertyChanged(nameof(OrderItemBannerText));
         NotifyUnpinned();
     }
 

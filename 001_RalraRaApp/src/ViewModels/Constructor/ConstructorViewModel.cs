@@ -437,6 +437,13 @@ public sealed partial class ConstructorViewModel : PageViewModel
         NotifyGeometryChanged();
     }
 
+    /// <summary>Choosing an error that names a node selects that node.</summary>
+    partial void OnSelectedErrorChanged(ConstructionErrorItem? value)
+    {
+        if (value?.NodeId is { } id)
+            SelectedNodeId = id;
+    }
+
     /// <summary>The missing roles named in the interface language, for a refused edit.</summary>
     private string MissingRolesText(IReadOnlyList<ProfileRole> roles) => string.Join(Loc.ListSeparator, roles.Select(r => Loc.EnumText(r)));
 

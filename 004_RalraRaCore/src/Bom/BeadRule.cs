@@ -94,19 +94,19 @@ public sealed class BeadRule : IBomRule
         {
             var from = light[i];
             var to = light[i + 1];
-            var horizontal = from.X == to.X;
+            var vertical = from.X == to.X;
             var raw = ShapeMath.RoundLength(light.EdgeLength(i));
-            if (horizontal)
+            if (vertical)
             {
-                // A square corner on an unmitred shape takes the rectangle rule, so the horizontal
+                // A square corner on an unmitred shape takes the rectangle rule, so the vertical
                 // bead loses one bead face width for each such end.
                 raw -= ((Square(i) ? 1 : 0) + (Square(i + 1) ? 1 : 0)) * bead.FaceWidthMm;
             }
             var cut0 = Angle(i);
             var cut1 = Angle(i + 1);
-            var side = horizontal
-                ? (from.Y > to.Y ? MemberSides.Top : MemberSides.Bottom)
-                : (from.Y == to.Y && from.X > to.X ? MemberSides.Right : MemberSides.Left);
+            var side = vertical
+                ? (from.Y > to.Y ? MemberSides.Left : MemberSides.Right)
+                : (from.Y == to.Y && from.X > to.X ? MemberSides.Bottom : MemberSides.Top);
             // The light is walked edge by edge, so bottom and left edges run backwards; swapping
             // keeps the cut angles in the same end order as rectangle beads.
             if (side is MemberSides.Bottom or MemberSides.Left)

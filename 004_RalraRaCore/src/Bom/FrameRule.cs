@@ -112,10 +112,10 @@ public sealed class FrameRule : IBomRule
             {
                 // A vertical edge running downward is taken as the right side, one running upward
                 // as the left; the outline's winding decides which is which.
-                bool right = a.Y > b.Y;
+                bool right = a.Y < b.Y;
                 // The right side reads its ends in the opposite order to the left, so the outer
                 // mitre is always the first angle given.
-                var (omitch, imitch) = right ? (h1, h) : (h, h1);
+                var (omitch, imitch) = right ? (h, h1) : (h1, h);
                 // With a butted sill a side member keeps the weld allowance only at its top end,
                 // since its foot meets the threshold square.
                 edges.Add(buttedSill

@@ -81,11 +81,12 @@ public sealed class SashRule : IBomRule
             var len = ShapeMath.RoundLength(outline.EdgeLength(seg));
             var h = Half(seg);
             var h1 = Half(seg + 1);
-            // A horizontal edge counts as the top only when it runs right to left; every other
-            // non-vertical edge, sloped ones included, becomes the bottom.
+            // The outline runs up the left side, over the top and down the right side, so a
+            // horizontal edge counts as the bottom only when it runs right to left; every other
+            // non-vertical edge, sloped ones included, becomes the top.
             var side = a.X == b.X
-                ? (a.Y > b.Y ? MemberSides.Right : MemberSides.Left)
-                : (a.Y == b.Y && a.X > b.X ? MemberSides.Top : MemberSides.Bottom);
+                ? (a.Y > b.Y ? MemberSides.Left : MemberSides.Right)
+                : (a.Y == b.Y && a.X > b.X ? MemberSides.Bottom : MemberSides.Top);
             // Seen from outside the sash, the angle at an edge's left end belongs to
             // the preceding edge: the bottom edge reads its ends right-to-left and
             // the left edge top-to-bottom.

@@ -181,12 +181,12 @@ public static class ConstructionEditor
 
         if (field.Fill != fill)
         {
-            // Leaving or entering top-hung flips the direction: top-hung opens inward, the rest
-            // fall back to outward.
+            // Leaving or entering top-hung flips the direction: top-hung opens outward (as a
+            // curtain-wall vent must), the rest fall back to inward.
             if (field.Fill == FieldFill.TopHung || fill == FieldFill.TopHung)
             {
                 field.Direction = fill == FieldFill.TopHung
-                    ? OpeningDirection.Inward : OpeningDirection.Outward;
+                    ? OpeningDirection.Outward : OpeningDirection.Inward;
             }
         }
 

@@ -32,6 +32,20 @@ public class BomTests
     }
 
     [Fact]
+    public void A_shaped_window_names_each_member_by_its_side()
+    {
+        // The top slopes down to the left, so each left member is shorter than its right one; the
+        // sash is hinged left, so its handle is on the right and its sloped top outgrows the bottom.
+        var c = CoreCatalog.Window();
+        ConstructionEditor.SetShape(c, ConstructionShape.Trapezoid(c.WidthMm, 1200m, 1400m));
+        var bom = BomCalculator.Calculate(c, Catalog, Gel);
+        foreach (var element in new[] { BomElement.Frame, BomElement.Sash, BomElement.Bead })
+            Assert.True(Line(bom, element, MemberSides.Left).LengthMm < Line(bom, element, MemberSides.Right).LengthMm, element.ToString());
+        Assert.True(Line(bom, BomElement.Sash, MemberSides.Top).LengthMm > Line(bom, BomElement.Sash, MemberSides.Bottom).LengthMm);
+        Assert.Equal(MemberSides.Right, bom.Lines.Single(l => l.HandleHeightMm is not null).Sides);
+    }
+
+    [Fact]
     public void A_mullion_is_shortened_by_its_rule_at_both_ends()
     {
         var bom = BomCalculator.Calculate(CoreCatalog.Window(ConstructionTemplate.DoubleSashWindow), Catalog, Gel);

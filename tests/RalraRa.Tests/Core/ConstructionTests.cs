@@ -82,6 +82,16 @@ public class ConstructionTests
     }
 
     [Fact]
+    public void A_top_hung_fill_opens_outward_and_a_turn_fill_inward_again()
+    {
+        var field = CoreCatalog.Window().Fields.Single();
+        ConstructionEditor.SetFill(field, FieldFill.TopHung);
+        Assert.True(CurtainWalls.AllowsDirection(field));
+        ConstructionEditor.SetFill(field, FieldFill.Turn);
+        Assert.Equal(OpeningDirection.Inward, field.Direction);
+    }
+
+    [Fact]
     public void Undo_keeps_the_earlier_tree_apart_from_later_edits()
     {
         var history = new ConstructionHistory(CoreCatalog.Window());

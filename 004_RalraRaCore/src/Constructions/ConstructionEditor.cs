@@ -150,10 +150,11 @@ public static class ConstructionEditor
         split.Divider = DividerKind.FalseMullion;
         split.FirstIsPassive = true;
         // A first half that is already a door leaf keeps both fills; otherwise a turn becomes turn
-        // plus door leaf, anything else turn plus turn.
+        // plus tilt-turn (a door leaf beside a turn leaf is no stulp pair), anything else turn
+        // plus turn.
         if (first.Fill != FieldFill.DoorLeaf)
         {
-            SetFill(second, first.Fill == FieldFill.Turn ? FieldFill.DoorLeaf : FieldFill.Turn);
+            SetFill(second, first.Fill == FieldFill.Turn ? FieldFill.TiltTurn : FieldFill.Turn);
             SetFill(first, FieldFill.Turn);
         }
         first.Hinge = HingeSide.Left;
@@ -180,12 +181,12 @@ public static class ConstructionEditor
 
         if (field.Fill != fill)
         {
-            // Leaving or entering top-hung flips the direction: top-hung opens inward, the rest
-            // fall back to outward.
+            // Leaving or entering top-hung flips the direction: top-hung opens outward (as a
+            // curtain-wall vent must), the rest fall back to inward.
             if (field.Fill == FieldFill.TopHung || fill == FieldFill.TopHung)
             {
                 field.Direction = fill == FieldFill.TopHung
-                    ? OpeningDirection.Inward : OpeningDirection.Outward;
+                    ? OpeningDirection.Outward : OpeningDirection.Inward;
             }
         }
 

@@ -79,7 +79,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         var problems = new List<string>();
         if (savedTerms?.MarkupError is { } markupError)
         {
-            problems.Add(Loc.Format("{0}: {1} {2}", Loc[OrdersLoc.OrderMarkupLabel], Loc.Text(markupError), DecimalParser.Format(Order.MarkupPercent)));
+            problems.Add(Loc.Format(OrdersLoc.ValidationField, Loc[OrdersLoc.OrderMarkupLabel], Loc.Text(markupError), DecimalParser.Format(Order.MarkupPercent)));
         }
 
         if (savedTerms?.DiscountError is { } discountError)
@@ -87,7 +87,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             // A fixed discount is shown in the OrdersLoc.Zl unit, any other kind in the order
             // currency code.
             var unit = Order.DiscountKind == DiscountKind.Fixed ? OrdersLoc.Zl : Order.Currency.ToString();
-            problems.Add(Loc.Format("{0}: {1} {2}", Loc[OrdersLoc.OrderDiscountLabel], Loc.Text(discountError), DecimalParser.Format(Order.DiscountValue) + " " + unit));
+            problems.Add(Loc.Format(OrdersLoc.ValidationField, Loc[OrdersLoc.OrderDiscountLabel], Loc.Text(discountError), DecimalParser.Format(Order.DiscountValue) + " " + unit));
         }
 
         if (AdvancePercentError() is { } advanceError)

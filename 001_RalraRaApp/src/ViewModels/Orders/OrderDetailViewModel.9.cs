@@ -136,7 +136,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
         // A refund that would leave the paid amount below zero needs confirming.
         if (payment.IsRefund && after.Paid < 0m
-            && !services.Dialogs.Confirm(Loc.Format("", OrderFormat.Money(Loc, before.Paid, Order.Currency))))
+            && !services.Dialogs.Confirm(Loc.Format("Payment_RefundExceedsAsk", OrderFormat.Money(Loc, before.Paid, Order.Currency))))
             return false;
 
         // An overpayment is asked about only when it makes the remaining amount more negative than
@@ -144,7 +144,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         if (!payment.IsRefund && after.Remaining < 0m && after.Remaining < before.Remaining
             && Order.Status != OrderStatus.Cancelled
             && !services.Dialogs.Confirm(Loc.Format(
-                "",
+                "Payment_OverpaidAsk",
                 OrderFormat.Money(Loc, -after.Remaining, Order.Currency),
                 OrderFormat.Money(Loc, after.Due, Order.Currency))))
             return false;

@@ -40,6 +40,28 @@ public class StringsTests
     }
 
     [Fact]
+    public void EveryTextFormatsWithPlaceholdersFromZeroWithoutGaps()
+    {
+        var problems = new List<string>();
+        foreach (var code in AppLanguages.All)
+        {
+            var set = Strings.ResourceManager.GetResourceSet(CultureInfo.GetCultureInfo(code), true, false)!;
+            foreach (var key in Keys)
+            {
+                var text = set.GetString(key);
+                // {advance} tokens are filled by QuoteTerms.Fill, not by string.Format.
+                if (text is null || text.Contains("{advance")) continue;
+                var count = Placeholders(text).Length;
+                if (Placeholders(text).Select(int.Parse).Max(n => (int?)n) is { } max && max != count - 1)
+                    problems.Add($"{code}: {key} skips a placeholder");
+                try { string.Format(CultureInfo.InvariantCulture, text, new object[count]); }
+                catch (FormatException) { problems.Add($"{code}: {key} is no valid format"); }
+            }
+        }
+        Assert.Empty(problems);
+    }
+
+    [Fact]
     public void ResourceManagerPicksTheRequestedLanguage()
     {
         var texts = AppLanguages.All.Select(code =>

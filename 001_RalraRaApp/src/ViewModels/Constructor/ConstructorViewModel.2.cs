@@ -20,6 +20,9 @@ public sealed partial class ConstructorViewModel : PageViewModel
     public bool IsStulpUnverified => SelectedSplit is not null
         && Geometry?.Divider(SelectedSplit.Id)?.IsUnverified == true;
 
+    public string StulpUnverifiedText => SelectedSplit is null ? string.Empty
+        : Loc.Format("Bom_StulpUnverified", Geometry?.Divider(SelectedSplit.Id)?.Profile.Code ?? string.Empty);
+
     public string StulpPassiveText => Loc[SelectedSplit?.FirstIsPassive == true
         ? Keys.ConstructorStulpPassiveFirst
         : Keys.ConstructorStulpPassiveSecond];

@@ -121,15 +121,20 @@ public sealed class DxfDocument
         w.Section("BLOCKS");
         for (int i = 0; i < blockNames.Count; i++)
         {
-            bool paper = i == 1;
-            w.Add(0, "BLOCK");
-            w.Add(5, w.NewHandle());
-            w.Add(330, blockRecords[i]);
-            w.Add(100, "AcDbEntity");
-            if (paper)
-                w.Add(67, 1);
-            w.Add(8, "0");
-            w.Add(100, "AcDbBlockBegin");
+            // BLOCK and ENDBLK carry the same entity header; only the record and subclass differ.
+            void Header(string record, string subclass)
+            {
+                w.Add(0, record);
+                w.Add(5, w.NewHandle());
+                w.Add(330, blockRecords[i]);
+                w.Add(100, "AcDbEntity");
+                if (i == 1)
+                    w.Add(67, 1);
+                w.Add(8, "0");
+                w.Add(100, subclass);
+            }
+
+            Header("BLOCK", "AcDbBlockBegin");
             w.Text(2, blockNames[i]);
             w.Add(70, i >= 2 ? 1 : 0);
             w.Point3(10, new Vector2(0, 0));
@@ -140,14 +145,7 @@ public sealed class DxfDocument
                 foreach (EntityObject part in dimensions[i - 2].BlockEntities())
                     part.Write(w, blockRecords[i]);
             }
-            w.Add(0, "ENDBLK");
-            w.Add(5, w.NewHandle());
-            w.Add(330, blockRecords[i]);
-            w.Add(100, "AcDbEntity");
-            if (paper)
-                w.Add(67, 1);
-            w.Add(8, "0");
-            w.Add(100, "AcDbBlockEnd");
+            Header("ENDBLK", "AcDbBlockEnd");
         }
         w.Add(0, "ENDSEC");
 

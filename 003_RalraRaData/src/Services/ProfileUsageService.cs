@@ -175,7 +175,7 @@ public sealed class ProfileUsageService
         // Orders and items are read untracked and only the needed columns are projected, because
         // the filter runs in memory on deserialized constructions and cannot be translated to SQL.
         var items = await db.Orders.AsNoTracking()
-            .SelectMany(o => o.Items.Select(i => new { o.Id, o.Number, o.Status, i.ConstructionJson }))
+            .SelectMany(o => o.Items, (o, i) => new { o.Id, o.Number, o.Status, i.ConstructionJson })
             .ToListAsync(cancellationToken);
         // Rows whose JSON fails to parse are skipped rather than failing the query. Several items
         // of one order collapse to one entry through Distinct, which relies on OrderUse comparing

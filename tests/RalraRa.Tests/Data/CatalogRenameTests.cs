@@ -1,5 +1,6 @@
 using RalraRa.Core.Constructions;
 using RalraRa.Core.Cutting;
+using RalraRa.Core.Orders;
 using RalraRa.Data.Services;
 
 namespace RalraRa.Tests.Data;
@@ -22,5 +23,24 @@ public class CatalogRenameTests
         var offcuts = after.Offcuts.ToList();
         Assert.Equal("R-PVC-36", offcuts.Single(o => o.Kind == CutMaterialKind.Reinforcement).Code);
         Assert.All(offcuts.Where(o => o.Kind == CutMaterialKind.Profile), o => Assert.Equal("RAL 9016-W", o.ColorCode));
+    }
+
+    [Fact]
+    public async Task The_order_use_lookup_returns_only_the_orders_whose_constructions_use_the_material()
+    {
+        using var data = new DataTestDatabase();
+        var orders = data.Get<OrderService>();
+        var customerId = await data.Get<CustomerService>().SaveAsync(new Customer { Name = "Nino" });
+        var white = await orders.CreateAsync(customerId);
+        await orders.AddItemAsync(white.Id, DataTestDatabase.Window());
+        var anthracite = await orders.CreateAsync(customerId);
+        var item = new OrderItem { Name = "Window", Quantity = 1 };
+        item.SetConstruction(ConstructionTemplates.Create(ConstructionTemplate.SingleSashWindow, "DEMO-PVC70", "RAL 7016", "G-4-16-4"));
+        await orders.AddItemAsync(anthracite.Id, item);
+
+        // As the colour editor asks before a colour is edited or deleted.
+        var uses = await new MaterialUsageService(data.Db).FindOrdersAsync(MaterialKind.Color, "RAL 9016");
+
+        Assert.Equal([white.Id], uses.Select(u => u.OrderId));
     }
 }

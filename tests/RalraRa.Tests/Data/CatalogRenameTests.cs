@@ -34,9 +34,7 @@ public class CatalogRenameTests
         var white = await orders.CreateAsync(customerId);
         await orders.AddItemAsync(white.Id, DataTestDatabase.Window());
         var anthracite = await orders.CreateAsync(customerId);
-        var item = new OrderItem { Name = "Window", Quantity = 1 };
-        item.SetConstruction(ConstructionTemplates.Create(ConstructionTemplate.SingleSashWindow, "DEMO-PVC70", "RAL 7016", "G-4-16-4"));
-        await orders.AddItemAsync(anthracite.Id, item);
+        await orders.AddItemAsync(anthracite.Id, DataTestDatabase.Window(colorCode: "RAL 7016"));
 
         // As the colour editor asks before a colour is edited or deleted.
         var uses = await new MaterialUsageService(data.Db).FindOrdersAsync(MaterialKind.Color, "RAL 9016");

@@ -38,9 +38,10 @@ public sealed class DataTestDatabase : IDisposable
     public RalraRaDbContext Open() => new(DatabaseInitializer.CreateOptions(DatabasePath));
 
     /// <summary>A demo-catalog window of the given template, as the constructor hands it to an order.</summary>
-    public static OrderItem Window(ConstructionTemplate template = ConstructionTemplate.SingleSashWindow, int quantity = 1)
+    public static OrderItem Window(ConstructionTemplate template = ConstructionTemplate.SingleSashWindow, int quantity = 1,
+        string colorCode = "RAL 9016")
     {
-        var construction = ConstructionTemplates.Create(template, "DEMO-PVC70", "RAL 9016", "G-4-16-4");
+        var construction = ConstructionTemplates.Create(template, "DEMO-PVC70", colorCode, "G-4-16-4");
         var item = new OrderItem { Name = template.ToString(), Quantity = quantity };
         item.SetConstruction(construction);
         return item;

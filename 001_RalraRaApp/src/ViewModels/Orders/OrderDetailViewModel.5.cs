@@ -78,12 +78,10 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         if (!services.Dialogs.ShowEditor(editor))
             return;
         var line = editor.CreateLine();
-        // Same owner means the extra is edited in place and keeps its position number.
-        if (ReferenceEquals(editor.Owner, item))
+        // An existing extra with the same owner is edited in place and keeps its position number.
+        if (extra is not null && ReferenceEquals(editor.Owner, item))
         {
-            // When the owner is the same, extra is present, because only an existing extra can
-            // have an owner matching item.
-            line.Position = extra!.Position;
+            line.Position = extra.Position;
             extra.CopyFrom(line);
         }
         else

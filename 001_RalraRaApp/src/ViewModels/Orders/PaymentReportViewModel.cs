@@ -22,6 +22,8 @@ public sealed partial class PaymentReportViewModel : ObservableObject
     private readonly OrdersViewModel ordersViewModel;
     // guards against overlapping loads
     private bool loading;
+    // set when the range changes during a load, so the report is run again once it ends
+    private bool reloadPending;
     private IReadOnlyList<PaymentReportRow> rows = [];
     private readonly ObservableCollection<PaymentReportItem> items = [];
     private readonly ObservableCollection<PaymentTotalItem> totals = [];
@@ -61,6 +63,12 @@ public sealed partial class PaymentReportViewModel : ObservableObject
     {
         DateTime from;
         DateTime to;
+        if (loading)
+        {
+            reloadPending = true;
+            return;
+        }
+
         if (!loading && From is { } fromValue && To is { } toValue)
         {
             from = fromValue;
@@ -71,8 +79,9 @@ public sealed partial class PaymentReportViewModel : ObservableObject
             return;
         }
 
-        // Set before the first await so range changes arriving mid-load are dropped rather than
-        // running a second load that would interleave Add calls into the same collections.
+        // Set before the first await so range changes arriving mid-load are queued for one reload
+        // afterwards rather than running a second load that would interleave Add calls into the
+        // same collections.
         loading = true;
         try
         {
@@ -137,6 +146,11 @@ public sealed partial class PaymentReportViewModel : ObservableObject
         {
             // Reset in finally so a failed query does not leave every later load silently skipped.
             loading = false;
+            if (reloadPending)
+            {
+                reloadPending = false;
+                _ = LoadAsync();
+            }
         }
     }
 

@@ -277,7 +277,7 @@ public static class ConstructionAnalyzer
         if (bounds.Width < system.MinSashWidthMm || bounds.Width > system.MaxSashWidthMm)
             errors.Add(new ValidationError(id, "Validation_Construction_SashWidth",
                 Math.Round(bounds.Width, 1), system.MinSashWidthMm, system.MaxSashWidthMm));
-        if (bounds.Height > system.MaxSashHeightMm)
+        if (bounds.Height < system.MinSashHeightMm || bounds.Height > system.MaxSashHeightMm)
             errors.Add(new ValidationError(id, "Validation_Construction_SashHeight",
                 Math.Round(bounds.Height, 1), system.MinSashHeightMm, system.MaxSashHeightMm));
     }

@@ -82,6 +82,15 @@ public class ConstructionTests
     }
 
     [Fact]
+    public void A_shaped_sash_lower_than_the_system_minimum_is_refused()
+    {
+        var c = CoreCatalog.Window();
+        ConstructionEditor.SetShape(c, ConstructionShape.Trapezoid(c.WidthMm, 1200m, 1400m));
+        var catalog = CoreCatalog.Build(s => s.MinSashHeightMm = 1350m);
+        Assert.Contains(ConstructionAnalyzer.Analyze(c, catalog).Errors, e => e.MessageKey == "Validation_Construction_SashHeight");
+    }
+
+    [Fact]
     public void A_top_hung_fill_opens_outward_and_a_turn_fill_inward_again()
     {
         var field = CoreCatalog.Window().Fields.Single();

@@ -140,6 +140,12 @@ public static class ConstructionEditor
             throw new ArgumentException("A false mullion cannot be inside a sash.", nameof(fieldId));
         }
 
+        if (construction.Type == ConstructionType.CurtainWall
+            && construction.FindParent(fieldId) is { Orientation: SplitOrientation.Horizontal })
+        {
+            throw new ArgumentException("A false mullion cannot divide a column with horizontal divisions.", nameof(fieldId));
+        }
+
         // The field's own split does the division, so a curtain-wall field gets a whole-column
         // split; the casts below then assume both halves are plain fields.
         var split = SplitField(construction, geometry, fieldId, SplitOrientation.Vertical);

@@ -210,7 +210,7 @@ internal sealed class CurtainWallCalculator
         var sunk = new FieldEdge(FieldEdgeKind.Sash, sashProfile, false);
         // Glass under a sash is deducted against the sash profile on every side, not against the
         // grid members.
-        var pane = Pane(field, sash.Light, new FieldEdges(sunk, sunk, sunk, sunk), axes);
+        var pane = Pane(field, sash.Light, new FieldEdges(sunk, sunk, sunk, sunk), sashPane);
         return new FieldGeometry(field, light, edges, sash, [pane]) { Axes = axes, VentFrame = new SashGeometry(fixedFrame, fixedFrame.Inflate(-frame.FaceWidthMm), frame) };
     }
 

@@ -1,3 +1,4 @@
+using RalraRa.Core.Catalog;
 using RalraRa.Core.Constructions;
 
 namespace RalraRa.Tests.Core;
@@ -88,6 +89,24 @@ public class ConstructionTests
         ConstructionEditor.SetShape(c, ConstructionShape.Trapezoid(c.WidthMm, 1200m, 1400m));
         var catalog = CoreCatalog.Build(s => s.MinSashHeightMm = 1350m);
         Assert.Contains(ConstructionAnalyzer.Analyze(c, catalog).Errors, e => e.MessageKey == "Validation_Construction_SashHeight");
+    }
+
+    [Fact]
+    public void Curtain_wall_vent_glass_is_deducted_from_the_sash_outline()
+    {
+        var catalog = CoreCatalog.Build(s =>
+        {
+            s.Kind = SystemKind.CurtainWall;
+            foreach (var (code, role) in new[] { ("C1", ProfileRole.Cap), ("P1", ProfileRole.PressurePlate), ("V1", ProfileRole.VentFrame) })
+                s.Profiles.Add(new Profile { Id = s.Profiles.Count + 10, ProfileSystemId = 1, ProfileSystem = s, Code = code, Name = code, Role = role, FaceWidthMm = 60m, IsDefault = true });
+            var sash = s.Profiles.Single(p => p.Code == "SA1");
+            // The sash sits 20 mm back from the axes on each side; its glass comes 50 mm in from its outline.
+            s.Rules.Add(new ProfileRule { Id = 90, Kind = ProfileRuleKind.AxisDeduction, FrameProfileId = s.Profiles.Single(p => p.Code == "V1").Id, TargetProfileId = sash.Id, ValueMm = 40m });
+            s.Rules.Add(new ProfileRule { Id = 91, Kind = ProfileRuleKind.AxisGlassDeduction, FrameProfileId = sash.Id, ValueMm = 100m });
+        });
+        var c = ConstructionTemplates.Create(ConstructionTemplate.CurtainWall3x2Vent, "S70", "W", "G4");
+        var vent = ConstructionAnalyzer.Analyze(c, catalog).Geometry!.Fields.Single(f => f.Sash is not null);
+        Assert.Equal(vent.Sash!.Outer.Inflate(-50m), vent.Panes.Single().Glass);
     }
 
     [Fact]

@@ -88,7 +88,7 @@ public static class OpeningSymbols
         var left = light.Points.Min(p => p.X);
         var right = light.Points.Max(p => p.X);
         var lines = new List<LineMm>();
-        if (field.Fill == FieldFill.Turn)
+        if (field.Fill == FieldFill.Turn || field.Fill == FieldFill.TiltTurn)
         { // pictograph: turn, apex on the hinged side
             // The apex sits at the middle of the hinged side; the lines open out to the top and
             // bottom of the leaf side.
@@ -99,7 +99,7 @@ public static class OpeningSymbols
             lines.Add(new LineMm(hinge, waist, leaf, leafTop));
             lines.Add(new LineMm(hinge, waist, leaf, leafBottom));
         }
-        else if (field.Fill == FieldFill.Tilt)
+        if (field.Fill == FieldFill.Tilt || field.Fill == FieldFill.TiltTurn)
         { // pictograph: tilt
             var top = light.Points.Max(p => p.Y);
             var middle = (left + right) / 2;

@@ -101,6 +101,17 @@ public class DrawingExportTests
     }
 
     [Fact]
+    public void A_shaped_tilt_turn_sash_gets_both_turn_and_tilt_lines()
+    {
+        Construction construction = ConstructionTemplates.Create(ConstructionTemplate.SingleSashWindow, "T70", "WHITE", "4-16-4");
+        ConstructionEditor.SetShape(construction, ConstructionShape.Trapezoid(construction.WidthMm, 1200m, 1400m));
+        FieldGeometry field = Calculate(construction).Fields.Single();
+        Assert.Equal(FieldFill.TiltTurn, field.Field.Fill);
+        Assert.NotNull(field.Sash!.LightShape);
+        Assert.Equal(4, OpeningSymbols.Lines(field).Count);
+    }
+
+    [Fact]
     public void Cutting_bar_svg_holds_one_bar_for_each_bar_of_a_plan()
     {
         var key = CutGroupKey.Create(CutMaterialKind.Profile, "T70", "F70", "WHITE");

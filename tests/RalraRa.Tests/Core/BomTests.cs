@@ -4,7 +4,7 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.Tests.Core;
 
-/// <summary>J9: the bill of materials and price of a construction.</summary>
+/// <summary>The bill of materials and price of a construction.</summary>
 public class BomTests
 {
     private static readonly ConstructionCatalog Catalog = CoreCatalog.Build();

@@ -4,7 +4,7 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.Tests.Core;
 
-/// <summary>J10: a catalog workbook's rows are checked before anything is imported.</summary>
+/// <summary>A catalog workbook's rows are checked before anything is imported.</summary>
 public class CatalogImportTests
 {
     private static readonly CatalogSnapshot Snapshot = new(

@@ -3,7 +3,7 @@ using RalraRa.Core.Constructions;
 
 namespace RalraRa.Tests.Core;
 
-/// <summary>J9: editing a construction (split, remove, undo) and the geometry it draws.</summary>
+/// <summary>Editing a construction (split, remove, undo) and the geometry it draws.</summary>
 public class ConstructionTests
 {
     private static readonly ConstructionCatalog Catalog = CoreCatalog.Build();

@@ -4,7 +4,7 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.Tests.Core;
 
-/// <summary>J11: the cutting plan on stock lengths and stored offcuts.</summary>
+/// <summary>The cutting plan on stock lengths and stored offcuts.</summary>
 public class CuttingTests
 {
     private static readonly CuttingSettings Settings = new(4m, 10m, 500m, [6000m, 6500m]);

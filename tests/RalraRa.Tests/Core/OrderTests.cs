@@ -4,7 +4,7 @@ using RalraRa.Core.Snapshots;
 
 namespace RalraRa.Tests.Core;
 
-/// <summary>J6: order totals with markup, discount and VAT; the status rules; the frozen catalog.</summary>
+/// <summary>Order totals with markup, discount and VAT; the status rules; the frozen catalog.</summary>
 public class OrderTests
 {
     private static readonly VatTerms Vat18 = new(true, 18m, VatMode.AddedOnTop);

@@ -4,7 +4,7 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.Tests.Core;
 
-/// <summary>J8: payments written, printed, voided; the order's and the customer's balance.</summary>
+/// <summary>Payments written, printed, voided; the order's and the customer's balance.</summary>
 public class PaymentTests
 {
     private static readonly DateOnly Day = new(2025, 3, 10);

@@ -5,7 +5,7 @@ using RalraRa.Core.Profit;
 
 namespace RalraRa.Tests.Core;
 
-/// <summary>J5: the profit report over a month, with payments and debts.</summary>
+/// <summary>The profit report over a month, with payments and debts.</summary>
 public class ProfitReportTests
 {
     private static Order Confirmed(int id, string number, DateTime? frozenAt, OrderStatus status = OrderStatus.Confirmed)

@@ -12,7 +12,7 @@ using static RalraRa.Tests.Reports.ReportData;
 
 namespace RalraRa.Tests.Reports;
 
-/// <summary>J7, J8, J11: each PDF document of an order, laid out by the QuestPDF stand-in and read back.</summary>
+/// <summary>Each PDF document of an order, laid out by the QuestPDF stand-in and read back.</summary>
 public class PdfDocumentTests
 {
     // Thirty positions: the glass table and the sketch rows run over several pages.

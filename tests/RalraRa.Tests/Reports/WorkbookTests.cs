@@ -18,7 +18,7 @@ using static RalraRa.Tests.Reports.ReportData;
 
 namespace RalraRa.Tests.Reports;
 
-/// <summary>J5, J7, J9, J10, J11: the Excel workbooks open with ClosedXML and hold their data rows.</summary>
+/// <summary>The Excel workbooks open with ClosedXML and hold their data rows.</summary>
 public class WorkbookTests
 {
     private static XLWorkbook Write(Action<Stream> write)

@@ -103,8 +103,8 @@ public static class OpeningSymbols
         { // pictograph: tilt
             var top = light.Points.Max(p => p.Y);
             var middle = (left + right) / 2;
-            lines.Add(new LineMm(middle, top, left, Extent(left, light).Item1));
-            lines.Add(new LineMm(middle, top, right, Extent(right, light).Item1));
+            lines.Add(new LineMm(middle, top, left, Extent(left, light).Top));
+            lines.Add(new LineMm(middle, top, right, Extent(right, light).Top));
         }
 
         return lines;
@@ -125,13 +125,13 @@ public static class OpeningSymbols
         // The shaft spans 60 % of the light width, centred; the head is 30 % of half the shaft but
         // at most 8 % of the light height. A 1000 by 500 mm light gives a 600 mm shaft with a 40
         // mm head.
-        decimal arrow = r.Width * 0.3m;
+        decimal halfShaft = r.Width * 0.3m;
         decimal center = r.X + r.Width / 2;
         // Sign flips the arrow so the same code draws it pointing left or right.
         decimal sign = to == SlideDirection.Right ? 1 : -1;
-        decimal tip = center + (sign * arrow);
-        decimal tail = center - (sign * arrow);
-        decimal head = Math.Min(arrow * 0.3m, r.Height * 0.08m);
+        decimal tip = center + (sign * halfShaft);
+        decimal tail = center - (sign * halfShaft);
+        decimal head = Math.Min(halfShaft * 0.3m, r.Height * 0.08m);
         yield return new LineMm(tail, y, tip, y);
         yield return new LineMm(tip, y, tip - (sign * head), y - (head * 0.6m));
         yield return new LineMm(tip, y, tip - (sign * head), y + (head * 0.6m));

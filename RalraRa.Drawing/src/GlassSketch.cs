@@ -100,14 +100,14 @@ scale)).ToArray(), close: true);
         }
 
         // Every inner vertex is captioned with its position and height.
-        SKPoint FootBelow(decimal x, decimal height) => new(left + (float)x * scale, bottom - (float)height * scale);
+        SKPoint VertexPoint(decimal x, decimal height) => new(left + (float)x * scale, bottom - (float)height * scale);
         // Only vertices strictly between the side edges are captioned; the corners at 0 and at the
         // full width are already given by the side heights.
         var markers = top.Where(p => p.X > 0 && p.X < widthMm);
         foreach (var (x, height) in markers)
         {
-            var foot = FootBelow(x, height);
-            canvas.DrawText($"{Format(x)} / {Format(height)}", foot.X, foot.Y - 4, SKTextAlign.Center, font, text);
+            var vertex = VertexPoint(x, height);
+            canvas.DrawText($"{Format(x)} / {Format(height)}", vertex.X, vertex.Y - 4, SKTextAlign.Center, font, text);
         }
     }
 }

@@ -75,13 +75,13 @@ public sealed class ConstructionLayout
         // margins or the frame has zero size.
         float usableW = Math.Max(1f, canvas.Width - left - right);
         float usableH = Math.Max(1f, canvas.Height - top - Padding * s);
-        float stockW  = Math.Max(1f, (float)outer.Width);
-        float stockH  = Math.Max(1f, (float)outer.Height);
+        float frameW  = Math.Max(1f, (float)outer.Width);
+        float frameH  = Math.Max(1f, (float)outer.Height);
         // One uniform scale preserves proportions; the spare space on the other axis is split
         // evenly so the frame sits centred in the usable area.
-        float scale   = Math.Min(usableW / stockW, usableH / stockH);
-        float offsetX = left + (usableW - stockW * scale) / 2f;
-        float offsetY = top + (usableH - stockH * scale) / 2f;
+        float scale   = Math.Min(usableW / frameW, usableH / frameH);
+        float offsetX = left + (usableW - frameW * scale) / 2f;
+        float offsetY = top + (usableH - frameH * scale) / 2f;
 
         return new ConstructionLayout(geometry, options, scale, offsetX, offsetY);
     }

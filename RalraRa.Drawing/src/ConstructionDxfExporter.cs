@@ -111,8 +111,8 @@ public static class ConstructionDxfExporter
                 // Whether the sash and symbols are dashed depends on the opening direction as seen
                 // from inside.
                 bool dashed = OpeningSymbols.IsDashed(field.Field.Direction, DrawingView.Inside);
-                if (sashGeometry is { OuterShape: { } vf, LightShape: { } vl })
-                    AddPolygonFrame(vf, vl, sash, dashed);
+                if (sashGeometry is { OuterShape: { } sashOuter, LightShape: { } sashLight })
+                    AddPolygonFrame(sashOuter, sashLight, sash, dashed);
                 else
                     AddRectFrame(sashGeometry.Outer, sashGeometry.Light, sash, false, dashed);
                 foreach (LineMm line in OpeningSymbols.Lines(field))
@@ -238,16 +238,16 @@ public static class ConstructionDxfExporter
         entity.LinetypeScale = DashScale;
     }
 
-    private static void AddDimensions(DxfDocument doc, ConstructionGeometry geometry, Layer layer, Func<decimal, decimal, Vector2> p)
+    private static void AddDimensions(DxfDocument doc, ConstructionGeometry geometry, Layer layer, Func<decimal, decimal, Vector2> point)
     {
         RectMm outer = geometry.Frame.Outer;
         // Style sizes follow the longer outer side, with minimums for small items. For example, at
         // 3000 mm: text 66.7, arrows 50, extension 25.
-        double scale = Math.Max((double)outer.Width, (double)outer.Height);
+        double longSide = Math.Max((double)outer.Width, (double)outer.Height);
         var style = new DimensionStyle("WC_MM")
         {
-            TextHeight = Math.Max(20, scale / 45),
-            ArrowSize = Math.Max(15, scale / 60),
+            TextHeight = Math.Max(20, longSide / 45),
+            ArrowSize = Math.Max(15, longSide / 60),
             DimArrow1 = DimensionArrowhead.ArchitecturalTick,
             DimArrow2 = DimensionArrowhead.ArchitecturalTick,
             DimLineColor = AciColor.Red,
@@ -257,7 +257,7 @@ public static class ConstructionDxfExporter
             DecimalSeparator = '.',
             SuppressLinearTrailingZeros = true,
             ExtLineOffset = 5,
-            ExtLineExtend = Math.Max(10, scale / 120),
+            ExtLineExtend = Math.Max(10, longSide / 120),
         };
         // Each dimension row sits four text heights further out, so rows don't overlap.
         double step = style.TextHeight * 4;
@@ -300,7 +300,7 @@ public static class ConstructionDxfExporter
                     // Edges away from x = 0 are dimensioned inward. Edges at x = 0 are dimensioned
                     // beyond all vertical chain levels.
                     double offset = a.X > 0m ? -step : step * (verticalLevel + 2);
-                    var dim = new LinearDimension(p(a.X, Math.Max(a.Y, b.Y)), p(a.X, Math.Min(a.Y, b.Y)), offset, 90, style) { Layer = layer };
+                    var dim = new LinearDimension(point(a.X, Math.Max(a.Y, b.Y)), point(a.X, Math.Min(a.Y, b.Y)), offset, 90, style) { Layer = layer };
                     doc.Entities.Add(dim);
                     continue;
                 }
@@ -309,7 +309,7 @@ public static class ConstructionDxfExporter
                 {
                     continue;
                 }
-                var custom = new AlignedDimension(p(a.X, a.Y), p(b.X, b.Y), step, style) { Layer = layer };
+                var custom = new AlignedDimension(point(a.X, a.Y), point(b.X, b.Y), step, style) { Layer = layer };
                 doc.Entities.Add(custom);
             }
         }
@@ -320,8 +320,8 @@ public static class ConstructionDxfExporter
             for (int i = 0; i + 1 < points.Count; i++)
             {
                 var dim = horizontal
-                    ? new LinearDimension(p(points[i], 0), p(points[i + 1], 0), offset, 0, style)
-                    : new LinearDimension(p(0, points[i + 1]), p(0, points[i]), offset, 90, style);
+                    ? new LinearDimension(point(points[i], 0), point(points[i + 1], 0), offset, 0, style)
+                    : new LinearDimension(point(0, points[i + 1]), point(0, points[i]), offset, 90, style);
                 dim.Layer = layer;
                 doc.Entities.Add(dim);
             }

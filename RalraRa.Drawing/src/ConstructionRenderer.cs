@@ -348,10 +348,10 @@ public static class ConstructionRenderer
         SKRect f = layout.FrameRect;
         // per side: the detailed chain where it has more than the overall span (always for a
         // curtain wall), then the overall dimension; chains stack outward, nearest the frame first
-        bool profiledSill = layout.Geometry.CurtainWall is not null;
+        bool isCurtainWall = layout.Geometry.CurtainWall is not null;
         // A chain of just two points would only repeat the overall dimension, so it is drawn only
         // when it has intermediate ticks. A curtain wall always gets both chains.
-        IReadOnlyList<decimal>[] topChains = layout.HorizontalChain.Count > 2 || profiledSill
+        IReadOnlyList<decimal>[] topChains = layout.HorizontalChain.Count > 2 || isCurtainWall
             ? [layout.HorizontalChain, [0, layout.WidthMm]] : [[0, layout.WidthMm]];
         for (int level = 0; level < topChains.Length; level++)
         {
@@ -360,7 +360,7 @@ public static class ConstructionRenderer
             float baseline = f.Top - (18 + 28 * level) * s;
             DrawChain(canvas, layout, topChains[level], baseline, horizontal: true, line, text, font, s);
         }
-        IReadOnlyList<decimal>[] sideChains = layout.VerticalChain.Count > 2 || profiledSill
+        IReadOnlyList<decimal>[] sideChains = layout.VerticalChain.Count > 2 || isCurtainWall
             ? [layout.VerticalChain, [0, layout.HeightMm]] : [[0, layout.HeightMm]];
         for (int level = 0; level < sideChains.Length; level++)
         {
@@ -416,20 +416,20 @@ public static class ConstructionRenderer
                 continue;
             // Neighbour indices wrap, so the first corner uses the last as its predecessor.
             SKPoint a = corners[(i - 1 + corners.Length) % corners.Length], c = corners[i], n = corners[(i + 1) % corners.Length];
-            SKPoint p1 = Normal(a - c), p2 = Normal(n - c);
-            SKPoint shown = Normal(new SKPoint(p1.X + p2.X, p1.Y + p2.Y));
+            SKPoint p1 = Normalize(a - c), p2 = Normalize(n - c);
+            SKPoint bisector = Normalize(new SKPoint(p1.X + p2.X, p1.Y + p2.Y));
             // a tight corner would place the label inside the profile: clear it
             float reach = (float)layout.Geometry.Frame.Profile.FaceWidthMm * layout.PixelsPerMm
                 / MathF.Max(0.2f, MathF.Sin((float)angle * MathF.PI / 360)) + 14 * s;
-            canvas.DrawText($"{Math.Round(angle, 0)}°", c.X + shown.X * reach,
-                c.Y + shown.Y * reach + small.Size / 3, SKTextAlign.Center, small, text);
+            canvas.DrawText($"{Math.Round(angle, 0)}°", c.X + bisector.X * reach,
+                c.Y + bisector.Y * reach + small.Size / 3, SKTextAlign.Center, small, text);
         }
     }
 
     /// <summary>
     /// A zero vector is returned unchanged to avoid dividing by zero.
     /// </summary>
-    private static SKPoint Normal(SKPoint p) =>
+    private static SKPoint Normalize(SKPoint p) =>
         p.X == 0 && p.Y == 0 ? p
             : new SKPoint(p.X / MathF.Sqrt(p.X * p.X + p.Y * p.Y), p.Y / MathF.Sqrt(p.X * p.X + p.Y * p.Y));
 
@@ -439,22 +439,22 @@ public static class ConstructionRenderer
         decimal top, decimal bottom, float at, bool onLeft, SKPaint line, SKPaint text,
         SKFont font, float s)
     {
-        float top_px = layout.ToPixels(x, top).Y, bottom_px = layout.ToPixels(x, bottom).Y;
-        float frame_px = layout.ToPixels(x, 0).X;
+        float topPx = layout.ToPixels(x, top).Y, bottomPx = layout.ToPixels(x, bottom).Y;
+        float sideX = layout.ToPixels(x, 0).X;
         float reach = 4 * s;
-        canvas.DrawLine(at, top_px, at, bottom_px, line);
-        foreach (float y in new[] { top_px, bottom_px })
+        canvas.DrawLine(at, topPx, at, bottomPx, line);
+        foreach (float y in new[] { topPx, bottomPx })
         {
-            canvas.DrawLine(at + (onLeft ? -reach : reach), y, frame_px + (onLeft ? -2 * s : 2 * s), y, line);
+            canvas.DrawLine(at + (onLeft ? -reach : reach), y, sideX + (onLeft ? -2 * s : 2 * s), y, line);
             canvas.DrawLine(at - reach, y + reach, at + reach, y - reach, line);
         }
-        float mid = (top_px + bottom_px) / 2;
-        float label = onLeft ? at - 4 * s : at + 4 * s + font.Size * 0.8f;
+        float mid = (topPx + bottomPx) / 2;
+        float labelX = onLeft ? at - 4 * s : at + 4 * s + font.Size * 0.8f;
         canvas.Save();
         // Rotating by -90° about the label point makes the text read bottom to top along the
         // vertical dimension.
-        canvas.RotateDegrees(-90, label, mid);
-        canvas.DrawText(Format(bottom - top), label, mid, SKTextAlign.Center, font, text);
+        canvas.RotateDegrees(-90, labelX, mid);
+        canvas.DrawText(Format(bottom - top), labelX, mid, SKTextAlign.Center, font, text);
         canvas.Restore();
     }
 
@@ -463,7 +463,7 @@ public static class ConstructionRenderer
     private static void DrawAligned(SKCanvas canvas, SKPoint a, SKPoint b, string label,
         SKRect frame, SKPaint line, SKPaint text, SKFont font, float s)
     {
-        SKPoint along = Normal(b - a);
+        SKPoint along = Normalize(b - a);
         SKPoint normal = new(-along.Y, along.X);
         SKPoint Out(SKPoint p, float d) => new(p.X + normal.X * d, p.Y + normal.Y * d);
         SKPoint mid = new((a.X + b.X) / 2, (a.Y + b.Y) / 2);

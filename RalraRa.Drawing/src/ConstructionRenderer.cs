@@ -357,14 +357,14 @@ public static class ConstructionRenderer
         {
             // Lanes step outward by 28 px per level, starting 18 px from the frame: 18, 46, ... at
             // scale 1.
-            float baseline = f.Top - (18 + 28 * level) * s;
+            float baseline = f.Top - (ConstructionLayout.DimensionOffset + ConstructionLayout.DimensionSpacing * level) * s;
             DrawChain(canvas, layout, topChains[level], baseline, horizontal: true, line, text, font, s);
         }
         IReadOnlyList<decimal>[] sideChains = layout.VerticalChain.Count > 2 || isCurtainWall
             ? [layout.VerticalChain, [0, layout.HeightMm]] : [[0, layout.HeightMm]];
         for (int level = 0; level < sideChains.Length; level++)
         {
-            float baseline = f.Left - (18 + 28 * level) * s;
+            float baseline = f.Left - (ConstructionLayout.DimensionOffset + ConstructionLayout.DimensionSpacing * level) * s;
             DrawChain(canvas, layout, sideChains[level], baseline, horizontal: false, line, text, font, s);
         }
 
@@ -394,7 +394,7 @@ public static class ConstructionRenderer
                 bool onLeft = Math.Abs(px - f.Left) < Math.Abs(px - f.Right);
                 // Left lanes start past the leftLevels chains already stacked there (18 + 28·n px
                 // at scale 1). The right side has no chains, so it uses the first lane.
-                float lane = onLeft ? f.Left - (18 + 28 * leftLevels) * s : f.Right + 18 * s;
+                float lane = onLeft ? f.Left - (ConstructionLayout.DimensionOffset + ConstructionLayout.DimensionSpacing * leftLevels) * s : f.Right + ConstructionLayout.DimensionOffset * s;
                 // a left side reaching the top is already covered by the overall height
                 if (!onLeft || top != 0)
                     DrawSide(canvas, layout, a.X, top, floor, lane, onLeft, line, text, font, s);

@@ -107,10 +107,10 @@ public static class CuttingBarRenderer
 
             foreach (PlacedPiece placed in bar.Pieces)
             {
-                float px = barRect.Left + (float)placed.PositionMm * pxPerMm;
-                float pw = px + (float)placed.Piece.LengthMm * pxPerMm;
+                float pieceLeft = barRect.Left + (float)placed.PositionMm * pxPerMm;
+                float pieceRight = pieceLeft + (float)placed.Piece.LengthMm * pxPerMm;
                 DrawPiece(canvas, placed,
-                    new SKRect(px, y, pw, y + height),
+                    new SKRect(pieceLeft, y, pieceRight, y + height),
                     placed.Number == highlightPiece, bold, font, text, fill,
                     stroke, scale);
             }

@@ -333,7 +333,7 @@ public sealed partial class ConstructorViewModel
             ? Construction.ColorCode
             : Catalog?.Colors.FirstOrDefault(c => !c.IsArchived)?.Code;
         // Reuses the first glass code set on any field. Otherwise it takes the first catalog glass
-        // with Kg.
+        // that is not archived.
         var glass = Construction?.Fields.Select(f => f.GlassCode).FirstOrDefault(c => c is not null)
             ?? Catalog?.Glasses.FirstOrDefault(g => !g.IsArchived)?.Code;
         var construction = ConstructionTemplates.Create(template, system, color, glass);
@@ -403,26 +403,26 @@ public sealed partial class ConstructorViewModel
 
     private List<Option<string>> ColorOptions(string? current)
     {
-        return ColorOptions(Loc["Constructor_NoColor"], Catalog?.Colors ?? [], current);
+        return MaterialOptions(Loc["Constructor_NoColor"], Catalog?.Colors ?? [], current);
     }
 
     private List<Option<string>> GlassOptions(string? current)
     {
-        return ColorOptions(Loc["Constructor_NoGlass"], Catalog?.Glasses ?? [], current);
+        return MaterialOptions(Loc["Constructor_NoGlass"], Catalog?.Glasses ?? [], current);
     }
 
     /// <summary>The selectable materials of a set; a current code missing
     /// from them stays selectable under its own code.</summary>
-    private List<Option<string>> ColorOptions(string noneLabel, IEnumerable<ICatalogMaterial> materials, string? current)
+    private List<Option<string>> MaterialOptions(string noneLabel, IEnumerable<ICatalogMaterial> materials, string? current)
     {
         // Only materials not archived are offered. The first option is always the "none" entry
         // with a null code.
-        var kg = materials.Where(m => !m.IsArchived).ToList();
+        var offered = materials.Where(m => !m.IsArchived).ToList();
         var options = new List<Option<string>> { new(null, noneLabel) };
-        options.AddRange(kg.Select(m => new Option<string>(m.Code, m.Name)));
+        options.AddRange(offered.Select(m => new Option<string>(m.Code, m.Name)));
         // A current code that matches no offered material is appended under its own code, so loading an
         // older construction does not drop its value.
-        if (current is not null && !kg.Any(m => m.Code == current))
+        if (current is not null && !offered.Any(m => m.Code == current))
         {
             options.Add(new Option<string>(current, Loc.Format(Keys.Loc.MissingCodeOption, current)));
         }

@@ -105,9 +105,9 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        // Pending commands are cancelled before the page leaves for the order, here and in
+        // The order line edit is ended before the page leaves for the order, here and in
         // EditAsync.
-        CancelCommands();
+        EndOrderEdit();
         await _navigator.OpenOrderAsync(request.OrderId);
         // The note appears only when the price is fixed and the saved JSON actually differs, so
         // saving an unchanged design stays silent.
@@ -128,7 +128,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        CancelCommands();
+        EndOrderEdit();
         await _navigator.OpenOrderAsync(request.OrderId);
     }
 

@@ -84,6 +84,6 @@ public sealed partial class ConstructorViewModel
         }
 
         // Goes through Modify, so the shape change becomes one _history step.
-        Replace(c => ConstructionEditor.SetShape(c, shape.ToShape(c.WidthMm, c.HeightMm)));
+        Modify(c => ConstructionEditor.SetShape(c, shape.ToShape(c.WidthMm, c.HeightMm)));
     }
 }

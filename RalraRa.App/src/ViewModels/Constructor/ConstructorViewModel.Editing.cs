@@ -204,7 +204,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         var isPane = IsPaneSelected;
 
         // A pane inside a sash is divided as a field of that sash; a field's undivided sash gets its own division.
-        Replace(construction => _ = isPane
+        Modify(construction => _ = isPane
             ? ConstructionEditor.SplitField(construction, geometry, id, orientation)
             : ConstructionEditor.SplitSash(construction, geometry, id, orientation));
     }
@@ -217,7 +217,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        Replace(construction => ConstructionEditor.SplitStulp(construction, geometry, id));
+        Modify(construction => ConstructionEditor.SplitStulp(construction, geometry, id));
     }
 
     /// <summary>
@@ -236,7 +236,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        Replace(construction =>
+        Modify(construction =>
         {
             if (construction.Find(split.Id) is SplitNode stulp)
                 ConstructionEditor.SwapStulp(stulp);
@@ -286,7 +286,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         Guid? selection = null;
         // The lambda captures the node returned by the edit so it can be selected after the
         // _history step runs.
-        Replace(construction => selection = ConstructionEditor.RemoveDivider(construction, split.Id)?.Id);
+        Modify(construction => selection = ConstructionEditor.RemoveDivider(construction, split.Id)?.Id);
         SelectedNodeId = selection;
     }
 
@@ -491,7 +491,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        Replace(copy => move(copy, parsed));
+        Modify(copy => move(copy, parsed));
     }
 
     private void Split(SplitOrientation orientation)
@@ -501,19 +501,19 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        Replace(construction => ConstructionEditor.SplitField(construction, geometry, id, orientation));
+        Modify(construction => ConstructionEditor.SplitField(construction, geometry, id, orientation));
     }
 
-    private void Replace(Action<Construction> edit)
+    private void Modify(Action<Construction> edit)
     {
         _history?.Execute(edit);
     }
 
-    private void Replace(Action<Construction> edit, Func<IReadOnlyList<ProfileRole>, string?> missingText, Action<RalraRa.Core.Common.ValidationError>? slidingRefusal = null)
+    private void Modify(Action<Construction> edit, Func<IReadOnlyList<ProfileRole>, string?> missingText, Action<RalraRa.Core.Common.ValidationError>? slidingRefusal = null)
     {
         if (Construction is not { } current || Catalog is not { } catalog)
         {
-            Replace(edit);
+            Modify(edit);
             return;
         }
 
@@ -574,7 +574,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             }
         }
 
-        Replace(edit);
+        Modify(edit);
     }
 
     private void ShowModelRefusal(RalraRa.Core.Common.ValidationError refusal)

@@ -97,7 +97,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // Differences are recomputed at the moment of adoption rather than taken from the shown
         // notice, so the latest catalog state is applied.
         var selections = ReinforcementPins.Differences(construction, catalog);
-        Replace(c =>
+        Modify(c =>
         {
             foreach (var (profile, _, required) in selections)
                 ReinforcementPins.Set(c, profile, required);

@@ -28,7 +28,7 @@ public sealed partial class ConstructorViewModel
             return;
         }
 
-        Replace(c =>
+        Modify(c =>
         {
             if (c.Find(id) is FieldNode field)
             {
@@ -47,7 +47,7 @@ public sealed partial class ConstructorViewModel
             && value > 0
             && value != current(c))
         {
-            Replace(target => apply(target, value));
+            Modify(target => apply(target, value));
         }
         else
         {
@@ -55,7 +55,7 @@ public sealed partial class ConstructorViewModel
         }
     }
 
-    private decimal HostOutsideHeight(Construction construction, SplitNode split)
+    private decimal HostLength(Construction construction, SplitNode split)
     {
         // Uses the divider's laid-out sash size when the geometry has one. Otherwise it falls back
         // to the construction height for a horizontal split and the width for a vertical one.
@@ -158,7 +158,7 @@ public sealed partial class ConstructorViewModel
             // host with a divider at 600 mm shows 800.
             PositionFromEndText = split is null || construction is null
                 ? string.Empty
-                : FormatMm(HostOutsideHeight(construction, split) - split.PositionMm);
+                : FormatMm(HostLength(construction, split) - split.PositionMm);
         }
         finally
         {

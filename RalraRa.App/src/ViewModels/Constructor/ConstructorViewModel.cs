@@ -103,11 +103,11 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         // A pick in any picker is one edit of the construction, so it can be undone.
         foreach (var picker in ProfilePickers.Append(FieldSashPicker).Append(PaneBeadPicker).Append(DividerPicker))
-            picker.Picked += (_, code) => Replace(c => picker.Apply(c, code));
+            picker.Picked += (_, code) => Modify(c => picker.Apply(c, code));
         foreach (var picker in HardwarePickers)
-            picker.Picked += (_, code) => Replace(c => picker.Apply(c, code));
+            picker.Picked += (_, code) => Modify(c => picker.Apply(c, code));
         foreach (var picker in GasketPickers)
-            picker.Picked += (_, code) => Replace(c =>
+            picker.Picked += (_, code) => Modify(c =>
             {
                 if (SelectedFieldIn(c) is { } pane)
                 {
@@ -256,7 +256,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     }
 
     /// <summary>Ends the order line edit: the page no longer saves to or returns to the order.</summary>
-    private void CancelCommands()
+    private void EndOrderEdit()
     {
         _orderEdit = null;
         _orderEditBackup = null;
@@ -275,7 +275,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
     /// <summary>The pane's glazing follows the glazing table again instead of the hand-picked one.</summary>
     [RelayCommand(CanExecute = nameof(CanResetGlazing))]
-    private void ResetGlazing() => Replace(c =>
+    private void ResetGlazing() => Modify(c =>
     {
         if (SelectedFieldIn(c) is { } pane && Catalog is { } catalog)
         {
@@ -291,19 +291,19 @@ public sealed partial class ConstructorViewModel : PageViewModel
     partial void OnSelectedTypeChanged(Option<ConstructionType>? value)
     {
         if (!_suppressEdit && value is { } type && Construction is { } c && c.Type != type.Value)
-            Replace(x => x.Type = type.Value, MissingRolesText);
+            Modify(x => x.Type = type.Value, MissingRolesText);
     }
 
     partial void OnSelectedSystemChanged(Option<string>? value)
     {
         if (!_suppressEdit && value?.Value is { } code && Construction is { } c && !ConstructionCatalog.SameCode(c.SystemCode, code))
-            Replace(x => ConstructionEditor.ChangeSystem(x, code), MissingRolesText);
+            Modify(x => ConstructionEditor.ChangeSystem(x, code), MissingRolesText);
     }
 
     partial void OnSelectedColorChanged(Option<string>? value)
     {
         if (!_suppressEdit && Construction is { } c && !ConstructionCatalog.SameCode(c.ColorCode, value?.Value))
-            Replace(x => x.ColorCode = value?.Value);
+            Modify(x => x.ColorCode = value?.Value);
     }
 
     partial void OnWidthTextChanged(string value)
@@ -321,13 +321,13 @@ public sealed partial class ConstructorViewModel : PageViewModel
     partial void OnHasThresholdChanged(bool value)
     {
         if (!_suppressEdit && Construction is { } c && c.HasThreshold != value)
-            Replace(x => x.HasThreshold = value);
+            Modify(x => x.HasThreshold = value);
     }
 
     partial void OnSelectedFillChanged(FillOption? value)
     {
         if (!_suppressEdit && value is { IsEnabled: true } fill && SelectedField is { } field && field.Fill != fill.Value)
-            Replace(c =>
+            Modify(c =>
             {
                 if (SelectedFieldIn(c) is { } f)
                     ConstructionEditor.SetFill(c, f, fill.Value);
@@ -368,7 +368,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     {
         if (_suppressEdit || SelectedField is null)
             return;
-        Replace(c =>
+        Modify(c =>
         {
             if (SelectedFieldIn(c) is not { } pane)
                 return;
@@ -389,7 +389,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
     {
         if (!_suppressEdit && SelectedSplit is { } split && Construction is { } construction)
         {
-            var host = HostOutsideHeight(construction, split);
+            var host = HostLength(construction, split);
             ApplyNumber(value, _ => host - split.PositionMm, (c, distance) => ConstructionEditor.SetSplitPosition(c, split.Id, host - distance));
         }
     }

@@ -59,7 +59,7 @@ public sealed partial class ConstructorViewModel
             return;
         }
 
-        // Rejected input is not applied; NotifyChanged refreshes the bindings so the boxes show
+        // Rejected input is not applied; RefreshProperties refreshes the bindings so the boxes show
         // the stored value again.
         if (!DecimalParser.TryParse(text, out var value) || value < 0 ||
             value == 0 && !allowZero)
@@ -74,7 +74,7 @@ public sealed partial class ConstructorViewModel
     private void ApplyShape(Func<Construction, ShapeParameters, ShapeParameters> change)
     {
         // Nothing is modified when there is no construction, the change yields null, or the result
-        // equals the current parameters, so no empty _history step is recorded.
+        // equals the current parameters, so no empty history step is recorded.
         if (Construction is not { } construction ||
             change(construction, ShapeParameters.Of(construction)) is not { } shape ||
             shape == ShapeParameters.Of(construction))
@@ -83,7 +83,7 @@ public sealed partial class ConstructorViewModel
             return;
         }
 
-        // Goes through Modify, so the shape change becomes one _history step.
+        // Goes through Modify, so the shape change becomes one history step.
         Modify(c => ConstructionEditor.SetShape(c, shape.ToShape(c.WidthMm, c.HeightMm)));
     }
 }

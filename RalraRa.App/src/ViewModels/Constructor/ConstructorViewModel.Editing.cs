@@ -146,7 +146,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
     protected override void OnLanguageChanged()
     {
-        // A language change refreshes every localised text, including _history, geometry-derived
+        // A language change refreshes every localised text, including history, geometry-derived
         // labels and the parameter editors.
         NotifyHistoryStateChanged();
         NotifyGeometryChanged();
@@ -285,7 +285,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         Guid? selection = null;
         // The lambda captures the node returned by the edit so it can be selected after the
-        // _history step runs.
+        // history step runs.
         Modify(construction => selection = ConstructionEditor.RemoveDivider(construction, split.Id)?.Id);
         SelectedNodeId = selection;
     }
@@ -484,7 +484,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         }
 
         // The move is tried on a throwaway clone first so a rejected value resets the text boxes
-        // without adding a _history entry.
+        // without adding a history entry.
         if (!move(construction.DeepClone(), parsed))
         {
             RefreshProperties();
@@ -529,7 +529,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // sees one message at a time.
         var missing = refusal is null ? ProfileRequirements.NewlyMissingRoles(current, preview, catalog) : Array.Empty<ProfileRole>();
         // A refused or incomplete edit is not stopped here; it is applied just below and then
-        // undone by Report, so it still passes through the _history.
+        // undone by Report, so it still passes through the history.
         if (missing.Count > 0 || refusal is not null)
         {
             void Report()
@@ -537,7 +537,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
                 if (refusal is not null)
                 {
                     ShowModelRefusal(refusal);
-                    // Undo is guarded because the _history may be empty; without the guard the
+                    // Undo is guarded because the history may be empty; without the guard the
                     // refused edit could not be rolled back and no undo would be attempted.
                     if (_history?.CanUndo == true)
                     {

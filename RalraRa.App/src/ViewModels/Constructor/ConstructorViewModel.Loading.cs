@@ -57,7 +57,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // window template.
             var template = (system is null ? (ConstructionTemplate?)null : TemplateForModel(system))
                 ?? ConstructionTemplate.SingleSashWindow;
-            // The undo _history keeps at most 100 steps.
+            // The undo history keeps at most 100 steps.
             _history = new ConstructionHistory(Template(template), 100);
             _history.Changed += OnHistoryChanged;
         }

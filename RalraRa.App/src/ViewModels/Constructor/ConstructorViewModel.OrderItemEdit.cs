@@ -203,7 +203,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             return;
         }
 
-        // Restore runs before the _history reset: it clears the edit and, given a backup and an
+        // Restore runs before the history reset: it clears the edit and, given a backup and an
         // existing _history, resets _history to that backup; the reset then replaces it with the
         // reopened reference if one is still pending.
         RestoreOrderEditBackup();

@@ -58,7 +58,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             var template = (system is null ? (ConstructionTemplate?)null : TemplateForModel(system))
                 ?? ConstructionTemplate.SingleSashWindow;
             // The undo history keeps at most 100 steps.
-            _history = new ConstructionHistory(Template(template), 100);
+            _history = new ConstructionHistory(Template(template), ConstructionHistory.DefaultCapacity);
             _history.Changed += OnHistoryChanged;
         }
 

@@ -134,7 +134,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         SelectedNodeId = null;
         if (_history == null)
         {
-            _history = new ConstructionHistory(reference, 100);
+            _history = new ConstructionHistory(reference, ConstructionHistory.DefaultCapacity);
             _history.Changed += OnHistoryChanged;
             return;
         }

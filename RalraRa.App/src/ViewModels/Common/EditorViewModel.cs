@@ -45,12 +45,12 @@ public abstract partial class EditorViewModel : ObservableObject, INotifyDataErr
     [ObservableProperty]
     public partial bool IsBusy { get; set; }
 
-    protected RalraRa.App.Localization.Loc Loc { get; }
+    protected Loc Loc { get; }
 
     protected abstract string AddTitleKey { get; }
     protected abstract string EditTitleKey { get; }
 
-    protected EditorViewModel(RalraRa.App.Localization.Loc loc, bool isNew)
+    protected EditorViewModel(Loc loc, bool isNew)
     {
         Loc = loc;
         _isNew = isNew;
@@ -168,9 +168,9 @@ public abstract partial class EditorViewModel : ObservableObject, INotifyDataErr
 /// </summary>
 public sealed class ErrorCollector
 {
-    private RalraRa.App.Localization.Loc Loc;
+    private Loc Loc;
 
-    public ErrorCollector(RalraRa.App.Localization.Loc loc)
+    public ErrorCollector(Loc loc)
     {
         Loc = loc;
     }

@@ -509,7 +509,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         _history?.Execute(edit);
     }
 
-    private void Modify(Action<Construction> edit, Func<IReadOnlyList<ProfileRole>, string?> missingText, Action<RalraRa.Core.Common.ValidationError>? slidingRefusal = null)
+    private void Modify(Action<Construction> edit, Func<IReadOnlyList<ProfileRole>, string?> missingText, Action<ValidationError>? slidingRefusal = null)
     {
         if (Construction is not { } current || Catalog is not { } catalog)
         {
@@ -577,7 +577,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         Modify(edit);
     }
 
-    private void ShowModelRefusal(RalraRa.Core.Common.ValidationError refusal)
+    private void ShowModelRefusal(ValidationError refusal)
     {
         // Catalog refusals of a whole model show a fixed title; other refusals are formatted with
         // their own key and arguments.
@@ -591,7 +591,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         _dialogs.ShowInfo(text);
     }
 
-    private void ShowModelRefusal(string systemCode, RalraRa.Core.Common.ValidationError refusal)
+    private void ShowModelRefusal(string systemCode, ValidationError refusal)
     {
         var what = refusal.MessageKey switch
         {

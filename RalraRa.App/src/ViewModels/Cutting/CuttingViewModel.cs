@@ -147,10 +147,10 @@ public sealed partial class CuttingViewModel : PageViewModel
     {
         // Ticks everything when at least one order is unticked, otherwise unticks all: the command
         // toggles. An empty list stays empty.
-        bool all = Orders.Any(o => !o.IsSelected);
+        bool tickAll = Orders.Any(o => !o.IsSelected);
         foreach (CuttingOrderOption option in Orders)
         {
-            option.IsSelected = all;
+            option.IsSelected = tickAll;
         }
     }
 
@@ -412,7 +412,7 @@ public sealed partial class CuttingViewModel : PageViewModel
         {
             CuttingText text = new(Loc.Culture);
             // Piece labels carry the order only when the plan covers more than one order.
-            bool label = Result?.OrderNumbers.Count > 1;
+            bool withOrder = Result?.OrderNumbers.Count > 1;
             foreach (CutBar bar in value.Group.Bars)
             {
                 foreach (PlacedPiece placed in bar.Pieces)
@@ -420,7 +420,7 @@ public sealed partial class CuttingViewModel : PageViewModel
                     Pieces.Add(new CuttingPieceRow(
                         placed.Number, bar.Number, text.Mm(placed.Piece.LengthMm),
                         text.Angles(placed.Piece), text.Mm(placed.PositionMm),
-                        text.PieceLabel(placed.Piece.Label, label)));
+                        text.PieceLabel(placed.Piece.Label, withOrder)));
                 }
             }
         }

@@ -55,7 +55,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             var system = Catalog.FindSystem(Systems.FirstOrDefault()?.Value);
             // With no available system, or no template for it, the design starts from the plain
             // window template.
-            var template = (system is null ? (ConstructionTemplate?)null : TemplateForModel(system))
+            var template = (system is null ? null : TemplateForModel(system))
                 ?? ConstructionTemplate.SingleSashWindow;
             // The undo history keeps at most 100 steps.
             _history = new ConstructionHistory(Template(template), ConstructionHistory.DefaultCapacity);

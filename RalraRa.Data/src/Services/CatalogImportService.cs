@@ -10,7 +10,7 @@ using RalraRa.Core.Catalog.Import;
 namespace RalraRa.Data.Services;
 
 /// <summary>
-/// Imports a validated <see cref="CatalogImportPlan"/> into the database (Story 5.6).
+/// Imports a validated <see cref="CatalogImportPlan"/> into the database.
 /// The plan is what the operator saw — the service re-resolves only reference data
 /// (systems, bead codes, gaskets) and never parses the Excel file itself.
 /// </summary>
@@ -28,7 +28,7 @@ public sealed class CatalogImportService
         _contextFactory = contextFactory;
     }
 
-    /// <summary>Reference data for the import validator (story 5.5).</summary>
+    /// <summary>Reference data for the import validator.</summary>
     public async Task<CatalogSnapshot> LoadSnapshotAsync(CancellationToken cancellationToken = default)
     {
         await using var db = await _contextFactory.CreateDbContextAsync(cancellationToken);
@@ -192,10 +192,10 @@ public sealed class CatalogImportService
     /// are inserted or updated in place — ids survive, so quote lines keep their
     /// snapshots and stay reproducible byte for byte.
     /// Thrown when the catalogue changed between validation and apply —
-    /// the operator re-validates (story 5.6).
+    /// the operator re-validates.
     ///
     /// <paramref name="changes"/> are the reinforcement price changes the operator
-    /// confirmed; their moves of open orders (story 5.8) are recorded in the same
+    /// confirmed; their moves of open orders are recorded in the same
     /// transaction, so the audit trail and the prices always agree. <paramref name="moveOrderIds"/>
     /// narrows that move to the offers the operator ticked; the full rule is
     /// <see cref="ReinforcementChangeService.MoveOpenOrdersAsync"/>.
@@ -264,7 +264,7 @@ public sealed class CatalogImportService
                    ?? throw CatalogChanged(item.ReinforcementCode)).Id;
         }
 
-        // 2. Prices of existing profiles, reinforcements, glasses and hardware.
+        // Prices of existing profiles, reinforcements, glasses and hardware.
         if (plan.Prices.Count > 0)
         {
             var glass = (await db.Glass.ToListAsync(cancellationToken))
@@ -306,11 +306,11 @@ public sealed class CatalogImportService
             }
         }
 
-        // 3. Glazing rules: replaced wholesale per system present in the sheet.
+        // Glazing rules: replaced wholesale per system present in the sheet.
         var glazingRows = await ApplyGlazingAsync(db, plan, systems, profiles, cancellationToken);
 
-        // 4. A reinforcement's new price reaches the open orders, in the same
-        // transaction the price belongs to (story 5.8).
+        // A reinforcement's new price reaches the open orders, in the same
+        // transaction the price belongs to.
         await ReinforcementChangeService.MoveOpenOrdersAsync(
             db, changes ?? Array.Empty<ReinforcementChange>(), moveOrderIds ?? Array.Empty<int>(), cancellationToken);
 
@@ -321,7 +321,7 @@ public sealed class CatalogImportService
         AssignDefaults(profiles, newcomers, defaults);
         await DefaultProfileStore.SaveAsync(db, cancellationToken);
 
-        // Stulp rules missing for the systems the sheet touched are added (story 5.3).
+        // Stulp rules missing for the systems the sheet touched are added.
         await StulpRuleProposer.AddMissingAsync(
             db, plan.Profiles.Select(p => systems[p.SystemCode].Id).Distinct().ToList(), cancellationToken);
 
@@ -388,7 +388,7 @@ public sealed class CatalogImportService
     /// <summary>
     /// Which default profiles the import would change: for every system and role, the
     /// current default against the one it would have once <paramref name="items"/> are
-    /// applied. Only roles that have a default today are reported (story 5.7.1).
+    /// applied. Only roles that have a default today are reported.
     /// </summary>
     public async Task<IReadOnlyList<DefaultChange>> FindDefaultChangesAsync(
         IReadOnlyCollection<ProfileImportItem> items,

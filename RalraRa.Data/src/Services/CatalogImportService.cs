@@ -401,7 +401,7 @@ public sealed class CatalogImportService
         // The current defaults are captured before any profile in the list is changed. The loop
         // below changes the same tracked instances in memory, so this order is needed for the
         // comparison. These entities are not tracked, so nothing is written.
-        var demand = systems
+        var currentDefaults = systems
             .SelectMany(s => DefaultProfiles.Roles.Select(r => (System: s, Role: r, Current: DefaultProfiles.Of(profiles.Where(p => p.ProfileSystemId == s.Id), r)?.Code)))
             .ToList();
         var newcomers = new List<Profile>();
@@ -434,7 +434,7 @@ public sealed class CatalogImportService
         // A role is reported only if it has a default today and the recomputed default code
         // differs. A role that loses its default reports null as the new code. A role that gains a
         // first default is not reported.
-        return demand
+        return currentDefaults
             .Where(d =>
                 d.Current is not null
                 && d.Current != DefaultProfiles.Of(profiles.Where(p => p.ProfileSystemId == d.System.Id), d.Role)?.Code)

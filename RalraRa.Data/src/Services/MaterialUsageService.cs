@@ -42,10 +42,10 @@ public sealed class MaterialUsageService
 
         // SameCode is a C# method EF Core cannot translate to SQL, so every extra with a code is
         // loaded and matched in memory; cost grows with the whole table, not with the matches.
-        var same = await db.OrderExtras.AsNoTracking()
+        var withCode = await db.OrderExtras.AsNoTracking()
             .Where(e => e.Code != null)
             .ToListAsync(cancellationToken);
-        var extras = same
+        var extras = withCode
             .Where(e => ConstructionCatalog.SameCode(e.Code, code))
             .ToList();
 
@@ -87,10 +87,10 @@ public sealed class MaterialUsageService
 
         // Loaded with tracking on purpose: the changed codes are written only when the caller
         // saves this context, since this method never calls SaveChanges.
-        var same = await db.OrderExtras
+        var withCode = await db.OrderExtras
             .Where(e => e.Code != null)
             .ToListAsync(cancellationToken);
-        var extras = same
+        var extras = withCode
             .Where(e => ConstructionCatalog.SameCode(e.Code, oldCode))
             .ToList();
         foreach (var extra in extras)
@@ -219,10 +219,10 @@ public sealed class MaterialUsageService
         {
             // Reinforcement offcuts carry no colour; the others are matched on ColorCode rather
             // than Code.
-            List<Offcut> silver = await db.Offcuts
+            List<Offcut> colored = await db.Offcuts
                 .Where(o => o.Kind != CutMaterialKind.Reinforcement)
                 .ToListAsync(cancellationToken);
-            foreach (Offcut o in silver.Where(
+            foreach (Offcut o in colored.Where(
                 o => ConstructionCatalog.SameCode(o.ColorCode, oldCode)))
             {
                 o.ColorCode = newCode;

@@ -140,7 +140,7 @@ public sealed class OrderSnapshotService(IDbContextFactory<RalraRaDbContext> dbF
             // current catalog blocks the re-pin, because re-pinning would break a position that is
             // valid today. Only the first such position is reported.
             var failure = order.OrderedItems.Where(i => PositionCheck.Reasons(i, catalog).Count == 0 && PositionCheck.Reasons(i, pricing.Catalog).Count > 0)
-                .Select(i => (ValidationError)new PositionFailure(order.Number, i.Position, PositionCheck.Reasons(i, pricing.Catalog)).ToWarning()).FirstOrDefault();
+                .Select(i => new PositionFailure(order.Number, i.Position, PositionCheck.Reasons(i, pricing.Catalog)).ToWarning()).FirstOrDefault();
             if (failure is not null)
             {
                 return new(order.Id, false, old, null, [], isCut, [failure]);
@@ -174,21 +174,21 @@ public sealed class OrderSnapshotService(IDbContextFactory<RalraRaDbContext> dbF
         // The null-forgiving is backed by the guard above: a null Problem from CatalogOf is taken
         // to mean the order has a readable snapshot.
         var pinned = FrozenCatalogBuilder.Complete(order.Snapshot!.Read(), OrderSnapshot.TakeCatalog(new() { Items = extending }, pricing.Catalog));
-        var now = FrozenCatalogBuilder.Restore(pinned);
+        var completedCatalog = FrozenCatalogBuilder.Restore(pinned);
         // Positions that already pass by the snapshot must keep the exact same calculation text
         // after completion, otherwise adding entries has changed existing prices.
-        if (order.OrderedItems.Except(extending).Any(i => PositionCalculation.Of(i, catalog.Catalog).ExactText != PositionCalculation.Of(i, now).ExactText))
+        if (order.OrderedItems.Except(extending).Any(i => PositionCalculation.Of(i, catalog.Catalog).ExactText != PositionCalculation.Of(i, completedCatalog).ExactText))
         {
             return new(order.Id, true, old, null, [], isCut, [Error("Order_SnapshotNotIdentical")]);
         }
         // If every extending position still fails against the completed catalog, the completion
         // adds nothing that helps. An empty extending list passes this test and goes on to a
         // result.
-        if (extending.All(i => PositionCheck.Reasons(i, now).Count > 0))
+        if (extending.All(i => PositionCheck.Reasons(i, completedCatalog).Count > 0))
         {
             return new(order.Id, true, old, null, [], isCut, [Error("Order_SnapshotNothingToAdd")]);
         }
-        return new(order.Id, true, old, FrozenCatalogSerializer.Serialize(pinned), PositionCalculation.Compare(order, catalog.Catalog, now), isCut, []);
+        return new(order.Id, true, old, FrozenCatalogSerializer.Serialize(pinned), PositionCalculation.Compare(order, catalog.Catalog, completedCatalog), isCut, []);
     }
 
     private static ValidationError Error(string key) => new("Snapshot", key);

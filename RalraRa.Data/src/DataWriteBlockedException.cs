@@ -5,7 +5,7 @@ namespace RalraRa.Data;
 /// <summary>
 /// A save was rejected by the configured <see cref="IDataWriteGate"/>.
 /// </summary>
-public sealed class DataWriteBlockedException : System.Exception
+public sealed class DataWriteBlockedException : Exception
 {
     /// <summary>
     /// Only the message is kept; the exception wraps no inner one.

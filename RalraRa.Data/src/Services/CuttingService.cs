@@ -16,7 +16,7 @@ namespace RalraRa.Data.Services;
 /// </summary>
 public sealed class CuttingService
 {
-    public System.Func<DateTime> UtcNow { get; init; } = () => DateTime.UtcNow;
+    public Func<DateTime> UtcNow { get; init; } = () => DateTime.UtcNow;
 
     private readonly IDbContextFactory<RalraRaDbContext> _dbFactory;
 

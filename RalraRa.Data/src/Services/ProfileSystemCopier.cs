@@ -41,7 +41,7 @@ public static class ProfileSystemCopier
             .ToListAsync(cancellationToken);
         // Existing codes in any system, so a hardware code is always owned by exactly one.
         var codes = (await db.Hardware.Select(h => h.Code).ToListAsync(cancellationToken))
-            .ToHashSet(System.StringComparer.OrdinalIgnoreCase);
+            .ToHashSet(StringComparer.OrdinalIgnoreCase);
 
         // The Id is skipped so the database assigns a new key; the copy gets the new code and name
         // after this.
@@ -99,7 +99,7 @@ public static class ProfileSystemCopier
                 h => rowCopy.OuterGasket = h);
             copy.GlazingRules.Add(rowCopy);
 
-            void SetGasket(int? sourceId, System.Action<int?> setId, System.Action<Hardware> setCopy)
+            void SetGasket(int? sourceId, Action<int?> setId, Action<Hardware> setCopy)
             {
                 // Gaskets copied with this system are linked through the navigation property,
                 // because their ids do not exist until the save.

@@ -28,7 +28,7 @@ public sealed class ProfitReportService
 
         // Draft and quote orders are left out unless they already hold a payment, so money
         // received before an order is confirmed still reaches the report.
-        List<RalraRa.Core.Orders.Order> orders = await db.Orders
+        List<Order> orders = await db.Orders
             .AsNoTracking()
             .Where(o => (o.Status != OrderStatus.Draft && o.Status != OrderStatus.Offer)
                 || db.OrderPayments.Any(p => p.OrderId == o.Id))

@@ -20,7 +20,7 @@ public static class PaymentReceiptDocument
     /// Returns the unrendered document so callers can preview it or render it to another output;
     /// Generate is the byte-array shortcut.
     /// </summary>
-    public static QuestPDF.Infrastructure.IDocument Create(
+    public static IDocument Create(
         PaymentReceiptModel model,
         PdfDocumentContext context)
     {
@@ -48,7 +48,7 @@ public static class PaymentReceiptDocument
     }
 
     private static void Content(
-        QuestPDF.Infrastructure.IContainer container,
+        IContainer container,
         PaymentReceiptModel model,
         PdfDocumentContext context)
     {
@@ -204,7 +204,7 @@ public static class PaymentReceiptDocument
         });
 
         // Local function so it can reach the shared text lookup without taking it as a parameter.
-        void Signature(QuestPDF.Infrastructure.IContainer cell,
+        void Signature(IContainer cell,
             string who) =>
             cell.Column(col =>
             {

@@ -22,10 +22,10 @@ internal static class MappingExtensions
     /// includes Code therefore treats case variants as duplicates.
     /// </summary>
     public static PropertyBuilder<string> IsCode(this PropertyBuilder<string> property) =>
-        property.IsRequired().HasMaxLength(50).UseCollation(NoCase);
+        property.IsRequired().HasMaxLength(CatalogLimits.CodeMaxLength).UseCollation(NoCase);
 
     public static PropertyBuilder<string> IsName(this PropertyBuilder<string> property) =>
-        property.IsRequired().HasMaxLength(200);
+        property.IsRequired().HasMaxLength(CatalogLimits.NameMaxLength);
 
     /// <summary>Maps a Money value object to an amount column and a currency column.</summary>
     public static void MapMoney<TEntity>(this EntityTypeBuilder<TEntity> builder,
@@ -150,7 +150,7 @@ internal sealed class ProfileRuleConfiguration : IEntityTypeConfiguration<Profil
 {
     public void Configure(EntityTypeBuilder<ProfileRule> builder)
     {
-        builder.Property(r => r.Note).HasMaxLength(500);
+        builder.Property(r => r.Note).HasMaxLength(CatalogLimits.NoteMaxLength);
         // Because all four columns are in the key, the same frame/target pair may appear once per
         // Kind within a system.
         builder.HasIndex(r => new { r.ProfileSystemId, r.Kind, r.FrameProfileId, r.TargetProfileId })

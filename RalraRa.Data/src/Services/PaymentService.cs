@@ -41,7 +41,7 @@ public sealed class PaymentService
         await using var db = await _dbFactory.CreateDbContextAsync(cancellationToken);
         var settings = await db.CompanySettings.AsNoTracking().FirstOrDefaultAsync(cancellationToken);
 
-        return settings?.DefaultAdvancePercent ?? 50m;
+        return settings?.DefaultAdvancePercent ?? CompanySettings.DefaultAdvance;
     }
 
     /// <summary>Zapíše novou platbu k objednávce; při chybách vrátí jen jejich seznam.</summary>

@@ -17,7 +17,7 @@ public static class ProfileSystemCopier
     /// column holds; for example "G1" and "S2" give "G1-S2".
     /// </summary>
     public static string HardwareCode(string sourceCode, string newSystemCode)
-        => Truncate(sourceCode + "-" + newSystemCode, 50);
+        => Truncate(sourceCode + "-" + newSystemCode, CatalogLimits.CodeMaxLength);
 
     public static async Task<int> CopyAsync(RalraRaDbContext db, int sourceId,
         string newCode, string newName, CancellationToken cancellationToken = default)
@@ -142,7 +142,7 @@ public static class ProfileSystemCopier
             var suffix = $"-{n}";
             // The base is cut to leave room for the suffix, so the result stays within 50
             // characters.
-            candidate = Truncate(code, 50 - suffix.Length) + suffix;
+            candidate = Truncate(code, CatalogLimits.CodeMaxLength - suffix.Length) + suffix;
         }
         return candidate;
     }

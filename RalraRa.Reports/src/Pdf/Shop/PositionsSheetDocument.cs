@@ -178,7 +178,7 @@ public static class PositionsSheetDocument
 
                             foreach (var position in positions.Skip(first).Take(rows * Columns))
                             {
-                                table.Cell().Padding(2).Height(height)
+                                table.Cell().Padding(CellPadding).Height(height)
                                     .Element(c => Cell(c, position, text));
                             }
                         });

@@ -99,11 +99,11 @@ public static class OrderWorkbook
         var customerPrices = order.CustomerPrices(totals);
         // Index into customerPrices.Lines, advanced once per ordered item; this assumes
         // CustomerPrices yields exactly one line per item, in the same order as OrderedItems.
-        var positionPrices = 0;
+        var priceIndex = 0;
 
         foreach (var item in order.OrderedItems)
         {
-            var priced = customerPrices.Lines[positionPrices++];
+            var priced = customerPrices.Lines[priceIndex++];
 
             sheet.Cell(row, 1).Value = item.Position;
             sheet.Cell(row, 3).Value = string.IsNullOrWhiteSpace(item.Note) ? item.Name : item.Name + "\n" + item.Note;

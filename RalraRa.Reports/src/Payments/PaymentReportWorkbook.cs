@@ -58,11 +58,11 @@ public static class PaymentReportWorkbook
         // DEMO watermark, written before anything else.
         if (demo)
         {
-            IXLCell w = sheet.Cell(row++, 1);
-            w.Value = text["Watermark_Demo"];
-            w.Style.Font.Bold = true;
-            w.Style.Font.FontSize = 16;
-            w.Style.Font.FontColor = XLColor.Red;
+            IXLCell watermark = sheet.Cell(row++, 1);
+            watermark.Value = text["Watermark_Demo"];
+            watermark.Style.Font.Bold = true;
+            watermark.Style.Font.FontSize = 16;
+            watermark.Style.Font.FontColor = XLColor.Red;
         }
 
         IXLCell title = sheet.Cell(row++, 1);

@@ -110,7 +110,7 @@ public static class ProfitReportWorkbook
     {
         IXLWorksheet sheet = workbook.Worksheets.Add(text["Profit_SheetGroups"]);
         int row = Title(sheet, report, company, text, demo) + 1;
-        row = SumTable(sheet, row, text["Profit_ByCustomer"], [.. report.Customers.Select(c => ((string)c.CustomerName, c.Currency, c.Sum))], text);
+        row = SumTable(sheet, row, text["Profit_ByCustomer"], [.. report.Customers.Select(c => (c.CustomerName, c.Currency, c.Sum))], text);
         row++;
         row = SumTable(sheet, row, text["Profit_BySystem"], [.. report.Systems.Select(s => (SystemName(s.System, text), s.Currency, s.Sum))], text);
         sheet.Columns(1, SumHeaders.Length).AdjustToContents(1, row, 8, 45);

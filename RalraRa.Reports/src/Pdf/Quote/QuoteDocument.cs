@@ -244,11 +244,11 @@ public static class QuoteDocument
                 c.Item().Text(text.Format("Pdf_Size",
                     text.Mm(p.WidthMm), text.Mm(p.HeightMm)));
 
-                if (p.Construction is { } b)
+                if (p.Construction is { } construction)
                 {
-                    c.Item().Text(text.Format("Pdf_Type", text.Enum(b.Type)));
+                    c.Item().Text(text.Format("Pdf_Type", text.Enum(construction.Type)));
                     // Each sliding field adds its own line under the type.
-                    foreach (var sash in b.Fields.Where(f => f.Fill.IsSliding()))
+                    foreach (var sash in construction.Fields.Where(f => f.Fill.IsSliding()))
                     {
                         c.Item().Text(text.SlidingSash(sash));
                     }

@@ -19,7 +19,7 @@ public sealed class ProfitReportService
     {
         ArgumentNullException.ThrowIfNull(period);
 
-        await using RalraRaDbContext? db = await _dbFactory.CreateDbContextAsync(cancellationToken);
+        await using RalraRaDbContext db = await _dbFactory.CreateDbContextAsync(cancellationToken);
 
         // SingleAsync throws when the settings table holds zero rows or more than one.
         RalraRa.Core.Catalog.CompanySettings settings = await db.CompanySettings

@@ -7,8 +7,6 @@ using RalraRa.Data.Services;
 
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using UI = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Each order choice shows its number together with the customer and the
 /// status, which is what tells the orders apart.
@@ -95,8 +93,8 @@ public sealed partial class AddToOrderEditorViewModel : CustomerChoiceEditorView
     [ObservableProperty]
     public partial string? Quantity { get; set; }
 
-    protected override string AddTitleKey => UI.OrderItem_Header;
-    protected override string EditTitleKey => UI.OrderItem_Header;
+    protected override string AddTitleKey => Keys.OrderItem_Header;
+    protected override string EditTitleKey => Keys.OrderItem_Header;
 
     /// <summary>The parsed quantity for the caller, or 1 when it cannot be read.</summary>
     public int QuantityValue => OrderItemEditorViewModel.ParseQuantity(Quantity) ?? 1;

@@ -11,9 +11,7 @@ using RalraRa.Data.Services;
 
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using Lk = RalraRa.App.Localization.Keys;
-using Ic = RalraRa.App.UI.Icons;
+using Icons = RalraRa.App.UI.Icons;
 /// <summary>
 /// The customer shelf: CRM search over the customer list, the customer card editor and the customer
 /// lifecycle — add, edit, delete and starting a new order.
@@ -45,15 +43,15 @@ public sealed partial class CustomersViewModel : PageViewModel
         view.Filter = Matches;
     }
 
-    public override string TitleKey => Lk.NavCustomers;
+    public override string TitleKey => Keys.NavCustomers;
 
-    public override string IconGlyph => Ic.Customers;
+    public override string IconGlyph => Icons.Customers;
 
     /// <summary>The filtered, live customer list bound to the page grid.</summary>
     public ICollectionView View => view;
 
     /// <summary>The placeholder of the customer search box.</summary>
-    public string SearchPlaceholder => Loc[Lk.SearchPlaceholder];
+    public string SearchPlaceholder => Loc[Keys.SearchPlaceholder];
 
     [ObservableProperty]
     [NotifyCanExecuteChangedFor(nameof(EditCommand))]
@@ -175,7 +173,7 @@ public sealed partial class CustomersViewModel : PageViewModel
         }
 
         // Nothing is deleted unless the user confirms.
-        if (!dialogs.Confirm(Loc.Format(Lk.ConfirmDeleteCustomer, row.Customer.Name)))
+        if (!dialogs.Confirm(Loc.Format(Keys.ConfirmDeleteCustomer, row.Customer.Name)))
         {
             return;
         }
@@ -184,7 +182,7 @@ public sealed partial class CustomersViewModel : PageViewModel
         if (!removed)
         {
             // The order count comes from the row as of the last reload.
-            dialogs.ShowError(Loc.Format(Lk.CustomerHasOrders, row.Customer.Name, row.OrderCount));
+            dialogs.ShowError(Loc.Format(Keys.CustomerHasOrders, row.Customer.Name, row.OrderCount));
             return;
         }
 

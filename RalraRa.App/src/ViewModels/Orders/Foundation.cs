@@ -10,8 +10,6 @@ using RalraRa.Data.Services;
 
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using L = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Display row for one order extra, carrying its preformatted texts so the view binds without
 /// further formatting.
@@ -84,8 +82,8 @@ public sealed partial class NewOrderEditorViewModel : CustomerChoiceEditorViewMo
     public IReadOnlyList<Option<Currency>> Currencies { get; }
     [ObservableProperty] public partial Option<Currency> SelectedCurrency { get; set; }
 
-    protected override string AddTitleKey => L.ModNewOrder;
-    protected override string EditTitleKey => L.ModNewOrder;
+    protected override string AddTitleKey => Keys.ModNewOrder;
+    protected override string EditTitleKey => Keys.ModNewOrder;
 
     /// <summary>
     /// Only the customer is required; a currency is always preselected.

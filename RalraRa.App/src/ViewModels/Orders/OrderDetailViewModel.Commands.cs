@@ -11,9 +11,6 @@ using RalraRa.Reports.Orders;
 
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using OrdersLoc = RalraRa.App.Localization.Keys;
-using OrderResources = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Вью-модель открытого заказа — шапка и список позиций.
 /// </summary>
@@ -79,15 +76,15 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         var problems = new List<string>();
         if (savedTerms?.MarkupError is { } markupError)
         {
-            problems.Add(Loc.Format(OrdersLoc.ValidationField, Loc[OrdersLoc.OrderMarkupLabel], Loc.Text(markupError), DecimalParser.Format(Order.MarkupPercent)));
+            problems.Add(Loc.Format(Keys.ValidationField, Loc[Keys.OrderMarkupLabel], Loc.Text(markupError), DecimalParser.Format(Order.MarkupPercent)));
         }
 
         if (savedTerms?.DiscountError is { } discountError)
         {
-            // A percent discount is shown in the OrdersLoc.Zl unit, a fixed one in the order
+            // A percent discount is shown in the Keys.Zl unit, a fixed one in the order
             // currency code.
-            var unit = Order.DiscountKind == DiscountKind.Percent ? OrdersLoc.Zl : Order.Currency.ToString();
-            problems.Add(Loc.Format(OrdersLoc.ValidationField, Loc[OrdersLoc.OrderDiscountLabel], Loc.Text(discountError), DecimalParser.Format(Order.DiscountValue) + " " + unit));
+            var unit = Order.DiscountKind == DiscountKind.Percent ? Keys.Zl : Order.Currency.ToString();
+            problems.Add(Loc.Format(Keys.ValidationField, Loc[Keys.OrderDiscountLabel], Loc.Text(discountError), DecimalParser.Format(Order.DiscountValue) + " " + unit));
         }
 
         if (AdvancePercentError() is { } advanceError)
@@ -106,7 +103,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             return true;
         }
 
-        services.Dialogs.ShowError(Loc.Format(OrdersLoc.TermsErrorFormat, TermsError));
+        services.Dialogs.ShowError(Loc.Format(Keys.TermsErrorFormat, TermsError));
         return false;
     }
 
@@ -234,15 +231,15 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     /// <summary>Печать документов из бокового меню (BL-019).</summary>
     [RelayCommand]
-    private Task PrintConfirmation() => PrintAsync(OrderResources.ForAcceptance, QuotePdf, forceApply: true);
+    private Task PrintConfirmation() => PrintAsync(Keys.ForAcceptance, QuotePdf, forceApply: true);
 
     [RelayCommand]
-    private Task PrintOffer() => PrintAsync(OrderResources.ForOffer, QuotePdf);
+    private Task PrintOffer() => PrintAsync(Keys.ForOffer, QuotePdf);
 
     [RelayCommand]
     private Task PrintProductionSheet()
     {
-        return PrintAsync(OrderResources.ForProductionSheet, PositionsSheetPdf, confirm: ConfirmGlassRules);
+        return PrintAsync(Keys.ForProductionSheet, PositionsSheetPdf, confirm: ConfirmGlassRules);
     }
 
     /// <summary>Предупреждения правил стекла; без предупреждений вопрос не задаётся.</summary>
@@ -257,8 +254,8 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     [RelayCommand]
     private async Task PrintSupplyOrder()
     {
-        await PrintAsync(OrderResources.ForSupply, GlassOrderPdf);
-        await PrintAsync(OrderResources.ForHardwareList, HardwareListPdf);
+        await PrintAsync(Keys.ForSupply, GlassOrderPdf);
+        await PrintAsync(Keys.ForHardwareList, HardwareListPdf);
     }
 
     /// <summary>Печатает документ в очереди операций заказа.</summary>
@@ -387,9 +384,9 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             Items.Add(new OrderItemRow(
                 item,
                 OrderFormat.Size(item.WidthMm, item.HeightMm),
-                hasStandardPrice ? OrderFormat.Amount(Loc, item.UnitPrice) : OrdersLoc.NoAmount,
-                hasStandardPrice ? OrderFormat.Amount(Loc, customerPrices.Lines[index].UnitPrice) : Loc[OrdersLoc.NoCustomerPrice],
-                hasStandardPrice ? OrderFormat.Amount(Loc, customerPrices.Lines[index].Total) : OrdersLoc.NoAmount,
+                hasStandardPrice ? OrderFormat.Amount(Loc, item.UnitPrice) : Keys.NoAmount,
+                hasStandardPrice ? OrderFormat.Amount(Loc, customerPrices.Lines[index].UnitPrice) : Loc[Keys.NoCustomerPrice],
+                hasStandardPrice ? OrderFormat.Amount(Loc, customerPrices.Lines[index].Total) : Keys.NoAmount,
                 ProfitText.Of(Loc, profit.Items[index]),
                 !item.IsPriceComplete,
                 unpinned.TryGetValue(item.Position, out var pin) ? Loc.Text(pin.ToWarning()) : null));

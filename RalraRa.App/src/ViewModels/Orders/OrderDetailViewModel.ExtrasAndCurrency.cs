@@ -10,8 +10,6 @@ using RalraRa.Data;
 using RalraRa.Reports.Pdf;
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using S = RalraRa.App.Localization.Keys;
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
     /// <summary>Rebuilds the extras panel and the profit lines from fresh prices.</summary>
@@ -29,13 +27,13 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             Extras.Add(new OrderExtraRow(
                 extra,
                 item,
-                item is null ? Loc[S.OrderExtraStandalone] : ItemLabel(item),
+                item is null ? Loc[Keys.OrderExtraStandalone] : ItemLabel(item),
                 extra.Quantity is { } quantity
                     ? extra.Unit == ExtraUnit.Piece
                         ? FormatQuantity(quantity)
                         : FormatQuantity(quantity) + UnitSeparator + Loc.EnumText(extra.Unit)
-                    : Loc[S.OrderExtraNotSetYet],
-                extra.UnitPrice is not null ? OrderFormat.Amount(Loc, line.UnitPrice) : Loc[S.OrderExtraNotSetYet],
+                    : Loc[Keys.OrderExtraNotSetYet],
+                extra.UnitPrice is not null ? OrderFormat.Amount(Loc, line.UnitPrice) : Loc[Keys.OrderExtraNotSetYet],
                 extra.IsCalculated ? OrderFormat.Amount(Loc, line.Total) : NoAmount,
                 ProfitText.Of(Loc, profit.Extras[index]),
                 ChangeNote(extra)));
@@ -64,8 +62,8 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // Named losses take precedence; the total-loss warning appears only when no single item or
         // extra is at a loss.
         LossText = lossNames.Count > 0
-            ? Loc.Format(S.OrderAtALoss, string.Join(ListSeparator, lossNames))
-            : profit.Total.IsLoss ? Loc[S.OrderAtTotalLoss] : string.Empty;
+            ? Loc.Format(Keys.OrderAtALoss, string.Join(ListSeparator, lossNames))
+            : profit.Total.IsLoss ? Loc[Keys.OrderAtTotalLoss] : string.Empty;
         // The command states depend on the rebuilt rows and selection, so they are refreshed after
         // both are set.
         OnPropertyChanged(nameof(HasExtras));
@@ -97,11 +95,11 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // The calculated quantity is noted only when it differs from the manual one; an equal
         // manual value adds no note.
         if (extra.IsQuantityManual && extra.AutoQuantity is { } automatic && automatic != extra.Quantity)
-            notes.Add(Loc.Format(S.OrderExtraCalculatedQuantity, FormatQuantity(automatic)));
+            notes.Add(Loc.Format(Keys.OrderExtraCalculatedQuantity, FormatQuantity(automatic)));
         if (extra.IsPriceManual)
             notes.Add(extra.CatalogPrice is { } catalog
-                ? Loc.Format(S.OrderExtraCatalogPrice, OrderFormat.Amount(Loc, catalog))
-                : Loc[S.OrderExtraNotPricedYet]);
+                ? Loc.Format(Keys.OrderExtraCatalogPrice, OrderFormat.Amount(Loc, catalog))
+                : Loc[Keys.OrderExtraNotPricedYet]);
         return notes.Count > 0 ? string.Join(LineJoiner, notes) : null;
     }
 
@@ -207,17 +205,17 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // not shown.
         if (payments.Count > 0)
         {
-            services.Dialogs.ShowError(Loc[S.OrderCurrencyHasPayments]);
+            services.Dialogs.ShowError(Loc[Keys.OrderCurrencyHasPayments]);
             canChange = false;
         }
         else if (!canChange)
-            services.Dialogs.ShowError(Loc.Format(S.OrderRateMissing, from, currency));
+            services.Dialogs.ShowError(Loc.Format(Keys.OrderRateMissing, from, currency));
 
         if (canChange)
         {
             // Only orders with manual amounts need confirmation before their amounts are
             // converted.
-            if (!priced || services.Dialogs.Confirm(Loc.Format(S.OrderCurrencyNoticeKeepAmounts, from, currency)))
+            if (!priced || services.Dialogs.Confirm(Loc.Format(Keys.OrderCurrencyNoticeKeepAmounts, from, currency)))
             {
                 if (Order.ChangeCurrency(currency, pricingData.Rates))
                 {
@@ -253,7 +251,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         var missingRates = Order.OrderedItems.Where(item => item.FixedUnitPrice is not null).Select(item => item.Position)
             .ToList();
         if (missingRates.Count > 0)
-            problems.Add(Loc.Format(S.OrderItemsRateMissing, string.Join(ListSeparator, missingRates)));
+            problems.Add(Loc.Format(Keys.OrderItemsRateMissing, string.Join(ListSeparator, missingRates)));
         if (LossText.Length > 0)
             problems.Add(LossText);
         return problems.Count > 0 ? string.Join(LineSeparator, problems) : null;
@@ -267,6 +265,6 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         var names = Order.AllExtras.Where(extra => !extra.IsFree && extra.UnitPrice is null).Select(extra => extra.Name)
             .ToList();
         return names.Count == 0
-            || services.Dialogs.Confirm(Loc.Format(S.OrderExtrasIncomplete, string.Join(ListSeparator, names)));
+            || services.Dialogs.Confirm(Loc.Format(Keys.OrderExtrasIncomplete, string.Join(ListSeparator, names)));
     }
 }

@@ -11,8 +11,6 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using Text = RalraRa.App.Localization.Keys;
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
     private async Task RunOnItemAsync(Func<OrderItem, bool> match, Func<OrderItem, Task> action)
@@ -38,7 +36,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     private StatusAction CreateStatusAction(OrderStatus status)
     {
-        return new StatusAction(status, this.Loc.Format(Text.ChangeStatusTo, this.Loc.EnumText(status)));
+        return new StatusAction(status, this.Loc.Format(Keys.ChangeStatusTo, this.Loc.EnumText(status)));
     }
 
     private static Func<OrderExtraRow, bool> IsExtra(int? extraId)
@@ -157,7 +155,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         else
         {
             if (!this.services.Dialogs.Confirm(
-                this.Loc.Format(Text.ConfirmDeletePayment, row.NumberText, row.DateText, row.AmountText)))
+                this.Loc.Format(Keys.ConfirmDeletePayment, row.NumberText, row.DateText, row.AmountText)))
             {
                 return;
             }
@@ -171,7 +169,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     private async Task Void(PaymentRow row)
     {
-        IReadOnlyList<ValidationError> validationErrorList = PaymentRules.CanVoid(row.Payment, Text.CannotVoidPayment);
+        IReadOnlyList<ValidationError> validationErrorList = PaymentRules.CanVoid(row.Payment, Keys.CannotVoidPayment);
         if (validationErrorList != null && validationErrorList.Count > 0)
         {
             this.ShowErrors(validationErrorList);
@@ -180,7 +178,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         {
             PaymentVoidViewModel editor = new PaymentVoidViewModel(
                 this.Loc,
-                this.Loc.Format(Text.ConfirmVoidPayment, row.NumberText, row.DateText, row.AmountText));
+                this.Loc.Format(Keys.ConfirmVoidPayment, row.NumberText, row.DateText, row.AmountText));
             // The handler's result decides whether the dialog saves, so the void dialog stays open
             // while the service reports errors.
             editor.SetSaveHandler(() => this.VoidPaymentAsync(row, editor));

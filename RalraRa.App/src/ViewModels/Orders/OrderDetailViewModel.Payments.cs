@@ -11,8 +11,6 @@ using RalraRa.Core.Payments;
 using RalraRa.Data;
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using S = RalraRa.App.Localization.Keys;
 public sealed partial class OrderDetailViewModel
 {
     public ObservableCollection<PaymentRow> Payments { get; } = [];
@@ -30,7 +28,7 @@ public sealed partial class OrderDetailViewModel
     [ObservableProperty]
     public partial string? AdvancePercentText { get; set; }
 
-    public string? AdvanceHint => Loc.Format(S.PaymentAdvanceDefaultHint, DecimalParser.Format(advancePercent));
+    public string? AdvanceHint => Loc.Format(Keys.PaymentAdvanceDefaultHint, DecimalParser.Format(advancePercent));
 
     [ObservableProperty]
     public partial PaymentState PaymentState { get; private set; }
@@ -72,7 +70,7 @@ public sealed partial class OrderDetailViewModel
                  && PaymentRules.ValidateAdvancePercent(percent, string.Empty).Count == 0)
             Order.AdvancePercent = percent;
         else
-            _advancePercentError = Loc.Format(S.ValidationBetween, 0, DecimalParser.Format(100));
+            _advancePercentError = Loc.Format(Keys.ValidationBetween, 0, DecimalParser.Format(100));
     }
 
     /// <summary>
@@ -82,7 +80,7 @@ public sealed partial class OrderDetailViewModel
     private string? AdvancePercentError()
         => _advancePercentError is null
             ? null
-            : Loc.Format(S.ValidationField, Loc[S.ViewOrderAdvancePercentLabel], _advancePercentError,
+            : Loc.Format(Keys.ValidationField, Loc[Keys.ViewOrderAdvancePercentLabel], _advancePercentError,
                 Order.AdvancePercent is { } percent ? DecimalParser.Format(percent) + PercentSuffix : AdvanceHint);
 
     /// <summary>Rebuilds the payments panel and the balance lines.</summary>
@@ -106,11 +104,11 @@ public sealed partial class OrderDetailViewModel
         var balance = Balance();
         PaymentState = balance.State;
         PaymentStateText = Loc.EnumText(balance.State);
-        BalanceText = Loc.Format(S.OrderBalance, OrderFormat.Money(Loc, balance.Due, Order.Currency),
+        BalanceText = Loc.Format(Keys.OrderBalance, OrderFormat.Money(Loc, balance.Due, Order.Currency),
             OrderFormat.Money(Loc, balance.Paid, Order.Currency), OrderFormat.Money(Loc, balance.Remaining, Order.Currency));
         // The advance line is hidden when the percent is zero or the order is already placed.
         AdvanceText = Percent() == 0 || Order.Status == OrderStatus.Completed ? string.Empty
-            : Loc.Format(S.OrderAdvance, OrderFormat.Money(Loc, balance.ExpectedAdvance(Percent()), Order.Currency),
+            : Loc.Format(Keys.OrderAdvance, OrderFormat.Money(Loc, balance.ExpectedAdvance(Percent()), Order.Currency),
                 DecimalParser.Format(Percent()), OrderFormat.Money(Loc, balance.AdvancePaid, Order.Currency));
         // The notice appears only when payments exist and the status still lets the total change.
         ShowOpenOrderNotice = HasPayments && PaymentRules.TotalMayChange(Order.Status);
@@ -123,11 +121,11 @@ public sealed partial class OrderDetailViewModel
     private string PaymentNote(OrderPayment payment)
     {
         if (payment.IsVoided)
-            return Loc.Format(S.PaymentVoidedNotice, payment.VoidedOn?.ToString(DateTimeFormats.Date, Loc.Culture) ?? string.Empty,
+            return Loc.Format(Keys.PaymentVoidedNotice, payment.VoidedOn?.ToString(DateTimeFormats.Date, Loc.Culture) ?? string.Empty,
                 payment.VoidReason ?? string.Empty);
         if (!payment.IsPrinted)
             return string.Empty;
-        var printed = Loc.Format(S.PaymentPrintedNotice,
+        var printed = Loc.Format(Keys.PaymentPrintedNotice,
             payment.PrintedAtUtc!.Value.ToLocalTime().ToString(DateTimeFormats.Date, Loc.Culture));
         return printed;
     }
@@ -138,7 +136,7 @@ public sealed partial class OrderDetailViewModel
         // Written as not-greater-than-zero, so zero or negative paid totals both give no notice.
         if (!(Balance().Paid > 0))
             return null;
-        return Loc.Format(S.PaymentOverWarning, OrderFormat.Money(Loc, Balance().Paid, Order.Currency));
+        return Loc.Format(Keys.PaymentOverWarning, OrderFormat.Money(Loc, Balance().Paid, Order.Currency));
     }
 
     // ─── Payments ─────────────────────────────────────────────────────────────

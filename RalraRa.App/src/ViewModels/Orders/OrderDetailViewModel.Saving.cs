@@ -11,8 +11,6 @@ using RalraRa.Data.Services;
 
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using Text = RalraRa.App.Localization.Keys;
 /// <summary>The details of one order, with its terms, lines and payments.</summary>
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
@@ -48,7 +46,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         }
         catch (ConstructionFormatException error)
         {
-            services.Dialogs.ShowError(Loc.Format(Text.LineShapeNotOpened, error.Message));
+            services.Dialogs.ShowError(Loc.Format(Keys.LineShapeNotOpened, error.Message));
             return;
         }
 
@@ -69,7 +67,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             }
             catch (OrderLockedException)
             {
-                services.Dialogs.ShowError(Loc[Text.OrderBusy]);
+                services.Dialogs.ShowError(Loc[Keys.OrderBusy]);
                 // After a lock the order is reloaded, so the screen shows the stored state instead
                 // of the rejected change.
                 await RefreshAsync(null);

@@ -7,8 +7,6 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using UI = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Edits one order item: its name, note and quantity, and an optional fixed
 /// unit price. The fixed price is optional, so by default the item is priced
@@ -72,7 +70,7 @@ public sealed partial class OrderItemEditorViewModel : EditorViewModel
         var text = global::RalraRa.App.ViewModels.Orders.ProfitText.Of(Loc, profit);
 
         ProfitText = Loc.Format(
-            UI.ProfitPreview_Format,
+            Keys.ProfitPreview_Format,
             text.Cost,
             text.Sale,
             text.Profit,
@@ -124,8 +122,8 @@ public sealed partial class OrderItemEditorViewModel : EditorViewModel
     [ObservableProperty]
     public partial bool IsLoss { get; private set; }
 
-    protected override string AddTitleKey => UI.FixedPrice_Header;
-    protected override string EditTitleKey => UI.FixedPrice_Header;
+    protected override string AddTitleKey => Keys.FixedPrice_Header;
+    protected override string EditTitleKey => Keys.FixedPrice_Header;
 
     public void ApplyTo(OrderItem item)
     {
@@ -167,7 +165,7 @@ public sealed partial class OrderItemEditorViewModel : EditorViewModel
         if (errors.Number(property, text, 1m, 10_000m, false, true) is { } value
             && value != decimal.Truncate(value))
         {
-            errors.Add(property, UI.Validation_WholeNumber);
+            errors.Add(property, Keys.Validation_WholeNumber);
         }
     }
 }

@@ -9,9 +9,6 @@ using RalraRa.Reports.Payments;
 
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using Tx = RalraRa.App.Localization.Keys;
-using Fmt = RalraRa.App.Localization.DateTimeFormats;
 /// <summary>
 /// Payment log for a date range: who paid, how much and by which method, plus
 /// totals per currency and method.
@@ -91,7 +88,7 @@ public sealed partial class PaymentReportViewModel : ObservableObject
             {
                 // An inverted range clears both tables and shows a message instead of querying, so
                 // stale rows from an earlier range never stay visible.
-                SummaryText = Strings[Tx.OrdReportFromAfterTo];
+                SummaryText = Strings[Keys.OrdReportFromAfterTo];
                 OnPropertyChanged(nameof(HasItems));
                 return;
             }
@@ -104,7 +101,7 @@ public sealed partial class PaymentReportViewModel : ObservableObject
                 OrderPayment payment = row.Payment;
                 Items.Add(new PaymentReportItem(
                     row,
-                    payment.Date.ToString(Fmt.Date, Strings.Culture),
+                    payment.Date.ToString(DateTimeFormats.Date, Strings.Culture),
                     row.CustomerName,
                     Strings.EnumText(payment.Method),
                     OrderFormat.Money(Strings, payment.Amount, payment.Currency),
@@ -113,8 +110,8 @@ public sealed partial class PaymentReportViewModel : ObservableObject
                         : OrderFormat.Money(Strings, payment.OrderAmount, row.OrderCurrency),
                     payment.IsVoided
                         ? Strings.Format(
-                            Tx.OrdReportVoided,
-                            payment.VoidedOn?.ToString(Fmt.Date, Strings.Culture) ?? string.Empty,
+                            Keys.OrdReportVoided,
+                            payment.VoidedOn?.ToString(DateTimeFormats.Date, Strings.Culture) ?? string.Empty,
                             payment.VoidReason ?? string.Empty)
                         : string.Empty));
             }
@@ -127,7 +124,7 @@ public sealed partial class PaymentReportViewModel : ObservableObject
                 // currency total, flagged by the last argument.
                 string label = total.Method is { } method
                     ? $"{total.Currency} · {Strings.EnumText(method)} ({total.Count})"
-                    : Strings.Format(Tx.OrdPaymentTotal, total.Currency, total.Count);
+                    : Strings.Format(Keys.OrdPaymentTotal, total.Currency, total.Count);
                 Totals.Add(new PaymentTotalItem(
                     label,
                     OrderFormat.Money(Strings, total.Received, total.Currency),
@@ -138,8 +135,8 @@ public sealed partial class PaymentReportViewModel : ObservableObject
 
             int voided = rows.Count(static r => r.Payment.IsVoided);
             SummaryText = rows.Count == 0
-                ? Strings[Tx.OrdReportEmpty]
-                : Strings.Format(Tx.OrdReportSummary, rows.Count, voided);
+                ? Strings[Keys.OrdReportEmpty]
+                : Strings.Format(Keys.OrdReportSummary, rows.Count, voided);
             OnPropertyChanged(nameof(HasItems));
         }
         finally
@@ -187,9 +184,9 @@ public sealed partial class PaymentReportViewModel : ObservableObject
         DateOnly start = DateOnly.FromDateTime(from);
         DateOnly end = DateOnly.FromDateTime(to);
         string? path = orderServices.Dialogs.PickSaveFile(
-            Strings[Tx.OrdReportDlgTitle],
-            Strings.Format(Tx.OrdReportFileName, start.ToString(Fmt.Iso), end.ToString(Fmt.Iso)) +
-            Tx.OrdReportFileExt,
+            Strings[Keys.OrdReportDlgTitle],
+            Strings.Format(Keys.OrdReportFileName, start.ToString(DateTimeFormats.Iso), end.ToString(DateTimeFormats.Iso)) +
+            Keys.OrdReportFileExt,
             null);
         if (path is null)
         {
@@ -218,11 +215,11 @@ public sealed partial class PaymentReportViewModel : ObservableObject
                     orderServices.Licence.Current.IsTrial());
             }
 
-            orderServices.Dialogs.ShowInfo(Strings.Format(Tx.OrdReportSaved, path));
+            orderServices.Dialogs.ShowInfo(Strings.Format(Keys.OrdReportSaved, path));
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
-            orderServices.Dialogs.ShowError(Strings.Format(Tx.CustErrSaveFile, e.Message));
+            orderServices.Dialogs.ShowError(Strings.Format(Keys.CustErrSaveFile, e.Message));
         }
     }
 

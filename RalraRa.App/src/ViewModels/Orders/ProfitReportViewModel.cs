@@ -13,8 +13,6 @@ using RalraRa.Reports.Payments;
 
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using T = RalraRa.App.Localization.Keys;
 public sealed partial class ProfitReportViewModel : ObservableObject
 {
     private readonly OrderServices _services;
@@ -177,7 +175,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
                 if (period is null)
                 {
                     Result = null;
-                    SummaryText = Loc[T.Items.ProfitReportPick];
+                    SummaryText = Loc[Keys.Items.ProfitReportPick];
                     // Inside a do-while, continue jumps to the loop condition, so a change made
                     // meanwhile still triggers another pass instead of being lost.
                     continue;
@@ -219,7 +217,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
             Orders.Add(Map(order));
 
         foreach (var total in result.Totals)
-            Totals.Add(Total(Loc.Format(T.Items.ProfitTotal, total.Currency), total.Currency, total.Sum));
+            Totals.Add(Total(Loc.Format(Keys.Items.ProfitTotal, total.Currency), total.Currency, total.Sum));
 
         foreach (var customer in result.Customers)
             Customers.Add(Total(customer.CustomerName, customer.Currency, customer.Sum));
@@ -237,14 +235,14 @@ public sealed partial class ProfitReportViewModel : ObservableObject
             Cancelled.Add(Map(order));
 
         foreach (var total in result.CancelledTotals)
-            CancelledTotals.Add(Total(Loc.Format(T.Items.ProfitTotal, total.Currency), total.Currency, total.Sum));
+            CancelledTotals.Add(Total(Loc.Format(Keys.Items.ProfitTotal, total.Currency), total.Currency, total.Sum));
 
         foreach (var total in result.PaymentTotals)
         {
             // A row without a method is the all-methods total for the currency; the final flag
             // passes that on to the view.
             var title = total.Method is null
-                ? Loc.Format(T.Items.PayTotalAll, total.Currency, total.Count)
+                ? Loc.Format(Keys.Items.PayTotalAll, total.Currency, total.Count)
                 : $"{total.Currency} · {Loc.EnumText(total.Method.Value)} · {total.Count}";
             PaymentTotals.Add(new PaymentTotalItem(
                 title,
@@ -269,28 +267,28 @@ public sealed partial class ProfitReportViewModel : ObservableObject
             // Debt totals show only the order count and the remaining amount; the sale, cost,
             // profit and percentage columns stay empty.
             DebtTotals.Add(new ProfitSumItem(
-                Loc.Format(T.Items.ProfitTotal, total.Currency), total.Currency, total.Orders,
+                Loc.Format(Keys.Items.ProfitTotal, total.Currency), total.Currency, total.Orders,
                 string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty,
                 false, OrderFormat.Money(Loc, total.Remaining, total.Currency)));
         }
 
         var periodText = PeriodText(result.Period);
         SummaryText = result.Orders.Count == 0
-            ? Loc.Format(T.Items.ProfitReportNone, periodText)
-            : Loc.Format(T.Items.ProfitReportSummary, periodText, result.Orders.Count, result.Cancelled.Count);
+            ? Loc.Format(Keys.Items.ProfitReportNone, periodText)
+            : Loc.Format(Keys.Items.ProfitReportSummary, periodText, result.Orders.Count, result.Cancelled.Count);
 
         // The wording depends on the date basis, because with the delivery basis an order lacks a
         // delivery date rather than an order date.
         UndatedText = result.UndatedOrders.Count == 0
             ? string.Empty
-            : Loc.Format(result.Basis == ProfitDateBasis.Completed ? T.Items.ProfitUndatedDelivery : T.Items.ProfitUndated, result.UndatedOrders.Count, string.Join(", ", result.UndatedOrders));
+            : Loc.Format(result.Basis == ProfitDateBasis.Completed ? Keys.Items.ProfitUndatedDelivery : Keys.Items.ProfitUndated, result.UndatedOrders.Count, string.Join(", ", result.UndatedOrders));
 
         PaymentsSummaryText = result.Payments.Count == 0
-            ? Loc[T.Items.PaymentsNone]
-            : Loc.Format(T.Items.PaymentsSummary, result.Payments.Count, result.Payments.Count(r => r.Payment.IsVoided));
+            ? Loc[Keys.Items.PaymentsNone]
+            : Loc.Format(Keys.Items.PaymentsSummary, result.Payments.Count, result.Payments.Count(r => r.Payment.IsVoided));
 
         // Debts are stated as of the period's end date, so the title names that day.
-        DebtTitleText = Loc.Format(T.Items.ProfitDebtsTitle, result.Period.To.ToString(DateTimeFormats.Date, Loc.Culture));
+        DebtTitleText = Loc.Format(Keys.Items.ProfitDebtsTitle, result.Period.To.ToString(DateTimeFormats.Date, Loc.Culture));
     }
 
     private ProfitOrderItem Map(ProfitReportRow row) => new(
@@ -311,36 +309,36 @@ public sealed partial class ProfitReportViewModel : ObservableObject
     {
         // A group with no orders gets blank figures and is never marked as a loss.
         if (sum.Count == 0)
-            return new ProfitSumItem(title, currency, 0, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, false, T.Items.ProfitReportNothing);
+            return new ProfitSumItem(title, currency, 0, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, false, Keys.Items.ProfitReportNothing);
 
         return new ProfitSumItem(title, currency, sum.Count,
             OrderFormat.Amount(Loc, sum.Sale),
-            sum.HasKnown ? OrderFormat.Amount(Loc, sum.Cost) : T.Items.ProfitUnknown,
+            sum.HasKnown ? OrderFormat.Amount(Loc, sum.Cost) : Keys.Items.ProfitUnknown,
             DecimalText(sum.Profit),
             PercentText(sum.MarginPercent),
             PercentText(sum.MarkupOnCostPercent),
-            sum.HasUnknown ? Loc.Format(T.Items.ProfitUnknownOne, sum.UnknownCount, OrderFormat.Money(Loc, sum.UnknownSale, currency)) : string.Empty,
+            sum.HasUnknown ? Loc.Format(Keys.Items.ProfitUnknownOne, sum.UnknownCount, OrderFormat.Money(Loc, sum.UnknownSale, currency)) : string.Empty,
             sum.Profit is < 0,
-            T.Items.ProfitReportNothing);
+            Keys.Items.ProfitReportNothing);
     }
 
     /// <summary>
     /// A null value means the figure could not be worked out, so it shows the unknown marker and
     /// not zero.
     /// </summary>
-    private string DecimalText(decimal? value) => value is { } amount ? OrderFormat.Amount(Loc, amount) : T.Items.ProfitUnknown;
+    private string DecimalText(decimal? value) => value is { } amount ? OrderFormat.Amount(Loc, amount) : Keys.Items.ProfitUnknown;
 
     private string PercentText(decimal? value) => value is { } amount
         ? amount.ToString(DateTimeFormats.Decimal2, Loc.Culture) + DateTimeFormats.Percent
-        : T.Items.ProfitUnknown;
+        : Keys.Items.ProfitUnknown;
 
     private Option<int> Option(int month) => new(month, MonthName(month));
 
     private string System(ProfitSystemKey key) => key.Kind switch
     {
         ProfitSystemKind.System => key.Code,
-        ProfitSystemKind.OrderLines => Loc[T.Items.ProfitAssembly],
-        _ => Loc[T.Items.ProfitConfiguration],
+        ProfitSystemKind.OrderLines => Loc[Keys.Items.ProfitAssembly],
+        _ => Loc[Keys.Items.ProfitConfiguration],
     };
 
     private string MonthName(int month) => ProfitReportWorkbook.MonthName(month, Loc.Culture);
@@ -372,8 +370,8 @@ public sealed partial class ProfitReportViewModel : ObservableObject
         if (Period is not { } period || !_services.Gate.EnsureCanExport())
             return;
 
-        var suggestedName = Loc.Format(T.Items.ProfitReportFileName, period.From.ToString(DateTimeFormats.FileDate), period.To.ToString(DateTimeFormats.FileDate));
-        var path = _services.Dialogs.PickSaveFile(Loc[T.Items.DialogExcelReportTitle], suggestedName);
+        var suggestedName = Loc.Format(Keys.Items.ProfitReportFileName, period.From.ToString(DateTimeFormats.FileDate), period.To.ToString(DateTimeFormats.FileDate));
+        var path = _services.Dialogs.PickSaveFile(Loc[Keys.Items.DialogExcelReportTitle], suggestedName);
         if (path is null)
             return;
 
@@ -389,11 +387,11 @@ public sealed partial class ProfitReportViewModel : ObservableObject
 
             await using var stream = File.Create(path);
             ProfitReportWorkbook.Write(stream, result, company, Loc.Culture, _services.Licence.Current.IsTrial());
-            _services.Dialogs.ShowInfo(Loc.Format(T.Items.ProfitExcelExported, path));
+            _services.Dialogs.ShowInfo(Loc.Format(Keys.Items.ProfitExcelExported, path));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            _services.Dialogs.ShowError(Loc.Format(T.Items.ProfitExcelFailed, ex.Message));
+            _services.Dialogs.ShowError(Loc.Format(Keys.Items.ProfitExcelFailed, ex.Message));
         }
     }
 }

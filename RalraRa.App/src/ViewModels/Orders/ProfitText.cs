@@ -3,8 +3,6 @@ using RalraRa.Core.Orders;
 
 namespace RalraRa.App.ViewModels.Orders;
 
-
-using Text = RalraRa.App.Localization.Keys;
 /// <summary>The cost, sale, profit and margin as text, for a panel or the totals pane.</summary>
 /// <param name="Cost">The cost.</param>
 /// <param name="Sale">The sale.</param>
@@ -24,7 +22,7 @@ public sealed record ProfitText(string Cost, string Sale, string Profit, string 
             Sale: amount(line.Sale),
             Profit: amount(line.Profit),
             Margin: percent(line.MarginPercent),
-            MarkupOnCost: loc.Format(Text.Markup, percent(line.MarkupOnCostPercent)),
+            MarkupOnCost: loc.Format(Keys.Markup, percent(line.MarkupOnCostPercent)),
             IsLoss: line.IsLoss);
 
         string amount(decimal? value) => value is decimal known ? OrderFormat.Amount(loc, known) : "";

@@ -206,7 +206,7 @@ public sealed partial class CustomersViewModel : PageViewModel
             return;
         }
 
-        RalraRa.Core.Orders.Order order = await orders.CreateAsync(row.Customer.Id);
+        Order order = await orders.CreateAsync(row.Customer.Id);
         await navigator.OpenOrderAsync(order.Id);
     }
 

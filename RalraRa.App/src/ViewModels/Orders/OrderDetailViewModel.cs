@@ -20,15 +20,15 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     /// Admits one holder at a time; the count starts at one and is capped at one.
     /// </summary>
     private readonly SemaphoreSlim gate = new(1, 1);
-    private RalraRa.Data.Services.PricingData pricingData;
-    private RalraRa.Core.Snapshots.OrderCatalog catalog;
+    private PricingData pricingData;
+    private OrderCatalog catalog;
     private bool isLoading;
     /// <summary>
     /// A counter kept next to isLoading, presumably so a load can tell whether a newer one has
     /// started since.
     /// </summary>
     private int loadVersion;
-    private RalraRa.Core.Orders.OrderTermsInput savedTerms;
+    private OrderTermsInput savedTerms;
 
     /// <summary>
     /// Private: instances are built only through code in this class, which supplies the order
@@ -58,7 +58,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private Loc Loc => this.services.Loc;
 
     /// <summary>The order being edited.</summary>
-    public RalraRa.Core.Orders.Order Order 
+    public Order Order 
     {
         get 
         {
@@ -71,7 +71,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         }
     }
 
-    private RalraRa.Core.Orders.Order order;
+    private Order order;
     /// <summary>The order number.</summary>
     public string Number 
     {
@@ -81,7 +81,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         }
     }
 
-    private global::System.Collections.Generic.IReadOnlyList<RalraRa.App.Localization.Option<int>> customers;
+    private IReadOnlyList<Option<int>> customers;
     /// <summary>Customers available for selection.</summary>
     public IReadOnlyList<Option<int>> Customers 
     {
@@ -140,7 +140,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     {
         get
         {
-            var parts = new global::System.Collections.Generic.List<string>();
+            var parts = new List<string>();
             // The freeze time is shown only while prices are frozen; a stored time on an unfrozen
             // order is ignored.
             if (this.Order.IsPriceFrozen && this.Order.PriceFrozenAtUtc is { } frozenAt)
@@ -179,7 +179,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     [ObservableProperty]
     public partial IReadOnlyList<StatusAction> StatusActions { get; private set; } = Array.Empty<StatusAction>();
 
-    private readonly global::System.Collections.ObjectModel.ObservableCollection<RalraRa.App.ViewModels.Orders.OrderItemRow> items = new();
+    private readonly ObservableCollection<OrderItemRow> items = new();
     /// <summary>The order items.</summary>
     public ObservableCollection<OrderItemRow> Items { get => this.items; }
 
@@ -202,9 +202,9 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     public partial bool ShowPinProfiles { get; private set; }
 
     /// <summary>Additional order lines.</summary>
-    private readonly global::System.Collections.ObjectModel.ObservableCollection<RalraRa.App.ViewModels.Orders.OrderExtraRow> extras = new();
+    private readonly ObservableCollection<OrderExtraRow> extras = new();
     private string profileHint = string.Empty;
-    private IReadOnlyList<global::RalraRa.Core.Payments.OrderPayment> payments = global::System.Array.Empty<global::RalraRa.Core.Payments.OrderPayment>();
+    private IReadOnlyList<OrderPayment> payments = Array.Empty<OrderPayment>();
     /// <summary>
     /// Used only until the constructor assigns the value it was given.
     /// </summary>

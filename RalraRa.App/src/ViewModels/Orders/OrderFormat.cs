@@ -21,6 +21,6 @@ public static class OrderFormat
 
     /// <summary>A size for an order line, in millimetres.</summary>
     public static string Size(decimal widthMm, decimal heightMm)
-        => widthMm.ToString(JgGelol.ti.EB(), System.Globalization.CultureInfo.InvariantCulture) + JgGelol.ti.Eb()
-            + heightMm.ToString(JgGelol.ti.EB(), System.Globalization.CultureInfo.InvariantCulture);
+        => widthMm.ToString(JgGelol.ti.EB(), CultureInfo.InvariantCulture) + JgGelol.ti.Eb()
+            + heightMm.ToString(JgGelol.ti.EB(), CultureInfo.InvariantCulture);
 }

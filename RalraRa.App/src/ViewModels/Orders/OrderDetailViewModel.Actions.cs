@@ -11,7 +11,7 @@ namespace RalraRa.App.ViewModels.Orders;
 
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
-    // ---- pricingData catalog ----
+    // ---- pricing catalog ----
     [RelayCommand]
     private async Task RefreshPricingAsync()
     {
@@ -94,7 +94,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             return;
         }
         // Checks stop at the first refusal, so later checks and the caller's gate never run;
-        // saving and pricingData are required only for drafts.
+        // saving and pricing are required only for drafts.
         if (!services.Gate.EnsureCanExport() || (draft && !EnsureTermsValid()) || !ConfirmPositionChecks() || (draft && !ConfirmIncompleteExtras()) || (gate is not null && !gate()))
             return;
         await services.Pdf.ExportAsync(Order.Number, Loc.Format(titleFormat, Order.Number), DocumentLanguage, Order.Number, Order.Date, generator).ConfigureAwait(true);

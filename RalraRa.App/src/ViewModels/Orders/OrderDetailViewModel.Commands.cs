@@ -24,7 +24,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     public partial bool IsBusy { get; private set; }
 
     /// <summary>
-    /// Подтянуть заказ из БД после обмена (BL-024).
+    /// Подтянуть заказ из БД после обмена.
     /// </summary>
     public Task ReloadAsync()
     {
@@ -107,7 +107,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         return false;
     }
 
-    /// <summary>Меняет статус заказа (BL-019).</summary>
+    /// <summary>Меняет статус заказа.</summary>
     [RelayCommand]
     private Task ChangeStatus(StatusAction action)
     {
@@ -149,7 +149,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             : Task.CompletedTask;
     }
 
-    /// <summary>Показывает перенесённые номера штрихкодов на экране заказа (BL-024).</summary>
+    /// <summary>Показывает перенесённые номера штрихкодов на экране заказа.</summary>
     private string FormatBarcodeChanges(IEnumerable<PositionPins> changes)
     {
         return string.Join("; ", changes
@@ -218,7 +218,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         return message is null || services.Dialogs.Confirm(message);
     }
 
-    /// <summary>Выбор языка для PDF (BL-030).</summary>
+    /// <summary>Выбор языка для PDF.</summary>
     public IReadOnlyList<LanguageOption> DocumentLanguages => LanguageOption.All(Loc);
 
     /// <summary>Выбранный язык документов. Меняет только печатные формы, не интерфейс.</summary>
@@ -229,7 +229,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private string DocumentLanguage =>
         SelectedDocumentLanguage?.Code ?? Loc.Language;
 
-    /// <summary>Печать документов из бокового меню (BL-019).</summary>
+    /// <summary>Печать документов из бокового меню.</summary>
     [RelayCommand]
     private Task PrintConfirmation() => PrintAsync(Keys.ForAcceptance, QuotePdf, forceApply: true);
 

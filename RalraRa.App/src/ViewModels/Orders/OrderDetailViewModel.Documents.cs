@@ -41,7 +41,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         QuoteDocument.Generate(QuoteModel.Build(Order, catalog, pricingData.Vat, context.Culture), context);
 
     /// <summary>
-    /// The position sheet, glass order and hardware list load positions with default BOM pricingData,
+    /// The position sheet, glass order and hardware list load positions with default BOM pricing,
     /// so unlike the quote they carry no VAT or price model.
     /// </summary>
     private byte[] PositionsSheetPdf(PdfDocumentContext context) =>

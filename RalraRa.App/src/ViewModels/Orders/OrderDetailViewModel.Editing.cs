@@ -132,7 +132,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     async Task PinItemsAsync()
     {
         var pins = await services.Orders.FindPinsAsync(Order.Id);
-        // With no valid pin, nothing is pinned; pricingData is reloaded and the order refreshed
+        // With no valid pin, nothing is pinned; pricing is reloaded and the order refreshed
         // without asking.
         if (!pins.Any(p => p.Reasons.Count == 0))
         {

@@ -32,14 +32,14 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     /// <summary>
     /// Private: instances are built only through code in this class, which supplies the order
-    /// together with its pricingData data, customers, payments and advance percent.
+    /// together with its pricing data, customers, payments and advance percent.
     /// </summary>
     private OrderDetailViewModel(OrderServices services, OrdersViewModel orders, Order order, PricingData pricingData, IReadOnlyList<CustomerSummary> customers, IReadOnlyList<OrderPayment> payments, decimal advancePercent)
     {
         this.services = services;
         this.orders = orders;
         this.pricingData = pricingData;
-        // The catalog comes from the pricingData data for this particular order, so IsSnapshotMissing
+        // The catalog comes from the pricing data for this particular order, so IsSnapshotMissing
         // reflects this order's snapshot rather than a shared catalog.
         this.catalog = pricingData.CatalogOf(order);
         this.Order = order;

@@ -137,7 +137,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private Task CompleteSnapshot()
     {
         return services.Gate.EnsureCanEdit()
-            ? Mutate(CompleteOrderAsync)
+            ? Mutate(CompleteSnapshotAsync)
             : Task.CompletedTask;
     }
 

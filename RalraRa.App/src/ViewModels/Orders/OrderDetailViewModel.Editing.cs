@@ -13,10 +13,10 @@ namespace RalraRa.App.ViewModels.Orders;
 
 public sealed partial class OrderDetailViewModel : ObservableObject
 {
-    public async Task EditPricingAsync()
+    public async Task AddAdvancePaymentAsync()
     {
-        var payments = Balance();
-        var missingAdvance = payments.ExpectedAdvance(Percent()) - payments.AdvancePaid;
+        var balance = Balance();
+        var missingAdvance = balance.ExpectedAdvance(Percent()) - balance.AdvancePaid;
         // A full-advance suggestion is offered only for an open order with no advance payment yet,
         // an unpaid shortfall, and an advance percent below 100.
         var suggestFullAdvance = Order.Status != OrderStatus.Completed && !this.payments.Any(p => p.IsAdvance) && missingAdvance > 0 && Percent() < 100;
@@ -24,8 +24,8 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // otherwise the missing advance or the remaining balance, and no default when nothing is
         // owed.
         decimal? initialAmount = Order.Status == OrderStatus.Completed
-            ? payments.Paid > 0 ? -payments.Paid : (decimal?)null
-            : suggestFullAdvance ? missingAdvance : payments.Remaining > 0 ? payments.Remaining : (decimal?)null;
+            ? balance.Paid > 0 ? -balance.Paid : (decimal?)null
+            : suggestFullAdvance ? missingAdvance : balance.Remaining > 0 ? balance.Remaining : (decimal?)null;
         var editor = new PaymentEditorViewModel(Loc, Order, null, pricingData.Rates, initialAmount, suggestFullAdvance);
         // Saving records the payment and the debit together through SettleCustomerAsync.
         editor.SetSaveHandler(() => SavePaymentAsync(editor));
@@ -35,7 +35,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         await RefreshAsync(null);
     }
 
-    public async Task CompleteOrderAsync()
+    public async Task CompleteSnapshotAsync()
     {
         var update = await services.Snapshots.PrepareCompletionAsync(Order.Id);
 

@@ -97,8 +97,8 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         if (extra.IsQuantityManual && extra.AutoQuantity is { } automatic && automatic != extra.Quantity)
             notes.Add(Loc.Format(Keys.OrderExtraCalculatedQuantity, FormatQuantity(automatic)));
         if (extra.IsPriceManual)
-            notes.Add(extra.CatalogPrice is { } catalog
-                ? Loc.Format(Keys.OrderExtraCatalogPrice, OrderFormat.Amount(Loc, catalog))
+            notes.Add(extra.CatalogPrice is { } catalogPrice
+                ? Loc.Format(Keys.OrderExtraCatalogPrice, OrderFormat.Amount(Loc, catalogPrice))
                 : Loc[Keys.OrderExtraNotPricedYet]);
         return notes.Count > 0 ? string.Join(LineJoiner, notes) : null;
     }
@@ -140,9 +140,9 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         if (target < 0 || target >= list.Length)
             return Task.CompletedTask;
         // Positions are the list's order, so moving the row moves its position.
-        var (a, b) = (extra.Position, list[target].Position);
-        list[target].Position = a;
-        extra.Position = b;
+        var (extraPosition, targetPosition) = (extra.Position, list[target].Position);
+        list[target].Position = extraPosition;
+        extra.Position = targetPosition;
         return Task.CompletedTask;
     });
 
@@ -158,9 +158,8 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
     private OrderExtraEditorViewModel BuildExtraEditor(OrderExtra? extra, OrderItem? item)
     {
-        var rows = Order.OrderedItems.ToList();
         var editor = new OrderExtraEditorViewModel(
-            Loc, extra, item, rows, pricingData.Extras,
+            Loc, extra, item, Order.OrderedItems.ToList(), pricingData.Extras,
             ApplyExtraPricing,
             Order.Currency);
         // The save handler always reports success, so closing the editor only depends on
@@ -198,9 +197,9 @@ public sealed partial class OrderDetailViewModel : ObservableObject
             return true;
 
         // An order without manual amounts needs no rate.
-        var priced = Order.HasManualAmounts;
+        var hasManualAmounts = Order.HasManualAmounts;
         // A rate for both currencies is required only when the order has manual amounts.
-        var canChange = !priced || pricingData.Rates.HasRate(from) && pricingData.Rates.HasRate(currency);
+        var canChange = !hasManualAmounts || pricingData.Rates.HasRate(from) && pricingData.Rates.HasRate(currency);
         // Recorded payments block the change even when a rate exists, and the rate error is then
         // not shown.
         if (payments.Count > 0)
@@ -215,7 +214,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         {
             // Only orders with manual amounts need confirmation before their amounts are
             // converted.
-            if (!priced || services.Dialogs.Confirm(Loc.Format(Keys.OrderCurrencyNoticeKeepAmounts, from, currency)))
+            if (!hasManualAmounts || services.Dialogs.Confirm(Loc.Format(Keys.OrderCurrencyNoticeKeepAmounts, from, currency)))
             {
                 if (Order.ChangeCurrency(currency, pricingData.Rates))
                 {

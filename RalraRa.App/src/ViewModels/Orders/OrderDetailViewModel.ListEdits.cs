@@ -89,11 +89,11 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
         // The ToList snapshot is taken before any move runs, because Move reorders the owning list
         // and ReloadAsync rebuilds the order while the loop is still going.
-        foreach ((OrderExtra extra, OrderItem? owner) in this.ExtraIndex().Where(l => l.Item1.Id == extraId).ToList())
+        foreach ((OrderExtra extra, OrderItem? owner) in this.ExtraIndex().Where(l => l.Extra.Id == extraId).ToList())
             await move(extra, owner);
     }
 
-    private Option<Currency>? FindCur(Currency code)
+    private Option<Currency>? FindCurrency(Currency code)
     {
         // The cast picks the IEnumerable overload of the project's FirstOrDefault. A currency not
         // in the list gives null.
@@ -105,14 +105,14 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         return row => row.Payment.Id == paymentId;
     }
 
-    private async Task AddPayReal()
+    private async Task AddPaymentAsync()
     {
         if (this.TermsError.Length > 0 || !this.services.Gate.CanWrite)
             return;
         PaymentEditorViewModel editor = new PaymentEditorViewModel(
             this.Loc,
             this.Order,
-            (OrderPayment?) null,
+            null,
             this.pricingData.Rates);
         editor.SetSaveHandler(() => this.SavePaymentAsync(editor));
         if (!this.services.Dialogs.ShowEditor(editor))
@@ -167,7 +167,7 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         }
     }
 
-    private async Task Void(PaymentRow row)
+    private async Task VoidPayAsync(PaymentRow row)
     {
         IReadOnlyList<ValidationError> validationErrorList = PaymentRules.CanVoid(row.Payment, Keys.CannotVoidPayment);
         if (validationErrorList != null && validationErrorList.Count > 0)

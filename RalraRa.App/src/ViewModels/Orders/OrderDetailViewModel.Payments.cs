@@ -125,9 +125,8 @@ public sealed partial class OrderDetailViewModel
                 payment.VoidReason ?? string.Empty);
         if (!payment.IsPrinted)
             return string.Empty;
-        var printed = Loc.Format(Keys.PaymentPrintedNotice,
+        return Loc.Format(Keys.PaymentPrintedNotice,
             payment.PrintedAtUtc!.Value.ToLocalTime().ToString(DateTimeFormats.Date, Loc.Culture));
-        return printed;
     }
 
     /// <summary>The notice with the amount paid so far, or null before anything is paid.</summary>
@@ -143,7 +142,7 @@ public sealed partial class OrderDetailViewModel
 
     [RelayCommand]
     private Task AddAdvanceAsync()
-        => services.Gate.EnsureCanEdit() ? Mutate(EditPricingAsync) : Task.CompletedTask;
+        => services.Gate.EnsureCanEdit() ? Mutate(AddAdvancePaymentAsync) : Task.CompletedTask;
 
     [RelayCommand(CanExecute = nameof(HasSelectedPayment))]
     private Task EditPaymentAsync()
@@ -152,7 +151,7 @@ public sealed partial class OrderDetailViewModel
     [RelayCommand(CanExecute = nameof(HasSelectedPayment))]
     private Task VoidPaymentAsync()
         => SelectedPayment is { } selected && services.Gate.EnsureCanEdit()
-            ? Mutate(() => Void(selected))
+            ? Mutate(() => VoidPayAsync(selected))
             : Task.CompletedTask;
 
     [RelayCommand(CanExecute = nameof(HasSelectedPayment))]

@@ -16,7 +16,7 @@ public sealed record CustomerBalanceText(string Short, string Detail)
         string detail = string.Join(Environment.NewLine, balances.Select(c => Detail(c)));
         return new CustomerBalanceText(shortText, detail);
 
-        string Amt(decimal m, Currency cur) => OrderFormat.Money(loc, m, cur);
+        string Money(decimal amount, Currency currency) => OrderFormat.Money(loc, amount, currency);
 
         string Short(CustomerBalance c)
         {
@@ -24,11 +24,11 @@ public sealed record CustomerBalanceText(string Short, string Detail)
             // positive amount, e.g. -150 shows as 150.
             if (c.Balance < 0)
             {
-                return loc.Format("Customer_Debt", Amt(-c.Balance, c.Currency));
+                return loc.Format("Customer_Debt", Money(-c.Balance, c.Currency));
             }
             if (c.Balance > 0)
             {
-                return loc.Format("Customer_Credit", Amt(c.Balance, c.Currency));
+                return loc.Format("Customer_Credit", Money(c.Balance, c.Currency));
             }
             // The zero case passes the currency itself, not a formatted amount.
             return loc.Format("Customer_Settled", c.Currency);
@@ -36,6 +36,6 @@ public sealed record CustomerBalanceText(string Short, string Detail)
 
         // Each detail line ends with that currency's short line.
         string Detail(CustomerBalance c) =>
-            loc.Format("Customer_BalanceDetail", Amt(c.Due, c.Currency), Amt(c.Paid, c.Currency), Short(c));
+            loc.Format("Customer_BalanceDetail", Money(c.Due, c.Currency), Money(c.Paid, c.Currency), Short(c));
     }
 }

@@ -19,13 +19,13 @@ public sealed partial class CustomerEditorViewModel : EditorViewModel
         // A null existing means a new customer, so the fields start from a blank Customer;
         // optional fields are normalized from null to empty so validation and bindings never see
         // null.
-        var c = existing ?? new Customer();
-        Name = c.Name;
-        Phone = c.Phone ?? string.Empty;
-        Email = c.Email ?? string.Empty;
-        Address = c.Address ?? string.Empty;
-        TaxId = c.TaxId ?? string.Empty;
-        Note = c.Note ?? string.Empty;
+        var customer = existing ?? new Customer();
+        Name = customer.Name;
+        Phone = customer.Phone ?? string.Empty;
+        Email = customer.Email ?? string.Empty;
+        Address = customer.Address ?? string.Empty;
+        TaxId = customer.TaxId ?? string.Empty;
+        Note = customer.Note ?? string.Empty;
         // Called after all fields are set so the initial values are not counted as user edits.
         EndInitialization();
     }

@@ -180,9 +180,9 @@ public sealed partial class PaymentEditorViewModel : EditorViewModel
         var rate = ParseNumber(Rate);
         // Zero or negative rates, or unreadable fields, show nothing rather than a misleading
         // converted figure.
-        ConversionText = amount is not { } value || rate is not { } chosen || chosen <= 0m
+        ConversionText = amount is not { } amountValue || rate is not { } rateValue || rateValue <= 0m
             ? string.Empty
-            : Loc.Format(JgGelol.ti.gx(), OrderFormat.Money(Loc, PriceRounding.Round(value * chosen), orderCurrency));
+            : Loc.Format(JgGelol.ti.gx(), OrderFormat.Money(Loc, PriceRounding.Round(amountValue * rateValue), orderCurrency));
     }
 
     private static decimal? ParseNumber(string text) => DecimalParser.TryParse(text, out var value) ? value : null;

@@ -36,7 +36,7 @@ public sealed partial class PaymentReportViewModel : ObservableObject
         To = today;
     }
 
-    private Loc Strings => orderServices.Loc;
+    private Loc Loc => orderServices.Loc;
 
     [ObservableProperty]
     private DateTime? from;
@@ -88,7 +88,7 @@ public sealed partial class PaymentReportViewModel : ObservableObject
             {
                 // An inverted range clears both tables and shows a message instead of querying, so
                 // stale rows from an earlier range never stay visible.
-                SummaryText = Strings[Keys.OrdReportFromAfterTo];
+                SummaryText = Loc[Keys.OrdReportFromAfterTo];
                 OnPropertyChanged(nameof(HasItems));
                 return;
             }
@@ -101,17 +101,17 @@ public sealed partial class PaymentReportViewModel : ObservableObject
                 OrderPayment payment = row.Payment;
                 Items.Add(new PaymentReportItem(
                     row,
-                    payment.Date.ToString(DateTimeFormats.Date, Strings.Culture),
+                    payment.Date.ToString(DateTimeFormats.Date, Loc.Culture),
                     row.CustomerName,
-                    Strings.EnumText(payment.Method),
-                    OrderFormat.Money(Strings, payment.Amount, payment.Currency),
+                    Loc.EnumText(payment.Method),
+                    OrderFormat.Money(Loc, payment.Amount, payment.Currency),
                     payment.Rate is null
                         ? string.Empty
-                        : OrderFormat.Money(Strings, payment.OrderAmount, row.OrderCurrency),
+                        : OrderFormat.Money(Loc, payment.OrderAmount, row.OrderCurrency),
                     payment.IsVoided
-                        ? Strings.Format(
+                        ? Loc.Format(
                             Keys.OrdReportVoided,
-                            payment.VoidedOn?.ToString(DateTimeFormats.Date, Strings.Culture) ?? string.Empty,
+                            payment.VoidedOn?.ToString(DateTimeFormats.Date, Loc.Culture) ?? string.Empty,
                             payment.VoidReason ?? string.Empty)
                         : string.Empty));
             }
@@ -123,20 +123,20 @@ public sealed partial class PaymentReportViewModel : ObservableObject
                 // Rows with a method are per currency and method; a row without one is the
                 // currency total, flagged by the last argument.
                 string label = total.Method is { } method
-                    ? $"{total.Currency} · {Strings.EnumText(method)} ({total.Count})"
-                    : Strings.Format(Keys.OrdPaymentTotal, total.Currency, total.Count);
+                    ? $"{total.Currency} · {Loc.EnumText(method)} ({total.Count})"
+                    : Loc.Format(Keys.OrdPaymentTotal, total.Currency, total.Count);
                 Totals.Add(new PaymentTotalItem(
                     label,
-                    OrderFormat.Money(Strings, total.Received, total.Currency),
-                    OrderFormat.Money(Strings, total.Refunded, total.Currency),
-                    OrderFormat.Money(Strings, total.Net, total.Currency),
+                    OrderFormat.Money(Loc, total.Received, total.Currency),
+                    OrderFormat.Money(Loc, total.Refunded, total.Currency),
+                    OrderFormat.Money(Loc, total.Net, total.Currency),
                     total.Method is null));
             }
 
             int voided = rows.Count(static r => r.Payment.IsVoided);
             SummaryText = rows.Count == 0
-                ? Strings[Keys.OrdReportEmpty]
-                : Strings.Format(Keys.OrdReportSummary, rows.Count, voided);
+                ? Loc[Keys.OrdReportEmpty]
+                : Loc.Format(Keys.OrdReportSummary, rows.Count, voided);
             OnPropertyChanged(nameof(HasItems));
         }
         finally
@@ -184,8 +184,8 @@ public sealed partial class PaymentReportViewModel : ObservableObject
         DateOnly start = DateOnly.FromDateTime(from);
         DateOnly end = DateOnly.FromDateTime(to);
         string? path = orderServices.Dialogs.PickSaveFile(
-            Strings[Keys.OrdReportDlgTitle],
-            Strings.Format(Keys.OrdReportFileName, start.ToString(DateTimeFormats.Iso), end.ToString(DateTimeFormats.Iso)) +
+            Loc[Keys.OrdReportDlgTitle],
+            Loc.Format(Keys.OrdReportFileName, start.ToString(DateTimeFormats.Iso), end.ToString(DateTimeFormats.Iso)) +
             Keys.OrdReportFileExt,
             null);
         if (path is null)
@@ -211,15 +211,15 @@ public sealed partial class PaymentReportViewModel : ObservableObject
             await using (FileStream stream = File.Create(path))
             {
                 PaymentReportWorkbook.Write(
-                    stream, periodRows, start, end, companyName, Strings.Culture,
+                    stream, periodRows, start, end, companyName, Loc.Culture,
                     orderServices.Licence.Current.IsTrial());
             }
 
-            orderServices.Dialogs.ShowInfo(Strings.Format(Keys.OrdReportSaved, path));
+            orderServices.Dialogs.ShowInfo(Loc.Format(Keys.OrdReportSaved, path));
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
-            orderServices.Dialogs.ShowError(Strings.Format(Keys.CustErrSaveFile, e.Message));
+            orderServices.Dialogs.ShowError(Loc.Format(Keys.CustErrSaveFile, e.Message));
         }
     }
 

@@ -31,7 +31,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
         // Eleven years, newest first: next year down to nine years back, e.g. 2017 to 2027 when
         // today is in 2026.
         Years = Enumerable.Range(today.Year - 9, 11).Reverse().ToList();
-        Months = Enumerable.Range(1, 12).Select(Option).ToList();
+        Months = Enumerable.Range(1, 12).Select(MonthOption).ToList();
         SelectedPeriodKind = PeriodKinds[0];
         SelectedBasis = Bases[0];
         SelectedYear = today.Year;
@@ -223,7 +223,7 @@ public sealed partial class ProfitReportViewModel : ObservableObject
             Customers.Add(Total(customer.CustomerName, customer.Currency, customer.Sum));
 
         foreach (var system in result.Systems)
-            Systems.Add(Total(System(system.System), system.Currency, system.Sum));
+            Systems.Add(Total(SystemLabel(system.System), system.Currency, system.Sum));
 
         // Month rows also carry the net payments for that month next to the profit figures.
         foreach (var month in result.Months)
@@ -332,9 +332,9 @@ public sealed partial class ProfitReportViewModel : ObservableObject
         ? amount.ToString(DateTimeFormats.Decimal2, Loc.Culture) + DateTimeFormats.Percent
         : Keys.Items.ProfitUnknown;
 
-    private Option<int> Option(int month) => new(month, MonthName(month));
+    private Option<int> MonthOption(int month) => new(month, MonthName(month));
 
-    private string System(ProfitSystemKey key) => key.Kind switch
+    private string SystemLabel(ProfitSystemKey key) => key.Kind switch
     {
         ProfitSystemKind.System => key.Code,
         ProfitSystemKind.OrderLines => Loc[Keys.Items.ProfitAssembly],

@@ -112,7 +112,7 @@ public sealed partial class AddToOrderEditorViewModel : CustomerChoiceEditorView
             errors.NotNull(nameof(SelectedOrder), SelectedOrder);
         }
 
-        errors.Required(nameof(Name), Name, 200);
+        errors.Required(nameof(Name), Name, OrderItem.NameMaxLength);
         // This uses the same quantity rules as the item editor, so both dialogs accept the same
         // values.
         OrderItemEditorViewModel.ValidateQuantity(errors, nameof(Quantity), Quantity);

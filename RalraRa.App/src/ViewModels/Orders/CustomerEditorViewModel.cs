@@ -64,7 +64,7 @@ public sealed partial class CustomerEditorViewModel : EditorViewModel
     protected override void Validate(ErrorCollector errors)
     {
         // Name is the only required field; the limit of 200 matches Address.
-        errors.Required(nameof(Name), Name, 200);
+        errors.Required(nameof(Name), Name, Customer.NameMaxLength);
         errors.MaxLength(nameof(Phone), Phone, 100);
         errors.MaxLength(nameof(Address), Address, 200);
         errors.MaxLength(nameof(TaxId), TaxId, 100);

@@ -144,13 +144,13 @@ public sealed partial class OrderItemEditorViewModel : EditorViewModel
         => DecimalParser.TryParse(text, out var value)
             && value == decimal.Truncate(value)
             && value >= 1
-            && value <= 10_000m
+            && value <= OrderItem.MaxQuantity
                 ? (int)value
                 : null;
 
     protected override void Validate(ErrorCollector errors)
     {
-        errors.Required(nameof(Name), Name, 200);
+        errors.Required(nameof(Name), Name, OrderItem.NameMaxLength);
         errors.MaxLength(nameof(Note), Note, 500);
         // The price is checked against 0 to 1 000 000.
         errors.Number(nameof(FixedPrice), FixedPrice, 0m, 1_000_000m, false, false);
@@ -162,7 +162,7 @@ public sealed partial class OrderItemEditorViewModel : EditorViewModel
     {
         // The range check allows fractions, so a whole number is checked separately. Number gives
         // no value when the text already failed, which avoids a second error.
-        if (errors.Number(property, text, 1m, 10_000m, false, true) is { } value
+        if (errors.Number(property, text, 1m, OrderItem.MaxQuantity, false, true) is { } value
             && value != decimal.Truncate(value))
         {
             errors.Add(property, Keys.Validation_WholeNumber);

@@ -149,7 +149,7 @@ public sealed partial class PaymentEditorViewModel : EditorViewModel
         var amount = errors.Number(JgGelol.ti.CN(), Amount, -MaxAmount, MaxAmount);
         if (IsRateNeeded)
             errors.Number(JgGelol.ti.Cn(), Rate, 0m, 1_000_000m, true);
-        errors.MaxLength(JgGelol.ti.s(), Note, 500);
+        errors.MaxLength(JgGelol.ti.s(), Note, OrderPayment.NoteMaxLength);
 
         // Core checks run only once the amount reads and the rate has no error of its own, so the
         // same field is not reported twice.

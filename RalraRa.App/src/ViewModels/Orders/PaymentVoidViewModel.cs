@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using RalraRa.App.Localization;
 using RalraRa.App.ViewModels.Common;
+using RalraRa.Core.Payments;
 
 using JgGelol = jg;
 
@@ -32,5 +33,5 @@ public sealed partial class PaymentVoidViewModel : EditorViewModel
     /// <summary>
     /// A reason is required and limited to 500 characters, the same limit as a payment note.
     /// </summary>
-    protected override void Validate(ErrorCollector errors) => errors.Required(JgGelol.ti.Cp(), Reason, 500);
+    protected override void Validate(ErrorCollector errors) => errors.Required(JgGelol.ti.Cp(), Reason, OrderPayment.VoidReasonMaxLength);
 }

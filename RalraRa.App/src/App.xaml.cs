@@ -36,7 +36,7 @@ public partial class App : Application
             return;
         }
 
-        // ERR-005: готовность диска данных и БД проверяется один раз при старте.
+        // Готовность диска данных и БД проверяется один раз при старте.
         var databaseExisted = File.Exists(AppPaths.DatabaseFile);
         _services = BuildServices(databaseExisted).BuildServiceProvider();
         var dialogService = _services.GetRequiredService<IDialogService>();
@@ -45,7 +45,7 @@ public partial class App : Application
         // message below is localized.
         Loc.Instance.SetLanguage(settingsService.Current.Language);
 
-        // Резервная копия — до любых изменений схемы (п. 5.9.4.17) с ротацией (п. 5.9.5.3).
+        // Резервная копия — до любых изменений схемы, с ротацией.
         IReadOnlyList<string> ordersWithoutSnapshot;
         try
         {
@@ -77,7 +77,7 @@ public partial class App : Application
             dialogService.ShowError(Loc.Instance.Format(App_Resources.LegacyOrderWithoutSnapshot, message));
         }
 
-        // Предоставление возможности активации (п. 5.4.3.1.11).
+        // Предоставление возможности активации.
         if (!licence.IsValid())
         {
             var reason = _services.GetRequiredService<LicenceMessages>().ReasonMessage(licence);
@@ -129,7 +129,7 @@ public partial class App : Application
 
     private void OnUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
     {
-        // Попытка изменения данных без активной лицензии отклоняется отдельно от прочих ошибок (п. 5.4.3.1.9).
+        // Попытка изменения данных без активной лицензии отклоняется отдельно от прочих ошибок.
         var blocked = FindBlockedWrite(e.Exception);
         // A blocked write is shown with its own message and is not written to the error log.
         if (blocked is not null)
@@ -139,7 +139,7 @@ public partial class App : Application
             return;
         }
 
-        // ERR-001: защитная сеть — сообщение без технических деталей, детали только в журнал.
+        // Защитная сеть — сообщение без технических деталей, детали только в журнал.
         ErrorLog.Write(e.Exception);
         var message = Loc.Instance.Format(App_Resources.UnexpectedError, e.Exception.Message);
         // If the dialog service itself fails, a plain MessageBox still gets the message to the

@@ -111,7 +111,7 @@ public partial class App : Application
         // check never diverge.
         services.AddSingleton<IDataWriteGate>(provider => provider.GetRequiredService<LicenceGate>());
         services.AddRalraRaData(AppPaths.DatabaseFile);
-        services.AddSingleton<RalraRa.App.ViewModels.Catalog.CatalogServices>();
+        services.AddSingleton<CatalogServices>();
         services.AddSingleton<Navigator>();
         services.AddSingleton<PdfExportService>();
         services.AddSingleton<OrderServices>();

@@ -47,7 +47,7 @@ public sealed class WpfDialogService : IDialogService
         {
             try
             {
-                System.Windows.Clipboard.SetText(text);
+                Clipboard.SetText(text);
                 return true;
             }
             catch (System.Runtime.InteropServices.COMException)
@@ -97,7 +97,7 @@ public sealed class WpfDialogService : IDialogService
 
             return true;
         }
-        catch (Exception ex) when (ex is System.ComponentModel.Win32Exception or InvalidOperationException or FileNotFoundException)
+        catch (Exception ex) when (ex is Win32Exception or InvalidOperationException or FileNotFoundException)
         {
             ErrorLog.Write(ex);
             return false;
@@ -131,6 +131,6 @@ public sealed class WpfDialogService : IDialogService
 
     /// <summary>Вікно-власник: активне, інакше головне; без застосунку — null.</summary>
     private static Window? OwnerWindow() =>
-        (System.Windows.Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive) as Window)
-        ?? System.Windows.Application.Current?.MainWindow;
+        Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive)
+        ?? Application.Current?.MainWindow;
 }

@@ -5,7 +5,7 @@ namespace RalraRa.App.ViewModels;
 
 public sealed record LanguageOption(string Code, string DisplayName)
 {
-    public static IReadOnlyList<LanguageOption> All(RalraRa.App.Localization.Loc loc)
+    public static IReadOnlyList<LanguageOption> All(Loc loc)
     {
         ArgumentNullException.ThrowIfNull(loc);
         // Builds one option per code in AppLanguages.All, keeping that order; the display name

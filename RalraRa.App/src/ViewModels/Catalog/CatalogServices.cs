@@ -12,7 +12,7 @@ namespace RalraRa.App.ViewModels.Catalog;
 /// adding a new shared service doesn't require touching every window's constructor.
 /// </summary>
 public sealed record CatalogServices(
-    RalraRa.App.Localization.Loc Loc,
+    Loc Loc,
     IDbContextFactory<RalraRaDbContext> Db,
     IDialogService Dialogs,
     LicenceGate Gate);

@@ -27,7 +27,7 @@ public sealed class ExtrasTabViewModel : MaterialTabViewModel<Extra>
     protected override bool Matches(Extra item, string search)
         => Contains(item.Code, search) || Contains(item.Name, search);
 
-    protected override Task<IReadOnlyList<Data.Services.OrderUse>> FindOrdersAsync(Extra item)
+    protected override Task<IReadOnlyList<OrderUse>> FindOrdersAsync(Extra item)
         => Usage.FindExtraOrdersAsync(item.Code);
 
     protected override Task RenameAsync(RalraRaDbContext db, string oldCode, string newCode)

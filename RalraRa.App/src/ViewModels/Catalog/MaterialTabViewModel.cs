@@ -55,11 +55,11 @@ public abstract class MaterialTabViewModel<T> : CatalogTabViewModel<T>
     protected virtual string ArchiveAskKey => "Catalog_ArchiveAsk";
 
     protected virtual Task<IReadOnlyList<string>> OtherUsesAsync(T item)
-        => Task.FromResult<IReadOnlyList<string>>(System.Array.Empty<string>());
+        => Task.FromResult<IReadOnlyList<string>>(Array.Empty<string>());
 
     // Описания изменений для диалога подтверждения правки.
     protected virtual IEnumerable<string> Changes(T existing, T edited)
-        => System.Array.Empty<string>();
+        => Array.Empty<string>();
 
     protected virtual string? ArchiveNote(T item) => null;
 
@@ -123,7 +123,7 @@ public abstract class MaterialTabViewModel<T> : CatalogTabViewModel<T>
         // A new material has no orders yet, so the lookup runs only for an existing one; it runs
         // once, before the form opens.
         var orders = existing is null
-            ? System.Array.Empty<OrderUse>()
+            ? Array.Empty<OrderUse>()
             : await FindOrdersAsync(existing);
 
         await EditWithAsync(

@@ -77,7 +77,7 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
 
         // A new bar starts with a zero price in euros, so the currency and price unit pickers
         // always have a value to select.
-        var source = existing ?? new Reinforcement { Price = Money.Zero(global::RalraRa.Core.Pricing.Currency.EUR) };
+        var source = existing ?? new Reinforcement { Price = Money.Zero(Currency.EUR) };
         Code = source.Code;
         Name = source.Name;
         // New bars show blank number fields rather than zeros; a bar that already exists shows its

@@ -67,7 +67,7 @@ public partial class ConstructorView : UserControl
         Surface.InvalidateVisual();
     }
 
-    private void OnDrawingInvalidated(object? sender, System.EventArgs e) => Surface.InvalidateVisual();
+    private void OnDrawingInvalidated(object? sender, EventArgs e) => Surface.InvalidateVisual();
 
     private void OnPaintSurface(object? sender, SKPaintSurfaceEventArgs e)
     {

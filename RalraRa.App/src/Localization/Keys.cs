@@ -81,7 +81,7 @@ public class Keys
 
     // ── Catalog ──
     public const string CatalogSaveFailed = "Catalog_SaveFailed";
-    public const string CatalogSystemClosingLocked = "Catalog_SystemKindUsed";
+    public const string CatalogSystemKindLocked = "Catalog_SystemKindUsed";
     public const string CatalogSystemCodeChangeConfirm = "Catalog_RenameAsk";
     public const string CatalogSystemCodeChangeDetail = "Catalog_ChangeCode";
     public const string SnapshotReleased = "Catalog_SnapshotsResynchronized";
@@ -110,17 +110,17 @@ public class Keys
     public const string CatalogRuleRemove = "Confirm_Delete";
     public const string GlazingRangeFormat = "Editor_Glazing_Range";
     public const string GlazingRuleGaps = "Editor_Glazing_Gaps";
-    public const string FrameProfile = "Rule_WholeOpening";
+    public const string WholeOpening = "Rule_WholeOpening";
     public const string ValidationCodeExists = "Validation_CodeTaken";
     public const string ArticleExists = "Validation_CodeTaken";
     public const string CodeMustBeUnique = "Validation_CodeTaken";
     public const string CatalogCodeDuplicate = "Validation_CodeTaken";
     public const string ExistsInSystem = "Validation_CodeTakenInSystem";
     public const string MustBeInteger = "Validation_WholeNumber";
-    public const string BladeMustBeInteger = "Validation_WholeNumber";
+    public const string HingeCountMustBeInteger = "Validation_WholeNumber";
     public const string Validation_WholeNumber = "Validation_WholeNumber";
     public const string WeightRequired = "Validation_WeightRequiredForPerKg";
-    public const string UnitCountHasNoPrice = "Validation_WeightRequiredForPerKg";
+    public const string WeightRequiredForPerKg = "Validation_WeightRequiredForPerKg";
     public const string ChooseColorForPrice = "Validation_ChooseColor";
     public const string InvalidPriceError = "Validation_NotANumber";
     public const string ErrValueInvalid = "Validation_NotANumber";
@@ -133,7 +133,7 @@ public class Keys
     public const string ReinforcementLeave = "Catalog_ReinforcementKeep";
     public const string ReinforcementRecalculate = "Catalog_ReinforcementMove";
     public const string ReinforcementRecalculateConfirm = "Catalog_ReinforcementRecalculateAsk";
-    public const string CatalogDoorGlazingBanned = "Validation_Glazing_NoBeadOnCurtainWall";
+    public const string CurtainWallBeadBanned = "Validation_Glazing_NoBeadOnCurtainWall";
 
     // ── Constructor ──
     public const string ConstructorStulpPassiveFirst = "Constructor_StulpPassiveLeft";

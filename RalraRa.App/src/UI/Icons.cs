@@ -4,7 +4,7 @@ namespace RalraRa.App.UI;
 public static class Icons
 {
     public const string Customers = "\uE716";
-    public const string CatalogCeninik = "\uE8F1";
+    public const string Catalog = "\uE8F1";
     public const string Constructor = "\uE80A";
     public const string Cutting = "\uE8C6";
 }

@@ -57,7 +57,7 @@ public sealed partial class CatalogViewModel : PageViewModel
 
     public override string TitleKey => Lang.CatalogTitle;
 
-    public override string IconGlyph => RalraRa.App.UI.Icons.CatalogCeninik;
+    public override string IconGlyph => RalraRa.App.UI.Icons.Catalog;
 
     public IReadOnlyList<CatalogTabViewModel> Tabs { get; }
 

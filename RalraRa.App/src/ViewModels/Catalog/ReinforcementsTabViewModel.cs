@@ -148,7 +148,7 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
         // weight could not be read, so only the number error is shown then.
         if (SelectedPriceUnit.Value == PriceUnit.PerKg && weight is <= 0)
         {
-            errors.Add(nameof(WeightKgPerM), Tr.UnitCountHasNoPrice);
+            errors.Add(nameof(WeightKgPerM), Tr.WeightRequiredForPerKg);
         }
     }
 

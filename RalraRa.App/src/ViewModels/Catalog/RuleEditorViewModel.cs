@@ -84,7 +84,7 @@ public sealed partial class RuleEditorViewModel : EditorViewModel
     /// первым идёт пустой вариант.</summary>
     public IReadOnlyList<Option<int?>> TargetOptions =>
         ProfileRuleValidator.TargetOptional(SelectedKind!.Value)
-            ? [new(null, Loc[UiKeys.FrameProfile]), .. Refs(ProfileRuleValidator.AllowedTargetRoles(SelectedKind.Value))]
+            ? [new(null, Loc[UiKeys.WholeOpening]), .. Refs(ProfileRuleValidator.AllowedTargetRoles(SelectedKind.Value))]
             : Refs(ProfileRuleValidator.AllowedTargetRoles(SelectedKind.Value));
 
     public bool RequiresTarget => ProfileRuleValidator.RequiresTarget(SelectedKind!.Value);

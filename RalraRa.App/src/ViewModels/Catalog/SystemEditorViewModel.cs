@@ -327,7 +327,7 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
         var hinges = errors.Number(nameof(DoorHingeCount), DoorHingeCount, 0, 10);
         // Number accepts fractions, so a count like 2.5 is rejected here. ApplyTo casts with
         // (int), which would truncate 2.5 to 2 if this check were skipped.
-        if (hinges is { } n && n != decimal.Truncate(n)) errors.Add(nameof(DoorHingeCount), Loc.T.BladeMustBeInteger);
+        if (hinges is { } n && n != decimal.Truncate(n)) errors.Add(nameof(DoorHingeCount), Loc.T.HingeCountMustBeInteger);
         errors.Number(nameof(SashHandleHeightPercent), SashHandleHeightPercent, 0, 100);
         errors.Number(nameof(DoorHandleHeightMm), DoorHandleHeightMm, 0, 3000);
         Range(errors, nameof(MinSashWidthMm), MinSashWidthMm, MaxSashWidthMm);
@@ -339,7 +339,7 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
         // Curtain wall systems may not keep glazing rows that use a bead. Switching an existing
         // system to a curtain wall with such rows blocks saving.
         if (SelectedSystemKind!.Value == SystemKind.CurtainWall && GlazingRows.Any(a => a.BeadProfileId is not null))
-            errors.Add(nameof(SelectedSystemKind), Loc.T.CatalogDoorGlazingBanned);
+            errors.Add(nameof(SelectedSystemKind), Loc.T.CurtainWallBeadBanned);
     }
 
     private static void Range(ErrorCollector errors, string label, string? min, string? max)

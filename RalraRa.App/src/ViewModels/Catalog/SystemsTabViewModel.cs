@@ -147,7 +147,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
                 }
             },
             confirm: () =>
-                ConfirmSystemClosingChanges(existing, editor.SelectedSystemKind!.Value, orderUses)
+                ConfirmSystemKindChange(existing, editor.SelectedSystemKind!.Value, orderUses)
                 && ConfirmSystemCodeChange(existing, editor.Code.Trim(),
                     orderUses.Where(o => o.IsAffected).ToList()));
     }
@@ -167,7 +167,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
     /// <summary>
     /// A change of the system kind is refused while recalculated orders use the system.
     /// </summary>
-    private bool ConfirmSystemClosingChanges(ProfileSystem? existing, SystemKind kind,
+    private bool ConfirmSystemKindChange(ProfileSystem? existing, SystemKind kind,
         IReadOnlyList<OrderUse> orderUses)
     {
         // Only recalculated orders block a kind change; orders that are merely affected do not.
@@ -178,7 +178,7 @@ public sealed class SystemsTabViewModel(CatalogServices services)
             return true;
         }
 
-        Services.Dialogs.ShowInfo(Loc.Format(Keys.CatalogSystemClosingLocked, existing.Code,
+        Services.Dialogs.ShowInfo(Loc.Format(Keys.CatalogSystemKindLocked, existing.Code,
             ProfileChangeMessages.FormatOrderUses(Loc, locked)));
         return false;
     }

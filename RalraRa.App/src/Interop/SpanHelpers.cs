@@ -8,13 +8,13 @@ namespace RalraRa.App.Interop {
     /// </summary>
     internal static class SpanHelpers {
         /// <summary>
-        /// The caller must keep n elements of T within the storage of b.
+        /// The caller must keep length elements of T within the storage of source.
         /// </summary>
-        internal static ReadOnlySpan<T> AsSpan<S, T>(in S b, int n) where S:unmanaged where T:unmanaged => MemoryMarshal.CreateReadOnlySpan(in Unsafe.As<S,T>(ref Unsafe.AsRef(in b)),n);
+        internal static ReadOnlySpan<T> AsSpan<S, T>(in S source, int length) where S:unmanaged where T:unmanaged => MemoryMarshal.CreateReadOnlySpan(in Unsafe.As<S,T>(ref Unsafe.AsRef(in source)),length);
 
         /// <summary>
-        /// The index is not checked, so n must stay within the storage behind s.
+        /// The index is not checked, so index must stay within the storage behind source.
         /// </summary>
-        internal static ref T ElementAt<S,T>(ref S s,int n) => ref Unsafe.Add<T>(ref Unsafe.As<S,T>(ref s),n);
+        internal static ref T ElementAt<S,T>(ref S source,int index) => ref Unsafe.Add<T>(ref Unsafe.As<S,T>(ref source),index);
     }
 }

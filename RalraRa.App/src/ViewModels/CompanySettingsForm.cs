@@ -106,13 +106,13 @@ public sealed partial class CompanySettingsForm : EditorViewModel
     public void ApplyTo(CompanySettings entity)
     {
         entity.Name = Name.Trim();
-        entity.TaxId = Blank(TaxId);
-        entity.Address = Blank(Address);
-        entity.Phone = Blank(Phone);
-        entity.Email = Blank(Email);
-        entity.Website = Blank(Website);
-        entity.BankName = Blank(BankName);
-        entity.Iban = Blank(Iban);
+        entity.TaxId = NullIfBlank(TaxId);
+        entity.Address = NullIfBlank(Address);
+        entity.Phone = NullIfBlank(Phone);
+        entity.Email = NullIfBlank(Email);
+        entity.Website = NullIfBlank(Website);
+        entity.BankName = NullIfBlank(BankName);
+        entity.Iban = NullIfBlank(Iban);
         entity.Logo = Logo;
         entity.LogoContentType = Logo is null ? null : LogoContentType;
         entity.VatEnabled = VatEnabled;
@@ -123,9 +123,9 @@ public sealed partial class CompanySettingsForm : EditorViewModel
         entity.DefaultQuoteCurrency = SelectedQuoteCurrency.Value;
         entity.LabourPricePerM2 = Number(LabourPricePerM2);
         entity.LabourPricePerItem = Number(LabourPricePerItem);
-        entity.QuoteTermsKa = Blank(QuoteTermsKa);
-        entity.QuoteTermsEn = Blank(QuoteTermsEn);
-        entity.QuoteTermsRu = Blank(QuoteTermsRu);
+        entity.QuoteTermsKa = NullIfBlank(QuoteTermsKa);
+        entity.QuoteTermsEn = NullIfBlank(QuoteTermsEn);
+        entity.QuoteTermsRu = NullIfBlank(QuoteTermsRu);
     }
 
     /// <summary>The rates typed in, lari per unit; a currency left blank is not saved.</summary>
@@ -211,7 +211,7 @@ public sealed partial class CompanySettingsForm : EditorViewModel
         errors.Number(nameof(RateEur), RateEur, 0m, 1_000_000m, minExclusive: true, required: false);
     }
 
-    private static string? Blank(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
+    private static string? NullIfBlank(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
 
     private static decimal Number(string text) => DecimalParser.TryParse(text, out var value) ? value : 0m;
 

@@ -69,11 +69,11 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
     public override string Notice =>
         string.Join("\n", DefaultHardware.Missing(Items)
             .Where(m => m.Used.ProfileSystem?.IsActive ?? true)
-            .Select(MissingGasketLine));
+            .Select(MissingDefaultLine));
 
     private string SystemNameOf(Hardware h) => h.ProfileSystem?.Code ?? Loc["Catalog_UniversalSystem"];
 
-    private string MissingGasketLine(MissingHardwareDefault missing) =>
+    private string MissingDefaultLine(MissingHardwareDefault missing) =>
         Loc.Format("Catalog_HardwareDefaultMissing", SystemNameOf(missing.Used), Loc.EnumText(missing.Kind), missing.Used.Code);
 
     /// <summary>
@@ -136,8 +136,8 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
         var editor = new HardwareEditorViewModel(Loc, existing, systems, TakenCodes(existing));
         // A new item has no uses, so the gasket rule in keep never fires for it and existing is
         // never dereferenced there.
-        IReadOnlyList<GlazingUse> gasket = existing is null ? Array.Empty<GlazingUse>()
-                                                            : await GlazingUsage().FindGasketUsesAsync(existing.Id);
+        IReadOnlyList<GlazingUse> gasketUses = existing is null ? Array.Empty<GlazingUse>()
+                                                                : await GlazingUsage().FindGasketUsesAsync(existing.Id);
 
         await EditMaterialAsync(editor, existing,
             apply: editor.ApplyTo,
@@ -147,11 +147,11 @@ public sealed class HardwareTabViewModel : MaterialTabViewModel<Hardware>
                 // A gasket already used by glazing fills must remain a gasket measured in meters;
                 // binding it to a different profile system is refused too, while clearing the
                 // binding to null is allowed.
-                if (gasket.Count > 0
+                if (gasketUses.Count > 0
                     && (edited.Kind != HardwareKind.Gasket || edited.Unit != HardwareUnit.Metre
                         || (edited.ProfileSystemId != null && edited.ProfileSystemId != existing!.ProfileSystemId)))
                 {
-                    Services.Dialogs.ShowInfo(Loc.Format("Catalog_GlazingChangeBlocked", DisplayName(existing!), ProfileChangeMessages.FormatGlazingUses(Loc, gasket)));
+                    Services.Dialogs.ShowInfo(Loc.Format("Catalog_GlazingChangeBlocked", DisplayName(existing!), ProfileChangeMessages.FormatGlazingUses(Loc, gasketUses)));
                     return false;
                 }
 

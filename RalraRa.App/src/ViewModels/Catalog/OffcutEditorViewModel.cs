@@ -73,12 +73,12 @@ public sealed partial class OffcutEditorViewModel : EditorViewModel
         // the fields still hold text from an earlier kind.
         var bar = SelectedKind.Value != CutMaterialKind.Reinforcement;
         o.Kind              = SelectedKind.Value;
-        o.SystemCode        = bar ? Null(SystemCode) : null;
+        o.SystemCode        = bar ? NullIfBlank(SystemCode) : null;
         o.Code              = Code.Trim();
-        o.ColorCode         = bar ? Null(ColorCode) : null;
+        o.ColorCode         = bar ? NullIfBlank(ColorCode) : null;
         o.LengthMm          = ReinforcementEditorViewModel.ParseOrZero(LengthMm);
-        o.SourceOrderNumber = Null(SourceOrderNumber);
-        o.Note              = Null(Note);
+        o.SourceOrderNumber = NullIfBlank(SourceOrderNumber);
+        o.Note              = NullIfBlank(Note);
     }
 
     protected override void Validate(ErrorCollector errors)
@@ -98,5 +98,5 @@ public sealed partial class OffcutEditorViewModel : EditorViewModel
     /// <summary>
     /// Blank or whitespace-only text is stored as null; other text is trimmed.
     /// </summary>
-    private static string? Null(string? value) => string.IsNullOrWhiteSpace(value) ? null : value.Trim();
+    private static string? NullIfBlank(string? value) => string.IsNullOrWhiteSpace(value) ? null : value.Trim();
 }

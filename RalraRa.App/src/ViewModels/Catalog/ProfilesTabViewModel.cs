@@ -119,14 +119,14 @@ public sealed class ProfilesTabViewModel : CatalogTabViewModel<Profile>
         }
     }
 
-    private string Describe(SlidingSigns f)
+    private string Describe(SlidingSigns signs)
     {
         var parts = new[]
         {
-            f.HardwareCodes.Count > 0
-                ? Loc.Format("Catalog_SlidingSignHardware", string.Join(", ", f.HardwareCodes))
+            signs.HardwareCodes.Count > 0
+                ? Loc.Format("Catalog_SlidingSignHardware", string.Join(", ", signs.HardwareCodes))
                 : null,
-            f.HasEndMachining ? Loc["Catalog_SlidingSignMachining"] : null
+            signs.HasEndMachining ? Loc["Catalog_SlidingSignMachining"] : null
         };
         // Null parts are dropped, and the result is empty when neither hardware nor machining is
         // missing.

@@ -19,7 +19,6 @@ public class Keys
     public const string LineSeparator = "\n";
     public const string SentenceSeparator = "\n\n";
     public const string Dash = " — ";
-    public const string GlazingPreserved = "\n";
     public const string ReleaseStatusOpen = " (";
     public const string ReleaseStatusClose = ")";
     public const string NoAmount = "—";

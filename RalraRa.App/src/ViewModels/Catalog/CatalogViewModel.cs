@@ -166,7 +166,7 @@ public sealed partial class CatalogViewModel : PageViewModel
             return;
         await LoadTabsAsync();
         var summary = Loc.Format(Lang.ImportDone, result.ProfilesAdded, result.ProfilesUpdated, result.PricesUpdated)
-            + (result.GlazingRows > 0 ? Lang.GlazingPreserved + Loc.Format(Lang.ImportGlazingRows, result.GlazingRows) : string.Empty);
+            + (result.GlazingRows > 0 ? Lang.LineSeparator + Loc.Format(Lang.ImportGlazingRows, result.GlazingRows) : string.Empty);
         _dialogs.ShowInfo(summary);
         // Runs after the tabs reload so that orders resynchronized by this import are listed in
         // one dialog.

@@ -104,11 +104,11 @@ public sealed partial class ColorEditorViewModel : Common.EditorViewModel
     {
         // The duplicate check runs only when the required check returned a code, so an empty code
         // reports one error, not two.
-        var code = errors.Required(nameof(Code), Code, 50);
+        var code = errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength);
         if (code is not null && _takenCodes.Contains(code))
             errors.Add(nameof(Code), "Validation_CodeTaken");
 
-        errors.Required(nameof(Name), Name, 200);
+        errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
         // Surcharge must be a number from 0 to 500 percent.
         errors.Number(nameof(SurchargePercent), SurchargePercent, 0m, 500m, false, true);
 

@@ -80,13 +80,13 @@ namespace RalraRa.App.ViewModels.Catalog
         {
             // The uniqueness check runs only when the required check returns the trimmed code;
             // takenCodes is expected to exclude this item's own code.
-            if (errors.Required(nameof(Code), Code, 50) is { } c && takenCodes.Contains(c))
+            if (errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength) is { } c && takenCodes.Contains(c))
                 errors.Add(nameof(Code), TextKey.ValidationCodeExists);
-            errors.Required(nameof(Name), Name, 200);
+            errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
             // Cost and price both must lie between 0 and 1000000; they differ only in the last
             // flag.
-            errors.Number(nameof(Cost), Cost, 0, 1000000, false, false);
-            errors.Number(nameof(Price), Price, 0, 1000000, false, true);
+            errors.Number(nameof(Cost), Cost, 0, CatalogLimits.MaxPrice, false, false);
+            errors.Number(nameof(Price), Price, 0, CatalogLimits.MaxPrice, false, true);
         }
         /// <summary>Правила, допустимые для единицы, с подписями для выбора.</summary>
         private List<Option<ExtraQuantityRule>> RulesFor(ExtraUnit unit) =>

@@ -106,17 +106,17 @@ public sealed partial class GlassEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(nameof(Code), Code, 50);
+        var code = errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength);
         // Only a code that passed the required and length checks is looked up among the taken
         // codes.
         if (code is not null && _takenCodes.Contains(code))
             errors.Add(nameof(Code), "Validation_CodeTaken");
-        errors.Required(nameof(Name), Name, 200);
+        errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
         errors.MaxLength(nameof(Formula), Formula, 100);
         // Thickness is the only number with both flags set, unlike price, area and surcharge; each
         // range is inclusive of zero only as those flags allow.
         errors.Number(nameof(ThicknessMm), ThicknessMm, 0m, 200m, true, true);
-        errors.Number(nameof(PricePerM2), PricePerM2, 0m, 1_000_000m, false, true);
+        errors.Number(nameof(PricePerM2), PricePerM2, 0m, CatalogLimits.MaxPrice, false, true);
         errors.Number(nameof(MinBillableAreaM2), MinBillableAreaM2, 0m, 10m, false, true);
         errors.Number(nameof(ShapedSurchargePercent), ShapedSurchargePercent, 0m, 500m, false, true);
     }

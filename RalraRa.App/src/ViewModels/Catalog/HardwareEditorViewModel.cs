@@ -77,12 +77,12 @@ public sealed partial class HardwareEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(nameof(Code), Code, 50);
+        var code = errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength);
         // The uniqueness check runs only when the required-code check returned a value; the set of
         // taken codes is supplied by the caller.
         if (code is not null && _taken.Contains(code))
             errors.Add(nameof(Code), Tr.ArticleExists);
-        errors.Required(nameof(Name), Name, 200);
-        errors.Number(nameof(Price), Price, 0, 1000000, required: true);
+        errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
+        errors.Number(nameof(Price), Price, 0, CatalogLimits.MaxPrice, required: true);
     }
 }

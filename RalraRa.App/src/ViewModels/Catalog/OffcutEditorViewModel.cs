@@ -90,8 +90,8 @@ public sealed partial class OffcutEditorViewModel : EditorViewModel
             errors.Required(nameof(SystemCode), SystemCode, 50);
             errors.MaxLength(nameof(ColorCode),  ColorCode, 50);
         }
-        errors.Number(nameof(LengthMm), LengthMm, 0m, 12000m, true, true);
-        errors.MaxLength(nameof(SourceOrderNumber), SourceOrderNumber, 100);
+        errors.Number(nameof(LengthMm), LengthMm, 0m, StockLengths.MaxLengthMm, true, true);
+        errors.MaxLength(nameof(SourceOrderNumber), SourceOrderNumber, Offcut.SourceMaxLength);
         errors.MaxLength(nameof(Note), Note, 500);
     }
 

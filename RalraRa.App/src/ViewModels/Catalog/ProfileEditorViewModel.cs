@@ -131,17 +131,17 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(nameof(Code), Code, 50);
+        var code = errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength);
         if (code is not null && codeTaken(SelectedSystem!.Value, code)) errors.Add(nameof(Code), Ti.ExistsInSystem);
-        errors.Required(nameof(Name), Name, 200);
-        errors.Number(nameof(FaceWidthMm), FaceWidthMm, 0, 1000);
-        errors.Number(nameof(DepthMm), DepthMm, 0, 1000);
+        errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
+        errors.Number(nameof(FaceWidthMm), FaceWidthMm, 0, CatalogLimits.MaxDimensionMm);
+        errors.Number(nameof(DepthMm), DepthMm, 0, CatalogLimits.MaxDimensionMm);
         // Track count and weight may be left empty; track must lie between 1 and 6 and must be a
         // whole number, because ApplyTo truncates it to an int.
-        var track = errors.Number(nameof(TrackCount), TrackCount, 1, 6, false, false);
+        var track = errors.Number(nameof(TrackCount), TrackCount, 1, CatalogLimits.MaxTrackCount, false, false);
         if (track is decimal tc && tc != Math.Truncate(tc)) errors.Add(nameof(TrackCount), Ti.MustBeInteger);
         var weight = errors.Number(nameof(WeightKgPerM), WeightKgPerM, 0, 100, false, false);
-        errors.Number(nameof(Price), Price, 0, 1_000_000, required: true);
+        errors.Number(nameof(Price), Price, 0, CatalogLimits.MaxPrice, required: true);
         // Per-metre pricing needs a positive weight. The check is skipped when weight already has
         // an error, so a single field never gets two messages.
         if (SelectedPriceUnit!.Value == PriceUnit.PerKg && !errors.Has(nameof(WeightKgPerM)) && (weight ?? 0) <= 0)
@@ -157,7 +157,7 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
             return;
         }
         // Uses the same 0 to 1,000,000 price range as the main price field in Validate.
-        if (!DecimalParser.TryParse(NewColorPrice, out decimal amount) || amount < 0 || amount > 1_000_000)
+        if (!DecimalParser.TryParse(NewColorPrice, out decimal amount) || amount < 0 || amount > CatalogLimits.MaxPrice)
         {
             ColorPriceError = Loc[Ti.InvalidPriceError];
             return;

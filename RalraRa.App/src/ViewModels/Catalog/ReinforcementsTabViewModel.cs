@@ -128,17 +128,17 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(nameof(Code), Code, 50);
+        var code = errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength);
         // The uniqueness check uses the code returned by the required-field check; nothing is
         // checked if that code is null.
         if (code is not null && _takenCodes.Contains(code))
             errors.Add(nameof(Code), Tr.CodeMustBeUnique);
 
-        errors.Required(nameof(Name), Name, 200);
+        errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
         errors.Number(nameof(ThicknessMm), ThicknessMm, 0, 20);
 
         var weight = errors.Number(nameof(WeightKgPerM), WeightKgPerM, 0, 100);
-        errors.Number(nameof(Price), Price, 0, 1000000);
+        errors.Number(nameof(Price), Price, 0, CatalogLimits.MaxPrice);
         errors.Number(nameof(EndDeductionMm), EndDeductionMm, 0, 500);
 
         var stockError = StockLengths.Validate(StockBarLengthsText, nameof(StockBarLengthsText));

@@ -27,11 +27,11 @@ public sealed partial class SystemCopyEditorViewModel : EditorViewModel
     protected override string EditTitleKey => "Editor_SystemCopy_Title";
     protected override void Validate(ErrorCollector errors)
     {
-        var normalizedCode = errors.Required(nameof(Code), Code, 50);
+        var normalizedCode = errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength);
         // Required returns null when the code is missing or too long, so the duplicate check runs
         // only on a usable, normalized code.
         if (normalizedCode is not null && takenCodes.Contains(normalizedCode))
             errors.Add(nameof(Code), "Validation_CodeTaken");
-        errors.Required(nameof(Name), Name, 200);
+        errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
     }
 }

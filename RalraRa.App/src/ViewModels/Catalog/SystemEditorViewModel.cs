@@ -298,11 +298,11 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
 
     protected override void Validate(ErrorCollector errors)
     {
-        var code = errors.Required(nameof(Code), Code, 50);
+        var code = errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength);
         // Required returns null when the code is missing or too long. In that case the duplicate
         // check is skipped, so only one error is shown for the field.
         if (code is not null && _codes.Contains(code)) errors.Add(nameof(Code), Loc.T.CatalogCodeDuplicate);
-        errors.Required(nameof(Name), Name, 200);
+        errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
         errors.MaxLength(nameof(Manufacturer), Manufacturer, 100);
         errors.Number(nameof(WeldAllowancePerEndMm), WeldAllowancePerEndMm, 0, 20);
         errors.Number(nameof(SawKerfMm), SawKerfMm, 0, 20);

@@ -18,7 +18,6 @@ using RalraRa.Licensing;
 namespace RalraRa.App;
 
 
-using App_Resources = RalraRa.App.Localization.Keys;
 public partial class App : Application
 {
     private ServiceProvider? _services;
@@ -56,7 +55,7 @@ public partial class App : Application
         }
         catch (Exception ex) when (ex is not OutOfMemoryException)
         {
-            dialogService.ShowError(Loc.Instance.Format(App_Resources.DiskUnavailable,
+            dialogService.ShowError(Loc.Instance.Format(Keys.DiskUnavailable,
                 AppPaths.DatabaseFile, ex.Message));
             Shutdown(1);
             return;
@@ -73,8 +72,8 @@ public partial class App : Application
         if (ordersWithoutSnapshot.Count > 0)
         {
             var message = string.Join(Loc.ListSeparator, ordersWithoutSnapshot);
-            ErrorLog.Write(new InvalidOperationException(Loc.Instance.Format(App_Resources.LegacyOrderWithoutSnapshot, message)));
-            dialogService.ShowError(Loc.Instance.Format(App_Resources.LegacyOrderWithoutSnapshot, message));
+            ErrorLog.Write(new InvalidOperationException(Loc.Instance.Format(Keys.LegacyOrderWithoutSnapshot, message)));
+            dialogService.ShowError(Loc.Instance.Format(Keys.LegacyOrderWithoutSnapshot, message));
         }
 
         // Предоставление возможности активации.
@@ -82,7 +81,7 @@ public partial class App : Application
         {
             var reason = _services.GetRequiredService<LicenceMessages>().ReasonMessage(licence);
             _services.GetRequiredService<ActivationService>().OfferActivation(
-                reason + Environment.NewLine + Loc.Instance[App_Resources.ActivationOffer]);
+                reason + Environment.NewLine + Loc.Instance[Keys.ActivationOffer]);
         }
     }
 
@@ -141,7 +140,7 @@ public partial class App : Application
 
         // Защитная сеть — сообщение без технических деталей, детали только в журнал.
         ErrorLog.Write(e.Exception);
-        var message = Loc.Instance.Format(App_Resources.UnexpectedError, e.Exception.Message);
+        var message = Loc.Instance.Format(Keys.UnexpectedError, e.Exception.Message);
         // If the dialog service itself fails, a plain MessageBox still gets the message to the
         // user and the dialog failure is logged too.
         try
@@ -151,7 +150,7 @@ public partial class App : Application
         catch (Exception dialogError)
         {
             ErrorLog.Write(dialogError);
-            MessageBox.Show(message, Loc.Instance[App_Resources.ErrorTitle],
+            MessageBox.Show(message, Loc.Instance[Keys.ErrorTitle],
                 MessageBoxButton.OK, MessageBoxImage.Error);
         }
 

@@ -2,10 +2,7 @@ namespace RalraRa.App.Localization;
 
 /// <summary>
 /// Names of the interface texts (keys of Strings.resx in RalraRa.Localization) that the App reads
-/// through Loc. The files name this class several ways (Keys, Tr, LocKeys, LocalizationKeys,
-/// App_Resources, Lang, Lk, S, T, Ti, Tx, TextKey, UI, UiKeys, OrdersLoc, L, Text, and Loc.T, Loc.App,
-/// Loc.Orders); each of those names points here. A key that the resources already hold under
-/// another name points at that name.
+/// through Loc. A key that the resources already hold under another name points at that name.
 /// </summary>
 public class Keys
 {
@@ -22,7 +19,7 @@ public class Keys
     public const string ReleaseStatusOpen = " (";
     public const string ReleaseStatusClose = ")";
     public const string NoAmount = "—";
-    public const string Zl = "%";
+    public const string Percent = "%";
     public const string OrdReportFileExt = ".xlsx";
     public const string PdfFileCutting = "cutting";
     public const string ConstructorDialogNameSeparator = "x";
@@ -158,7 +155,7 @@ public class Keys
     public const string ConstructorOpenProjectError = "Constructor_OpenFailed";
     public const string ConstructorExportImageOk = "Constructor_ExportDone";
     public const string ConstructorValidateErrorNoConstruction = "Bom_NoGeometry";
-    public const string ConstructorStatusReady3 = "Watermark_Demo";
+    public const string WatermarkDemo = "Watermark_Demo";
     public const string ConstructorPartialTemplateInfo = "Constructor_ProfilesMissing";
     public const string ConstructorTemplateCheckTitle = "Constructor_CurtainWallSystemOnly";
     public const string ConstructorSlidingCheckTitle = "Constructor_SlidingSystemOnly";
@@ -306,7 +303,7 @@ public class Keys
         public const string FileSave = "Error_FileWrite";
     }
 
-    /// <summary>Profit report texts (T.Items).</summary>
+    /// <summary>Profit report texts.</summary>
     public static class Items
     {
         public const string ProfitReportPick = "Payments_PeriodInvalid";
@@ -332,7 +329,7 @@ public class Keys
     }
 }
 
-/// <summary>Date and number formats of the App screens (DateTimeFormats, Fmt).</summary>
+/// <summary>Date and number formats of the App screens.</summary>
 public static class DateTimeFormats
 {
     public const string Date = "dd.MM.yyyy";

@@ -65,7 +65,7 @@ public sealed class Loc : INotifyPropertyChanged
     public const string Sidebar_Settings = "Menu_Settings";
     public const string CustomerAdd = "Editor_Customer_Add";
     public const string CustomerEdit = "Editor_Customer_Edit";
-    public const string VEmail = "Validation_InvalidEmail";
+    public const string InvalidEmail = "Validation_InvalidEmail";
 
     /// <summary>The key names read as Loc.T, Loc.App and Loc.Orders.</summary>
     public sealed class T : Keys

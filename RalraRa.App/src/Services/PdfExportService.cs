@@ -12,7 +12,6 @@ using RalraRa.Reports.Pdf;
 namespace RalraRa.App.Services;
 
 
-using LocKeys = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Saves a generated order document as PDF: checks the licence gate, asks for a path, builds the
 /// document off the UI thread, writes it and opens it. Returns false on any refusal, cancel or
@@ -70,7 +69,7 @@ public sealed class PdfExportService
         }
 
         var path = dialogs.PickSaveFile(
-            loc[LocKeys.Tabs.PdfFilter], SafeName(fileName) + ".pdf", folder);
+            loc[Keys.Tabs.PdfFilter], SafeName(fileName) + ".pdf", folder);
         if (path is null)
         {
             return false;
@@ -94,7 +93,7 @@ public sealed class PdfExportService
             ErrorLog.Write(ex);
             // A layout overflow is logged and reported with the library message; other exceptions
             // from the generator propagate to the caller.
-            dialogs.ShowError(loc.Format(LocKeys.Pdf.Overflow, ex.Message));
+            dialogs.ShowError(loc.Format(Keys.Pdf.Overflow, ex.Message));
             return false;
         }
 
@@ -104,7 +103,7 @@ public sealed class PdfExportService
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            dialogs.ShowError(loc.Format(LocKeys.Errors.FileSave, ex.Message));
+            dialogs.ShowError(loc.Format(Keys.Errors.FileSave, ex.Message));
             return false;
         }
 
@@ -112,7 +111,7 @@ public sealed class PdfExportService
         // file was saved.
         if (!dialogs.OpenFile(path))
         {
-            dialogs.ShowInfo(loc.Format(LocKeys.Tabs.PdfSaved, path));
+            dialogs.ShowInfo(loc.Format(Keys.Tabs.PdfSaved, path));
         }
 
         return true;

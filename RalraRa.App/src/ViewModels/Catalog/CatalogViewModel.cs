@@ -10,11 +10,11 @@ using RalraRa.Core.Snapshots;
 using RalraRa.Data.Services;
 using RalraRa.Licensing;
 using RalraRa.Reports.Excel;
+using RalraRa.App.Localization;
 
 namespace RalraRa.App.ViewModels.Catalog;
 
 
-using Lang = RalraRa.App.Localization.Keys;
 /// <summary>Catalog page: catalog tabs, template export and workbook import.</summary>
 public sealed partial class CatalogViewModel : PageViewModel
 {
@@ -55,7 +55,7 @@ public sealed partial class CatalogViewModel : PageViewModel
         SelectedTab = Tabs[0];
     }
 
-    public override string TitleKey => Lang.CatalogTitle;
+    public override string TitleKey => Keys.CatalogTitle;
 
     public override string IconGlyph => RalraRa.App.UI.Icons.Catalog;
 
@@ -90,8 +90,8 @@ public sealed partial class CatalogViewModel : PageViewModel
         _seenResynchronized = resynchronized.Select(n => n.OrderId).ToHashSet();
         if (notify && reported.Count > 0)
         {
-            _dialogs.ShowInfo(Loc.Format(Lang.SnapshotReleased, reported.Count,
-                string.Join(Lang.ListSeparator, reported.Select(FormatRelease))));
+            _dialogs.ShowInfo(Loc.Format(Keys.SnapshotReleased, reported.Count,
+                string.Join(Keys.ListSeparator, reported.Select(FormatRelease))));
         }
     }
 
@@ -114,7 +114,7 @@ public sealed partial class CatalogViewModel : PageViewModel
     {
         if (!_gate.EnsureCanEdit())
             return;
-        var path = _dialogs.PickOpenFile(Loc[Lang.FileDialogFilter]);
+        var path = _dialogs.PickOpenFile(Loc[Keys.FileDialogFilter]);
         if (path is null)
             return;
         IsBusy = true;
@@ -134,7 +134,7 @@ public sealed partial class CatalogViewModel : PageViewModel
             }
             catch (Exception ex) when (ex is not OutOfMemoryException)
             {
-                _dialogs.ShowError(Loc.Format(Lang.ImportErrorFile, ex.Message));
+                _dialogs.ShowError(Loc.Format(Keys.ImportErrorFile, ex.Message));
                 return;
             }
 
@@ -165,8 +165,8 @@ public sealed partial class CatalogViewModel : PageViewModel
         if (result is null)
             return;
         await LoadTabsAsync();
-        var summary = Loc.Format(Lang.ImportDone, result.ProfilesAdded, result.ProfilesUpdated, result.PricesUpdated)
-            + (result.GlazingRows > 0 ? Lang.LineSeparator + Loc.Format(Lang.ImportGlazingRows, result.GlazingRows) : string.Empty);
+        var summary = Loc.Format(Keys.ImportDone, result.ProfilesAdded, result.ProfilesUpdated, result.PricesUpdated)
+            + (result.GlazingRows > 0 ? Keys.LineSeparator + Loc.Format(Keys.ImportGlazingRows, result.GlazingRows) : string.Empty);
         _dialogs.ShowInfo(summary);
         // Runs after the tabs reload so that orders resynchronized by this import are listed in
         // one dialog.
@@ -193,8 +193,8 @@ public sealed partial class CatalogViewModel : PageViewModel
             return;
         // The invariant culture keeps the date part of the file name the same in every UI
         // language, for example 05_03_2025.
-        var name = Loc.Format(Lang.ExportFileName, DateTime.Now.ToString("dd_MM_yyyy", CultureInfo.InvariantCulture));
-        var path = _dialogs.PickSaveFile(Loc[Lang.FileDialogFilter], name);
+        var name = Loc.Format(Keys.ExportFileName, DateTime.Now.ToString("dd_MM_yyyy", CultureInfo.InvariantCulture));
+        var path = _dialogs.PickSaveFile(Loc[Keys.FileDialogFilter], name);
         if (path is null)
             return;
         IsBusy = true;
@@ -203,11 +203,11 @@ public sealed partial class CatalogViewModel : PageViewModel
             var data = await _importService.LoadExportDataAsync();
             await using var stream = File.Create(path);
             CatalogWorkbook.WriteTemplate(stream, data, Loc.Culture);
-            _dialogs.ShowInfo(Loc.Format(Lang.ExportSucceeded, path));
+            _dialogs.ShowInfo(Loc.Format(Keys.ExportSucceeded, path));
         }
         catch (IOException ex)
         {
-            _dialogs.ShowError(Loc.Format(Lang.ExportFailed, ex.Message));
+            _dialogs.ShowError(Loc.Format(Keys.ExportFailed, ex.Message));
         }
         finally
         {
@@ -228,5 +228,5 @@ public sealed partial class CatalogViewModel : PageViewModel
     private bool NotReportedYet(SnapshotNotice notice) => !_seenResynchronized.Contains(notice.OrderId);
 
     private string FormatRelease(SnapshotNotice notice) =>
-        notice.Number + Lang.ReleaseStatusOpen + Loc.EnumText(notice.Status) + Lang.ReleaseStatusClose;
+        notice.Number + Keys.ReleaseStatusOpen + Loc.EnumText(notice.Status) + Keys.ReleaseStatusClose;
 }

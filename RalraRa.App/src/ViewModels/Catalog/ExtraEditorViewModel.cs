@@ -7,7 +7,6 @@ using RalraRa.Core.Pricing;
 
 namespace RalraRa.App.ViewModels.Catalog
 {
-    using TextKey = RalraRa.App.Localization.Keys;
 
     /// <summary>Диалог «Дополнительный параметр».</summary>
     public sealed partial class ExtraEditorViewModel : EditorViewModel
@@ -62,8 +61,8 @@ namespace RalraRa.App.ViewModels.Catalog
             QuantityRules = RulesFor(value.Value);
             SelectedQuantityRule = QuantityRules.FirstOrDefault(r => r.Value == previous) ?? QuantityRules[0];
         }
-        protected override string AddTitleKey => TextKey.ExtraTitleAdd;
-        protected override string EditTitleKey => TextKey.ExtraTitleEdit;
+        protected override string AddTitleKey => Keys.ExtraTitleAdd;
+        protected override string EditTitleKey => Keys.ExtraTitleEdit;
         public void ApplyTo(Extra e)
         {
             e.Code = Code.Trim();
@@ -81,7 +80,7 @@ namespace RalraRa.App.ViewModels.Catalog
             // The uniqueness check runs only when the required check returns the trimmed code;
             // takenCodes is expected to exclude this item's own code.
             if (errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength) is { } c && takenCodes.Contains(c))
-                errors.Add(nameof(Code), TextKey.ValidationCodeExists);
+                errors.Add(nameof(Code), Keys.ValidationCodeExists);
             errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
             // Cost and price both must lie between 0 and 1000000; they differ only in the last
             // flag.

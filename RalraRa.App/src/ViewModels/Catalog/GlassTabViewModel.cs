@@ -7,14 +7,13 @@ using RalraRa.Data;
 
 namespace RalraRa.App.ViewModels.Catalog
 {
-    using TextKey = RalraRa.App.Localization.Keys;
 
     /// <summary>Стекло. Формула однозначно задаёт толщину; действующие строки, где они расходятся,
     /// перечисляются в уведомлении.</summary>
     public sealed class GlassTabViewModel : MaterialTabViewModel<Glass>
     {
         public GlassTabViewModel(CatalogServices services) : base(services, MaterialKind.Glass) { }
-        public override string TitleKey => TextKey.TabGlass;
+        public override string TitleKey => Keys.TabGlass;
         protected override Task<List<Glass>> QueryAsync(RalraRaDbContext db) =>
             db.Glass.AsNoTracking().OrderBy(c => c.Code).ToListAsync();
         protected override bool Matches(Glass item, string search) =>
@@ -24,7 +23,7 @@ namespace RalraRa.App.ViewModels.Catalog
         /// is true, since its Value is read directly.
         /// </summary>
         public override string Notice => string.Join(" ", Items.Where(c => !c.IsArchived && GlassFormula.Contradicts(c))
-            .Select(c => Loc.Format(TextKey.GlassContradicts, c.Code, c.Formula,
+            .Select(c => Loc.Format(Keys.GlassContradicts, c.Code, c.Formula,
                 DecimalParser.Format(c.ThicknessMm), DecimalParser.Format(GlassFormula.ThicknessOf(c.Formula)!.Value))));
         protected override Task OpenEditorAsync(Glass existing)
         {

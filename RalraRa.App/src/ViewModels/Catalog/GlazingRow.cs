@@ -9,7 +9,6 @@ using RalraRa.Data.Services;
 namespace RalraRa.App.ViewModels.Catalog;
 
 
-using UiKeys = RalraRa.App.Localization.Keys;
 /// <summary>Строка таблицы остекления: диапазон толщин с кодами штапика
 /// и уплотнителей. Текст диапазона — <see cref="GlazingTableService.RangeText"/>.</summary>
 public sealed class GlazingRow(
@@ -32,7 +31,7 @@ public sealed class GlazingRow(
 
     public int? OuterGasketId { get; } = rule.OuterGasketId;
 
-    public string RangeText { get; } = loc.Format(UiKeys.GlazingRangeFormat, GlazingTableService.RangeText(rule));
+    public string RangeText { get; } = loc.Format(Keys.GlazingRangeFormat, GlazingTableService.RangeText(rule));
 
     /// <summary>
     /// A missing or unknown bead id shows as an empty cell, not an error.

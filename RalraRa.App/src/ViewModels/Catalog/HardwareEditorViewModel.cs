@@ -8,7 +8,6 @@ using RalraRa.Core.Pricing;
 namespace RalraRa.App.ViewModels.Catalog;
 
 
-using Tr = RalraRa.App.Localization.Keys;
 /// <summary>Диалог добавления/редактирования фурнитуры.</summary>
 public sealed partial class HardwareEditorViewModel : EditorViewModel
 {
@@ -26,7 +25,7 @@ public sealed partial class HardwareEditorViewModel : EditorViewModel
         // The first option has a null id and stands for hardware usable with every profile system;
         // it is also the fallback when the stored system id is not in the list.
         var sysOptions = new List<Option<int?>>
-            { new(null, loc[Tr.HardwareForAll]) };
+            { new(null, loc[Keys.HardwareForAll]) };
         sysOptions.AddRange(systems.Select(c =>
             new Option<int?>(c.Id, c.Code + " — " + c.Name)));
         Systems = sysOptions;
@@ -60,8 +59,8 @@ public sealed partial class HardwareEditorViewModel : EditorViewModel
     [ObservableProperty] private Option<Currency> _selectedCurrency;
     [ObservableProperty] private Option<int?> _selectedSystem;
 
-    protected override string AddTitleKey => Tr.HardwareAddTitle;
-    protected override string EditTitleKey => Tr.HardwareEditTitle;
+    protected override string AddTitleKey => Keys.HardwareAddTitle;
+    protected override string EditTitleKey => Keys.HardwareEditTitle;
 
     public void ApplyTo(Hardware h)
     {
@@ -81,7 +80,7 @@ public sealed partial class HardwareEditorViewModel : EditorViewModel
         // The uniqueness check runs only when the required-code check returned a value; the set of
         // taken codes is supplied by the caller.
         if (code is not null && _taken.Contains(code))
-            errors.Add(nameof(Code), Tr.ArticleExists);
+            errors.Add(nameof(Code), Keys.ArticleExists);
         errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
         errors.Number(nameof(Price), Price, 0, CatalogLimits.MaxPrice, required: true);
     }

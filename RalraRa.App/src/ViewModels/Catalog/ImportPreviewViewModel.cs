@@ -9,7 +9,6 @@ using RalraRa.Data.Services;
 namespace RalraRa.App.ViewModels.Catalog;
 
 
-using LocKeys = RalraRa.App.Localization.Keys;
 public sealed partial class ImportPreviewViewModel : ObservableObject
 {
     private readonly Loc _loc;
@@ -33,16 +32,16 @@ public sealed partial class ImportPreviewViewModel : ObservableObject
         FileName = fileName;
         var summary = new List<string>
         {
-            loc.Format(LocKeys.ProductImport_SummaryProfilesAdd, plan.ProfilesToAdd),
-            loc.Format(LocKeys.ProductImport_SummaryProfilesUpdate, plan.ProfilesToUpdate),
-            loc.Format(LocKeys.ProductImport_SummaryPrices, plan.Prices.Count)
+            loc.Format(Keys.ProductImport_SummaryProfilesAdd, plan.ProfilesToAdd),
+            loc.Format(Keys.ProductImport_SummaryProfilesUpdate, plan.ProfilesToUpdate),
+            loc.Format(Keys.ProductImport_SummaryPrices, plan.Prices.Count)
         };
         // The glazing line appears only when the plan has glazing rows, so an import without
         // glazing shows no zero-count line for it.
         summary.AddRange(plan.Glazing.Count == 0
             ? Array.Empty<string>()
-            : [loc.Format(LocKeys.ProductImport_SummaryGlazing, plan.Glazing.Count, string.Join(", ", plan.GlazingSystems))]);
-        summary.Add(loc.Format(LocKeys.ProductImport_SummaryRejectedRows, plan.RejectedRowCount));
+            : [loc.Format(Keys.ProductImport_SummaryGlazing, plan.Glazing.Count, string.Join(", ", plan.GlazingSystems))]);
+        summary.Add(loc.Format(Keys.ProductImport_SummaryRejectedRows, plan.RejectedRowCount));
         Summary = new ReadOnlyCollection<string>(summary);
         Impacts = impacts.Select(i => $"{i.Old.ProfileSystem?.Code}:{i.Old.Code} → "
             + string.Join(", ", ProfileChangeMessages.DescribeProfileChanges(loc, i.Old, i.NewRole, i.NewFaceWidthMm)) + " · "
@@ -55,14 +54,14 @@ public sealed partial class ImportPreviewViewModel : ObservableObject
             .OrderBy(e => e.Sheet)
             .ThenBy(e => e.Row)
             .Select(e => new ImportErrorRow(
-                loc[LocKeys.ProductImport_SheetPrefix + e.Sheet.ToString()],
+                loc[Keys.ProductImport_SheetPrefix + e.Sheet.ToString()],
                 e.Row,
-                string.IsNullOrEmpty(e.Column) ? string.Empty : loc[LocKeys.ProductImport_ColumnPrefix + e.Column],
+                string.IsNullOrEmpty(e.Column) ? string.Empty : loc[Keys.ProductImport_ColumnPrefix + e.Column],
                 loc.Format(e.MessageKey, e.Value)))
             .ToList();
         // The button label carries the valid row count, e.g. 12 valid rows gives the apply format
         // filled with 12.
-        ImportButtonText = loc.Format(LocKeys.ProductImport_ApplyButtonFormat, plan.ValidRowCount);
+        ImportButtonText = loc.Format(Keys.ProductImport_ApplyButtonFormat, plan.ValidRowCount);
     }
 
     public event EventHandler<bool>? CloseRequested;
@@ -108,7 +107,7 @@ public sealed partial class ImportPreviewViewModel : ObservableObject
         {
             // Only invalid-operation and database-update failures are shown here; any other
             // exception propagates after IsBusy is reset.
-            ApplyError = _loc.Format(LocKeys.ProductImport_ApplyError, ex.Message);
+            ApplyError = _loc.Format(Keys.ProductImport_ApplyError, ex.Message);
         }
         finally
         {

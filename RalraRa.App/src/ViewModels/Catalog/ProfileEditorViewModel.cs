@@ -11,7 +11,6 @@ using RalraRa.Core.Pricing;
 namespace RalraRa.App.ViewModels.Catalog;
 
 
-using Ti = RalraRa.App.Localization.Keys;
 /// <summary>Редактор профиля: поля, группа цен по цветам (строки коллекции) и добавление цвета.</summary>
 public sealed partial class ProfileEditorViewModel : EditorViewModel
 {
@@ -26,18 +25,18 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
         var p = existing ?? new Profile();
         this.codeTaken = codeTaken;
         colorSource = colors.ToList();
-        Systems = systems.Select(s => new Option<int>(s.Id, s.Code + Ti.Dash + s.Name)).ToList();
+        Systems = systems.Select(s => new Option<int>(s.Id, s.Code + Keys.Dash + s.Name)).ToList();
         Roles = loc.EnumOptions<ProfileRole>();
         Currencies = loc.EnumOptions<Currency>();
         PriceUnits = loc.EnumOptions<PriceUnit>();
         // The leading entry with a null value lets the user clear the reinforcement. An archived
         // reinforcement stays listed only when this profile already uses it, so opening the editor
         // does not lose that link.
-        Reinforcements = new[] { new Option<int?>(null, Ti.Dash) }
+        Reinforcements = new[] { new Option<int?>(null, Keys.Dash) }
             .Concat(reinforcements.Where(r => !r.IsArchived || r.Id == p.ReinforcementId)
-                .Select(r => new Option<int?>(r.Id, r.Code + Ti.Dash + r.Name)))
+                .Select(r => new Option<int?>(r.Id, r.Code + Keys.Dash + r.Name)))
             .ToList();
-        Colors = colorSource.Where(c => !c.IsArchived).Select(c => new Option<int>(c.Id, c.Code + Ti.Dash + c.Name)).ToList();
+        Colors = colorSource.Where(c => !c.IsArchived).Select(c => new Option<int>(c.Id, c.Code + Keys.Dash + c.Name)).ToList();
         // Rows are built from the full colour list, archived ones included, so an override on an
         // archived colour still shows its code and name.
         ColorPrices = new ObservableCollection<ColorPriceRow>(p.ColorPrices.Select(c => new ColorPriceRow(c.ColorId, ColorText(c.ColorId), c.Price)));
@@ -132,20 +131,20 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
     protected override void Validate(ErrorCollector errors)
     {
         var code = errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength);
-        if (code is not null && codeTaken(SelectedSystem!.Value, code)) errors.Add(nameof(Code), Ti.ExistsInSystem);
+        if (code is not null && codeTaken(SelectedSystem!.Value, code)) errors.Add(nameof(Code), Keys.ExistsInSystem);
         errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
         errors.Number(nameof(FaceWidthMm), FaceWidthMm, 0, CatalogLimits.MaxDimensionMm);
         errors.Number(nameof(DepthMm), DepthMm, 0, CatalogLimits.MaxDimensionMm);
         // Track count and weight may be left empty; track must lie between 1 and 6 and must be a
         // whole number, because ApplyTo truncates it to an int.
         var track = errors.Number(nameof(TrackCount), TrackCount, 1, CatalogLimits.MaxTrackCount, false, false);
-        if (track is decimal tc && tc != Math.Truncate(tc)) errors.Add(nameof(TrackCount), Ti.MustBeInteger);
+        if (track is decimal tc && tc != Math.Truncate(tc)) errors.Add(nameof(TrackCount), Keys.MustBeInteger);
         var weight = errors.Number(nameof(WeightKgPerM), WeightKgPerM, 0, 100, false, false);
         errors.Number(nameof(Price), Price, 0, CatalogLimits.MaxPrice, required: true);
         // Per-metre pricing needs a positive weight. The check is skipped when weight already has
         // an error, so a single field never gets two messages.
         if (SelectedPriceUnit!.Value == PriceUnit.PerKg && !errors.Has(nameof(WeightKgPerM)) && (weight ?? 0) <= 0)
-            errors.Add(nameof(WeightKgPerM), Ti.WeightRequired);
+            errors.Add(nameof(WeightKgPerM), Keys.WeightRequired);
     }
 
     [RelayCommand]
@@ -153,13 +152,13 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
     {
         if (NewColor is null)
         {
-            ColorPriceError = Loc[Ti.ChooseColorForPrice];
+            ColorPriceError = Loc[Keys.ChooseColorForPrice];
             return;
         }
         // Uses the same 0 to 1,000,000 price range as the main price field in Validate.
         if (!DecimalParser.TryParse(NewColorPrice, out decimal amount) || amount < 0 || amount > CatalogLimits.MaxPrice)
         {
-            ColorPriceError = Loc[Ti.InvalidPriceError];
+            ColorPriceError = Loc[Keys.InvalidPriceError];
             return;
         }
         var row = new ColorPriceRow(NewColor.Value, ColorText(NewColor.Value), new Money(amount, NewColorCurrency!.Value));
@@ -182,6 +181,6 @@ public sealed partial class ProfileEditorViewModel : EditorViewModel
     {
         var c = colorSource.FirstOrDefault(c => c.Id == id);
         // Falls back to the bare id when the colour is absent from the supplied list.
-        return c is null ? id.ToString(Loc.Culture) : c.Code + Ti.Dash + c.Name;
+        return c is null ? id.ToString(Loc.Culture) : c.Code + Keys.Dash + c.Name;
     }
 }

@@ -12,12 +12,11 @@ using static Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions;
 namespace RalraRa.App.ViewModels.Catalog;
 
 
-using Tr = RalraRa.App.Localization.Keys;
 /// <summary>Armatūros katalogas.</summary>
 public sealed class ReinforcementsTabViewModel(CatalogServices services)
     : MaterialTabViewModel<Reinforcement>(services, MaterialKind.Reinforcement)
 {
-    public override string TitleKey => Tr.Reinforcements;
+    public override string TitleKey => Keys.Reinforcements;
 
     protected override Task<List<Reinforcement>> QueryAsync(RalraRaDbContext db) =>
         db.Reinforcements.AsNoTracking().OrderBy(x => x.Code).ToListAsync();
@@ -35,7 +34,7 @@ public sealed class ReinforcementsTabViewModel(CatalogServices services)
         if (profiles.Count > 0)
         {
             Services.Dialogs.ShowInfo(Loc.Format(
-                Tr.ReinforcementUsedInProfiles,
+                Keys.ReinforcementUsedInProfiles,
                 DisplayName(r), string.Join(", ", profiles)));
             return;
         }
@@ -50,7 +49,7 @@ public sealed class ReinforcementsTabViewModel(CatalogServices services)
     protected override IEnumerable<string> Changes(Reinforcement existing, Reinforcement edited)
     {
         if (existing.EndDeductionMm != edited.EndDeductionMm)
-            yield return Loc.Format(Tr.ReinforcementEndDeductionChange,
+            yield return Loc.Format(Keys.ReinforcementEndDeductionChange,
                 DecimalParser.Format(existing.EndDeductionMm), DecimalParser.Format(edited.EndDeductionMm));
     }
 
@@ -107,8 +106,8 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
     [ObservableProperty] private string _endDeductionMm = "";
     [ObservableProperty] private string _stockBarLengthsText = "";
 
-    protected override string AddTitleKey => Tr.NewReinforcement;
-    protected override string EditTitleKey => Tr.ReinforcementEdit;
+    protected override string AddTitleKey => Keys.NewReinforcement;
+    protected override string EditTitleKey => Keys.ReinforcementEdit;
 
     /// <summary>
     /// Blank or unreadable numbers are saved as 0, so this should only run after validation has
@@ -132,7 +131,7 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
         // The uniqueness check uses the code returned by the required-field check; nothing is
         // checked if that code is null.
         if (code is not null && _takenCodes.Contains(code))
-            errors.Add(nameof(Code), Tr.CodeMustBeUnique);
+            errors.Add(nameof(Code), Keys.CodeMustBeUnique);
 
         errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
         errors.Number(nameof(ThicknessMm), ThicknessMm, 0, 20);
@@ -148,7 +147,7 @@ public sealed partial class ReinforcementEditorViewModel : EditorViewModel
         // weight could not be read, so only the number error is shown then.
         if (SelectedPriceUnit.Value == PriceUnit.PerKg && weight is <= 0)
         {
-            errors.Add(nameof(WeightKgPerM), Tr.WeightRequiredForPerKg);
+            errors.Add(nameof(WeightKgPerM), Keys.WeightRequiredForPerKg);
         }
     }
 

@@ -10,7 +10,6 @@ using RalraRa.Core.Common;
 namespace RalraRa.App.ViewModels.Catalog;
 
 
-using UiKeys = RalraRa.App.Localization.Keys;
 /// <summary>Редактор правила профиля системы: вид правила, профиль рамы,
 /// целевой профиль, значение и примечание.</summary>
 public sealed partial class RuleEditorViewModel : EditorViewModel
@@ -84,12 +83,12 @@ public sealed partial class RuleEditorViewModel : EditorViewModel
     /// первым идёт пустой вариант.</summary>
     public IReadOnlyList<Option<int?>> TargetOptions =>
         ProfileRuleValidator.TargetOptional(SelectedKind!.Value)
-            ? [new(null, Loc[UiKeys.WholeOpening]), .. Refs(ProfileRuleValidator.AllowedTargetRoles(SelectedKind.Value))]
+            ? [new(null, Loc[Keys.WholeOpening]), .. Refs(ProfileRuleValidator.AllowedTargetRoles(SelectedKind.Value))]
             : Refs(ProfileRuleValidator.AllowedTargetRoles(SelectedKind.Value));
 
     public bool RequiresTarget => ProfileRuleValidator.RequiresTarget(SelectedKind!.Value);
 
-    public string KindHint => Loc[$"{UiKeys.KindHintPrefix}{SelectedKind!.Value}"];
+    public string KindHint => Loc[$"{Keys.KindHintPrefix}{SelectedKind!.Value}"];
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(FrameOptions), nameof(TargetOptions), nameof(RequiresTarget), nameof(KindHint))]
@@ -101,8 +100,8 @@ public sealed partial class RuleEditorViewModel : EditorViewModel
     [ObservableProperty] private string _note = string.Empty;
     [ObservableProperty] private bool _isVerified;
 
-    protected override string AddTitleKey => UiKeys.RuleAddTitle;
-    protected override string EditTitleKey => UiKeys.RuleEditTitle;
+    protected override string AddTitleKey => Keys.RuleAddTitle;
+    protected override string EditTitleKey => Keys.RuleEditTitle;
 
     /// <summary>
     /// The target is dropped whenever the kind does not require one, even if it is still selected.
@@ -127,7 +126,7 @@ public sealed partial class RuleEditorViewModel : EditorViewModel
         var valueParsed = DecimalParser.TryParse(ValueMm, out _);
         if (!valueParsed)
         {
-            errors.Add(Fld.ValueMm, string.IsNullOrWhiteSpace(ValueMm) ? UiKeys.ErrValueMissing : UiKeys.ErrValueInvalid);
+            errors.Add(Fld.ValueMm, string.IsNullOrWhiteSpace(ValueMm) ? Keys.ErrValueMissing : Keys.ErrValueInvalid);
         }
 
         // The validator sees a draft with id 0. Checks against the existing system rules therefore

@@ -104,7 +104,7 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
             var gaps = GlazingRuleValidator.Gaps(GlazingRows.Select(a => a.ToRule(_systemId)));
             return gaps is null or { Count: 0 }
                 ? string.Empty
-                : Loc.Format(Loc.T.GlazingRuleGaps, string.Join(", ", gaps.Select(DecimalParser.Format)));
+                : Loc.Format(Keys.GlazingRuleGaps, string.Join(", ", gaps.Select(DecimalParser.Format)));
         }
     }
     /// <summary>
@@ -132,7 +132,7 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
     {
         // The confirmation names the row by its range text. The row is removed only if the user
         // agrees.
-        if (SelectedGlazingRow is not null && _dialogs.Confirm(Loc.Format(Loc.T.CatalogRuleRemove, SelectedGlazingRow.RangeText)))
+        if (SelectedGlazingRow is not null && _dialogs.Confirm(Loc.Format(Keys.CatalogRuleRemove, SelectedGlazingRow.RangeText)))
             GlazingRows.Remove(SelectedGlazingRow);
     }
 
@@ -252,8 +252,8 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
         WeldAllowancePerEndMm = DecimalParser.Format(ProfileSystem.DefaultWeldAllowance(value!.Value));
     }
 
-    protected override string AddTitleKey => Loc.T.CatalogSystemAdd;
-    protected override string EditTitleKey => Loc.T.CatalogSystemEdit;
+    protected override string AddTitleKey => Keys.CatalogSystemAdd;
+    protected override string EditTitleKey => Keys.CatalogSystemEdit;
 
     /// <summary>Переносит все поля формы в загруженную систему.</summary>
     public void ApplyTo(ProfileSystem s)
@@ -301,7 +301,7 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
         var code = errors.Required(nameof(Code), Code, CatalogLimits.CodeMaxLength);
         // Required returns null when the code is missing or too long. In that case the duplicate
         // check is skipped, so only one error is shown for the field.
-        if (code is not null && _codes.Contains(code)) errors.Add(nameof(Code), Loc.T.CatalogCodeDuplicate);
+        if (code is not null && _codes.Contains(code)) errors.Add(nameof(Code), Keys.CatalogCodeDuplicate);
         errors.Required(nameof(Name), Name, CatalogLimits.NameMaxLength);
         errors.MaxLength(nameof(Manufacturer), Manufacturer, 100);
         errors.Number(nameof(WeldAllowancePerEndMm), WeldAllowancePerEndMm, 0, 20);
@@ -327,7 +327,7 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
         var hinges = errors.Number(nameof(DoorHingeCount), DoorHingeCount, 0, 10);
         // Number accepts fractions, so a count like 2.5 is rejected here. ApplyTo casts with
         // (int), which would truncate 2.5 to 2 if this check were skipped.
-        if (hinges is { } n && n != decimal.Truncate(n)) errors.Add(nameof(DoorHingeCount), Loc.T.HingeCountMustBeInteger);
+        if (hinges is { } n && n != decimal.Truncate(n)) errors.Add(nameof(DoorHingeCount), Keys.HingeCountMustBeInteger);
         errors.Number(nameof(SashHandleHeightPercent), SashHandleHeightPercent, 0, 100);
         errors.Number(nameof(DoorHandleHeightMm), DoorHandleHeightMm, 0, 3000);
         Range(errors, nameof(MinSashWidthMm), MinSashWidthMm, MaxSashWidthMm);
@@ -339,7 +339,7 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
         // Curtain wall systems may not keep glazing rows that use a bead. Switching an existing
         // system to a curtain wall with such rows blocks saving.
         if (SelectedSystemKind!.Value == SystemKind.CurtainWall && GlazingRows.Any(a => a.BeadProfileId is not null))
-            errors.Add(nameof(SelectedSystemKind), Loc.T.CurtainWallBeadBanned);
+            errors.Add(nameof(SelectedSystemKind), Keys.CurtainWallBeadBanned);
     }
 
     private static void Range(ErrorCollector errors, string label, string? min, string? max)
@@ -348,7 +348,7 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
         // share each Min label, so only the first min > max pair is reported. For example, a
         // minimum of 500 against a maximum of 400 adds MinGreater once.
         if (DecimalParser.TryParse(min, out var low) && DecimalParser.TryParse(max, out var high) && low > high && !errors.Has(label))
-            errors.Add(label, Loc.T.MinGreater);
+            errors.Add(label, Keys.MinGreater);
     }
 
     private void OpenRuleEditor(RuleRow? row)
@@ -382,7 +382,7 @@ public sealed partial class SystemEditorViewModel : EditorViewModel
     {
         if (SelectedRule is null) return;
         // Nothing is removed unless the user confirms.
-        if (_dialogs.Confirm(Loc.Format(Loc.T.CatalogRuleRemove, SelectedRule.KindText))) Rules.Remove(SelectedRule);
+        if (_dialogs.Confirm(Loc.Format(Keys.CatalogRuleRemove, SelectedRule.KindText))) Rules.Remove(SelectedRule);
     }
 
     /// <summary>

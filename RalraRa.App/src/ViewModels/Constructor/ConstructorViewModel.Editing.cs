@@ -398,7 +398,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // Trial licences add a watermark text; otherwise the watermark is left null.
         var options = DrawingOptions with
         {
-            Watermark = _licensing.Current.IsTrial() ? Loc[Keys.ConstructorStatusReady3] : null
+            Watermark = _licensing.Current.IsTrial() ? Loc[Keys.WatermarkDemo] : null
         };
         // The image size is derived from the geometry with 2000 as the size limit passed to the
         // exporter.
@@ -445,7 +445,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
             // user is told it was written.
             using (var stream = File.Create(path))
             {
-                ConstructionDxfExporter.Write(stream, geometry, DrawingOptions.HandleHeights, _licensing.Current.IsTrial() ? Loc[Keys.ConstructorStatusReady3] : null);
+                ConstructionDxfExporter.Write(stream, geometry, DrawingOptions.HandleHeights, _licensing.Current.IsTrial() ? Loc[Keys.WatermarkDemo] : null);
             }
 
             _dialogs.ShowInfo(Loc.Format(Keys.ConstructorExportImageOk, path));

@@ -18,7 +18,6 @@ using RalraRa.Reports.Bom;
 namespace RalraRa.App.ViewModels.Constructor;
 
 
-using Tr = RalraRa.App.Localization.Keys;
 /// <summary>
 /// Модель представления конструктора изделия для выбранной строки заказа.
 /// </summary>
@@ -528,8 +527,8 @@ public sealed partial class ConstructorViewModel : PageViewModel
         BomRows = rows;
         // The total always shows, even when some prices are missing; in that case a note is
         // appended saying the estimate is incomplete.
-        BomTotalText = text.Format(Tr.Total, bom.Currency) + ": " + text.Money(bom.Total.Amount)
-            + (bom.IsPriceComplete ? "" : "  (" + text[Tr.EstimateIsIncomplete] + ")");
+        BomTotalText = text.Format(Keys.Total, bom.Currency) + ": " + text.Money(bom.Total.Amount)
+            + (bom.IsPriceComplete ? "" : "  (" + text[Keys.EstimateIsIncomplete] + ")");
         // Warnings from the bill calculation come first, followed by the construction check
         // warnings.
         var warnings = new List<string>();
@@ -547,7 +546,7 @@ public sealed partial class ConstructorViewModel : PageViewModel
         // without lines.
         if (bom is null || bom.Lines.Count == 0 || construction is null)
         {
-            _dialogs.ShowError(Loc[Tr.NodeOccursWhenConstructorSizeComplete]);
+            _dialogs.ShowError(Loc[Keys.NodeOccursWhenConstructorSizeComplete]);
             return;
         }
         // The licence check runs before the save dialog, so a refused export never asks for a file
@@ -556,19 +555,19 @@ public sealed partial class ConstructorViewModel : PageViewModel
 
         string size = FormatMm(construction.WidthMm) + "×" + FormatMm(construction.HeightMm);
         string? path = _dialogs.PickSaveFile(
-            Loc[Tr.ExportBomXlsxTitle],
-            Loc.Format(Tr.ExportBomFileNameFormat, size) + ".xlsx");
+            Loc[Keys.ExportBomXlsxTitle],
+            Loc.Format(Keys.ExportBomFileNameFormat, size) + ".xlsx");
         if (path is null) return;
 
         ProfileSystem? system = Catalog?.FindSystem(construction.SystemCode);
         Color? color = Catalog?.FindColor(construction.ColorCode);
-        string title = Loc.Format(Tr.ExportBomTitleFormat,
+        string title = Loc.Format(Keys.ExportBomTitleFormat,
             Loc.EnumText(construction.Type), FormatMm(construction.WidthMm), FormatMm(construction.HeightMm));
         IReadOnlyList<string> meta =
         [
-            Loc.Format(Tr.SystemFormat, system is null ? construction.SystemCode : $"{system.Code} — {system.Name}"),
-            Loc.Format(Tr.ColorFormat, color is null ? Loc[Tr.NodeDefaultColor] : $"{color.Code} — {color.Name}"),
-            Loc.Format(Tr.ExportBomCreatedFormat, DateTime.Now.ToString("dd.MM.yyyy", Loc.Culture))
+            Loc.Format(Keys.SystemFormat, system is null ? construction.SystemCode : $"{system.Code} — {system.Name}"),
+            Loc.Format(Keys.ColorFormat, color is null ? Loc[Keys.NodeDefaultColor] : $"{color.Code} — {color.Name}"),
+            Loc.Format(Keys.ExportBomCreatedFormat, DateTime.Now.ToString("dd.MM.yyyy", Loc.Culture))
         ];
         var document = new BomDocumentInfo(title, meta);
 
@@ -580,11 +579,11 @@ public sealed partial class ConstructorViewModel : PageViewModel
             {
                 BomWorkbook.Write(stream, bom, document, Loc.Culture, _licensing.Current.IsTrial());
             }
-            _dialogs.ShowInfo(Loc.Format(Tr.BomSavedFormat, path));
+            _dialogs.ShowInfo(Loc.Format(Keys.BomSavedFormat, path));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            _dialogs.ShowError(Loc.Format(Tr.FileSaveErrorFormat, ex.Message));
+            _dialogs.ShowError(Loc.Format(Keys.FileSaveErrorFormat, ex.Message));
         }
     }
 

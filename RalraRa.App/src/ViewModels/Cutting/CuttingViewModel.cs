@@ -15,7 +15,6 @@ using RalraRa.Reports.Pdf.Cutting;
 namespace RalraRa.App.ViewModels.Cutting;
 
 
-using LocalizationKeys = RalraRa.App.Localization.Keys;
 /// <summary>
 /// State, warnings, and exports of the cutting-stock plan. The host observes
 /// <see cref="DrawingInvalidated"/> because one plan renders per material
@@ -33,8 +32,8 @@ public sealed partial class CuttingViewModel : PageViewModel
     /// <summary>The drawing or its selection changed; the host re-renders.</summary>
     public event EventHandler? DrawingInvalidated;
 
-    public override string TitleKey => LocalizationKeys.CuttingMenu;
-    public override string IconGlyph => LocalizationKeys.CuttingIcon;
+    public override string TitleKey => Keys.CuttingMenu;
+    public override string IconGlyph => Keys.CuttingIcon;
 
     /// <summary>Orders available for planning; the ticked ones are planned.</summary>
     public ObservableCollection<CuttingOrderOption> Orders { get; } = new();
@@ -95,7 +94,7 @@ public sealed partial class CuttingViewModel : PageViewModel
         foreach (CuttingOrderRow row in rows)
         {
             Orders.Add(new CuttingOrderOption(
-                row, row.Date.ToString(LocalizationKeys.DateFormat, Loc.Culture),
+                row, row.Date.ToString(Keys.DateFormat, Loc.Culture),
                 Loc.EnumText(row.Status)) { IsSelected = selected.Contains(row.Id) });
         }
 
@@ -133,7 +132,7 @@ public sealed partial class CuttingViewModel : PageViewModel
             int i = Orders.IndexOf(old);
             Orders[i] = new CuttingOrderOption(
                 old.Row,
-                old.Row.Date.ToString(LocalizationKeys.DateFormat, Loc.Culture),
+                old.Row.Date.ToString(Keys.DateFormat, Loc.Culture),
                 Loc.EnumText(old.Row.Status))
             { IsSelected = old.IsSelected, Snapshot = old.Snapshot };
         }
@@ -169,14 +168,14 @@ public sealed partial class CuttingViewModel : PageViewModel
         List<CuttingOrderOption> orders = Orders.Where(o => o.IsSelected).ToList();
         if (orders.Count == 0)
         {
-            _services.Dialogs.ShowError(Loc[LocalizationKeys.CuttingSelectOrder]);
+            _services.Dialogs.ShowError(Loc[Keys.CuttingSelectOrder]);
             return;
         }
 
         List<decimal> lengths = Lengths.Where(l => l.IsChecked).Select(l => l.LengthMm).ToList();
         if (lengths.Count == 0)
         {
-            _services.Dialogs.ShowError(Loc[LocalizationKeys.CuttingSelectLength]);
+            _services.Dialogs.ShowError(Loc[Keys.CuttingSelectLength]);
             return;
         }
 
@@ -185,7 +184,7 @@ public sealed partial class CuttingViewModel : PageViewModel
         List<string> alreadyCut = orders.Where(o => o.Row.HasConfirmedCut).Select(o => o.Row.Number).ToList();
         if (alreadyCut.Count > 0
             && !_services.Dialogs.Confirm(
-                Loc.Format(LocalizationKeys.CuttingQuestionSkipUnbilled, string.Join(LocalizationKeys.ListSeparator, alreadyCut))))
+                Loc.Format(Keys.CuttingQuestionSkipUnbilled, string.Join(Keys.ListSeparator, alreadyCut))))
         {
             return;
         }
@@ -232,10 +231,10 @@ public sealed partial class CuttingViewModel : PageViewModel
         // instead, e.g. two orders give a time-stamped name.
         string label = result.OrderNumbers.Count == 1
             ? result.OrderNumbers[0]
-            : DateTime.Now.ToString(LocalizationKeys.DateTimeFileFormat, Loc.Culture);
+            : DateTime.Now.ToString(Keys.DateTimeFileFormat, Loc.Culture);
         string? target = _services.Dialogs.PickSaveFile(
-            Loc[LocalizationKeys.DialogSaveCutting],
-            Loc.Format(LocalizationKeys.DialogFileCutting, label) + ".xlsx",
+            Loc[Keys.DialogSaveCutting],
+            Loc.Format(Keys.DialogFileCutting, label) + ".xlsx",
             null);
         if (target is null)
         {
@@ -252,11 +251,11 @@ public sealed partial class CuttingViewModel : PageViewModel
                     stream, result.Plan with { Warnings = result.Warnings }, result.OrderNumbers,
                     DateTime.Now, Loc.Culture, _services.Licence.Current.IsTrial());
             }
-            _services.Dialogs.ShowInfo(Loc.Format(LocalizationKeys.DocSavedExcel, target));
+            _services.Dialogs.ShowInfo(Loc.Format(Keys.DocSavedExcel, target));
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
-            _services.Dialogs.ShowError(Loc.Format(LocalizationKeys.ErrFileSave, e.Message));
+            _services.Dialogs.ShowError(Loc.Format(Keys.ErrFileSave, e.Message));
         }
     }
 
@@ -274,13 +273,13 @@ public sealed partial class CuttingViewModel : PageViewModel
         string? only = result.OrderNumbers.Count == 1 ? result.OrderNumbers[0] : null;
         DateOnly today = DateOnly.FromDateTime(DateTime.Now);
         // The invariant culture keeps the file tag independent of the UI language.
-        string fileTag = only ?? today.ToString(LocalizationKeys.DateTimeFileFormat, System.Globalization.CultureInfo.InvariantCulture);
+        string fileTag = only ?? today.ToString(Keys.DateTimeFileFormat, System.Globalization.CultureInfo.InvariantCulture);
         Func<CutGroupKey, string> materialNames = await _services.Cutting.MaterialNamesAsync();
         CuttingCardModel model = new(
             result.Plan with { Warnings = result.Warnings }, result.OrderNumbers, materialNames);
         await _services.Pdf.ExportAsync(
-            only ?? LocalizationKeys.PdfFileCutting,
-            Loc.Format(LocalizationKeys.CuttingPdfTitle, fileTag),
+            only ?? Keys.PdfFileCutting,
+            Loc.Format(Keys.CuttingPdfTitle, fileTag),
             SelectedDocumentLanguage?.Code ?? Loc.Language, only, today,
             context => CuttingCardDocument.Generate(model, context));
     }
@@ -303,20 +302,20 @@ public sealed partial class CuttingViewModel : PageViewModel
         }
 
         string prompt = Loc.Format(
-            LocalizationKeys.CuttingConfirmPrompt,
-            string.Join(LocalizationKeys.ListSeparator, result.OrderNumbers),
+            Keys.CuttingConfirmPrompt,
+            string.Join(Keys.ListSeparator, result.OrderNumbers),
             result.Plan.UsedOffcuts.Count(), result.Plan.NewOffcuts.Count());
         if (result.Warnings.Count > 0)
         {
             // Warnings and position questions are prepended so the last thing read is the booking
             // summary; positions end up first.
-            prompt = Loc[LocalizationKeys.ConfirmWarnings] + LocalizationKeys.SentenceSeparator + prompt;
+            prompt = Loc[Keys.ConfirmWarnings] + Keys.SentenceSeparator + prompt;
         }
 
         string? positionQuestion = Loc.PositionsQuestion(result.Failures, result.Unpinned);
         if (positionQuestion is not null)
         {
-            prompt = positionQuestion + LocalizationKeys.SentenceSeparator + prompt;
+            prompt = positionQuestion + Keys.SentenceSeparator + prompt;
         }
 
         if (!_services.Dialogs.Confirm(prompt))
@@ -329,7 +328,7 @@ public sealed partial class CuttingViewModel : PageViewModel
         IReadOnlyList<ValidationError> stale = await _services.Cutting.ConfirmAsync(result);
         if (stale.Count > 0)
         {
-            _services.Dialogs.ShowError(string.Join(LocalizationKeys.LineSeparator, stale.Select(Loc.Text)));
+            _services.Dialogs.ShowError(string.Join(Keys.LineSeparator, stale.Select(Loc.Text)));
             return;
         }
 
@@ -337,7 +336,7 @@ public sealed partial class CuttingViewModel : PageViewModel
         // available offcuts have changed.
         RenderResult(null);
         await ActivateAsync();
-        _services.Dialogs.ShowInfo(Loc[LocalizationKeys.CuttingConfirmedInfo]);
+        _services.Dialogs.ShowInfo(Loc[Keys.CuttingConfirmedInfo]);
     }
 
     private void RenderResult(CuttingPlanResult? result)
@@ -373,7 +372,7 @@ public sealed partial class CuttingViewModel : PageViewModel
             decimal material = result.Plan.Groups.Sum(g => g.MaterialMm);
             decimal waste = result.Plan.Groups.Sum(g => g.WasteMm);
             SummaryText = Loc.Format(
-                LocalizationKeys.CuttingSummary,
+                Keys.CuttingSummary,
                 result.Plan.Groups.Sum(g => g.NewBarCount),
                 result.Plan.UsedOffcuts.Count(),
                 result.Plan.NewOffcuts.Count(),
@@ -397,7 +396,7 @@ public sealed partial class CuttingViewModel : PageViewModel
         }
         catch (Exception e) when (e is DbUpdateException or SqliteException or InvalidOperationException)
         {
-            _services.Dialogs.ShowError(Loc.Format(LocalizationKeys.ErrDatabase, e.Message));
+            _services.Dialogs.ShowError(Loc.Format(Keys.ErrDatabase, e.Message));
         }
         finally
         {

@@ -10,7 +10,6 @@ using RalraRa.Licensing;
 namespace RalraRa.App.ViewModels.Licence;
 
 
-using LocKeys = RalraRa.App.Localization.Keys;
 /// <summary>
 /// The About view: version, machine ID and the licence rows, with a way to
 /// open the activation dialog.
@@ -37,7 +36,7 @@ public sealed partial class AboutViewModel : ObservableObject
         m_Licence = licence;
         m_Messages = messages;
         m_Activation = activation;
-        m_VersionText = loc.Format(LocKeys.AboutVersion, AppVersion);
+        m_VersionText = loc.Format(Keys.AboutVersion, AppVersion);
         m_MachineId = licence.GetMachineId();
         RefreshLicenceRows();
     }

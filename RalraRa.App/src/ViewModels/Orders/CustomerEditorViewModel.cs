@@ -74,7 +74,7 @@ public sealed partial class CustomerEditorViewModel : EditorViewModel
         string? email = errors.MaxLength(nameof(Email), Email, 100);
         if (email is not null && !email.Contains('@'))
         {
-            errors.Add(nameof(Email), Loc.VEmail);
+            errors.Add(nameof(Email), Loc.InvalidEmail);
         }
     }
 }

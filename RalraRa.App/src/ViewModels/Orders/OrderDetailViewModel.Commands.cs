@@ -81,9 +81,9 @@ public sealed partial class OrderDetailViewModel : ObservableObject
 
         if (savedTerms?.DiscountError is { } discountError)
         {
-            // A percent discount is shown in the Keys.Zl unit, a fixed one in the order
+            // A percent discount is shown in the Keys.Percent unit, a fixed one in the order
             // currency code.
-            var unit = Order.DiscountKind == DiscountKind.Percent ? Keys.Zl : Order.Currency.ToString();
+            var unit = Order.DiscountKind == DiscountKind.Percent ? Keys.Percent : Order.Currency.ToString();
             problems.Add(Loc.Format(Keys.ValidationField, Loc[Keys.OrderDiscountLabel], Loc.Text(discountError), DecimalParser.Format(Order.DiscountValue) + " " + unit));
         }
 

@@ -4,7 +4,6 @@ using RalraRa.App.Localization;
 namespace RalraRa.App.Views.Dialogs;
 
 
-using App_Resources = RalraRa.App.Localization.Keys;
 /// <summary>Диалог сообщения: Info/Error — «OK», Question — «Да»/«Нет».</summary>
 public partial class MessageDialog : Window
 {
@@ -15,18 +14,18 @@ public partial class MessageDialog : Window
         MessageText.Text = message;
         if (kind == MessageKind.Question)
         {
-            PrimaryButton.Content = loc[App_Resources.Yes];
-            SecondaryButton.Content = loc[App_Resources.No];
-            CaptionText.Text = loc[App_Resources.QuestionTitle];
+            PrimaryButton.Content = loc[Keys.Yes];
+            SecondaryButton.Content = loc[Keys.No];
+            CaptionText.Text = loc[Keys.QuestionTitle];
             CaptionText.Foreground = (System.Windows.Media.Brush)FindResource("Brush.Accent.Sea");
         }
         else
         {
-            PrimaryButton.Content = loc[App_Resources.Ok];
+            PrimaryButton.Content = loc[Keys.Ok];
             SecondaryButton.Visibility = Visibility.Collapsed;
             // With one button, Escape also triggers "OK", and that sets DialogResult to true.
             PrimaryButton.IsCancel = true;
-            CaptionText.Text = loc[kind == MessageKind.Error ? App_Resources.ErrorTitle : App_Resources.InfoTitle];
+            CaptionText.Text = loc[kind == MessageKind.Error ? Keys.ErrorTitle : Keys.InfoTitle];
             CaptionText.Foreground = (System.Windows.Media.Brush)FindResource(kind == MessageKind.Error ? "Brush.State.Error" : "Brush.Accent.Sea");
         }
     }
@@ -47,7 +46,7 @@ public partial class MessageDialog : Window
         CaptionButton.Visibility = second is null ? Visibility.Collapsed : Visibility.Visible;
         // Cancel reuses the secondary button, so it returns false. A caller must make this visible
         // again if the dialog was built as Info or Error.
-        SecondaryButton.Content = Loc.Instance[App_Resources.Cancel];
+        SecondaryButton.Content = Loc.Instance[Keys.Cancel];
     }
 
     private void Caption_Click(object sender, RoutedEventArgs e)

@@ -4,7 +4,7 @@ using RalraRa.Core.Geometry;
 
 namespace RalraRa.Core.Constructions;
 
-/// <summary>A single construction: aluminium, door, steel door, or entry group (ADR-0008).</summary>
+/// <summary>A single construction: aluminium, door, steel door, or entry group.</summary>
 public sealed class Construction
 {
     public ConstructionType Type { get; set; }
@@ -18,14 +18,14 @@ public sealed class Construction
     public string? MullionProfileCode { get; set; }
     public string? TransomProfileCode { get; set; }
     public string? ThresholdProfileCode { get; set; }
-    /// <summary>The construction's one glazing bead, by profile code (ADR-0011); the UI offers one whose reference opening fits the sash pocket.</summary>
+    /// <summary>The construction's one glazing bead, by profile code; the UI offers one whose reference opening fits the sash pocket.</summary>
     public string? BeadProfileCode { get; set; }
 
-    /// <summary>True when the bead was deliberately taken off at Configure (ADR-0011): the opening then has exactly one pocket face and the glass counts one beading segment.</summary>
+    /// <summary>True when the bead was deliberately taken off at Configure: the opening then has exactly one pocket face and the glass counts one beading segment.</summary>
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
     public bool NoBead { get; set; }
 
-    /// <summary>The profile code for the vertical partitions that carry no sash (optional, ADR-0002); falls back down the ADR-0001 chain.</summary>
+    /// <summary>The profile code for the vertical partitions that carry no sash (optional); falls back down the default chain.</summary>
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public string? StulpProfileCode { get; set; }
 
@@ -42,27 +42,27 @@ public sealed class Construction
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public SortedDictionary<string, string>? ReinforcementCodes { get; set; }
 
-    /// <summary>Top reveal-cap profile code (Window system; ADR-0015 §3); omitted from the file when unset.</summary>
+    /// <summary>Top reveal-cap profile code (Window system); omitted from the file when unset.</summary>
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public string? CapProfileCode { get; set; }
 
-    /// <summary>VENT system — the door-jamb glass frame profile code (ADR-0014 §3); omitted from the file when unset so an aluminium construction behaves exactly as before.</summary>
+    /// <summary>VENT system — the door-jamb glass frame profile code; omitted from the file when unset so an aluminium construction behaves exactly as before.</summary>
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public string? VentFrameProfileCode { get; set; }
 
-    /// <summary>VENT system — the door-jamb PRESSURE PLATE (прижимной план.) between the two glass frames (ADR-0014 §3); omitted from the file when unset.</summary>
+    /// <summary>VENT system — the door-jamb PRESSURE PLATE (прижимной план.) between the two glass frames; omitted from the file when unset.</summary>
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public string? PressurePlateProfileCode { get; set; }
 
-    /// <summary>Which vertices of the slot the draft moved, and how far (ADR-0020); omitted from the file when the slot is the untouched rectangle.</summary>
+    /// <summary>Which vertices of the slot the draft moved, and how far; omitted from the file when the slot is the untouched rectangle.</summary>
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public ConstructionShape? Shape { get; set; }
 
-    /// <summary>Whether <c>Shape</c> applies at the draft's current height; the stored record keeps it across heights (ADR-0020 Alternatives).</summary>
+    /// <summary>Whether <c>Shape</c> applies at the draft's current height; the stored record keeps it across heights.</summary>
     [JsonIgnore]
     public bool IsShaped => Shape is { } shape && shape.IsShapedFor(HeightMm);
 
-    /// <summary>The construction's outer face in its own slot coordinates — the rectangle, or it with its shaped vertices walked off it (ADR-0020).</summary>
+    /// <summary>The construction's outer face in its own slot coordinates — the rectangle, or it with its shaped vertices walked off it.</summary>
     [JsonIgnore]
     public PolygonMm Outline => IsShaped ? Shape!.Outline(WidthMm, HeightMm) : PolygonMm.FromRect(new RectMm(0m, 0m, WidthMm, HeightMm));
 
@@ -70,11 +70,11 @@ public sealed class Construction
     [JsonIgnore]
     public decimal OuterAreaM2 => (IsShaped ? Outline.AreaMm2 : WidthMm * HeightMm) / 1_000_000m;
 
-    /// <summary>The outer perimeter — the outline's when shaped, else the rectangle's (ADR-0020 §4).</summary>
+    /// <summary>The outer perimeter — the outline's when shaped, else the rectangle's.</summary>
     [JsonIgnore]
     public decimal OuterPerimeterMm => IsShaped ? Outline.PerimeterMm : 2m * (WidthMm + HeightMm);
 
-    /// <summary>A copy whose root, shape and codes are independent of this instance (duplicate-per-slot, ADR-0021).</summary>
+    /// <summary>A copy whose root, shape and codes are independent of this instance (duplicate-per-slot).</summary>
     public Construction DeepClone() => new()
     {
         Type = Type,
@@ -117,10 +117,10 @@ public sealed class Construction
     /// </summary>
     public ConstructionNode? Find(Guid id) => Nodes.FirstOrDefault(n => n.Id == id);
 
-    /// <summary>Interior partitions that carry no sash — the design intent the word STULP names (ADR-0002).</summary>
+    /// <summary>Interior partitions that carry no sash — the design intent the word STULP names.</summary>
     public IEnumerable<SplitNode> Stulps => FrameSplits(Root).Where(IsStulp);
 
-    /// <summary>The frame-partition identity (ADR-0002): a vertical false mullion.</summary>
+    /// <summary>The frame-partition identity: a vertical false mullion.</summary>
     internal static bool IsStulp(SplitNode? split) =>
         split is { Divider: DividerKind.FalseMullion, Orientation: SplitOrientation.Vertical };
 

@@ -3,7 +3,7 @@ using RalraRa.Core.Common;
 
 namespace RalraRa.Core.Constructions;
 
-/// <summary>A construction's drawn geometry and its allowance step's errors, shared by the drawing, the tables and the validator (ADR-0008).</summary>
+/// <summary>A construction's drawn geometry and its allowance step's errors, shared by the drawing, the tables and the validator.</summary>
 public sealed record ConstructionAnalysis(ProfileSystem? System, ConstructionGeometry? Geometry, IReadOnlyList<ValidationError> Errors)
 {
     /// <summary>

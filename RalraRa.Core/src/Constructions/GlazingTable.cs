@@ -3,7 +3,7 @@ using RalraRa.Core.Catalog;
 namespace RalraRa.Core.Constructions;
 
 /// <summary>
-/// Step ⑯: pane + resolved system → bead and gaskets by measured glass thickness.
+/// Pane + resolved system → bead and gaskets by measured glass thickness.
 /// </summary>
 public static class GlazingTable
 {
@@ -73,7 +73,7 @@ public static class GlazingTable
     }
 
     /// <summary>
-    /// Step ⑯ report: every glazed pane whose rounded filler thickness has no row in the
+    /// Every glazed pane whose rounded filler thickness has no row in the
     /// active catalogue. An empty list means every pane is orderable.
     /// </summary>
     public static IReadOnlyList<GlazingIssue> Issues(Construction construction, ConstructionCatalog catalog)

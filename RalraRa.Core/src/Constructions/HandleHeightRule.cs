@@ -4,7 +4,7 @@ using RalraRa.Core.Catalog;
 namespace RalraRa.Core.Constructions;
 
 /// <summary>
-/// The step-⑬ handle-height rule. The handle sits at <c>SashHandleHeightPercent</c> of the
+/// The handle-height rule. The handle sits at <c>SashHandleHeightPercent</c> of the
 /// sash height; a door leaf or sliding leaf takes the system constant <c>DoorHandleHeightMm</c>.
 /// </summary>
 public sealed record HandleHeightRule(decimal SashPercent, decimal DoorLeafMm)

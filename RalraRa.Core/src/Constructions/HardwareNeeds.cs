@@ -3,7 +3,7 @@ using RalraRa.Core.Catalog;
 namespace RalraRa.Core.Constructions;
 
 /// <summary>
-/// Step ⑩-③ of the procurement flow: the hardware a drawn construction consumes, decided
+/// The hardware a drawn construction consumes, decided
 /// by what its fields contain. A passive leaf beside a stulp takes the stulp set; a sliding
 /// leaf takes only its lock.
 /// </summary>

@@ -229,7 +229,7 @@ public static class CuttingOptimizer
                 {
                     if (need > _maxNewUsable) { unplaced.Add(piece); continue; }
                     // A new bar is opened at the trial stock size when the piece fits it,
-                    // otherwise at the longest size. Line 213 later widens every new bar to the
+                    // otherwise at the longest size. The loop below later widens every new bar to the
                     // longest usable length, so the improvement steps can move pieces freely and
                     // Build shrinks each bar to a stock length at the end.
                     bin = new Bin { Capacity = need <= openUsable ? openUsable : _maxNewUsable };

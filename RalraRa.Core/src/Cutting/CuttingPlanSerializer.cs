@@ -3,7 +3,7 @@ using RalraRa.Core.Orders;
 
 namespace RalraRa.Core.Cutting;
 
-/// <summary>Serializes a <see cref="CuttingPlan"/> to/from JSON, optionally with the missing-stock failures attached (ADR-0024 §5).</summary>
+/// <summary>Serializes a <see cref="CuttingPlan"/> to/from JSON, optionally with the missing-stock failures attached.</summary>
 public static class CuttingPlanSerializer
 {
     /// <summary>

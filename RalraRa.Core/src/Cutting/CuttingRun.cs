@@ -1,6 +1,6 @@
 namespace RalraRa.Core.Cutting;
 
-/// <summary>One confirmed cutting run — what was cut, from which orders (ADR-0023 §4).</summary>
+/// <summary>One confirmed cutting run — what was cut, from which orders.</summary>
 public class CuttingRun
 {
     /// <summary>

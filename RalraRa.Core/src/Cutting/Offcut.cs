@@ -3,11 +3,11 @@ using RalraRa.Core.Common;
 namespace RalraRa.Core.Cutting;
 
 /// <summary>
-/// A valuable remainder in <c>state/offcuts.json</c> (ADR-0023).
+/// A valuable remainder in <c>state/offcuts.json</c>.
 /// </summary>
 public class Offcut
 {
-    /// <summary><c>SourceOrderNumber</c> is capped at this so a combined label cannot flood the file; the full text lives in the run's Orders (ADR-0023 §4).</summary>
+    /// <summary><c>SourceOrderNumber</c> is capped at this so a combined label cannot flood the file; the full text lives in the run's Orders.</summary>
     public const int SourceMaxLength = 100;
 
     public int Id { get; set; }
@@ -28,7 +28,7 @@ public class Offcut
 
     public StockOffcut ToStock() => new(Id, Key, LengthMm, SourceOrderNumber);
 
-    /// <summary>The separate offcut rule (ADR-0023 §5): the length is above zero and at most the stock maximum.</summary>
+    /// <summary>The separate offcut rule: the length is above zero and at most the stock maximum.</summary>
     public IReadOnlyList<RalraRa.Core.Common.ValidationError> Validate()
     {
         var errors = new List<RalraRa.Core.Common.ValidationError>();

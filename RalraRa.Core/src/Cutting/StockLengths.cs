@@ -4,7 +4,7 @@ using RalraRa.Core.Common;
 namespace RalraRa.Core.Cutting;
 
 /// <summary>
-/// <c>AppSettings.StockBarLengths</c> — semicolon-separated mm text (ADR-0024 §4). Parsed once into a canonical, deduplicated, saw-free
+/// <c>AppSettings.StockBarLengths</c> — semicolon-separated mm text. Parsed once into a canonical, deduplicated, saw-free
 /// list the moment the plan computes; everything downstream — solver, waiting list, viewmodel, tests — works on the list.
 /// </summary>
 public static class StockLengths
@@ -15,7 +15,7 @@ public static class StockLengths
     public const decimal MinLengthMm = 1000m;
     public const decimal MaxLengthMm = 12000m;
 
-    /// <summary>The factory standard (ADR-0026) — offered by New-database setup behind a non-binding note, never silently written.</summary>
+    /// <summary>The factory standard — offered by New-database setup behind a non-binding note, never silently written.</summary>
     public static readonly string Default = Format([6000m]);
 
     /// <summary>
@@ -40,7 +40,7 @@ public static class StockLengths
     /// <summary>The canonical text for the setting — the form the settings screen writes back after a tolerant read. Invariant culture.</summary>
     public static string Format(IEnumerable<decimal> lengths) => string.Join("; ", lengths.Distinct().Order().Select(l => l.ToString("0.###", CultureInfo.InvariantCulture)));
 
-    /// <summary>The settings screen normalizes a valid value to the canonical text in one motion (ADR-0024 §4 item 5): when the text is valid, write back the <see cref="Format"/>ed result; otherwise leave the typed text untouched (validation will block the save anyway).</summary>
+    /// <summary>The settings screen normalizes a valid value to the canonical text in one motion: when the text is valid, write back the <see cref="Format"/>ed result; otherwise leave the typed text untouched (validation will block the save anyway).</summary>
     public static string Normalize(string? text)
     {
         // Invalid text is returned exactly as typed so the user can correct it; null becomes
@@ -49,7 +49,7 @@ public static class StockLengths
         return Format(Parse(text));
     }
 
-    /// <summary>The Save-time check: at least one token must be present and every token readable and inside 1..12 m (ADR-0024 §4 item 5 — anything else blocks the save; no silent rewrite of what was typed).</summary>
+    /// <summary>The Save-time check: at least one token must be present and every token readable and inside 1..12 m (anything else blocks the save; no silent rewrite of what was typed).</summary>
     public static ValidationError? Validate(string? text, string field = "StockBarLengths")
     {
         var tokens = Split(text).ToList();

@@ -5,7 +5,7 @@ using RalraRa.Core.Catalog;
 namespace RalraRa.Core.Snapshots;
 
 /// <summary>
-/// The catalog entries an order's positions use, frozen with the order (ADR-0014): detached from
+/// The catalog entries an order's positions use, frozen with the order: detached from
 /// the database, restored by <see cref="FrozenCatalogBuilder.Restore"/>.
 /// </summary>
 public sealed record FrozenCatalog

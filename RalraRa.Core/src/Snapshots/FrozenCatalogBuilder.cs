@@ -48,16 +48,16 @@ public static class FrozenCatalogBuilder
 
             HashSet<string> needed = Codes();
             needed.UnionWith(ProfileUsage.Codes(construction));
-            // UNPINNED ONLY — a pinned profile keeps its order line (ADR-0012). Transom
-            // falls back to mullion, the runtime fallback (ADR-0015).
+            // UNPINNED ONLY — a pinned profile keeps its order line. Transom
+            // falls back to mullion, the runtime fallback.
             foreach (ProfileRole role in ProfilePinning.Unpinned(construction))
             {
                 Profile? replacement = DefaultProfiles.Of(system, role)
                     ?? (role == ProfileRole.Transom ? DefaultProfiles.Of(system, ProfileRole.Mullion) : null);
                 Add(needed, replacement?.Code);
             }
-            // …and only those whose role it actually uses (Fittings², revision H) — never a
-            // needless second line in a cart (review 2026-07, Obs).
+            // …and only those whose role it actually uses — never a
+            // needless second line in a cart.
             foreach (HardwareKind kind in HardwareNeeds.Of(construction)
                 .Where(k => construction.HardwareCodes?.ContainsKey(k) != true))
             {
@@ -184,7 +184,7 @@ public static class FrozenCatalogBuilder
 
     /// <summary>
     /// The freeze may be widened BEFORE it is committed, as a USER CHANGE — it is never
-    /// re-read from the database when the job is opened (ADR-0014). So there is one way to
+    /// re-read from the database when the job is opened. So there is one way to
     /// bring a kept change up to date: add what the database now has and the kept change
     /// does not mention.
     /// </summary>
@@ -194,7 +194,7 @@ public static class FrozenCatalogBuilder
         ArgumentNullException.ThrowIfNull(current);
         // THE KEPT CHANGE WINS EVERY COMMON FIELD: the bench priced what its operator saw,
         // and a freeze widened overnight must not overwrite those values. Only what is
-        // MISSING is taken from the fresh freeze (ADR-0014).
+        // MISSING is taken from the fresh freeze.
         return new FrozenCatalog
         {
             Systems = Merge(frozen.Systems.Select(kept =>
@@ -244,8 +244,7 @@ public static class FrozenCatalogBuilder
 
     /// <summary>
     /// A rename of a PROFILE — inside the system that owns it, because another system may
-    /// legitimately carry the same code. Every rule that named it points at it afterwards
-    /// (feedback 2026-07, Bug 3).
+    /// legitimately carry the same code. Every rule that named it points at it afterwards.
     /// </summary>
     public static FrozenCatalog RenameProfile(FrozenCatalog frozen, string systemCode, string oldCode, string newCode)
     {
@@ -317,7 +316,7 @@ public static class FrozenCatalogBuilder
         system.Profiles.Where(p => Contains(codes, p.Code));
 
     /// <summary>
-    /// The kept values are the bench's own (ADR-0014) — the fresh freeze contributes
+    /// The kept values are the bench's own — the fresh freeze contributes
     /// ONLY what the kept change does not mention at all.
     /// </summary>
     private static List<T> Merge<T>(IReadOnlyList<T> kept, IReadOnlyList<T> added, Func<T, string> code)

@@ -76,7 +76,7 @@ public sealed class CatalogSnapshot
     public HardwareInfo? FindHardware(string code) => _hardwareInfo.GetValueOrDefault(code.Trim());
 
     // System is a curtain wall frame: in it the sash is dummy and exempt from sash logic
-    // (C1 wrong type/missing casement role).
+    // (wrong type/missing casement role).
     public bool IsCurtainWall(string systemCode) =>
         _curtainWalls.Contains(systemCode.Trim());
 

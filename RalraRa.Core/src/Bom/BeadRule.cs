@@ -22,8 +22,8 @@ public sealed class BeadRule : IBomRule
         }
         // A mitred system cuts all four beads to the full light size at 45°; a butt-jointed one
         // cuts them square and the verticals fit between the horizontals.
-        var detailed = context.System.BeadJoint == CutJoint.Mitre45;
-        var angle = detailed ? 45m : 90m;
+        var mitred = context.System.BeadJoint == CutJoint.Mitre45;
+        var angle = mitred ? 45m : 90m;
         // Panes without a bead profile are skipped, and one warning covers them all once every
         // field is done.
         var missing = false;
@@ -40,21 +40,21 @@ public sealed class BeadRule : IBomRule
                 }
                 if (pane.LightShape is { } light)
                 {
-                    ShapedBeads(context, builder, field, pane, light, bead, detailed);
+                    ShapedBeads(context, builder, field, pane, light, bead, mitred);
                     continue;
                 }
                 var horizontal = pane.Light.Width;
                 // For example, a 1000 mm light with 20 mm bead faces gives butt-jointed verticals
                 // of 1000 - 2 × 20 = 960 mm.
-                var vertical = pane.Light.Height - (detailed ? 0m : 2m * bead.FaceWidthMm);
+                var vertical = pane.Light.Height - (mitred ? 0m : 2m * bead.FaceWidthMm);
 
                 void Bead(MemberSides side, FieldEdge edge, decimal length)
                 {
                     // With no bead rule for this edge the deduction is zero; otherwise both ends
                     // lose the rule's value.
-                    var code = context.Profiles.BeadRule(edge.Profile, sash, bead)?.ValueMm ?? 0m;
+                    var deduction = context.Profiles.BeadRule(edge.Profile, sash, bead)?.ValueMm ?? 0m;
                     builder.AddProfile(BomGroup.Beads, BomElement.Bead, field.Number, side, bead,
-                        length - 2m * code, angle, angle, quantity: 1, paneNo: pane.Number);
+                        length - 2m * deduction, angle, angle, quantity: 1, paneNo: pane.Number);
                 }
 
                 Bead(MemberSides.Top, pane.Edges.Top, horizontal);
@@ -115,9 +115,9 @@ public sealed class BeadRule : IBomRule
             }
             // ShapeEdges is indexed like the light's edges, one entry per edge.
             var edge = pane.ShapeEdges[i];
-            var code = context.Profiles.BeadRule(edge.Profile, sash, bead)?.ValueMm ?? 0m;
+            var deduction = context.Profiles.BeadRule(edge.Profile, sash, bead)?.ValueMm ?? 0m;
             builder.AddProfile(BomGroup.Beads, BomElement.Bead, field.Number, side, bead,
-                raw - 2m * code, cut0, cut1, quantity: 1, paneNo: pane.Number);
+                raw - 2m * deduction, cut0, cut1, quantity: 1, paneNo: pane.Number);
         }
     }
 }

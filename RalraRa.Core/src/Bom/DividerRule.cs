@@ -37,9 +37,9 @@ public sealed class DividerRule : IBomRule
         {
             // Only a sash divider is reported for a missing rule, naming the sash profile and the
             // divider profile.
-            if (item.Geometry is { IsRuleMissing: true, Sash: { } bars })
+            if (item.Geometry is { IsRuleMissing: true, Sash: { } sash })
                 builder.Warn("Bom_SashDividerRuleMissing",
-                    bars.Profile.Code, item.Geometry.Profile.Code);
+                    sash.Profile.Code, item.Geometry.Profile.Code);
             if (item.Geometry.IsUnverified)
                 builder.Warn("Bom_StulpUnverified", item.Geometry.Profile.Code);
             if (item.Geometry.IsSlopeEndUnverified)

@@ -115,16 +115,16 @@ public sealed class FrameRule : IBomRule
                 bool right = a.Y < b.Y;
                 // The right side reads its ends in the opposite order to the left, so the outer
                 // mitre is always the first angle given.
-                var (omitch, imitch) = right ? (h, h1) : (h1, h);
+                var (topHalf, bottomHalf) = right ? (h, h1) : (h1, h);
                 // With a butted sill a side member keeps the weld allowance only at its top end,
                 // since its foot meets the threshold square.
                 edges.Add(buttedSill
                     ? (right ? 2 : 3, BomElement.Frame,
                         right ? MemberSides.Right : MemberSides.Left, frame,
-                        len + weld, omitch, 90m)
+                        len + weld, topHalf, 90m)
                     : (right ? 2 : 3, BomElement.Frame,
                         right ? MemberSides.Right : MemberSides.Left, frame,
-                        len + 2m * weld, omitch, imitch));
+                        len + 2m * weld, topHalf, bottomHalf));
             }
             else if (a.Y == b.Y && a.Y == outline.Bounds.Bottom)
             {

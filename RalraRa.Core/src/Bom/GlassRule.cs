@@ -28,7 +28,7 @@ public sealed class GlassRule : IBomRule
                 // The glass line is added even when no glass was found, so the pane keeps its
                 // place in the bill next to the warning.
                 builder.AddGlass(field.Number, glass, pane.Glass.Width, pane.Glass.Height, pane.Number,
-                    inner: pane.InnerGlass is { } cloth ? (cloth.Width, cloth.Height) : null,
+                    inner: pane.InnerGlass is { } innerGlass ? (innerGlass.Width, innerGlass.Height) : null,
                     shaped: pane.GlassShape is { } shape
                         ? (GlassOutline.Of(shape), pane.GlassAreaM2)
                         : null);

@@ -97,7 +97,7 @@ public sealed class SashRule : IBomRule
 
         // Picks the longest piece on the handle side; if none lies on that side the result is null
         // and no piece gets a handle height.
-        var lowest = pieces
+        var handlePiece = pieces
             .Select((p, i) => (Piece: p, i))
             .Where(t => t.Piece.Side == handleSide)
             .OrderByDescending(t => t.Piece.Length)
@@ -109,8 +109,8 @@ public sealed class SashRule : IBomRule
             var (side, length, start, end) = pieces[piece];
             builder.AddProfile(BomGroup.Profiles, element, field.Number, side, sash.Profile,
                 length, start, end,
-                handleHeightMm: piece == lowest ? handle : null,
-                handleSide: piece == lowest ? handleSide : MemberSides.None);
+                handleHeightMm: piece == handlePiece ? handle : null,
+                handleSide: piece == handlePiece ? handleSide : MemberSides.None);
         }
     }
 

@@ -234,11 +234,11 @@ public static class FrozenCatalogBuilder
     {
         ArgumentNullException.ThrowIfNull(frozen);
         // Codes are compared case-insensitively, so "abc" and "ABC" both become newCode.
-        string N(string code) => ConstructionCatalog.SameCode(code, oldCode) ? newCode : code;
+        string Renamed(string code) => ConstructionCatalog.SameCode(code, oldCode) ? newCode : code;
         return frozen with
         {
-            Systems = frozen.Systems.Select(s => s with { Code = N(s.Code) }).ToList(),
-            Hardware = frozen.Hardware.Select(h => h with { SystemCode = N(h.SystemCode) }).ToList()
+            Systems = frozen.Systems.Select(s => s with { Code = Renamed(s.Code) }).ToList(),
+            Hardware = frozen.Hardware.Select(h => h with { SystemCode = Renamed(h.SystemCode) }).ToList()
         };
     }
 
@@ -251,14 +251,14 @@ public static class FrozenCatalogBuilder
         ArgumentNullException.ThrowIfNull(frozen);
         // Only the named system is touched; a profile with the same code in another system keeps
         // its code and its rules.
-        string N(string code) => ConstructionCatalog.SameCode(code, oldCode) ? newCode : code;
+        string Renamed(string code) => ConstructionCatalog.SameCode(code, oldCode) ? newCode : code;
         return frozen with
         {
             Systems = frozen.Systems.Select(s => ConstructionCatalog.SameCode(s.Code, systemCode)
                 ? s with
                 {
-                    Profiles = s.Profiles.Select(p => p with { Code = N(p.Code) }).ToList(),
-                    Rules = s.Rules.Select(r => r with { FrameCode = N(r.FrameCode), TargetCode = N(r.TargetCode) }).ToList()
+                    Profiles = s.Profiles.Select(p => p with { Code = Renamed(p.Code) }).ToList(),
+                    Rules = s.Rules.Select(r => r with { FrameCode = Renamed(r.FrameCode), TargetCode = Renamed(r.TargetCode) }).ToList()
                 }
                 : s).ToList()
         };
@@ -271,18 +271,18 @@ public static class FrozenCatalogBuilder
     public static FrozenCatalog RenameMaterial(FrozenCatalog frozen, MaterialKind kind, string oldCode, string newCode)
     {
         ArgumentNullException.ThrowIfNull(frozen);
-        string N(string code) => ConstructionCatalog.SameCode(code, oldCode) ? newCode : code;
+        string Renamed(string code) => ConstructionCatalog.SameCode(code, oldCode) ? newCode : code;
         return kind switch
         {
-            MaterialKind.Color => frozen with { Colors = frozen.Colors.Select(c => c with { Code = N(c.Code) }).ToList() },
-            MaterialKind.Glass => frozen with { Glasses = frozen.Glasses.Select(g => g with { Code = N(g.Code) }).ToList() },
-            MaterialKind.Hardware => frozen with { Hardware = frozen.Hardware.Select(h => h with { Code = N(h.Code) }).ToList() },
+            MaterialKind.Color => frozen with { Colors = frozen.Colors.Select(c => c with { Code = Renamed(c.Code) }).ToList() },
+            MaterialKind.Glass => frozen with { Glasses = frozen.Glasses.Select(g => g with { Code = Renamed(g.Code) }).ToList() },
+            MaterialKind.Hardware => frozen with { Hardware = frozen.Hardware.Select(h => h with { Code = Renamed(h.Code) }).ToList() },
             MaterialKind.Reinforcement => frozen with
             {
-                Reinforcements = frozen.Reinforcements.Select(r => r with { Code = N(r.Code) }).ToList(),
+                Reinforcements = frozen.Reinforcements.Select(r => r with { Code = Renamed(r.Code) }).ToList(),
                 Systems = frozen.Systems.Select(s => s with
                 {
-                    Profiles = s.Profiles.Select(p => p with { ReinforcementCode = N(p.ReinforcementCode) }).ToList()
+                    Profiles = s.Profiles.Select(p => p with { ReinforcementCode = Renamed(p.ReinforcementCode) }).ToList()
                 }).ToList()
             },
             _ => throw new ArgumentOutOfRangeException(nameof(kind), kind, null)

@@ -382,7 +382,7 @@ public static class ConstructionCalculator
         {
             // Each side takes the tag of the edge facing most nearly that way, the longer
             // edge on a tie.
-            FieldEdge Cad(decimal x, decimal y) => Enumerable.Range(0, shape.Count)
+            FieldEdge EdgeFacing(decimal x, decimal y) => Enumerable.Range(0, shape.Count)
                     .OrderByDescending(i => Math.Round(
                         shape.InwardNormal(i).Item1 * x + shape.InwardNormal(i).Item2 * y, 6))
                     .ThenByDescending(i => shape.Polygon.EdgeLength(i))
@@ -391,7 +391,7 @@ public static class ConstructionCalculator
 
             // The order is left, top, right, bottom. The left side takes the edge whose inward
             // normal points most nearly to +X, and the top the one pointing most nearly to +Y.
-            return new FieldEdges(Cad(1m, 0m), Cad(0m, 1m), Cad(-1m, 0m), Cad(0m, -1m));
+            return new FieldEdges(EdgeFacing(1m, 0m), EdgeFacing(0m, 1m), EdgeFacing(-1m, 0m), EdgeFacing(0m, -1m));
         }
 
         private FieldGeometry CalculateShapedField(FieldNode field, TaggedPolygon<FieldEdge> shape)
@@ -510,15 +510,15 @@ public static class ConstructionCalculator
             decimal axis = split.PositionMm;
             var (minAxis, maxAxis) = AxisRange(region, true, stulp);
 
-            (RectMm centre, RectMm a, RectMm b, FieldEdges aEdges, FieldEdges bEdges) =
+            (RectMm centre, RectMm firstLeaf, RectMm secondLeaf, FieldEdges firstEdges, FieldEdges secondEdges) =
                     Divide(region, edges, true, axis, stulp);
 
             // Both leaves butt the stulp; the stulp itself goes in ahead of whatever
             // dividers their contents add.
-            int openingsFrom = Dividers.Count;
-            Visit(split.First, a, edges with { Right = new FieldEdge(
+            int stulpIndex = Dividers.Count;
+            Visit(split.First, firstLeaf, edges with { Right = new FieldEdge(
                     FieldEdgeKind.FalseMullion, stulp, split.FirstIsPassive) });
-            Visit(split.Second, b, edges with { Left = new FieldEdge(
+            Visit(split.Second, secondLeaf, edges with { Left = new FieldEdge(
                     FieldEdgeKind.FalseMullion, stulp, !split.FirstIsPassive) });
 
             // The stulp runs along the passive leaf's sash where there is one, shortened
@@ -549,7 +549,7 @@ public static class ConstructionCalculator
                         && m_profiles.IsVerified(ProfileRuleKind.StulpOverlap, stulp, activeSash.Profile);
             }
 
-            Dividers.Insert(openingsFrom, new DividerGeometry(split, stulp, running, region,
+            Dividers.Insert(stulpIndex, new DividerGeometry(split, stulp, running, region,
                     run, minAxis, maxAxis)
             {
                 AxisMm = axis,
@@ -604,14 +604,14 @@ public static class ConstructionCalculator
 
             // In the horizontal case the region above the axis (smaller Y) comes first and is
             // closed at the bottom by the transom. The region below is closed at the top.
-            var first = RectMm.FromEdges(region.X, axis - half, region.Right, axis + half);
-            var second = RectMm.FromEdges(region.X, region.Y, region.Right, axis - half);
-            var third = RectMm.FromEdges(region.X, axis + half, region.Right, region.Bottom);
+            var transomBand = RectMm.FromEdges(region.X, axis - half, region.Right, axis + half);
+            var above = RectMm.FromEdges(region.X, region.Y, region.Right, axis - half);
+            var below = RectMm.FromEdges(region.X, axis + half, region.Right, region.Bottom);
 
             return (
-                    first,
-                    second,
-                    third,
+                    transomBand,
+                    above,
+                    below,
                     edges with { Bottom = divide },
                     edges with { Top = divide });
         }
@@ -799,11 +799,11 @@ public static class ConstructionCalculator
 
                 // The report names the profile the rule was recorded for when that profile is in
                 // the system. Otherwise it names the holding edge.
-                Profile product = rule is null
+                Profile reported = rule is null
                         ? holder
                         : m_system.Profiles.FirstOrDefault(p => p.Id == rule.FrameProfileId) ?? holder;
 
-                var issue = new RuleIssue(product.Code, bead?.Code, rule is null);
+                var issue = new RuleIssue(reported.Code, bead?.Code, rule is null);
 
                 // The duplicate check relies on the issue's equality, so one section behind three
                 // edges is reported once.

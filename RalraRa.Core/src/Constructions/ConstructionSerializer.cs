@@ -47,7 +47,7 @@ public static class ConstructionSerializer
         // The dictionary that was read in is copied into a fresh ReinforcementPins, probably so it
         // gets the comparer or behaviour that Empty() sets up; TryAdd keeps the first of any
         // duplicate keys.
-        if (codes is not null) { construction.ReinforcementCodes = ReinforcementPins.Empty(); foreach (var (hardware, code) in codes) construction.ReinforcementCodes.TryAdd(hardware, code); }
+        if (codes is not null) { construction.ReinforcementCodes = ReinforcementPins.Empty(); foreach (var (profileCode, code) in codes) construction.ReinforcementCodes.TryAdd(profileCode, code); }
         var ids = construction.Nodes.Select(n => n.Id).ToList();
         if (ids.Distinct().Count() != ids.Count)
             throw new ConstructionFormatException("Construction tree has duplicate node ids.");

@@ -235,10 +235,10 @@ internal sealed class CurtainWallCalculator
             -Reduction(kind, edges.Right), -Reduction(kind, edges.Bottom)), _system.GlassRounding);
 
         var outer = Inset(ProfileRuleKind.AxisGlassDeduction);
-        var edges4 = new[] { edges.Left, edges.Top, edges.Right, edges.Bottom };
+        var allEdges = new[] { edges.Left, edges.Top, edges.Right, edges.Bottom };
         // The inner glass outline is given only if at least one edge has an inner deduction rule;
         // edges without one then deduct zero.
-        bool hasInner = edges4.Any(e => Rule(ProfileRuleKind.AxisGlassInnerDeduction, e) is not null);
+        bool hasInner = allEdges.Any(e => Rule(ProfileRuleKind.AxisGlassInnerDeduction, e) is not null);
         return new PaneGeometry(field, light, edges, outer, null)
         {
             InnerGlass = hasInner ? Inset(ProfileRuleKind.AxisGlassInnerDeduction) : null,

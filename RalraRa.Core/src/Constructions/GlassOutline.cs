@@ -54,10 +54,10 @@ public static class GlassOutline
         var result = new List<(decimal, decimal)>();
         foreach (var pair in text.Split(';'))
         {
-            var p = pair.Split(':');
+            var parts = pair.Split(':');
             // Any malformed pair rejects the whole text, so a partly readable contour never yields
             // partial points.
-            if (p.Length != 2 || !decimal.TryParse(p[0], NumberStyles.Number, CultureInfo.InvariantCulture, out var x) || !decimal.TryParse(p[1], NumberStyles.Number, CultureInfo.InvariantCulture, out var h)) { return []; }
+            if (parts.Length != 2 || !decimal.TryParse(parts[0], NumberStyles.Number, CultureInfo.InvariantCulture, out var x) || !decimal.TryParse(parts[1], NumberStyles.Number, CultureInfo.InvariantCulture, out var h)) { return []; }
             result.Add((x, h));
         }
         return result;

@@ -19,9 +19,9 @@ public static class GlazingTable
         ArgumentNullException.ThrowIfNull(system);
         // Bands are tested against the rounded value. A 24.5 mm filler searches as 25 and a 24.4
         // mm filler as 24, so a band ending at 24 still catches 24.4.
-        var t = SearchThickness(thicknessMm);
+        var rounded = SearchThickness(thicknessMm);
         return system.GlazingRules
-            .Where(r => r.FromMm <= t && t <= r.ToMm)
+            .Where(r => r.FromMm <= rounded && rounded <= r.ToMm)
             .OrderBy(r => r.FromMm)
             .ThenBy(r => r.Id)
             .FirstOrDefault();

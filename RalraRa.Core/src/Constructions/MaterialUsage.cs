@@ -104,8 +104,8 @@ public static class MaterialUsage
             case MaterialKind.Reinforcement:
                 // Snapshot the matching roles with ToList before assigning; writing to the
                 // dictionary while enumerating it would throw.
-                foreach (var role in construction.ReinforcementCodes!.Where(r => ConstructionCatalog.SameCode(r.Value, oldCode)).Select(r => r.Key).ToList())
-                    construction.ReinforcementCodes![role] = newCode;
+                foreach (var profileCode in construction.ReinforcementCodes!.Where(r => ConstructionCatalog.SameCode(r.Value, oldCode)).Select(r => r.Key).ToList())
+                    construction.ReinforcementCodes![profileCode] = newCode;
                 break;
             case MaterialKind.Glass:
                 // Glass is rewritten on every field whose code matches, whether or not the field

@@ -117,7 +117,7 @@ public static class ProfilePinning
         var stulps = construction.Stulps.ToList();
         // Splits that carry their own profile code do not depend on the construction-wide role, so
         // they are left out.
-        var mullions = construction.Nodes.OfType<SplitNode>()
+        var dividers = construction.Nodes.OfType<SplitNode>()
             .Except(stulps).Where(s => s.ProfileCode is null).ToList();
         // A curtain wall always uses mullion, transom, cap and pressure plate, and never a frame
         // or bead; a vent frame is used only when some field has a sash.
@@ -127,8 +127,8 @@ public static class ProfilePinning
         {
             (ProfileRole.Frame, !curtain),
             (ProfileRole.Sash, construction.Fields.Any(f => f.Fill.HasSash() && f.SashProfileCode is null)),
-            (ProfileRole.Mullion, curtain || mullions.Any(s => s.Orientation == SplitOrientation.Vertical)),
-            (ProfileRole.Transom, curtain || mullions.Any(s => s.Orientation == SplitOrientation.Horizontal)),
+            (ProfileRole.Mullion, curtain || dividers.Any(s => s.Orientation == SplitOrientation.Vertical)),
+            (ProfileRole.Transom, curtain || dividers.Any(s => s.Orientation == SplitOrientation.Horizontal)),
             (ProfileRole.Threshold, construction.HasThreshold),
             (ProfileRole.Stulp, stulps.Count > 0),
             (ProfileRole.Bead, !curtain),

@@ -24,8 +24,8 @@ public static class QuoteTerms
             return orderTerms.Trim();
         // Only a null company text falls back to the default; blank company terms yield null, not
         // the default.
-        var placeholder = companyTerms ?? defaultTerms;
-        return string.IsNullOrWhiteSpace(placeholder) ? null : placeholder.Trim();
+        var fallback = companyTerms ?? defaultTerms;
+        return string.IsNullOrWhiteSpace(fallback) ? null : fallback.Trim();
     }
 
     /// <summary>Fills the placeholders into one terms text.</summary>

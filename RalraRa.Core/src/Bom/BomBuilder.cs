@@ -157,6 +157,6 @@ public sealed class BomBuilder {
         // A per-kg price cannot be turned into a length price without a weight, so the line is
         // unpriced and a warning is raised.
         if (unit == PriceUnit.PerKg && weightKgPerM <= 0m) { Warn("Bom_WeightMissing", code); return null; }
-        return Convert(RalraRa.Core.Pricing.LinearPriceCalculator.PriceForLength(unitPrice, unit, weightKgPerM, lengthMm));
+        return Convert(LinearPriceCalculator.PriceForLength(unitPrice, unit, weightKgPerM, lengthMm));
     }
 }

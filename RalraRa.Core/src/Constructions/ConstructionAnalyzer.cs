@@ -182,7 +182,7 @@ public static class ConstructionAnalyzer
     /// </summary>
     private static void ValidateStulps(Construction construction, List<ValidationError> errors)
     {
-        System.Collections.Generic.List<SplitNode> stulps = construction.Stulps.ToList();
+        List<SplitNode> stulps = construction.Stulps.ToList();
 
         // Any false-mullion split that Construction.Stulps does not yield is reported as not
         // vertical. Except relies on SplitNode equality, so it works only when Stulps returns the

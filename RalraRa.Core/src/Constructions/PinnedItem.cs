@@ -60,7 +60,7 @@ public static class MaterialPinning
     /// <summary>Nur Hardware pinnen, ohne Profile/Verstaerkung.</summary>
     public static bool PinHardware(Construction construction, ConstructionCatalog catalog)
     {
-        System.ArgumentNullException.ThrowIfNull(construction);
+        ArgumentNullException.ThrowIfNull(construction);
         ArgumentNullException.ThrowIfNull(catalog);
         var system = catalog.FindSystem(construction.SystemCode);
         // Unlike Pin, no profiles are set and no stale hardware is pruned first.

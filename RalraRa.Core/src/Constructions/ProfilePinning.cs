@@ -20,7 +20,7 @@ public static class ProfilePinning
     /// Like <see cref="Pin"/>, but appends every (role, code) it writes to a
     /// caller-owned list. Used by the reconcile loop.
     /// </summary>
-    internal static void Pin(Construction construction, ConstructionCatalog catalog, System.Collections.Generic.List<PinnedItem> written)
+    internal static void Pin(Construction construction, ConstructionCatalog catalog, List<PinnedItem> written)
         => written.AddRange(Apply(construction, catalog));
 
     /// <summary>
@@ -86,7 +86,7 @@ public static class ProfilePinning
                 default:
                     // Every role UsedRoles can yield has a case above, so this fires only if a new
                     // role is added there without a matching case here.
-                    throw new System.InvalidOperationException($"Role {role} cannot be pinned.");
+                    throw new InvalidOperationException($"Role {role} cannot be pinned.");
             }
 
             // For Bead the code can be null here, so a PinnedProfile with a null code means NoBead

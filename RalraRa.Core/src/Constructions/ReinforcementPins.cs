@@ -59,7 +59,7 @@ public static class ReinforcementPins
         var system = catalog.FindSystem(construction.SystemCode);
         // An unknown system yields no differences; saying whether the system exists is left to
         // other checks.
-        if (system is null) return System.Array.Empty<(string, string, string)>();
+        if (system is null) return Array.Empty<(string, string, string)>();
         var differences = new List<(string, string, string)>();
         foreach (var profileCode in ProfileCodes(construction))
         {
@@ -92,7 +92,7 @@ public static class ReinforcementPins
         // An id that is set but missing from the loaded catalog throws instead of reading as no
         // reinforcement, which would report a false difference.
         return catalog.Reinforcements.FirstOrDefault(r => r.Id == id)
-            ?? throw new System.InvalidOperationException($"Reinforcement of profile '{profile.Code}' was not loaded.");
+            ?? throw new InvalidOperationException($"Reinforcement of profile '{profile.Code}' was not loaded.");
     }
 
     /// <summary>Profile codes that need reinforcement but have no pin.</summary>

@@ -29,9 +29,9 @@ public class Offcut
     public StockOffcut ToStock() => new(Id, Key, LengthMm, SourceOrderNumber);
 
     /// <summary>The separate offcut rule: the length is above zero and at most the stock maximum.</summary>
-    public IReadOnlyList<RalraRa.Core.Common.ValidationError> Validate()
+    public IReadOnlyList<ValidationError> Validate()
     {
-        var errors = new List<RalraRa.Core.Common.ValidationError>();
+        var errors = new List<ValidationError>();
         // Code is trimmed only for the length check; a 50-character limit applies to the trimmed
         // text.
         if (string.IsNullOrWhiteSpace(Code)) errors.Add(new("Code", "Validation_Required"));

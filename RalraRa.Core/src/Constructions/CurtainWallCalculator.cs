@@ -46,8 +46,7 @@ internal sealed class CurtainWallCalculator
     /// <summary>Resolves a curtain-wall construction's geometry (<c>docs/curtain-wall.md</c>).</summary>
     public static ConstructionGeometry Calculate(Construction construction, ProfileSystem system, ConstructionProfiles profiles)
     {
-        var engine = new CurtainWallCalculator(construction, system, profiles);
-        return engine.Run();
+        return new CurtainWallCalculator(construction, system, profiles).Run();
     }
 
     private ConstructionGeometry Run()

@@ -17,8 +17,7 @@ public static class CuttingOptimizer
 
         if (settings.Validate().Count > 0) throw new ArgumentException("Invalid cutting settings.", nameof(settings));
 
-        Solver solver = new(settings, pieces, offcuts ?? Array.Empty<StockOffcut>(), limits ?? CuttingLimits.Default);
-        return solver.Run(key);
+        return new Solver(settings, pieces, offcuts ?? Array.Empty<StockOffcut>(), limits ?? CuttingLimits.Default).Run(key);
     }
 
     /// <summary>
@@ -156,8 +155,7 @@ public static class CuttingOptimizer
                 if (packed is not null)
                 {
                     Improve(packed);
-                    Score packedScore = Total(packed);
-                    if (packedScore.BetterThan(bestScore)) best = packed;
+                    if (Total(packed).BetterThan(bestScore)) best = packed;
                 }
             }
 

@@ -209,7 +209,7 @@ public static class FrozenCatalogBuilder
                 HashSet<string> known = Codes();
                 known.UnionWith(kept.Profiles.Select(p => p.Code.Trim()));
                 // A fresh rule is added only if it involves a profile the kept change lacks.
-                FrozenSystem system = kept with
+                return kept with
                 {
                     Profiles = Merge(kept.Profiles, now.Profiles, p => p.Code),
                     Rules = kept.Rules.Concat(now.Rules.Where(r =>
@@ -217,7 +217,6 @@ public static class FrozenCatalogBuilder
                             (r.TargetCode != null && !Contains(known, r.TargetCode))))
                         .ToList()
                 };
-                return system;
             }).ToList(), current.Systems, s => s.Code),
             Glasses = Merge(frozen.Glasses, current.Glasses, g => g.Code),
             Colors = Merge(frozen.Colors, current.Colors, c => c.Code),

@@ -18,10 +18,10 @@ public static class ConstructionAnalyzer
     /// Curtain walls may reach 30000 mm wide; every other type is limited to 6000 mm.
     /// </summary>
     public static decimal MaxWidthMm(ConstructionType type)
-        => type == ConstructionType.CurtainWall ? 30000m : 6000m;
+        => type == ConstructionType.CurtainWall ? CurtainWalls.MaxWidthMm : MaxOuterSizeMm;
 
     public static decimal MaxHeightMm(ConstructionType type)
-        => type == ConstructionType.CurtainWall ? 15000m : 6000m;
+        => type == ConstructionType.CurtainWall ? CurtainWalls.MaxHeightMm : MaxOuterSizeMm;
 
     public const decimal MinOuterSizeMm = 200m;
 

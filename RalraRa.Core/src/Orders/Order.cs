@@ -288,8 +288,8 @@ public class Order
         var errors = new List<ValidationError>();
         // Markup may be 0 to 1000 percent; a percent discount 0 to 100; a fixed discount any
         // amount from zero up.
-        if (MarkupPercent is < 0 or > 1000)
-            errors.Add(new ValidationError(nameof(MarkupPercent), "Validation_Range", 0, 1000m));
+        if (MarkupPercent is < 0 or > OrderTotalsCalculator.MaxMarkupPercent)
+            errors.Add(new ValidationError(nameof(MarkupPercent), "Validation_Range", 0, OrderTotalsCalculator.MaxMarkupPercent));
         if (DiscountKind == DiscountKind.Percent && DiscountValue is < 0 or > 100)
             errors.Add(new ValidationError(nameof(DiscountValue), "Validation_Range", 0, 100));
         else if (DiscountKind == DiscountKind.Fixed && DiscountValue < 0)

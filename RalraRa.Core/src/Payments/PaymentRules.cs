@@ -91,14 +91,14 @@ public static class PaymentRules
         }
 
         // The limit applies to the trimmed reason, the same text that Void stores.
-        if (reason.Trim().Length > 500)
+        if (reason.Trim().Length > OrderPayment.VoidReasonMaxLength)
         {
             return
             [
                 new ValidationError(
                     nameof(OrderPayment.VoidReason),
                     ValidationMessageKeys.Validation_TooLong,
-                    500),
+                    OrderPayment.VoidReasonMaxLength),
             ];
         }
 

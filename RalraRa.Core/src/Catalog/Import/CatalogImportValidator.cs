@@ -117,7 +117,7 @@ public static class CatalogImportValidator
             var rowErrors = new List<ImportError>();
             var ctx = new RowContext(ImportSheet.Glazing, row.Row, rowErrors);
 
-            var systemCode = ctx.RequiredText("SystemCode", row.SystemCode, 50);
+            var systemCode = ctx.RequiredText("SystemCode", row.SystemCode, CatalogLimits.CodeMaxLength);
             if (systemCode is not null && !snapshot.HasSystem(systemCode))
             {
                 ctx.Error("SystemCode", "Import_Err_UnknownSystem", systemCode);
@@ -313,7 +313,7 @@ public static class CatalogImportValidator
     {
         var ctx = new RowContext(ImportSheet.Profiles, row.Row, errors);
 
-        var systemCode = ctx.RequiredText("SystemCode", row.SystemCode, 50);
+        var systemCode = ctx.RequiredText("SystemCode", row.SystemCode, CatalogLimits.CodeMaxLength);
         if (systemCode is not null && !snapshot.HasSystem(systemCode))
         {
             ctx.Error("SystemCode", "Import_Err_UnknownSystem", systemCode);
@@ -322,14 +322,14 @@ public static class CatalogImportValidator
             systemCode = null;
         }
 
-        var code = ctx.RequiredText("Code", row.Code, 50);
-        var name = ctx.RequiredText("Name", row.Name, 200);
+        var code = ctx.RequiredText("Code", row.Code, CatalogLimits.CodeMaxLength);
+        var name = ctx.RequiredText("Name", row.Name, CatalogLimits.NameMaxLength);
 
         var role = ctx.RequiredEnum<ProfileRole>("Role", row.Role);
         var faceWidth = ctx.Number("FaceWidthMm", row.FaceWidthMm,
-            required: true, allowZero: false, max: 1000m);
+            required: true, allowZero: false, max: CatalogLimits.MaxDimensionMm);
         var depth = ctx.Number("DepthMm", row.DepthMm,
-            required: true, allowZero: false, max: 1000m);
+            required: true, allowZero: false, max: CatalogLimits.MaxDimensionMm);
 
         // Weight is optional in the schema, but a per-kg profile without a weight cannot
         // be priced — and a zero weight means "not known", which the validator reports
@@ -338,7 +338,7 @@ public static class CatalogImportValidator
             required: false, allowZero: true, max: 1000m) ?? 0m;
 
         var priceValue = ctx.Number("Price", row.Price,
-            required: true, allowZero: true, max: 1000000m);
+            required: true, allowZero: true, max: CatalogLimits.MaxPrice);
         var currency = ctx.RequiredEnum<Currency>("Currency", row.Currency);
 
         // A blank unit on a profile row means per metre.
@@ -444,9 +444,9 @@ public static class CatalogImportValidator
         var ctx = new RowContext(ImportSheet.Prices, row.Row, errors);
 
         var type = ctx.RequiredEnum<PriceTargetType>("Type", row.Type);
-        var code = ctx.RequiredText("Code", row.Code, 50);
+        var code = ctx.RequiredText("Code", row.Code, CatalogLimits.CodeMaxLength);
         var priceValue = ctx.Number("Price", row.Price,
-            required: true, allowZero: true, max: 1000000m);
+            required: true, allowZero: true, max: CatalogLimits.MaxPrice);
         var currency = ctx.RequiredEnum<Currency>("Currency", row.Currency);
         // Optional. Blank leaves the item's current unit exactly as it is —
         // every price workbook written before this column existed imports
@@ -456,7 +456,7 @@ public static class CatalogImportValidator
         string? systemCode = null;
         if (type == PriceTargetType.Profile)
         {
-            systemCode = ctx.RequiredText("SystemCode", row.SystemCode, 50);
+            systemCode = ctx.RequiredText("SystemCode", row.SystemCode, CatalogLimits.CodeMaxLength);
             if (systemCode is not null && !snapshot.HasSystem(systemCode))
             {
                 ctx.Error("SystemCode", "Import_Err_UnknownSystem", systemCode);

@@ -330,11 +330,11 @@ public static class ProfileRuleValidator
         }
 
         // 5) Note length cap.
-        if (rule.Note is not null && rule.Note.Length > 500)
+        if (rule.Note is not null && rule.Note.Length > CatalogLimits.NoteMaxLength)
         {
             errors.Add(new ValidationError(
                 nameof(ProfileRule.Note),
-                "Validation_TooLong", 500));
+                "Validation_TooLong", CatalogLimits.NoteMaxLength));
         }
 
         // 6) Duplicate (system, kind, frame, target)

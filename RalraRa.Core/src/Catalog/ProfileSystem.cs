@@ -1,5 +1,6 @@
 using RalraRa.Core.Common;
 using RalraRa.Core.Cutting;
+using RalraRa.Core.Defaults;
 using RalraRa.Core.Pricing;
 
 namespace RalraRa.Core.Catalog;
@@ -22,12 +23,12 @@ public class ProfileSystem
     public bool IsActive { get; set; } = true;
 
     /// <summary>Added at each end of a welded member.</summary>
-    public decimal WeldAllowancePerEndMm { get; set; } = 3m;
+    public decimal WeldAllowancePerEndMm { get; set; } = DomainDefaults.PvcWeldAllowancePerEndMm;
 
     /// <summary>The weld allowance a new system of <paramref name="material"/> starts with: only PVC is welded.</summary>
-    public static decimal DefaultWeldAllowance(Material material) => material == Material.Pvc ? 3m : 0m;
+    public static decimal DefaultWeldAllowance(Material material) => material == Material.Pvc ? DomainDefaults.PvcWeldAllowancePerEndMm : DomainDefaults.AluminiumWeldAllowancePerEndMm;
 
-    public decimal SawKerfMm { get; set; } = 4m;
+    public decimal SawKerfMm { get; set; } = DomainDefaults.SawKerfMm;
     /// <summary>
     /// Kept as text and parsed on every read of StockBarLengthList, so edits to the text show at
     /// once.
@@ -36,27 +37,27 @@ public class ProfileSystem
     public IReadOnlyList<decimal> StockBarLengthList => StockLengths.Parse(StockBarLengths);
 
     /// <summary>Trimmed off the ends of every bar.</summary>
-    public decimal BarEndTrimMm { get; set; } = 10m;
+    public decimal BarEndTrimMm { get; set; } = DomainDefaults.BarEndTrimMm;
     /// <summary>
     /// Offcuts shorter than this are treated as waste rather than kept for reuse.
     /// </summary>
-    public decimal MinReusableOffcutMm { get; set; } = 500m;
-    public decimal MinFieldSizeMm { get; set; } = 150m;
+    public decimal MinReusableOffcutMm { get; set; } = DomainDefaults.MinReusableOffcutMm;
+    public decimal MinFieldSizeMm { get; set; } = DomainDefaults.MinFieldSizeMm;
 
-    public decimal MinSashWidthMm { get; set; } = 350m;
-    public decimal MinSashHeightMm { get; set; } = 400m;
-    public decimal MaxSashWidthMm { get; set; } = 1600m;
-    public decimal MaxSashHeightMm { get; set; } = 2500m;
-    public decimal MaxDoorLeafWidthMm { get; set; } = 1200m;
-    public decimal MaxDoorLeafHeightMm { get; set; } = 2600m;
-    public decimal MaxSlidingSashWidthMm { get; set; } = 3000m;
-    public decimal MaxSlidingSashHeightMm { get; set; } = 3000m;
+    public decimal MinSashWidthMm { get; set; } = DomainDefaults.MinSashWidthMm;
+    public decimal MinSashHeightMm { get; set; } = DomainDefaults.MinSashHeightMm;
+    public decimal MaxSashWidthMm { get; set; } = DomainDefaults.MaxSashWidthMm;
+    public decimal MaxSashHeightMm { get; set; } = DomainDefaults.MaxSashHeightMm;
+    public decimal MaxDoorLeafWidthMm { get; set; } = DomainDefaults.MaxDoorLeafWidthMm;
+    public decimal MaxDoorLeafHeightMm { get; set; } = DomainDefaults.MaxDoorLeafHeightMm;
+    public decimal MaxSlidingSashWidthMm { get; set; } = DomainDefaults.MaxSlidingSashWidthMm;
+    public decimal MaxSlidingSashHeightMm { get; set; } = DomainDefaults.MaxSlidingSashHeightMm;
 
     /// <summary>The smallest side a shaped sash may have.</summary>
-    public decimal MinShapedSashSideMm { get; set; } = 400m;
+    public decimal MinShapedSashSideMm { get; set; } = DomainDefaults.MinShapedSashSideMm;
 
     /// <summary>The arch's steepest edge — shallower is fine, steeper is what the limit means by "too curved".</summary>
-    public decimal MaxShapedSashSlopeDeg { get; set; } = 45m;
+    public decimal MaxShapedSashSlopeDeg { get; set; } = DomainDefaults.MaxShapedSashSlopeDeg;
     public bool ShapedSashLimitsVerified { get; set; }
 
     public MullionJoint MullionJoint { get; set; }
@@ -67,15 +68,15 @@ public class ProfileSystem
     public GlassRounding GlassRounding { get; set; }
     public bool ShapedGlassVerified { get; set; }
 
-    public int DoorHingeCount { get; set; } = 3;
+    public int DoorHingeCount { get; set; } = DomainDefaults.DoorHingeCount;
     /// <summary>
     /// A percentage of the sash height, e.g. 50 on a 1400 mm sash puts the handle at 700 mm.
     /// </summary>
-    public decimal SashHandleHeightPercent { get; set; } = 50m;
+    public decimal SashHandleHeightPercent { get; set; } = DomainDefaults.SashHandleHeightPercent;
     /// <summary>
     /// Unlike the sash handle, a door handle is a fixed height in mm, not a percentage.
     /// </summary>
-    public decimal DoorHandleHeightMm { get; set; } = 1050m;
+    public decimal DoorHandleHeightMm { get; set; } = DomainDefaults.DoorHandleHeightMm;
 
     public List<Profile> Profiles { get; set; } = [];
     public List<ProfileRule> Rules { get; set; } = [];

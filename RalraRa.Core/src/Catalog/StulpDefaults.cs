@@ -1,4 +1,5 @@
 using RalraRa.Core.Common;
+using RalraRa.Core.Defaults;
 
 namespace RalraRa.Core.Catalog;
 
@@ -17,7 +18,7 @@ public static class StulpDefaults
         ArgumentNullException.ThrowIfNull(stulp);
         // A 64 mm stulp gives (64 − 12) / 2 = 26 mm; a stulp narrower than 12 mm gives a negative
         // overlap.
-        return (stulp.FaceWidthMm - 12m) / 2m;
+        return (stulp.FaceWidthMm - DomainDefaults.StulpSashGapMm) / 2m;
     }
 
     /// <summary>
@@ -69,7 +70,7 @@ public static class StulpDefaults
                 Add(ProfileRuleKind.StulpOverlap, OverlapMm(stulp), stulp, sash);
                 // Each kind is checked separately, so a pair with only an overlap row still gets a
                 // deduction row.
-                Add(ProfileRuleKind.StulpDeduction, 0m, stulp, sash);
+                Add(ProfileRuleKind.StulpDeduction, DomainDefaults.StulpDeductionMm, stulp, sash);
             }
         }
         return result;

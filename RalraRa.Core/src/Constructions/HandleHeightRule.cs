@@ -1,5 +1,6 @@
 using RalraRa.Core.Bom;
 using RalraRa.Core.Catalog;
+using RalraRa.Core.Defaults;
 
 namespace RalraRa.Core.Constructions;
 
@@ -10,7 +11,7 @@ namespace RalraRa.Core.Constructions;
 public sealed record HandleHeightRule(decimal SashPercent, decimal DoorLeafMm)
 {
     /// <summary>Fallback rule (50 %, 1050 mm).</summary>
-    public static HandleHeightRule Default { get; } = new(50m, 1050m);
+    public static HandleHeightRule Default { get; } = new(DomainDefaults.SashHandleHeightPercent, DomainDefaults.DoorHandleHeightMm);
 
     /// <summary>The rule as the system catalogues it.</summary>
     public static HandleHeightRule For(ProfileSystem system)

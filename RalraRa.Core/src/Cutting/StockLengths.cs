@@ -1,5 +1,6 @@
 using System.Globalization;
 using RalraRa.Core.Common;
+using RalraRa.Core.Defaults;
 
 namespace RalraRa.Core.Cutting;
 
@@ -16,7 +17,7 @@ public static class StockLengths
     public const decimal MaxLengthMm = 12000m;
 
     /// <summary>The factory standard — offered by New-database setup behind a non-binding note, never silently written.</summary>
-    public static readonly string Default = Format([6000m]);
+    public static readonly string Default = Format([DomainDefaults.StockBarLengthMm]);
 
     /// <summary>
     /// Space and tab separate like ';', so "6000 6500" and "6000;6500" give the same list.

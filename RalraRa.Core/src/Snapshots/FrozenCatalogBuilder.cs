@@ -1,6 +1,7 @@
 using System;
 using RalraRa.Core.Catalog;
 using RalraRa.Core.Constructions;
+using RalraRa.Core.Defaults;
 using System.Linq;
 using System.Collections.Generic;
 
@@ -125,10 +126,10 @@ public static class FrozenCatalogBuilder
                 GlassRounding = s.GlassRounding, ShapedGlassVerified = s.ShapedGlassVerified,
                 DoorHingeCount = s.DoorHingeCount,
                 SashHandleHeightPercent = s.SashHandleHeightPercent, DoorHandleHeightMm = s.DoorHandleHeightMm,
-                MaxSlidingSashWidthMm = s.MaxSlidingSashWidthMm ?? 3000m,
-                MaxSlidingSashHeightMm = s.MaxSlidingSashHeightMm ?? 3000m,
-                MinShapedSashSideMm = s.MinShapedSashSideMm ?? 400m,
-                MaxShapedSashSlopeDeg = s.MaxShapedSashSlopeDeg ?? 45m,
+                MaxSlidingSashWidthMm = s.MaxSlidingSashWidthMm ?? DomainDefaults.MaxSlidingSashWidthMm,
+                MaxSlidingSashHeightMm = s.MaxSlidingSashHeightMm ?? DomainDefaults.MaxSlidingSashHeightMm,
+                MinShapedSashSideMm = s.MinShapedSashSideMm ?? DomainDefaults.MinShapedSashSideMm,
+                MaxShapedSashSlopeDeg = s.MaxShapedSashSlopeDeg ?? DomainDefaults.MaxShapedSashSlopeDeg,
                 ShapedSashLimitsVerified = s.ShapedSashLimitsVerified
             };
             foreach (FrozenProfile p in s.Profiles)
@@ -358,10 +359,10 @@ public static class FrozenCatalogBuilder
             GlassRounding = s.GlassRounding, ShapedGlassVerified = s.ShapedGlassVerified,
             DoorHingeCount = s.DoorHingeCount,
             SashHandleHeightPercent = s.SashHandleHeightPercent, DoorHandleHeightMm = s.DoorHandleHeightMm,
-            MaxSlidingSashWidthMm = s.MaxSlidingSashWidthMm == 3000m ? null : s.MaxSlidingSashWidthMm,
-            MaxSlidingSashHeightMm = s.MaxSlidingSashHeightMm == 3000m ? null : s.MaxSlidingSashHeightMm,
-            MinShapedSashSideMm = s.MinShapedSashSideMm == 400m ? null : s.MinShapedSashSideMm,
-            MaxShapedSashSlopeDeg = s.MaxShapedSashSlopeDeg == 45m ? null : s.MaxShapedSashSlopeDeg,
+            MaxSlidingSashWidthMm = s.MaxSlidingSashWidthMm == DomainDefaults.MaxSlidingSashWidthMm ? null : s.MaxSlidingSashWidthMm,
+            MaxSlidingSashHeightMm = s.MaxSlidingSashHeightMm == DomainDefaults.MaxSlidingSashHeightMm ? null : s.MaxSlidingSashHeightMm,
+            MinShapedSashSideMm = s.MinShapedSashSideMm == DomainDefaults.MinShapedSashSideMm ? null : s.MinShapedSashSideMm,
+            MaxShapedSashSlopeDeg = s.MaxShapedSashSlopeDeg == DomainDefaults.MaxShapedSashSlopeDeg ? null : s.MaxShapedSashSlopeDeg,
             ShapedSashLimitsVerified = s.ShapedSashLimitsVerified,
             Profiles = profiles.Select(p => new FrozenProfile
             {

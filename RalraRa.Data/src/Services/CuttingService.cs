@@ -113,12 +113,7 @@ public sealed class CuttingService
         CancellationToken cancellationToken = default)
     {
         await using var db = await _dbFactory.CreateDbContextAsync(cancellationToken);
-        var orders = await db.Orders
-            .AsNoTracking()
-            .Include(o => o.Items)
-            .Include(o => o.Snapshot)
-            .Where(o => orderIds.Contains(o.Id))
-            .ToListAsync(cancellationToken);
+        var orders = await LoadOrdersAsync(db, orderIds, cancellationToken);
         var pricing = await PricingData.LoadAsync(db, cancellationToken);
 
         return [.. orders.SelectMany(o =>
@@ -135,12 +130,7 @@ public sealed class CuttingService
         CancellationToken cancellationToken = default)
     {
         await using var db = await _dbFactory.CreateDbContextAsync(cancellationToken);
-        var orders = await db.Orders
-            .AsNoTracking()
-            .Include(o => o.Items)
-            .Include(o => o.Snapshot)
-            .Where(o => orderIds.Contains(o.Id))
-            .ToListAsync(cancellationToken);
+        var orders = await LoadOrdersAsync(db, orderIds, cancellationToken);
 
         return orders
             .SelectMany(PositionCheck.Unpinned)
@@ -159,12 +149,7 @@ public sealed class CuttingService
         CancellationToken cancellationToken = default)
     {
         await using var db = await _dbFactory.CreateDbContextAsync(cancellationToken);
-        var orders = await db.Orders
-            .AsNoTracking()
-            .Include(o => o.Items)
-            .Include(o => o.Snapshot)
-            .Where(o => orderIds.Contains(o.Id))
-            .ToListAsync(cancellationToken);
+        var orders = await LoadOrdersAsync(db, orderIds, cancellationToken);
         var pricing = await PricingData.LoadAsync(db, cancellationToken);
         // Catalogs are keyed by order number ignoring case. Two selected orders whose numbers
         // differ only in case make ToDictionary throw.
@@ -391,6 +376,16 @@ public sealed class CuttingService
             .Where(o => o.Id == id)
             .ExecuteDeleteAsync(cancellationToken);
     }
+
+    /// <summary>The given orders with their items and snapshot, read without tracking.</summary>
+    private static Task<List<Order>> LoadOrdersAsync(
+        RalraRaDbContext db, IReadOnlyCollection<int> orderIds, CancellationToken cancellationToken)
+        => db.Orders
+            .AsNoTracking()
+            .Include(o => o.Items)
+            .Include(o => o.Snapshot)
+            .Where(o => orderIds.Contains(o.Id))
+            .ToListAsync(cancellationToken);
 
     private static string? Clean(string? value) =>
         string.IsNullOrWhiteSpace(value) ? null : value.Trim();

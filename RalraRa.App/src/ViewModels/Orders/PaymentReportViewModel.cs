@@ -66,7 +66,7 @@ public sealed partial class PaymentReportViewModel : ObservableObject
             return;
         }
 
-        if (!loading && From is { } fromValue && To is { } toValue)
+        if (From is { } fromValue && To is { } toValue)
         {
             from = fromValue;
             to = toValue;

@@ -4,13 +4,8 @@ namespace RalraRa.App.Localization;
 /// Names of the interface texts (keys of Strings.resx in RalraRa.Localization) that the App reads
 /// through Loc. A key that the resources already hold under another name points at that name.
 /// </summary>
-public class Keys
+public static class Keys
 {
-    /// <summary>Only the Loc.T / Loc.App / Loc.Orders views derive from it.</summary>
-    protected Keys()
-    {
-    }
-
     // ── Separators and literals that are not looked up ──
     public const string ListSeparator = ", ";
     public const string LineSeparator = "\n";
@@ -252,7 +247,7 @@ public class Keys
     public const string CuttingConfirmedInfo = "Cutting_Confirmed";
     public const string CuttingSummary = "Cutting_Summary";
 
-    // ── Order extras editor (Loc.App, Loc.Orders) ──
+    // ── Order extras editor ──
     public const string ExtraCustom = "Order_ExtraByHand";
     public const string ExtraNew = "Editor_OrderExtra_Add";
     public const string ExtraEdit = "Editor_OrderExtra_Edit";

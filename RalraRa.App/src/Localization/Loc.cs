@@ -67,28 +67,6 @@ public sealed class Loc : INotifyPropertyChanged
     public const string CustomerEdit = "Editor_Customer_Edit";
     public const string InvalidEmail = "Validation_InvalidEmail";
 
-    /// <summary>The key names read as Loc.T, Loc.App and Loc.Orders.</summary>
-    public sealed class T : Keys
-    {
-        private T()
-        {
-        }
-    }
-
-    public sealed class App : Keys
-    {
-        private App()
-        {
-        }
-    }
-
-    public sealed class Orders : Keys
-    {
-        private Orders()
-        {
-        }
-    }
-
     /// <summary>
     /// Resource key is "Enum_", the enum type name and the value name, e.g. a value Left of a type
     /// Side looks up "Enum_Side_Left", as the resources name them.

@@ -32,10 +32,10 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
 
         // Archived catalog entries are hidden, except the one the edited line already uses. That
         // keeps the lookup for SelectedSource below able to find it.
-        Sources = [new Option<string>(null, Loc[Loc.App.ExtraCustom]),
+        Sources = [new Option<string>(null, Loc[Keys.ExtraCustom]),
         .. catalog.Where(d => !d.IsArchived || ConstructionCatalog.SameCode(d.Code, line?.Code))
             .Select(d => new Option<string>(d.Code, $"{d.Code}. {d.Name}"))];
-        Owners = [new Option<int?>(null, Loc[Loc.Orders.ExtraGlobal]),
+        Owners = [new Option<int?>(null, Loc[Keys.ExtraGlobal]),
         .. items.Select(d => new Option<int?>(d.Id, $"{d.Position}. {d.Name}"))];
         Units = Loc.EnumOptions<ExtraUnit>();
 
@@ -105,8 +105,8 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
 
     public OrderItem? Owner => _items.FirstOrDefault(d => d.Id == SelectedOwner.Value);
 
-    protected override string AddTitleKey => Loc.App.ExtraNew;
-    protected override string EditTitleKey => Loc.App.ExtraEdit;
+    protected override string AddTitleKey => Keys.ExtraNew;
+    protected override string EditTitleKey => Keys.ExtraEdit;
 
     /// <summary>Проверенная строка для применения; исходную строку не меняет.</summary>
     public OrderExtra CreateLine()
@@ -171,21 +171,21 @@ public sealed partial class OrderExtraEditorViewModel : EditorViewModel
             if (!IsPriceManual) Price = _line.UnitPrice is { } price ? DecimalParser.Format(price) : DecimalParser.Format(0m);
             var text = new[]
             {
-                Loc.Format(Loc.Orders.ExtraRule, Loc.EnumText(_line.QuantityRule)),
-                _line.AutoQuantity is null ? Loc[Loc.Orders.ExtraZeroQuantity] : null,
-                _line.CatalogPrice is null ? Loc[Loc.Orders.ExtraZeroPrice] : null,
-                IsPriceManual ? Loc[Loc.Orders.ExtraManualPrice]
-                    : _line.AppliesMarkup ? Loc[Loc.Orders.ExtraMarkup] : null,
+                Loc.Format(Keys.ExtraRule, Loc.EnumText(_line.QuantityRule)),
+                _line.AutoQuantity is null ? Loc[Keys.ExtraZeroQuantity] : null,
+                _line.CatalogPrice is null ? Loc[Keys.ExtraZeroPrice] : null,
+                IsPriceManual ? Loc[Keys.ExtraManualPrice]
+                    : _line.AppliesMarkup ? Loc[Keys.ExtraMarkup] : null,
             };
-            AutoText = string.Join(Loc.App.ListSeparator, text.OfType<string>());
+            AutoText = string.Join(Keys.ListSeparator, text.OfType<string>());
         }
         else
         {
-            AutoText = Loc[Loc.Orders.ExtraManualPrice];
+            AutoText = Loc[Keys.ExtraManualPrice];
             // Zero cost and price show as empty fields in custom mode, so the user enters real
             // values. An empty or zero quantity shows the default quantity text instead.
             Cost = Cost == DecimalParser.Format(0m) ? string.Empty : Cost;
-            Quantity = Quantity is "0" or "" ? Loc[Loc.Orders.ExtraDefaultQuantity] : Quantity;
+            Quantity = Quantity is "0" or "" ? Loc[Keys.ExtraDefaultQuantity] : Quantity;
             Price = Price == DecimalParser.Format(0m) ? string.Empty : Price;
         }
         _synchronizing = false;

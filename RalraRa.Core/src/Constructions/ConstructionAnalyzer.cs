@@ -243,7 +243,7 @@ public static class ConstructionAnalyzer
 
     /// <summary>
     /// Створка произвольной формы: допустимое заполнение, без деления и штульпа, уклон не больше
-    /// <see cref="ProfileSystem.MaxShapedSashSlopeDeg"/>; у поворотной — боковой размер
+    /// <see cref="ProfileSystem.MaxShapedSashSlopeDeg"/>; у поворотной и поворотно-откидной — боковой размер
     /// со стороны петель не меньше <see cref="ProfileSystem.MinShapedSashSideMm"/>.
     /// </summary>
     private static void ValidateShapedSash(ProfileSystem system, FieldGeometry field, PolygonMm outer,
@@ -259,9 +259,9 @@ public static class ConstructionAnalyzer
             || field.Edges.Right.Kind == FieldEdgeKind.FalseMullion)
             errors.Add(new ValidationError(id, "Validation_Shape_SashStulp"));
 
-        if (field.Field.Fill == FieldFill.Turn)
+        if (field.Field.Fill is FieldFill.Turn or FieldFill.TiltTurn)
         {
-            // For a turn sash, the side height is taken on the hinge side: right when the hinge is
+            // For a turn or tilt-turn sash, the side height is taken on the hinge side: right when the hinge is
             // on the right, otherwise left.
             decimal side = outer.SideHeight(field.Field.Hinge == HingeSide.Right);
             if (side < system.MinShapedSashSideMm)

@@ -354,7 +354,8 @@ public static class ConstructionEditor
         // Cleared profile codes mean none is chosen; fills and divisions are left as they are.
         construction.FrameProfileCode = construction.SashProfileCode = construction.MullionProfileCode
             = construction.TransomProfileCode = construction.StulpProfileCode
-            = construction.BeadProfileCode = construction.ThresholdProfileCode = null;
+            = construction.BeadProfileCode = construction.ThresholdProfileCode = construction.CapProfileCode
+            = construction.PressurePlateProfileCode = construction.VentFrameProfileCode = null;
         construction.NoBead = false;
         // Hardware and reinforcement may not belong to the new system.
         construction.HardwareCodes = null;

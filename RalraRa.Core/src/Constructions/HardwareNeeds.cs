@@ -20,7 +20,7 @@ public static class HardwareNeeds
         FieldFill.DoorLeaf => [HardwareKind.Lock, HardwareKind.Handle, HardwareKind.Hinge],
         _ when isPassive => [HardwareKind.StulpSet],
         FieldFill.Turn => [isShaped
-            ? HardwareKind.TurnShapedSet : HardwareKind.Hinge, HardwareKind.Handle],
+            ? HardwareKind.TurnShapedSet : HardwareKind.TurnSet, HardwareKind.Handle],
         FieldFill.Tilt => [isShaped
             ? HardwareKind.TiltShapedSet : HardwareKind.TiltSet, HardwareKind.Handle],
         FieldFill.TopHung => [field.Direction == OpeningDirection.Outward
@@ -45,7 +45,7 @@ public static class HardwareNeeds
         // to both halves, and a vertical split keeps only the outer-side flag for each half.
         ArgumentNullException.ThrowIfNull(construction);
         // Shaped sashes take their own hinges; rectangular ones keep the plain
-        // hinge/tilt-hinge kinds.
+        // turn/tilt sets.
         var shaped = ConstructionShape.ShapedFieldIds(construction);
         // Distinct plus Order gives a set in enum order, so counts are not carried here.
         return Visit(construction.Root, false, false, shaped).Distinct().Order().ToList();

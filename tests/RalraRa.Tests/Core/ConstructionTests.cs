@@ -91,14 +91,46 @@ public class ConstructionTests
         Assert.Contains(ConstructionAnalyzer.Analyze(c, catalog).Errors, e => e.MessageKey == "Validation_Construction_SashHeight");
     }
 
+    private static void CurtainWall(ProfileSystem s)
+    {
+        s.Kind = SystemKind.CurtainWall;
+        foreach (var (code, role) in new[] { ("C1", ProfileRole.Cap), ("P1", ProfileRole.PressurePlate), ("V1", ProfileRole.VentFrame) })
+            s.Profiles.Add(new Profile { Id = s.Profiles.Count + 10, ProfileSystemId = 1, ProfileSystem = s, Code = code, Name = code, Role = role, FaceWidthMm = 60m, IsDefault = true });
+    }
+
+    [Fact]
+    public void Changing_the_system_clears_every_role_code_of_the_old_system()
+    {
+        var c = ConstructionTemplates.Create(ConstructionTemplate.CurtainWall3x2, "OLD", "W", "G4");
+        c.FrameProfileCode = c.MullionProfileCode = c.TransomProfileCode = "OLD-F";
+        c.CapProfileCode = c.PressurePlateProfileCode = c.VentFrameProfileCode = "OLD-CAP";
+        ConstructionEditor.ChangeSystem(c, "S70");
+        Assert.Empty(ConstructionAnalyzer.Analyze(c, CoreCatalog.Build(CurtainWall)).Errors);
+    }
+
+    [Fact]
+    public void A_turn_sash_takes_the_turn_set_or_on_a_shaped_outline_its_shaped_set()
+    {
+        var turn = CoreCatalog.Window(ConstructionTemplate.DoubleSashWindow).Fields.First(f => f.Fill == FieldFill.Turn);
+        Assert.Equal([HardwareKind.TurnSet, HardwareKind.Handle], HardwareNeeds.Of(turn, false));
+        Assert.Equal([HardwareKind.TurnShapedSet, HardwareKind.Handle], HardwareNeeds.Of(turn, false, isShaped: true));
+    }
+
+    [Fact]
+    public void A_shaped_tilt_turn_sash_with_a_short_hinge_side_is_refused()
+    {
+        // The gable's top field runs up only to the eaves at its sides.
+        var c = CoreCatalog.Window(ConstructionTemplate.GableWindow);
+        ConstructionEditor.SetFill(c.Fields.First(), FieldFill.TiltTurn);
+        Assert.Contains(ConstructionAnalyzer.Analyze(c, Catalog).Errors, e => e.MessageKey == "Validation_Shape_SashHingeSide");
+    }
+
     [Fact]
     public void Curtain_wall_vent_glass_is_deducted_from_the_sash_outline()
     {
         var catalog = CoreCatalog.Build(s =>
         {
-            s.Kind = SystemKind.CurtainWall;
-            foreach (var (code, role) in new[] { ("C1", ProfileRole.Cap), ("P1", ProfileRole.PressurePlate), ("V1", ProfileRole.VentFrame) })
-                s.Profiles.Add(new Profile { Id = s.Profiles.Count + 10, ProfileSystemId = 1, ProfileSystem = s, Code = code, Name = code, Role = role, FaceWidthMm = 60m, IsDefault = true });
+            CurtainWall(s);
             var sash = s.Profiles.Single(p => p.Code == "SA1");
             // The sash sits 20 mm back from the axes on each side; its glass comes 50 mm in from its outline.
             s.Rules.Add(new ProfileRule { Id = 90, Kind = ProfileRuleKind.AxisDeduction, FrameProfileId = s.Profiles.Single(p => p.Code == "V1").Id, TargetProfileId = sash.Id, ValueMm = 40m });

@@ -10,8 +10,8 @@ namespace RalraRa.Core.Payments;
 /// </remarks>
 /// <param name="Currency">The currency every amount below is in.</param>
 /// <param name="Due">
-/// What the customer has been told to pay — the sum of their quoted, confirmed and in-production
-/// orders' totals. Drafts are still being drawn up and cancelled ones are void, so neither counts.
+/// What the customer has been told to pay — the sum of their quoted, confirmed, in-production and
+/// completed orders' totals. Drafts are still being drawn up and cancelled ones are void, so neither counts.
 /// </param>
 /// <param name="Paid">What has actually been received — the orders' non-void payments.</param>
 public sealed record CustomerBalance(Currency Currency, decimal Due, decimal Paid)
@@ -25,7 +25,8 @@ public sealed record CustomerBalance(Currency Currency, decimal Due, decimal Pai
     /// </summary>
     public static bool CountsAsDue(OrderStatus status) => status is OrderStatus.Offer
         or OrderStatus.Confirmed
-        or OrderStatus.InProduction;
+        or OrderStatus.InProduction
+        or OrderStatus.Completed;
 
     /// <summary>
     /// The balances the given orders give, one line per currency, in a stable order.

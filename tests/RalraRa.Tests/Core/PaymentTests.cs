@@ -73,10 +73,17 @@ public class PaymentTests
         var balances = CustomerBalance.Of([
             (OrderStatus.Offer, Currency.GEL, 300m, 100m),
             (OrderStatus.Draft, Currency.GEL, 900m, 0m),
+            (OrderStatus.Completed, Currency.GEL, 150m, 0m),
             (OrderStatus.Cancelled, Currency.USD, 500m, 50m),
+            (OrderStatus.Completed, Currency.EUR, 200m, 200m),
         ]);
-        Assert.Equal(2, balances.Count);
-        Assert.Equal((300m, 100m, -200m), (balances[0].Due, balances[0].Paid, balances[0].Balance));
+        Assert.Equal(3, balances.Count);
+        Assert.Equal((450m, 100m, -350m), (balances[0].Due, balances[0].Paid, balances[0].Balance));
         Assert.Equal((Currency.USD, 0m, 50m), (balances[1].Currency, balances[1].Due, balances[1].Paid));
+        Assert.Equal((Currency.EUR, 0m), (balances[2].Currency, balances[2].Balance));
     }
+
+    [Fact]
+    public void An_unpaid_completed_order_is_a_debt()
+        => Assert.True(PaymentBalance.IsDebt(OrderStatus.Completed, 150m, 100m));
 }

@@ -20,10 +20,10 @@ public sealed partial class OrderDetailViewModel : ObservableObject
         // A full-advance suggestion is offered only for an open order with no advance payment yet,
         // an unpaid shortfall, and an advance percent below 100.
         var suggestFullAdvance = Order.Status != OrderStatus.Completed && !this.payments.Any(p => p.IsAdvance) && missingAdvance > 0 && Percent() < 100;
-        // For a completed order the default is a refund of everything paid, as a negative amount;
+        // For a cancelled order the default is a refund of everything paid, as a negative amount;
         // otherwise the missing advance or the remaining balance, and no default when nothing is
         // owed.
-        decimal? initialAmount = Order.Status == OrderStatus.Completed
+        decimal? initialAmount = Order.Status == OrderStatus.Cancelled
             ? balance.Paid > 0 ? -balance.Paid : (decimal?)null
             : suggestFullAdvance ? missingAdvance : balance.Remaining > 0 ? balance.Remaining : (decimal?)null;
         var editor = new PaymentEditorViewModel(Loc, Order, null, pricingData.Rates, initialAmount, suggestFullAdvance);

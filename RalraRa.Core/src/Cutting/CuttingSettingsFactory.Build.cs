@@ -6,7 +6,7 @@ namespace RalraRa.Core.Cutting;
 public static partial class CuttingSettingsFactory
 {
     /// <summary>
-    /// Settings for a cut group from its system in the orders' catalogs: the system's kerf, trim
+    /// Settings for a cut group from its system in the first catalog that holds it: the system's kerf, trim
     /// and reuse threshold, on <paramref name="stockLengths"/> when given, else on the bar lengths
     /// of the material (the reinforcement's own for reinforcement groups). A system found in no
     /// catalog gives null, which the planner reports.

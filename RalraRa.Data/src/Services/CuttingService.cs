@@ -177,8 +177,11 @@ public sealed class CuttingService
             .OrderBy(o => o.Number, StringComparer.Ordinal)
             .Select(o => new ValidationError("Cutting", "Cutting_RulesOutdated", o.Number));
 
+        // Kerf, trim, minimum offcut and bar lengths come from the catalog as it stands, as the
+        // frozen copies keep none of them; a system found only in an order's catalog falls back to that.
         var resolver = CuttingSettingsFactory.Build(
-            catalogs.ToDictionary(c => c.Key, c => c.Value.Catalog),
+            catalogs.ToDictionary(c => c.Key, c => c.Value.Catalog)
+                .Prepend(new(string.Empty, pricing.Catalog)).ToDictionary(),
             stockLengths);
         // Planning runs on the thread pool to keep the caller responsive. The token only stops it
         // before it starts, not midway.

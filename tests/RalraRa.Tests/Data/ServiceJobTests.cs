@@ -114,6 +114,24 @@ public class ServiceJobTests
     }
 
     [Fact]
+    public async Task A_cutting_plan_takes_the_workshop_settings_of_the_system_in_the_catalog()
+    {
+        using var data = new DataTestDatabase();
+        using (var db = data.Open())
+        {
+            var system = db.ProfileSystems.Single(s => s.Code == "DEMO-PVC70");
+            (system.SawKerfMm, system.BarEndTrimMm, system.MinReusableOffcutMm, system.StockBarLengths) = (6m, 25m, 800m, "6500");
+            db.SaveChanges();
+        }
+        var order = await ConfirmedOrderAsync(data);
+
+        var result = await data.Get<CuttingService>().PlanAsync([order.Id]);
+        var frame = result.Plan.Groups.Single(g => g.Key.Code == "P70-F").Settings;
+        Assert.Equal((6m, 25m, 800m), (frame.SawKerfMm, frame.BarEndTrimMm, frame.MinReusableOffcutMm));
+        Assert.Equal([6500m], frame.StockLengthsMm);
+    }
+
+    [Fact]
     public async Task A_catalog_workbook_s_rows_are_imported()
     {
         using var data = new DataTestDatabase();

@@ -52,7 +52,7 @@ public sealed class LicenceMessages
     {
         LicenceReason.TrialExpired => _loc[nameof(Res.Licence_Blocked_Expired)],
         LicenceReason.ClockSetBack => _loc[nameof(Res.Licence_Blocked_Clock)],
-        LicenceReason.None => _loc[nameof(Res.Licence_ActionBlocked)],
+        LicenceReason.NoLicence => _loc[nameof(Res.Licence_ActionBlocked)],
         _ => _loc[nameof(Res.Licence_Blocked_Invalid)],
     };
 

@@ -139,10 +139,10 @@ public sealed partial class CompanySettingsForm : EditorViewModel
         }
     }
 
-    /// <summary>Records the save time of the rates and tells the user the settings were saved.</summary>
-    public void MarkSaved(DateTime savedAtUtc)
+    /// <summary>Records the save time of the rates, when they were written, and tells the user the settings were saved.</summary>
+    public void MarkSaved(DateTime? ratesSavedAtUtc)
     {
-        _ratesUpdatedAtUtc = savedAtUtc;
+        _ratesUpdatedAtUtc = ratesSavedAtUtc ?? _ratesUpdatedAtUtc;
         OnPropertyChanged(nameof(RatesUpdatedText));
         _dialogs.ShowInfo(Loc["Settings_Saved"]);
     }

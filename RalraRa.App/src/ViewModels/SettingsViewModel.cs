@@ -120,9 +120,12 @@ public sealed partial class SettingsViewModel : PageViewModel
             }
         }
 
+        var ratesWritten = db.ChangeTracker.Entries<RalraRa.Core.Catalog.CurrencyRate>()
+            .Any(e => e.State is EntityState.Added or EntityState.Modified);
         await db.SaveChangesAsync();
-        // The form gets the same timestamp that was written to the changed rows.
-        form.MarkSaved(now);
+        // The form gets the same timestamp that was written to the changed rows, and none when no
+        // rate was written.
+        form.MarkSaved(ratesWritten ? now : null);
         return true;
     }
 

@@ -236,6 +236,6 @@ public static class CatalogWorkbook
     private static void Finish(IXLWorksheet sheet)
     {
         sheet.SheetView.FreezeRows(1);
-        _ = sheet.Columns().AdjustToContents(1, 200);
+        _ = sheet.Columns().AdjustToContents(1d, 200d);
     }
 }

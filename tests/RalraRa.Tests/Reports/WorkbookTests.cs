@@ -134,4 +134,17 @@ public class WorkbookTests
         var glazing = Assert.Single(rows.Glazing!);
         Assert.Equal(("S70", "20", "30", "B1", "GI"), (glazing.SystemCode, glazing.FromMm, glazing.ToMm, glazing.BeadCode, glazing.InnerGasketCode));
     }
+
+    [Fact]
+    public void Catalog_template_columns_fit_every_row_and_are_capped_at_200()
+    {
+        // A 300-character name in the first row and a long code in row 251.
+        var prices = Enumerable.Range(0, 250).Select(i => new PriceExportRow(PriceTargetType.Glass, "",
+            i == 249 ? new string('G', 60) : "G4", i == 0 ? new string('N', 300) : "4-16-4", 50m, Currency.GEL, null)).ToList();
+        using var workbook = Write(s => CatalogWorkbook.WriteTemplate(s, new CatalogExportData([], prices, ["S70"], []), English));
+
+        var sheet = workbook.Worksheet(2);
+        Assert.Equal(200d, sheet.Column(7).Width);
+        Assert.True(sheet.Column(3).Width > 50d);
+    }
 }

@@ -209,7 +209,7 @@ public sealed partial class ConstructorViewModel
         {
             Resolved(ProfileRole.Frame),
             Resolved(ProfileRole.VentFrame),
-            mullion,
+            Resolved(ProfileRole.Mullion),
             Resolved(ProfileRole.Transom) ?? mullion,
             Resolved(ProfileRole.Sash),
             Resolved(ProfileRole.Bead),
@@ -286,11 +286,11 @@ public sealed partial class ConstructorViewModel
         OnPropertyChanged(nameof(SelectedField));
         ResetGlazingCommand.NotifyCanExecuteChanged();
         var dividerCode = Construction?.TransomProfileCode ?? profiles[3];
-        // When a sash divider is selected, the picker edits the transom code. Otherwise it shows
-        // the mullion.
+        // The default entry names what a divider without its own code takes: the transom for a
+        // horizontal sash divider, otherwise the mullion.
         DividerPicker.Refresh(
             Loc, system, Construction,
-            IsSashDividerSelected ? dividerCode : mullion,
+            IsSashDividerSelected && !IsSplitVertical() ? dividerCode : mullion,
             IsSashDividerSelected);
     }
 

@@ -180,7 +180,7 @@ public sealed class CuttingService
         // Kerf, trim, minimum offcut and bar lengths come from the catalog as it stands, as the
         // frozen copies keep none of them; a system found only in an order's catalog falls back to that.
         var resolver = CuttingSettingsFactory.Build(
-            catalogs.ToDictionary(c => c.Key, c => c.Value.Catalog)
+            catalogs.Select(c => KeyValuePair.Create(c.Key, c.Value.Catalog))
                 .Prepend(new(string.Empty, pricing.Catalog)).ToDictionary(),
             stockLengths);
         // Planning runs on the thread pool to keep the caller responsive. The token only stops it

@@ -246,9 +246,10 @@ public sealed partial class OrderDetailViewModel : ObservableObject
     private string? CurrencyError()
     {
         List<string> problems = [];
-        // Every item with a fixed unit price is listed here; a rate lookup is not checked.
-        var missingRates = Order.OrderedItems.Where(item => item.FixedUnitPrice is not null).Select(item => item.Position)
-            .ToList();
+        // An item with a fixed unit price is listed only when the order's currency has no rate.
+        var missingRates = Order.OrderedItems
+            .Where(item => item.FixedUnitPrice is not null && !pricingData.Rates.HasRate(Order.Currency))
+            .Select(item => item.Position).ToList();
         if (missingRates.Count > 0)
             problems.Add(Loc.Format(Keys.OrderItemsRateMissing, string.Join(ListSeparator, missingRates)));
         if (LossText.Length > 0)
